@@ -1,0 +1,5 @@
+internal struct HuffmanEntry
+{
+    public int Symbol;
+    public int Length;
+}

@@ -1,0 +1,18 @@
+using ZenviNia.Structure;
+
+internal class ModelHost
+{
+   internal static string DefaultName;
+   internal static string DefaultFolder;
+   internal static StructureModel Model;
+   /// <summary>
+   /// The shared model is built once on first use of ModelHost; its 0.0001 tolerance is ignored by
+   /// the constructor.
+   /// </summary>
+   static ModelHost()
+   {
+      DefaultName = StringTable.hdl(8671);
+      DefaultFolder = StringTable.hdl(8685);
+      Model = new StructureModel(0.0001);
+   }
+}

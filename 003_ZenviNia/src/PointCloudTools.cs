@@ -1,0 +1,452 @@
+using System;
+using System.Collections.Generic;
+
+using Rhino;
+using Rhino.Commands;
+using Rhino.DocObjects;
+using Rhino.Geometry;
+using Rhino.Input;
+using Rhino.Input.Custom;
+
+using ZenviNia;
+using ZenviNia.Geometry;
+
+static class PointCloudTools
+{
+    /// <summary>
+    /// Builds one record per point in b, formatted as "name; " or "name; nearest name; distance; ".
+    /// An empty c makes FindClosestIndex return -1, and the p[j] lookup then throws.
+    /// </summary>
+    internal static string DescribeNearbyObjects(RhinoDoc a, PointObjectList b, PointObjectList c, double d)
+    {
+        List<Point3d> p = c.GetPointLocations();
+        string f = "";
+        for (int g = 0; g < b.Count; g++)
+        {
+            Point3d h = b[g].PointGeometry.Location;
+
+            // This loop body runs exactly once for each point in b.
+            for (int i = 0; i < 1; i++)
+            {
+                RhinoObject m = a.Objects.Find(b[g].Id);
+                f += m.Attributes.Name;
+
+                // Only the single closest point in c is tested. If b and c hold the same objects,
+                // a point finds itself at distance 0 and gets reported whenever d is positive.
+                int j = c.FindClosestIndex(h);
+                Vector3d k = p[j] - h;
+                // The comparison is strict, so a point exactly d away is not reported.
+                if (k.Length < d)
+                {
+                    f += "; " + a.Objects.Find(c[j].Id).Attributes.Name + "; " + k.Length.ToString();
+                }
+                f += "; ";
+            }
+        }
+        return f;
+    }
+
+    /// <summary>
+    /// Sort the list of points and remove any duplicates.
+    /// </summary>
+    /// <returns>A sorted and culled list of points.</returns>
+    internal static List<Point3d> CullPoints(List<Point3d> a, double b)
+    {
+        // b is the culling tolerance. The result is a new list, so the caller's list a is left
+        // untouched.
+        return new List<Point3d>(Point3d.SortAndCullPointList(a, b));
+    }
+
+    /// <summary>
+    /// Points are indexed by their position in a, and g receives the index output from GetBoxes.
+    /// When c is valid, the work is done in c's local frame and the boxes are mapped back to world
+    /// afterwards.
+    /// </summary>
+    internal static List<Box> BuildOctreeBoxes(List<Point3d> a, int b, Plane c, Point3d d, bool e, double f, ref List<int> g)
+    {
+        List<Point3d> h = new List<Point3d>(a.Count);
+        // The octree minimum stays at the local origin unless the invalid-plane branch finds no
+        // valid d, so local coordinates below zero fall outside the range starting at 0.
+        Point3d i = new Point3d(0, 0, 0);
+        Point3d l = d;
+
+        if (c.IsValid)
+        {
+            Transform m = Transform.ChangeBasis(Plane.WorldXY, c);
+            for (int j = 0; j < a.Count; j++)
+            {
+                Point3d k = a[j];
+                k.Transform(m);
+                h.Add(k);
+            }
+            // A valid d is treated as a world point, so it must be moved into the plane frame like
+            // the points.
+            if (l.IsValid)
+            {
+                l.Transform(m);
+            }
+            else
+            {
+                BoundingBox n = new BoundingBox(h);
+                l = n.Max;
+            }
+        }
+        else
+        {
+            // No plane was given, so h shares a's storage and no copy is made.
+            h = a;
+            if (!l.IsValid)
+            {
+                BoundingBox o = new BoundingBox(h);
+                i = o.Min;
+                l = o.Max;
+            }
+        }
+
+        NodeOctree p = new NodeOctree(f, b, i, l);
+        for (int j = 0; j < h.Count; j++)
+            p.AddPoint(j, h[j]);
+
+        List<Box> q = p.GetBoxes(ref g, e);
+        if (c.IsValid)
+        {
+            // This is the inverse of m, mapping local boxes back into world space.
+            Transform r = Transform.ChangeBasis(c, Plane.WorldXY);
+            for (int j = 0; j < q.Count; j++)
+            {
+                Box s = q[j];
+                s.Transform(r);
+                q[j] = s;
+            }
+        }
+        return q;
+    }
+
+    /// <summary>
+    /// Rhino command to scale selected points from a base point.
+    /// Inputs
+    ///    1) Multiple Points
+    ///    2) Base Point
+    ///    3) Scale Factor Point
+    ///    4) Scaled Point
+    /// Outputs
+    ///    Scaled Points
+    /// </summary>
+    /// <param name="a">Document in which the command was run.</param>
+    /// <returns>A Rhino command result code.</returns>
+    internal static Result ScalePointsAlongLine(RhinoDoc a)
+    {
+        GetObject b = new GetObject();
+        b.GeometryFilter = ObjectType.Point;
+        b.SetCommandPrompt("Select Points");
+        b.GetMultiple(1, 0);
+        if (b.CommandResult() != Result.Success)
+        {
+            return b.CommandResult();
+        }
+        GetPoint c = new GetPoint();
+        c.SetCommandPrompt("Select Base Point");
+        if (c.Get() != GetResult.Point)
+        {
+            return Result.Failure;
+        }
+        Point3d d = c.Point();
+        c.SetBasePoint(d, true);
+        c.DrawLineFromPoint(d, false);
+        c.SetCommandPrompt("Select Scale Factor Point");
+        if (c.Get() != GetResult.Point)
+        {
+            return Result.Failure;
+        }
+        Point3d e = c.Point();
+        c.SetCommandPrompt("Select Scaled Point");
+        if (c.Get() != GetResult.Point)
+        {
+            return Result.Failure;
+        }
+        Point3d f = c.Point();
+        Vector3d g = f - d;
+        double h = e.DistanceTo(d);
+        // This is the scale ratio. For example, if the scale factor point is 2 from the base and
+        // the scaled point is 6 from the base, then i = 3. If the scale factor point coincides
+        // with the base point, h is 0 and i becomes infinite.
+        double i = f.DistanceTo(d) / h;
+        // Only the direction of g is kept. Every selected point is placed on the ray from the base
+        // toward the scaled point, so its original direction from the base is discarded.
+        g.Unitize();
+        for (int j = 0; j < b.ObjectCount; j++)
+        {
+            Point3d k = b.Object(j).Point().Location;
+            double l = k.DistanceTo(d);
+            // A point 4 from the base with i = 3 ends up 12 along the ray.
+            Point3d m = d + g * (l * i);
+            a.Objects.Transform(b.Object(j).ObjectId, Transform.Translation(m - k), true);
+        }
+        return Result.Success;
+    }
+
+    internal static List<Point3d> SamplePointsOnBrep(Brep a, double b)
+    {
+        double i = AreaMassProperties.Compute(a).Area;
+        int j = a.Edges.Count;
+        // The sample count is 1.3 times the area divided by b squared. For example, an area of 100
+        // with b = 2 gives (100/4)*1.3 = 32 points.
+        int c = (int)((i / b / b) * 1.3);
+        List<Point3d> k = new List<Point3d>();
+        if (c < 1)
+        {
+            string str = "Not enough points computed because outer surface too small";
+            valleBex.printMessage(str);
+            return k;
+        }
+
+        // Samples closer than b/6 to any edge are rejected. For b = 2 that is about 0.33.
+        double f = b / 6;
+        BoundingBox g = a.GetBoundingBox(true);
+        if (!g.IsValid)
+        {
+            return null;
+        }
+        Vector3d h = g.Max - g.Min;
+        // Every axis is padded by 10% of the box diagonal rather than its own extent, which keeps
+        // thin boxes from collapsing.
+        h.X = 0.1 * h.Length;
+        h.Y = h.X;
+        h.Z = h.Y;
+
+        g.Union(g.Min - h);
+        g.Union(g.Max + h);
+        double n = g.Max.X - g.Min.X;
+        double o = g.Max.Y - g.Min.Y;
+        double p = g.Max.Z - g.Min.Z;
+
+        Random r = new Random();
+        int q = 0;
+        // The loop only stops once c samples are accepted. If every projection lands on an edge or
+        // within f of one, it never terminates.
+        while (q < c)
+        {
+            Point3d u = new Point3d(g.Min.X + r.NextDouble() * n,
+                                    g.Min.Y + r.NextDouble() * o,
+                                    g.Min.Z + r.NextDouble() * p);
+            Point3d v;
+            double w = 0;
+            double x = 0;
+
+            ComponentIndex y;
+            Vector3d z;
+            // Only projections that land on a face interior count. Projections onto edges or
+            // vertices are retried.
+            if (a.ClosestPoint(u, out v, out y, out w, out x, 0, out z) && y.ComponentIndexType == ComponentIndexType.BrepFace)
+            {
+                bool bFree = true;
+                for (int s = 0; s < j; s++)
+                {
+                    // Edge curves are duplicated again for every sample, so the cost grows with
+                    // edge count multiplied by the number of attempts.
+                    Curve t = a.Edges[s].DuplicateCurve();
+
+                    if (t != null && t.ClosestPoint(v, out x, f))
+                    {
+                        bFree = false;
+                        break;
+                    }
+                }
+
+                if (bFree)
+                {
+                    q++;
+                    k.Add(v);
+                }
+            }
+        }
+
+        return k;
+    }
+
+    /// <summary>
+    /// Finds the points lying near the four quadrant mirror images of a reference location
+    /// and moves them onto the matching mirror images of a target location.
+    /// </summary>
+    /// <param name="b">Document in which the command was run.</param>
+    /// <returns>A Rhino command result code.</returns>
+    internal static Result AlignPointsToQuadrants(RhinoObject a, RhinoDoc b, Point3d c, Point3d d, double e, Plane f)
+    {
+        // When a is null, the name falls back to "Reference". The later u.Id != a.Id test still
+        // dereferences a, though.
+        string g = a?.Attributes.Name ?? "";
+
+        if (string.IsNullOrEmpty(g))
+        {
+            g = "Reference";
+        }
+
+        Transform h = Transform.ChangeBasis(Plane.WorldXY, f);
+        Transform i = Transform.ChangeBasis(f, Plane.WorldXY);
+
+        List<PointObject>[] l = new List<PointObject>[4];
+
+        l[0] = new List<PointObject>();
+        l[1] = new List<PointObject>();
+        l[2] = new List<PointObject>();
+        l[3] = new List<PointObject>();
+
+        Point3d m = c;
+        m.Transform(h);
+
+        Point3d[] o = new Point3d[4];
+
+        // The first image is c itself. The others are mirrored across the plane's local Y and X
+        // axes and then mapped back to world.
+        o[0] = new Point3d(c);
+        o[1] = new Point3d(-m.X, m.Y, m.Z);
+        o[2] = new Point3d(-m.X, -m.Y, m.Z);
+        o[3] = new Point3d(m.X, -m.Y, m.Z);
+
+        o[1].Transform(i);
+        o[2].Transform(i);
+        o[3].Transform(i);
+
+        Point3d[] p = new Point3d[4];
+
+        p[0] = d;
+
+        Point3d q = d;
+        q.Transform(h);
+
+        Point3d r = new Point3d(-q.X, q.Y, q.Z);
+        r.Transform(i);
+        p[1] = r;
+
+        r = new Point3d(-q.X, -q.Y, q.Z);
+        r.Transform(i);
+        p[2] = r;
+
+        r = new Point3d(q.X, -q.Y, q.Z);
+
+        r.Transform(i);
+        p[3] = r;
+
+        ObjectEnumeratorSettings s = new ObjectEnumeratorSettings();
+        s.NormalObjects = true;
+        s.ObjectTypeFilter = Rhino.DocObjects.ObjectType.Point;
+        foreach (RhinoObject u in b.Objects.GetObjectList(s))
+        {
+            // The reference object is excluded so it is never moved onto its own target.
+            if (u.Id != a.Id)
+            {
+                // The enumeration filters to point objects only, so the cast is expected to
+                // succeed.
+                PointObject v = u as PointObject;
+                for (int w = 0; w < 4; w++)
+                {
+                    // A point may be within e of several images, in which case it is added to more
+                    // than one group and moved once per group, in order 0 to 3.
+                    if (o[w].DistanceTo(v.PointGeometry.Location) < e)
+                    {
+                        l[w].Add(v);
+                        b.Objects.Select(u.Id);
+                    }
+                }
+            }
+        }
+        valleBex.printMessage("Selecting Name=" + g + StringTable.hdl(11515));
+        valleBex.printMessage("------------------------");
+        valleBex.printMessage(DescribePointGroup("origin", l[0]) + StringTable.hdl(11120));
+        valleBex.printMessage(DescribePointGroup("Y goes negative", l[1]) + StringTable.hdl(11120));
+        valleBex.printMessage(DescribePointGroup("-X,-Y", l[2]) + StringTable.hdl(11120));
+        valleBex.printMessage(DescribePointGroup("X goes negative", l[3]) + StringTable.hdl(11120));
+        // Group 0 goes to d directly, which equals p[0].
+        MovePointsTo(d, l[0], b);
+        MovePointsTo(p[1], l[1], b);
+        MovePointsTo(p[2], l[2], b);
+        MovePointsTo(p[3], l[3], b);
+        return Result.Success;
+    }
+
+    private static string DescribePointGroup(string str, List<PointObject> a)
+    {
+        string c = a.Count + " " + str + ":";
+        for (int i = 0; i < a.Count; i++)
+        {
+            string name = a[i].Attributes.Name;
+
+            if (name != "") c = c + name + StringTable.hdl(13413);
+            else c += StringTable.hdl(13410);
+        }
+        return c;
+
+    }
+
+    private static void MovePointsTo(Point3d a, List<PointObject> b, RhinoDoc c)
+    {
+        for (int i = 0; i < b.Count; i++)
+        {
+            Guid g = c.Objects.Transform(b[i].Id, Transform.Translation(a - b[i].PointGeometry.Location), true);
+        }
+    }
+
+    /// <summary>
+    /// b's counterpart here is doc. The user picks a base and a second point, and every point
+    /// within dTolerance of the base moves along that vector scaled by a linear falloff.
+    /// </summary>
+    internal static Result ApplyFalloffMove(RhinoDoc doc)
+    {
+        GetPoint startGetBasepoint = new GetPoint();
+
+        double dTolerance = 5.0 * ZenviNia.SolviFen.SolviFen.mScaleFromCAD;
+        OptionDouble tolerancePointsToMove = new OptionDouble(dTolerance);
+        int m_PointsToMoveTol = startGetBasepoint.AddOptionDouble("PointsToMoveDistBaseUnit", ref tolerancePointsToMove, StringTable.hdl(14044));
+        startGetBasepoint.SetCommandPrompt("Select base point");
+
+        GetResult getResult = startGetBasepoint.Get();
+        // Each option change re-reads the radius and prompts again.
+        while (getResult == GetResult.Option)
+        {
+            dTolerance = tolerancePointsToMove.CurrentValue;
+            getResult = startGetBasepoint.Get();
+        }
+
+        if (startGetBasepoint.CommandResult() != Result.Success) return startGetBasepoint.CommandResult();
+        startGetBasepoint.SetCommandPrompt("find movement vector from work point");
+        Point3d basePoint = startGetBasepoint.Point();
+
+        getResult = startGetBasepoint.Get();
+        while (getResult == GetResult.Option)
+        {
+            dTolerance = tolerancePointsToMove.CurrentValue;
+            getResult = startGetBasepoint.Get();
+        }
+        if (startGetBasepoint.CommandResult() != Result.Success) return startGetBasepoint.CommandResult();
+        Vector3d vecPath = startGetBasepoint.Point() - basePoint;
+        double vecPathLength = vecPath.Length;
+        vecPath.Unitize();
+
+        ObjectEnumeratorSettings rhOE = new ObjectEnumeratorSettings();
+        rhOE.ObjectTypeFilter = ObjectType.Point;
+        rhOE.NormalObjects = true;
+
+        IEnumerable<RhinoObject> listPoints = doc.Objects.GetObjectList(rhOE);
+
+        foreach (var curObj in listPoints)
+        {
+            PointObject curPoint = curObj as PointObject;
+            if (curPoint != null)
+            {
+                // check distance of point to the base point
+
+                double dDist = curPoint.PointGeometry.Location.DistanceTo(basePoint);
+                if (dDist < dTolerance)
+                {
+                    // move object
+
+                    var xformMove = Transform.Translation((vecPath * (1.0 - dDist / dTolerance)) * vecPathLength);
+                    doc.Objects.Transform(curPoint.Id, xformMove, true);
+                }
+            }
+        }
+        doc.Views.Redraw();
+
+        return Result.Success;
+    }
+}

@@ -1,0 +1,17 @@
+using Newtonsoft.Json.Linq;
+
+namespace ZenviNia.Ifc
+{
+    public enum FormatIfcSerialization
+    {
+        STEP,
+        XML,
+        JSON,
+    }
+
+    public interface IBaseClassIfc : ZenviNia.STEP.ISTEPEntity
+    {
+        DatabaseIfc Database { get; }
+        JObject getJson(BaseClassIfc host, BaseClassIfc.SetJsonOptions options);
+    }
+}
