@@ -156,6 +156,14 @@ internal class LicenseChecker
         }
         return false;
     }
+    /// <summary>
+    /// Shows the licence request dialog modally; the dialog builds the request when it opens.
+    /// </summary>
+    internal static void ShowLicenseRequest()
+    {
+        using (var dialog = new ZenviNia.Forms.requestLicense())
+            dialog.ShowDialog(Rhino.RhinoApp.MainApplicationWindow);
+    }
     internal static string CreateRequest(string title, string label)
     {
         return BuildRequest(title, label, 0);
@@ -211,7 +219,7 @@ internal class LicenseChecker
         if (minutes > 0)
             expireDate = date.AddMinutes(minutes);
         var dateNode = document.CreateElement(cq.bab(StringTable.hdl(13569)));
-        dateNode.InnerText = valleBex.zalsaRex(date, false);
+        dateNode.InnerText = valleBex.ggDateToString(date, false);
         license.AppendChild(dateNode);
 
         System.Xml.XmlTextWriter writer;
@@ -223,7 +231,7 @@ internal class LicenseChecker
         string expires;
         if (minutes > 0)
         {
-            expires = StringTable.hdl(13769) + valleBex.zalsaRex(expireDate, true);
+            expires = StringTable.hdl(13769) + valleBex.ggDateToString(expireDate, true);
             XmlElement child = document.CreateElement(LicenseElementName);
             child.SetAttribute(ProductAttributeName, edition);
             child.SetAttribute(VersionAttributeName, ResourceStrings.DisplayName);
@@ -249,7 +257,7 @@ internal class LicenseChecker
         }
 
         string name = "";
-        string expireDateStr = valleBex.zalsaRex(expireDate, false);
+        string expireDateStr = valleBex.ggDateToString(expireDate, false);
         
 
         if (!string.IsNullOrEmpty(edition) && !done.Contains(edition))

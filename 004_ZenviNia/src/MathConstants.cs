@@ -1,6 +1,6 @@
 using System;
 
-internal static class MathConstants
+internal static partial class MathConstants
 {
 	/// <summary>
 	/// Evaluated once at type load; equals 1 - 1/sqrt(2), about 0.2929.

@@ -597,7 +597,7 @@ internal class ResourceStrings {
   internal static string DisplayValue = "ggDisplay.gh";
   internal static string DisplayName => DisplayValue;
 }
-internal static class MathConstants {
+internal static partial class MathConstants {
   /// <summary>
   /// Equals 1 - 1/√2, about 0.2929.
   /// </summary>

@@ -16,7 +16,7 @@ namespace ZenviNia
 		protected override Result RunCommand(RhinoDoc doc, RunMode mode)
 		{
 			// Always reports success, even if the request dialog is cancelled.
-			LicenseManager.ShowLicenseRequest();
+			LicenseChecker.ShowLicenseRequest();
 			return Result.Success;
 		}
 	}

@@ -13,7 +13,7 @@ namespace ZenviNia
         protected override Result RunCommand(RhinoDoc doc, RunMode mode)
         {
             // Reports failure when the import is unsuccessful, so scripts can detect it.
-            if (!LicenseManager.Current.ImportLicenseFile())
+            if (!LicenseChecker.Instance.ImportLicenseFile())
             {
                 return Result.Failure;
             }

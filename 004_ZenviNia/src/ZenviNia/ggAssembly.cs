@@ -26,7 +26,7 @@ namespace ZenviNia
 		{
 			// Only construction happens here; the instance is not kept, and commands later reach
 			// it through LicenseManager.Current.
-			new LicenseManager();
+			new LicenseChecker();
 			return LoadReturnCode.Success;
 		}
 

@@ -1,0 +1,203 @@
+// Stand-in for RhinoCommon (Rhino's API): 4x4 transformation matrix, with real math.
+using System;
+
+namespace Rhino.Geometry
+{
+  public struct Transform : IEquatable<Transform>
+  {
+    public double M00, M01, M02, M03, M10, M11, M12, M13, M20, M21, M22, M23, M30, M31, M32, M33;
+
+    public Transform(double diagonalValue) : this()
+    {
+      M00 = M11 = M22 = diagonalValue; M33 = 1.0;
+    }
+
+    public double this[int row, int column]
+    {
+      get
+      {
+        switch (row * 4 + column)
+        {
+          case 0: return M00; case 1: return M01; case 2: return M02; case 3: return M03;
+          case 4: return M10; case 5: return M11; case 6: return M12; case 7: return M13;
+          case 8: return M20; case 9: return M21; case 10: return M22; case 11: return M23;
+          case 12: return M30; case 13: return M31; case 14: return M32; default: return M33;
+        }
+      }
+      set
+      {
+        switch (row * 4 + column)
+        {
+          case 0: M00 = value; break; case 1: M01 = value; break; case 2: M02 = value; break; case 3: M03 = value; break;
+          case 4: M10 = value; break; case 5: M11 = value; break; case 6: M12 = value; break; case 7: M13 = value; break;
+          case 8: M20 = value; break; case 9: M21 = value; break; case 10: M22 = value; break; case 11: M23 = value; break;
+          case 12: M30 = value; break; case 13: M31 = value; break; case 14: M32 = value; break; default: M33 = value; break;
+        }
+      }
+    }
+
+    public static Transform Identity => new Transform(1.0);
+    public static Transform ZeroTransformation => new Transform();
+    public static Transform Unset
+    {
+      get { var t = new Transform(); for (int i = 0; i < 16; i++) t[i / 4, i % 4] = RhinoMath.UnsetValue; return t; }
+    }
+    public bool IsValid { get { for (int i = 0; i < 16; i++) if (!RhinoMath.IsValidDouble(this[i / 4, i % 4])) return false; return true; } }
+    public bool IsIdentity => this == Identity;
+    public double Determinant
+    {
+      get
+      {
+        var m = ToArray();
+        return Det4(m);
+      }
+    }
+
+    public static Transform Translation(Vector3d motion)
+    {
+      var t = Identity; t.M03 = motion.X; t.M13 = motion.Y; t.M23 = motion.Z; return t;
+    }
+    public static Transform Translation(double dx, double dy, double dz) => Translation(new Vector3d(dx, dy, dz));
+    public static Transform Scale(Point3d anchor, double scaleFactor) => Scale(new Plane(anchor, Vector3d.XAxis, Vector3d.YAxis), scaleFactor, scaleFactor, scaleFactor);
+    public static Transform Scale(Plane plane, double xScale, double yScale, double zScale)
+    {
+      var s = Identity; s.M00 = xScale; s.M11 = yScale; s.M22 = zScale;
+      return PlaneToPlane(Plane.WorldXY, plane) * s * PlaneToPlane(plane, Plane.WorldXY);
+    }
+    /// <summary>Rotation about an axis through a centre (right-hand rule).</summary>
+    public static Transform Rotation(double angleRadians, Vector3d rotationAxis, Point3d rotationCenter)
+    {
+      var a = rotationAxis; a.Unitize();
+      double c = Math.Cos(angleRadians), s = Math.Sin(angleRadians), t = 1 - c;
+      var r = Identity;
+      r.M00 = t * a.X * a.X + c; r.M01 = t * a.X * a.Y - s * a.Z; r.M02 = t * a.X * a.Z + s * a.Y;
+      r.M10 = t * a.X * a.Y + s * a.Z; r.M11 = t * a.Y * a.Y + c; r.M12 = t * a.Y * a.Z - s * a.X;
+      r.M20 = t * a.X * a.Z - s * a.Y; r.M21 = t * a.Y * a.Z + s * a.X; r.M22 = t * a.Z * a.Z + c;
+      return Translation(new Vector3d(rotationCenter)) * r * Translation(-new Vector3d(rotationCenter));
+    }
+    public static Transform Rotation(double angleRadians, Point3d rotationCenter) => Rotation(angleRadians, Vector3d.ZAxis, rotationCenter);
+    /// <summary>The rotation that turns startDirection onto endDirection about the centre.</summary>
+    public static Transform Rotation(Vector3d startDirection, Vector3d endDirection, Point3d rotationCenter)
+    {
+      var a = startDirection; var b = endDirection;
+      if (!a.Unitize() || !b.Unitize()) return Identity;
+      var axis = Vector3d.CrossProduct(a, b);
+      double angle = Math.Atan2(axis.Length, a * b);
+      if (axis.Length < 1e-12)
+      {
+        if (a * b > 0) return Identity;
+        axis.PerpendicularTo(a);
+      }
+      return Rotation(angle, axis, rotationCenter);
+    }
+    /// <summary>Maps the initial plane's frame onto the final plane's frame.</summary>
+    public static Transform PlaneToPlane(Plane plane0, Plane plane1)
+    {
+      // world -> plane0 coordinates, then plane1 coordinates -> world
+      var toLocal = ChangeBasis(Plane.WorldXY, plane0);
+      var fromLocal = ChangeBasis(plane1, Plane.WorldXY);
+      return fromLocal * toLocal;
+    }
+    /// <summary>Mirror across a plane.</summary>
+    public static Transform Mirror(Plane mirrorPlane)
+    {
+      var n = mirrorPlane.ZAxis; n.Unitize();
+      var m = Identity;
+      m.M00 = 1 - 2 * n.X * n.X; m.M01 = -2 * n.X * n.Y; m.M02 = -2 * n.X * n.Z;
+      m.M10 = -2 * n.Y * n.X; m.M11 = 1 - 2 * n.Y * n.Y; m.M12 = -2 * n.Y * n.Z;
+      m.M20 = -2 * n.Z * n.X; m.M21 = -2 * n.Z * n.Y; m.M22 = 1 - 2 * n.Z * n.Z;
+      var o = new Vector3d(mirrorPlane.Origin);
+      return Translation(o) * m * Translation(-o);
+    }
+    public static Transform Mirror(Point3d pointOnMirrorPlane, Vector3d normalToMirrorPlane) => Mirror(new Plane(pointOnMirrorPlane, normalToMirrorPlane));
+    /// <summary>
+    /// Maps coordinates in plane1's frame to coordinates in plane0's frame: a point with
+    /// coordinates (a,b,c) relative to plane1 gets the coordinates relative to plane0.
+    /// </summary>
+    public static Transform ChangeBasis(Plane plane0, Plane plane1)
+    {
+      // world point of coordinates q in plane1: P = O1 + q.x X1 + q.y Y1 + q.z Z1
+      var fromPlane1 = Identity;
+      fromPlane1.M00 = plane1.XAxis.X; fromPlane1.M01 = plane1.YAxis.X; fromPlane1.M02 = plane1.ZAxis.X; fromPlane1.M03 = plane1.Origin.X;
+      fromPlane1.M10 = plane1.XAxis.Y; fromPlane1.M11 = plane1.YAxis.Y; fromPlane1.M12 = plane1.ZAxis.Y; fromPlane1.M13 = plane1.Origin.Y;
+      fromPlane1.M20 = plane1.XAxis.Z; fromPlane1.M21 = plane1.YAxis.Z; fromPlane1.M22 = plane1.ZAxis.Z; fromPlane1.M23 = plane1.Origin.Z;
+      var fromPlane0 = Identity;
+      fromPlane0.M00 = plane0.XAxis.X; fromPlane0.M01 = plane0.YAxis.X; fromPlane0.M02 = plane0.ZAxis.X; fromPlane0.M03 = plane0.Origin.X;
+      fromPlane0.M10 = plane0.XAxis.Y; fromPlane0.M11 = plane0.YAxis.Y; fromPlane0.M12 = plane0.ZAxis.Y; fromPlane0.M13 = plane0.Origin.Y;
+      fromPlane0.M20 = plane0.XAxis.Z; fromPlane0.M21 = plane0.YAxis.Z; fromPlane0.M22 = plane0.ZAxis.Z; fromPlane0.M23 = plane0.Origin.Z;
+      fromPlane0.TryGetInverse(out var toPlane0);
+      return toPlane0 * fromPlane1;
+    }
+    public static Transform ChangeBasis(Vector3d initialBasisX, Vector3d initialBasisY, Vector3d initialBasisZ, Vector3d finalBasisX, Vector3d finalBasisY, Vector3d finalBasisZ)
+      => ChangeBasis(new Plane(Point3d.Origin, finalBasisX, finalBasisY, finalBasisZ), new Plane(Point3d.Origin, initialBasisX, initialBasisY, initialBasisZ));
+
+    public static Transform operator *(Transform a, Transform b)
+    {
+      var r = new Transform();
+      for (int i = 0; i < 4; i++)
+        for (int j = 0; j < 4; j++)
+        {
+          double s = 0;
+          for (int k = 0; k < 4; k++) s += a[i, k] * b[k, j];
+          r[i, j] = s;
+        }
+      return r;
+    }
+    public static Point3d operator *(Transform m, Point3d p)
+    {
+      double x = m.M00 * p.X + m.M01 * p.Y + m.M02 * p.Z + m.M03;
+      double y = m.M10 * p.X + m.M11 * p.Y + m.M12 * p.Z + m.M13;
+      double z = m.M20 * p.X + m.M21 * p.Y + m.M22 * p.Z + m.M23;
+      double w = m.M30 * p.X + m.M31 * p.Y + m.M32 * p.Z + m.M33;
+      if (w != 0 && w != 1) { x /= w; y /= w; z /= w; }
+      return new Point3d(x, y, z);
+    }
+    public static Vector3d operator *(Transform m, Vector3d v) => new Vector3d(
+      m.M00 * v.X + m.M01 * v.Y + m.M02 * v.Z,
+      m.M10 * v.X + m.M11 * v.Y + m.M12 * v.Z,
+      m.M20 * v.X + m.M21 * v.Y + m.M22 * v.Z);
+    public static bool operator ==(Transform a, Transform b) { for (int i = 0; i < 16; i++) if (a[i / 4, i % 4] != b[i / 4, i % 4]) return false; return true; }
+    public static bool operator !=(Transform a, Transform b) => !(a == b);
+    public bool Equals(Transform other) => this == other;
+    public override bool Equals(object obj) => obj is Transform t && this == t;
+    public override int GetHashCode() { int h = 17; for (int i = 0; i < 16; i++) h = h * 31 + this[i / 4, i % 4].GetHashCode(); return h; }
+
+    public Transform Transpose() { var r = new Transform(); for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) r[i, j] = this[j, i]; return r; }
+    public double[] ToArray() { var a = new double[16]; for (int i = 0; i < 16; i++) a[i] = this[i / 4, i % 4]; return a; }
+    public float[] ToFloatArray(bool rowDominant) { var a = new float[16]; for (int i = 0; i < 16; i++) a[i] = (float)(rowDominant ? this[i / 4, i % 4] : this[i % 4, i / 4]); return a; }
+
+    /// <summary>Gauss-Jordan inversion with partial pivoting.</summary>
+    public bool TryGetInverse(out Transform inverseTransform)
+    {
+      var a = new double[4, 8];
+      for (int i = 0; i < 4; i++) { for (int j = 0; j < 4; j++) a[i, j] = this[i, j]; a[i, 4 + i] = 1; }
+      for (int c = 0; c < 4; c++)
+      {
+        int p = c; for (int r = c + 1; r < 4; r++) if (Math.Abs(a[r, c]) > Math.Abs(a[p, c])) p = r;
+        if (Math.Abs(a[p, c]) < 1e-300) { inverseTransform = ZeroTransformation; return false; }
+        if (p != c) for (int j = 0; j < 8; j++) { var t = a[c, j]; a[c, j] = a[p, j]; a[p, j] = t; }
+        double d = a[c, c];
+        for (int j = 0; j < 8; j++) a[c, j] /= d;
+        for (int r = 0; r < 4; r++)
+          if (r != c) { double f = a[r, c]; if (f != 0) for (int j = 0; j < 8; j++) a[r, j] -= f * a[c, j]; }
+      }
+      inverseTransform = new Transform();
+      for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) inverseTransform[i, j] = a[i, 4 + j];
+      return true;
+    }
+
+    static double Det3(double a, double b, double c, double d, double e, double f, double g, double h, double i) => a * (e * i - f * h) - b * (d * i - f * g) + c * (d * h - e * g);
+    static double Det4(double[] m)
+    {
+      double det = 0;
+      for (int c = 0; c < 4; c++)
+      {
+        var s = new double[9]; int k = 0;
+        for (int r = 1; r < 4; r++) for (int cc = 0; cc < 4; cc++) if (cc != c) s[k++] = m[r * 4 + cc];
+        det += (c % 2 == 0 ? 1 : -1) * m[c] * Det3(s[0], s[1], s[2], s[3], s[4], s[5], s[6], s[7], s[8]);
+      }
+      return det;
+    }
+    public override string ToString() => string.Join(",", ToArray());
+  }
+}
