@@ -1,9 +1,12 @@
 using System;
+using System.Linq;
 
 namespace ZenviNiaHost
 {
   /// <summary>
   /// ZenviNiaHost COMMAND [file]   runs a Rhino command of the plug-in (a file dialog picks file, else it is cancelled)
+  /// ZenviNiaHost gh COMPONENT [name=value …] [--load file] [--menu "item"] [--save file]
+  ///                               solves a Grasshopper component of the plug-in (see GrasshopperHost.Run)
   /// </summary>
   public static class Program
   {
@@ -12,10 +15,12 @@ namespace ZenviNiaHost
     {
       if (args.Length == 0)
       {
-        Console.WriteLine("usage: ZenviNiaHost COMMAND [file]");
+        Console.WriteLine("usage: ZenviNiaHost COMMAND [file] | ZenviNiaHost gh COMPONENT [name=value ...] [--load file] [--menu \"item\"] [--save file]");
         return 2;
       }
       var host = RhinoHost.Start();
+      if (args[0] == "gh")
+        return GrasshopperHost.Start(host).Run(args.Skip(1).ToArray());
       var result = host.RunCommand(args[0], args.Length > 1 ? args[1] : null);
       return result == Rhino.Commands.Result.UnknownCommand ? 1 : 0;
     }
