@@ -11,7 +11,7 @@ namespace ZenviNia.Ifc
 
     public interface IBaseClassIfc : ZenviNia.STEP.ISTEPEntity
     {
-        DatabaseIfc Database { get; }
+        DatabaseIfc ModelContext { get; }
         JObject getJson(BaseClassIfc host, BaseClassIfc.SetJsonOptions options);
     }
 }

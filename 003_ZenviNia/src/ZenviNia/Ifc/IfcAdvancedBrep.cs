@@ -461,16 +461,16 @@ namespace ZenviNia.Ifc
          foreach (XmlNode node in xmlElement.ChildNodes)
             if (string.Compare(node.Name, "IfcAdvancedBrepWithVoids.Voids") == 0)
                foreach(XmlNode n in node.ChildNodes)
-                  if (ModelContext.XmlToIFC<IfcClosedShell>(n as XmlElement) is IfcClosedShell ics)
+                  if (ModelContext.ParseXml<IfcClosedShell>(n as XmlElement) is IfcClosedShell ics)
                      mVoids.Add(ics);
       }
-      internal override void write(XmlElement xml, BaseClassIfc parent, Dictionary<string, XmlElement> guids)
+      internal override void WriteXml(XmlElement xml, BaseClassIfc parent, Dictionary<string, XmlElement> guids)
       {
-         base.write(xml, parent, guids);
+         base.WriteXml(xml, parent, guids);
          XmlElement compElement = xml.OwnerDocument.CreateElement("IfcAdvancedBrepWithVoids.Voids", ModelContext.mXmlNamespace);
          xml.AppendChild(compElement);
          foreach (IfcClosedShell face in Voids)
-            compElement.AppendChild(face.WriteXml(xml.OwnerDocument, "", this, guids));
+            compElement.AppendChild(face.GetXML(xml.OwnerDocument, "", this, guids));
       }
       #endregion
    }

@@ -37,9 +37,9 @@ namespace ZenviNia.Ifc
 			mOuterCurve = boundedCurve;
 		}
 		public override string StepClassName { get { return (this is IfcArbitraryProfileDefWithVoids && (this as IfcArbitraryProfileDefWithVoids).InnerCurves.Count == 0) ? "IfcArbitraryProfileDefWithVoids" : base.StepClassName; } }
-		internal override void LoadFromJson(JObject jProp)
+		internal override void SetFromJson(JObject jProp)
 		{
-			base.LoadFromJson(jProp);
+			base.SetFromJson(jProp);
 			OuterCurve = ModelContext.ParseJsonObject<IfcBoundedCurve>(jProp["OuterCurve"] as JObject);
 		}
 		protected override void setJSON(JObject obj, BaseClassIfc host, BaseClassIfc.SetJsonOptions options)
@@ -71,7 +71,7 @@ namespace ZenviNia.Ifc
 		internal override void WriteXml(XmlElement element, BaseClassIfc host, Dictionary<string, XmlElement> reObjects)
 		{
 			base.WriteXml(element, host, reObjects);
-			element.AppendChild(OuterCurve.XMLWrite(element.OwnerDocument, "OuterCurve", this, reObjects));
+			element.AppendChild(OuterCurve.GetXML(element.OwnerDocument, "OuterCurve", this, reObjects));
 		}
 		internal override bool IsEquivalentTo(BaseClassIfc obj, double tol)
 		{

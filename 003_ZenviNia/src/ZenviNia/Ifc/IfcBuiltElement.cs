@@ -323,9 +323,9 @@ namespace ZenviNia.Ifc
          IfcProductDefinitionShape ips = Representation;
          if (ips == null)
             return null;
-         IfcRepresentationItem.GeometryToIfcOptions gToIFCOptions = new IfcRepresentationItem.GeometryToIfcOptions(options.DeviationTolerance, Database);
+         IfcRepresentationItem.GeometryToIfcOptions gToIFCOptions = new IfcRepresentationItem.GeometryToIfcOptions(options.DeviationTolerance, ModelContext);
          gToIFCOptions.DetectExtrusions = false;
-         double tol = Database.Tolerance;
+         double tol = ModelContext.Tolerance;
 
          Plane pln = ObjectPlacement.getPlane();
          Transform trans = ObjectPlacement.Transform();

@@ -48,7 +48,7 @@ namespace ZenviNia.Ifc
 			IfcGeometricRepresentationItem geometry = null;
 			List<IfcFace> z = CfsFaces.ToList();
 			GeometryOptimizeOptions goop = new GeometryOptimizeOptions(options);
-			NodeOctree no = new Geometry.NodeOctree(database.Tolerance);
+			NodeOctree no = new Geometry.NodeOctree(ModelContext.Tolerance);
 			List<IfcFace> results = optimize(goop, no);
 			if (results != null)
 			{
@@ -124,16 +124,16 @@ namespace ZenviNia.Ifc
 											}
 										}
 									}
-									IfcExtrudedAreaSolid extruded = new IfcExtrudedAreaSolid(IfcProfileDef.Create(database, "",
-										new PolylineCurve(pline), xOptions, new List<int>()), new IfcAxis2Placement3D(database, plane, new List<int>()), Math.Abs(testPt.Z));
+									IfcExtrudedAreaSolid extruded = new IfcExtrudedAreaSolid(IfcProfileDef.Create(ModelContext, "",
+										new PolylineCurve(pline), xOptions, new List<int>()), new IfcAxis2Placement3D(ModelContext, plane, new List<int>()), Math.Abs(testPt.Z));
 									geometry = extruded;
 									if (halfPlanes.Count > 0)
 									{
-										IfcBooleanClippingResult result = new IfcBooleanClippingResult(extruded, new IfcHalfSpaceSolid(database, halfPlanes[0], false, new List<int>()));
+										IfcBooleanClippingResult result = new IfcBooleanClippingResult(extruded, new IfcHalfSpaceSolid(ModelContext, halfPlanes[0], false, new List<int>()));
 										geometry = result;
 										for (int r = 1; r < halfPlanes.Count; r++)
 										{
-											result = new IfcBooleanClippingResult(result, new IfcHalfSpaceSolid(database, halfPlanes[r], false, new List<int>()));
+											result = new IfcBooleanClippingResult(result, new IfcHalfSpaceSolid(ModelContext, halfPlanes[r], false, new List<int>()));
 											geometry = result;
 										}
 									}
@@ -157,7 +157,7 @@ namespace ZenviNia.Ifc
 			// The current set is held so it can be restored after the optimized faces are swapped
 			// in temporarily.
 			SET<IfcFace> storedFaces = CfsFaces;
-			NodeOctree no = new Geometry.NodeOctree(database.Tolerance);
+			NodeOctree no = new Geometry.NodeOctree(ModelContext.Tolerance);
 			List<IfcFace> ff = optimize(new GeometryOptimizeOptions(options), no);
 			if (ff != null)
 			{

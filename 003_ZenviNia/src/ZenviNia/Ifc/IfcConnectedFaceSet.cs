@@ -29,7 +29,7 @@ namespace ZenviNia.Ifc
 		/// <summary>
 		/// The database comes from the first face; an empty sequence throws.
 		/// </summary>
-		public IfcConnectedFaceSet(IEnumerable<IfcFace> faces) : base(faces.First().mDatabase)
+		public IfcConnectedFaceSet(IEnumerable<IfcFace> faces) : base(faces.First().ModelContext)
 		{
 			mCfsFaces.AddRange(faces);
 		}
@@ -40,10 +40,10 @@ namespace ZenviNia.Ifc
 				extracts.AddRange(face.Extract<T>());
 			return extracts;
 		}
-		internal override void ReadJsonAttributes(JObject jsonObject) 
+		internal override void SetFromJson(JObject jsonObject) 
 		{
-			base.ReadJsonAttributes(jsonObject);
-			CfsFaces.AddRange(mDatabase.ConvertReferences<IfcFace>(jsonObject["CfsFaces"] as JArray)) ;
+			base.SetFromJson(jsonObject);
+			CfsFaces.AddRange(ModelContext.ExtractJsonArray<IfcFace>(jsonObject["CfsFaces"] as JArray)) ;
 		}
 		protected override void setJSON(JObject obj, BaseClassIfc host, SetJsonOptions options)
 		{
@@ -58,7 +58,7 @@ namespace ZenviNia.Ifc
 				return "";
 			return "(" + string.Join(",", CfsFaces.ConvertAll<string>(x => "#" + x.StepId.ToString())) + ")";
 		}
-		internal override void ParseStepAttributes(string str, ref int pos, ReleaseVersion schema, int id, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+		internal override void parse(string str, ref int pos, ReleaseVersion schema, int id, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
 			List<int> faceIndices = ParserSTEP.StripListLink(str, ref pos, id);
 			// Every id must already be in the dictionary; an entry that is not a face is added as
@@ -74,7 +74,7 @@ namespace ZenviNia.Ifc
 					foreach (XmlNode nn in n.ChildNodes)
 					{
 						// Child elements that do not parse to a face are skipped.
-						IfcFace f = mDatabase.ParseXml<IfcFace>(nn as XmlElement);
+						IfcFace f = ModelContext.ParseXml<IfcFace>(nn as XmlElement);
 						if (f != null)
 							CfsFaces.Add(f);
 					}
@@ -84,10 +84,10 @@ namespace ZenviNia.Ifc
 		{
 			base.WriteXml(node, host, sdaiInstances);
 			// The CfsFaces element is written even when the set is empty.
-			XmlElement eCFS = node.OwnerDocument.CreateElement("CfsFaces", mDatabase.mXmlNamespace);
+			XmlElement eCFS = node.OwnerDocument.CreateElement("CfsFaces", ModelContext.mXmlNamespace);
 			node.AppendChild(eCFS);
 			foreach (IfcFace cfsFace in CfsFaces)
-				eCFS.AppendChild(cfsFace.buildXmlSDAI(node.OwnerDocument, "", host, sdaiInstances));
+				eCFS.AppendChild(cfsFace.GetXML(node.OwnerDocument, "", host, sdaiInstances));
 		}
 		internal override bool IsEquivalent(BaseClassIfc obj, double tol)
 		{
@@ -118,7 +118,7 @@ namespace ZenviNia.Ifc
 			}
 			return false;
 		}
-		internal override BaseClassIfc DuplicateInternal(DatabaseIfc m, DuplicateOptions options)
+		internal override BaseClassIfc DuplicateOrReuse(DatabaseIfc m, DuplicateOptions options)
 		{
 			if (options.CommonGeometry)
 			{
@@ -1665,7 +1665,7 @@ namespace ZenviNia.Ifc
 		/// </summary>
 		internal void CollectUniquePoints(List<Point3d> vertices, NodeOctree ocTree)
 		{
-			double tol = mDatabase.Tolerance;
+			double tol = ModelContext.Tolerance;
 			foreach(IfcFace face in CfsFaces)
 			{
 				foreach(Point3d p in face.GetBoundaryPoints(tol))
@@ -1688,7 +1688,7 @@ namespace ZenviNia.Ifc
 				mOriginalBrep = new FaceGraph(this);
 				mOriginalFaces = CfsFaces;
 			}
-			NodeOctree oct = new NodeOctree(mDatabase.Tolerance);
+			NodeOctree oct = new NodeOctree(ModelContext.Tolerance);
 			List<IfcFace> cfsFaces = OptimizeFaces(options, oct);
 			if (cfsFaces == null)
 				return null;
@@ -1715,7 +1715,7 @@ namespace ZenviNia.Ifc
 						loneFaces.Add(cfsFace);
 				}
 			}
-			double tol = mDatabase.Tolerance;
+			double tol = ModelContext.Tolerance;
 			FaceGraph mesh = new FaceGraph(this);
 			Dictionary<string, MeshConverter.EdgeRecord> edges = new Dictionary<string, MeshConverter.EdgeRecord>();
 			List<Point3d> vertices = new List<Point3d>();
@@ -1807,7 +1807,7 @@ namespace ZenviNia.Ifc
 					{
 						List<IfcFaceBound> voids = strInt.GetSortedBounds();
 						List<IfcFaceBound> tempVoids = new List<IfcFaceBound>();
-						List<IfcPolyLoop> sslOrder = IfcPolyLoop.CreateLoopsFromPolyline(mDatabase, voids[0].Bound.Polyline(tol), oc, tol, null);
+						List<IfcPolyLoop> sslOrder = IfcPolyLoop.CreateLoopsFromPolyline(ModelContext, voids[0].Bound.Polyline(tol), oc, tol, null);
 						// A kept face's outer loop must rebuild as exactly one loop, or nothing is
 						// replaced.
 						if (sslOrder.Count != 1)
@@ -1815,7 +1815,7 @@ namespace ZenviNia.Ifc
 						tempVoids.Add(new IfcFaceOuterBound(sslOrder[0], true));
 						foreach (IfcFaceBound fasidVoid in voids.Skip(1))
 						{
-							sslOrder = IfcPolyLoop.CreateLoopsFromPolyline(mDatabase, fasidVoid.Bound.Polyline(tol), oc, tol, null);
+							sslOrder = IfcPolyLoop.CreateLoopsFromPolyline(ModelContext, fasidVoid.Bound.Polyline(tol), oc, tol, null);
 							foreach (var order in sslOrder)
 								tempVoids.Add(new IfcFaceBound(order, true));
 						}
@@ -1823,7 +1823,7 @@ namespace ZenviNia.Ifc
 					}
 					foreach (List<Polyline> planInt in contours)
 					{
-						List<IfcPolyLoop> pLP = IfcPolyLoop.CreateLoopsFromPolyline(mDatabase, planInt[0], oc, tol, null);
+						List<IfcPolyLoop> pLP = IfcPolyLoop.CreateLoopsFromPolyline(ModelContext, planInt[0], oc, tol, null);
 						// An outline that splits into several loops becomes separate faces; if it
 						// also has holes, the merge is abandoned.
 						if (pLP.Count > 1)
@@ -1844,7 +1844,7 @@ namespace ZenviNia.Ifc
 							List<IfcFaceBound> faceB = new List<IfcFaceBound>() { faceI };
 							foreach (Polyline plan in planInt.Skip(1))
 							{
-								List<IfcPolyLoop> pLP2 = IfcPolyLoop.CreateLoopsFromPolyline(mDatabase, plan, oc, tol, null);
+								List<IfcPolyLoop> pLP2 = IfcPolyLoop.CreateLoopsFromPolyline(ModelContext, plan, oc, tol, null);
 								foreach(IfcPolyLoop cartList in pLP2)
 									faceB.Add(new IfcFaceBound(cartList, true));
 							}
@@ -2010,7 +2010,7 @@ namespace ZenviNia.Ifc
 			if (b != null && b.IsValid)
 				return b.DuplicateBrep();
 			List<IfcFace> faces = mCfsFaces.ToList();
-			NodeOctree octree = new NodeOctree(mDatabase.Tolerance);
+			NodeOctree octree = new NodeOctree(ModelContext.Tolerance);
 			b = createFacedBrep(options, FaceAsServed);
 			mOptimized = false;
 			CfsFaces.Clear();

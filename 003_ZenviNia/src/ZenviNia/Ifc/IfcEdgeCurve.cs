@@ -45,9 +45,9 @@ namespace ZenviNia.Ifc
         }
         protected override string BuildStringSTEP(ReleaseVersion release)
         { return base.BuildStringSTEP(release) + "," + mEdgeGeometry.StepId + "," + ParserSTEP.BoolToString(mSameSense); }
-        internal override void Parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
         {
-            base.Parse(str, ref pos, release, len, dictionary);
+            base.parse(str, ref pos, release, len, dictionary);
             // If the referenced id has not been parsed yet, the dictionary lookup throws. If the
             // entity is not an IfcCurve, the setter throws on null.
             EdgeGeometry = dictionary[ParserSTEP.StripLink(str, ref pos, len)] as IfcCurve;

@@ -2,7 +2,6 @@ using System;
 using ZenviNia.STEP;
 using Rhino.Geometry;
 using System.Collections.Concurrent;
-using ZenviNia.Geometry;
 
 #pragma warning disable IDE1006, 1591
 
@@ -24,9 +23,9 @@ namespace ZenviNia.Ifc
         /// </summary>
         protected override string BuildStringSTEP(ReleaseVersion release)
         { return base.BuildStringSTEP(release) + "," + ParserSTEP.DoubleOptionalToString(mFeatureLength); }
-        internal override void Parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
         {
-            base.Parse(str, ref pos, release, len, dictionary);
+            base.parse(str, ref pos, release, len, dictionary);
             mFeatureLength = ParserSTEP.StripDouble(str, ref pos, len);
         }
     }

@@ -34,26 +34,26 @@ namespace ZenviNia.Ifc
         }
         public IfcExtrudedAreaSolid(IfcProfileDef prof, double depth) : base(prof) 
         {
-            ExtrudedDirection = Database.Factory.ZAxis; 
+            ExtrudedDirection = ModelContext.Factory.ZAxis; 
             mDepth = depth;
         }
         public IfcExtrudedAreaSolid(IfcProfileDef prof, IfcDirection dir, double depth) : base(prof) { mExtrudedDirection = dir; mDepth = depth; }
         public IfcExtrudedAreaSolid(IfcProfileDef prof, IfcAxis2Placement3D position, double depth) : base( prof, position) 
         {
-            ExtrudedDirection = Database.Factory.ZAxis; 
+            ExtrudedDirection = ModelContext.Factory.ZAxis; 
             mDepth = depth;
         }
         public IfcExtrudedAreaSolid(IfcProfileDef prof, IfcAxis2Placement3D position, IfcDirection dir, double depth) : base( prof, position) { if (dir != null) { mExtrudedDirection = dir; } mDepth = depth; }
         #endregion
                 #region JSON
-        internal override void ParseJson(JObject obj) 
+        internal override void SetFromJson(JObject obj) 
         { 
-            base.ParseJson(obj);  
+            base.SetFromJson(obj);  
            // When the JSON has no ExtrudedDirection object, the current direction is left
            // unchanged.
            JObject jo = obj["ExtrudedDirection"] as JObject; 
             if (jo != null) 
-            ExtrudedDirection = Database.ParseJsonObject<IfcDirection>(jo); 
+            ExtrudedDirection = ModelContext.ParseJsonObject<IfcDirection>(jo); 
             mDepth = extractDouble(obj["Depth"]); 
         }
         protected override void setJSON(Newtonsoft.Json.Linq.JObject obj, BaseClassIfc host, BaseClassIfc.SetJsonOptions options) 
@@ -71,8 +71,8 @@ namespace ZenviNia.Ifc
         /// </summary>
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",#" + mExtrudedDirection.StepId.ToString()
             + ","+ formatDouble(mDepth); }
-        internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
-        { base.parseFields(str, ref pos, release, len, dictionary);
+        internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        { base.parse(str, ref pos, release, len, dictionary);
             // The dictionary indexer throws when the referenced id has not been parsed. A
             // non-direction entry yields null.
             ExtrudedDirection = dictionary[ParserSTEP.StripLink(str, ref pos, len)] as IfcDirection;
@@ -80,15 +80,15 @@ namespace ZenviNia.Ifc
         }
         #endregion
         #region XML
-        internal override void ParseXml(XmlElement element)
+        internal override void ReadXml(XmlElement element)
         {
-            base.ParseXml(element);
+            base.ReadXml(element);
             foreach (XmlNode xn in element.ChildNodes)
             {
                 string str = xn.Name;
                 // Element names are matched ignoring case.
                 if (string.Compare(str, "ExtrudedDirection", true) == 0)
-                    ExtrudedDirection = Database.ParseXml<IfcDirection>(xn as XmlElement);
+                    ExtrudedDirection = ModelContext.ParseXml<IfcDirection>(xn as XmlElement);
                 else if (string.Compare(str, "Depth", true) == 0)
                     mDepth = double.Parse(xn.InnerText);
             }
@@ -96,9 +96,9 @@ namespace ZenviNia.Ifc
             if (element.HasAttribute("Depth"))
                 mDepth = double.Parse(element.Attributes["Depth"].Value);
         }
-        internal override void appendXML(System.Xml.XmlElement ele, BaseClassIfc host, Dictionary<string, System.Xml.XmlElement> map)
+        internal override void WriteXml(System.Xml.XmlElement ele, BaseClassIfc host, Dictionary<string, System.Xml.XmlElement> map)
         {
-            base.appendXML(ele, host, map);
+            base.WriteXml(ele, host, map);
             ele.AppendChild(ExtrudedDirection.GetXML(ele.OwnerDocument, "ExtrudedDirection", this, map));
             ele.SetAttribute("Depth", mDepth.ToString());
         }
@@ -110,7 +110,7 @@ namespace ZenviNia.Ifc
             {
                 // Depth is compared against the database tolerance without scaling. The direction
                 // is compared using the scale, and the base comparison runs only when both match.
-                if (Math.Abs(mDepth - ss.mDepth) > Database.Tolerance)
+                if (Math.Abs(mDepth - ss.mDepth) > ModelContext.Tolerance)
                     return false;
                 IfcDirection dir = ExtrudedDirection, odir = ss.ExtrudedDirection;
                 if (dir.IsEquivalentTo(odir, scale))
@@ -140,7 +140,7 @@ namespace ZenviNia.Ifc
         /// The StepId is recorded before the direction is assigned.
         /// </summary>
         internal IfcExtrudedAreaSolid(IfcProfileDef prof, IfcAxis2Placement3D position, double depth, List<int> lines) : base(prof, position) { lines.Add(StepId);
-            ExtrudedDirection = Database.Factory.ZAxis; mDepth = depth; }
+            ExtrudedDirection = ModelContext.Factory.ZAxis; mDepth = depth; }
         protected override bool DisposeWorker(bool children)
         {
             var dir = ExtrudedDirection;

@@ -69,10 +69,10 @@ namespace ZenviNia.Ifc
          return extract; 
       }
 
-      internal override void ParseJSON(JObject obj)
+      internal override void SetFromJson(JObject obj)
       {
-         base.ParseJSON(obj);
-         Bounds.AddRange(ModelContext.fromJSONArray<IfcFaceBound>(obj["Bounds"] as JArray));
+         base.SetFromJson(obj);
+         Bounds.AddRange(ModelContext.ExtractJsonArray<IfcFaceBound>(obj["Bounds"] as JArray));
       }
       protected override void setJSON(JObject obj, BaseClassIfc host, SetJsonOptions options)
       {
@@ -85,36 +85,36 @@ namespace ZenviNia.Ifc
             return "(" + string.Join(",", Bounds.Select(x => "#" + x.StepId.ToString())) + ")";
          return "$,()";
       }
-      internal override void setLastAttribute(string attribute, ref int index, ReleaseVersion release, int id, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+      internal override void parse(string attribute, ref int index, ReleaseVersion release, int id, ConcurrentDictionary<int, BaseClassIfc> dictionary)
       {
          // Bounds are the last STEP attribute. Every referenced id must already be in the
          // dictionary, because the indexer throws for a missing key. An entry that is not an
          // IfcFaceBound is added as null.
          Bounds.AddRange(ParserSTEP.StripListLink(attribute, ref index, attribute.Length).Select(x => dictionary[x] as IfcFaceBound));
       }
-      internal override void ParseXml(XmlElement xml)
+      internal override void ReadXml(XmlElement xml)
       {
-         base.ParseXml(xml);
+         base.ReadXml(xml);
          foreach (XmlNode x in xml.ChildNodes)
          {
             if (string.Compare(x.Name, "bounds") == 0)
             {
                foreach (XmlNode n in x.ChildNodes)
                {
-                  IfcFaceBound fb = ModelContext.obtain<IfcFaceBound>(n as XmlElement);
+                  IfcFaceBound fb = ModelContext.ParseXml<IfcFaceBound>(n as XmlElement);
                   if (fb != null)
                      Bounds.Add(fb);
                }
             }
          }
       }
-      internal override void addProperties(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> xmlProcessed)
+      internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> xmlProcessed)
       {
-         base.addProperties(xml, host, xmlProcessed);
+         base.WriteXml(xml, host, xmlProcessed);
          XmlElement b = xml.OwnerDocument.CreateElement("bounds", ModelContext.mXmlNamespace);
          xml.AppendChild(b);
          foreach (IfcFaceBound fb in Bounds)
-            b.AppendChild(fb.getXML(xml.OwnerDocument, "", this, xmlProcessed));
+            b.AppendChild(fb.GetXML(xml.OwnerDocument, "", this, xmlProcessed));
       }
       /// <summary>
       /// Bounds are matched without regard to order, and each matched bound is removed so it is
@@ -175,13 +175,13 @@ namespace ZenviNia.Ifc
       /// ids in order, e.g. "12,15". When a face with that key already exists, the new copy's
       /// database slot is cleared and the existing face is returned instead.
       /// </summary>
-      internal override BaseClassIfc Duplicate(DatabaseIfc db, DuplicateOptions options)
+      internal override BaseClassIfc DuplicateOrReuse(DatabaseIfc db, DuplicateOptions options)
       {
          if (!options.CommonGeometry || mHasTextureMaps.Count > 0)
             return null;
          if (string.Compare(StepClassName, IFC4.IfcAdvancedFace.mStepName, true) != 0)
             return null;
-         IfcFace f = db.Factory.Add(this, options) as IfcFace;
+         IfcFace f = db.Factory.DuplicateWorker(this, options) as IfcFace;
          string key = string.Join(",", f.mBounds.Select(x => x.StepId));
          if (options.eOptions.FacetedBrepStepFace.TryGetValue(key, out IfcFace oFace))
          {

@@ -47,15 +47,15 @@ namespace ZenviNia.Ifc
             if (EndPoint != null)
                 obj["EndPoint"] = EndPoint.getJson(this, options);
         }
-        internal override void ReadJsonProperties(Newtonsoft.Json.Linq.JObject obj)
+        internal override void SetFromJson(Newtonsoft.Json.Linq.JObject obj)
         {
-            base.ReadJsonProperties(obj);
+            base.SetFromJson(obj);
             Newtonsoft.Json.Linq.JObject jo = obj["BaseCurve"] as Newtonsoft.Json.Linq.JObject;
             if (jo != null)
-                BaseCurve = cax.ParseJsonObject<IfcBoundedCurve>(jo);
+                BaseCurve = ModelContext.ParseJsonObject<IfcBoundedCurve>(jo);
             jo = obj["EndPoint"] as Newtonsoft.Json.Linq.JObject;
             if (jo != null)
-                EndPoint = cax.ParseJsonObject<IfcPlacement>(jo);
+                EndPoint = ModelContext.ParseJsonObject<IfcPlacement>(jo);
         }
         protected override string BuildStringSTEP(ReleaseVersion release)
         {
@@ -64,35 +64,35 @@ namespace ZenviNia.Ifc
             // parseSTEP.
             return (release <= ReleaseVersion.IFC4X3_RC2 ? "" : base.BuildStringSTEP(release)) + ",#" + mBaseCurve.StepId + (release == ReleaseVersion.IFC4X3_RC2 ? ",(" + string.Join(",#", Segments.ConvertAll(x => x.StepId.ToString())) + ")" : "") + (mEndPoint == null ? ",$" : ",#" + mEndPoint.StepId);
         }
-        internal override void parseSTEP(string str, ref int pos, ReleaseVersion release, int currentIndex, System.Collections.Concurrent.ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        internal override void parse(string str, ref int pos, ReleaseVersion release, int currentIndex, System.Collections.Concurrent.ConcurrentDictionary<int, BaseClassIfc> dictionary)
         {
             // This mirrors BuildStringSTEP. In RC2 files the segments follow BaseCurve instead of
             // coming through the base attributes, so they are appended here.
             if (release != ReleaseVersion.IFC4X3_RC2)
-                base.parseSTEP(str, ref pos, release, currentIndex, dictionary);
+                base.parse(str, ref pos, release, currentIndex, dictionary);
             BaseCurve = dictionary[STEP.ParserSTEP.StripLink(str, ref pos, currentIndex)] as IfcBoundedCurve;
             if (release == ReleaseVersion.IFC4X3_RC2)
                 Segments.AddRange(STEP.ParserSTEP.StripListLink(str, ref pos, currentIndex).ConvertAll(x => dictionary[x] as IfcCurveSegment));
             EndPoint = dictionary[STEP.ParserSTEP.StripLink(str, ref pos, currentIndex)] as IfcPlacement;
         }
-        internal override void writeChildrenXML(System.Xml.XmlElement node, BaseClassIfc host, Dictionary<string, System.Xml.XmlElement> dictionary)
+        internal override void WriteXml(System.Xml.XmlElement node, BaseClassIfc host, Dictionary<string, System.Xml.XmlElement> dictionary)
         {
-            base.writeChildrenXML(node, host, dictionary);
-            node.AppendChild(BaseCurve.cbo(node.OwnerDocument, "BaseCurve", this, dictionary));
+            base.WriteXml(node, host, dictionary);
+            node.AppendChild(BaseCurve.GetXML(node.OwnerDocument, "BaseCurve", this, dictionary));
             if (EndPoint != null)
-                node.AppendChild(EndPoint.cbo(node.OwnerDocument, "EndPoint", this, dictionary));
+                node.AppendChild(EndPoint.GetXML(node.OwnerDocument, "EndPoint", this, dictionary));
         }
-        internal override void ReadXmlChildren(System.Xml.XmlElement a)
+        internal override void ReadXml(System.Xml.XmlElement a)
         {
-            base.ReadXmlChildren(a);
+            base.ReadXml(a);
             foreach (System.Xml.XmlNode x in a.ChildNodes)
             {
                 string s = x.Name;
                 // Child element names are matched case-insensitively.
                 if (string.Compare(s, "BaseCurve", true) == 0)
-                    BaseCurve = cax.cdb<IfcBoundedCurve>(x as System.Xml.XmlElement);
+                    BaseCurve = ModelContext.ParseXml<IfcBoundedCurve>(x as System.Xml.XmlElement);
                 else if (string.Compare(s, "EndPoint", true) == 0)
-                    EndPoint = cax.cdb<IfcPlacement>(x as System.Xml.XmlElement);
+                    EndPoint = ModelContext.ParseXml<IfcPlacement>(x as System.Xml.XmlElement);
             }
         }
         /// <summary>
@@ -118,7 +118,7 @@ namespace ZenviNia.Ifc
             List<PolylineHolder> sections = GetSections(tol, double.NaN, double.NaN);
             if (sections == null || sections.Count == 0)
                 return null;
-            double angleTol = cax != null ? cax.ToleranceAngleRadians : Math.PI / 180;
+            double angleTol = ModelContext != null ? ModelContext.ToleranceAngleRadians : Math.PI / 180;
             PolyCurve polyCurve = new PolyCurve();
             foreach (PolylineHolder section in sections)
             {
@@ -150,7 +150,7 @@ namespace ZenviNia.Ifc
                 IfcCompositeCurve cc = mGradient.BaseCurve as IfcCompositeCurve;
                 if (cc == null)
                     return null;
-                double modelTol = cc.cax.Tolerance;
+                double modelTol = cc.ModelContext.Tolerance;
                 List<Curve> curves = cc.Segments.ConvertAll(x => x.ToRhinoCurve(modelTol, tol));
                 // Only a missing curve for the last segment is dropped. A null earlier in the list
                 // is kept.
@@ -430,7 +430,7 @@ namespace ZenviNia.Ifc
             Curve cSeg = null;
             if (!dictCurves.TryGetValue(seg.StepId, out cSeg))
             {
-                cSeg = seg.ToRhinoCurve(cax.Tolerance, tol);
+                cSeg = seg.ToRhinoCurve(ModelContext.Tolerance, tol);
                 dictCurves[seg.StepId] = cSeg;
             }
             if (cSeg == null || !cSeg.IsValid)

@@ -52,7 +52,7 @@ namespace ZenviNia.Ifc
         internal override void SetFromJson(JObject obj)
         {
             base.SetFromJson(obj);
-            mPolygon.AddRange(ModelContext.ParseJsonListID<IfcCartesianPoint>(obj["Polygon"] as Newtonsoft.Json.Linq.JArray));
+            mPolygon.AddRange(ModelContext.ExtractJsonArray<IfcCartesianPoint>(obj["Polygon"] as Newtonsoft.Json.Linq.JArray));
         }
         protected override void setJSON(Newtonsoft.Json.Linq.JObject obj, BaseClassIfc host, SetJsonOptions options)
         {
@@ -67,7 +67,7 @@ namespace ZenviNia.Ifc
         {
             return "(" + String.Join(",", mPolygon.ConvertAll(x => "#" + x.StepId.ToString())) + ")";
         }
-        internal override void ParseStringSTEP(string str, ref int pos, ReleaseVersion release, int lineNumber, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        internal override void parse(string str, ref int pos, ReleaseVersion release, int lineNumber, ConcurrentDictionary<int, BaseClassIfc> dictionary)
         {
             // Strips the outer parentheses. Every referenced id must already be in the dictionary.
             mPolygon.AddRange(ParserSTEP.SplitListLinks(str.Substring(1, str.Length - 2)).ConvertAll(x => dictionary[x] as IfcCartesianPoint));
@@ -90,13 +90,13 @@ namespace ZenviNia.Ifc
                 }
             }
         }
-        internal override void setXml(XmlElement e, BaseClassIfc host, Dictionary<string, XmlElement> dictionary)
+        internal override void WriteXml(XmlElement e, BaseClassIfc host, Dictionary<string, XmlElement> dictionary)
         {
-            base.setXml(e, host, dictionary);
+            base.WriteXml(e, host, dictionary);
             XmlElement polyElem = e.OwnerDocument.CreateElement("Polygon", ModelContext.mXmlNamespace);
             e.AppendChild(polyElem);
             foreach (IfcCartesianPoint cp in Polygon)
-                polyElem.AppendChild(cp.setXml(e.OwnerDocument, "", this, dictionary));
+                polyElem.AppendChild(cp.GetXML(e.OwnerDocument, "", this, dictionary));
         }
         /// <summary>
         /// Comparison is order-sensitive: the same points in rotated order are not equivalent.
@@ -132,7 +132,7 @@ namespace ZenviNia.Ifc
         /// this returns null. The key is the duplicated point ids, for example "12;15;20". On a hit
         /// the fresh duplicate's slot in db is set to null and the cached loop is returned.
         /// </summary>
-        internal override BaseClassIfc DuplicateCached(DatabaseIfc db, DuplicateOptions options)
+        internal override BaseClassIfc DuplicateOrReuse(DatabaseIfc db, DuplicateOptions options)
         {
             if (options.CommonGeometry)
             {

@@ -34,7 +34,7 @@ namespace ZenviNia.Ifc
 		internal override void SetFromJson(JObject jObject) 
 		{
 			base.SetFromJson(jObject);
-			Points = new LIST<IfcCartesianPoint>(Database.convertArray<IfcCartesianPoint>(jObject["Points"] as JArray));
+			Points = new LIST<IfcCartesianPoint>(ModelContext.ExtractJsonArray<IfcCartesianPoint>(jObject["Points"] as JArray));
 		}
 		protected override void setJSON(JObject obj, BaseClassIfc host, BaseClassIfc.SetJsonOptions options) 
 		{
@@ -47,7 +47,7 @@ namespace ZenviNia.Ifc
 		/// attribute.
 		/// </summary>
 		protected override string BuildStringSTEP(ReleaseVersion release) { return "((" + string.Join(",", Points.ConvertAll(x => "#" + x.StepId.ToString())) + "),.F.);";}
-		internal override void parseSTEP(string value, ref int s, ReleaseVersion schema, int index, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+		internal override void parse(string value, ref int s, ReleaseVersion schema, int index, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{ 
 			// Strips the outer brackets and resolves each #id through the dictionary. An entry
 			// that is not a point becomes null.
@@ -62,20 +62,20 @@ namespace ZenviNia.Ifc
 				{
 					foreach (XmlNode xn in xe.ChildNodes)
 					{
-						IfcCartesianPoint ifcTrim = Database.ParseXml<IfcCartesianPoint>(xn as XmlElement);
+						IfcCartesianPoint ifcTrim = ModelContext.ParseXml<IfcCartesianPoint>(xn as XmlElement);
 						if(ifcTrim != null)
 							Points.Add(ifcTrim);
 					}
 				}
 			}
 		}
-		internal override void writeXml(XmlElement node, BaseClassIfc host, Dictionary<string, XmlElement> dictionary) 
+		internal override void WriteXml(XmlElement node, BaseClassIfc host, Dictionary<string, XmlElement> dictionary) 
 		{
-			base.writeXml(node, host, dictionary);
-			XmlElement pts = node.OwnerDocument.CreateElement("Points", Database.mXmlNamespace);
+			base.WriteXml(node, host, dictionary);
+			XmlElement pts = node.OwnerDocument.CreateElement("Points", ModelContext.mXmlNamespace);
 			node.AppendChild(pts);
 			foreach (IfcCartesianPoint pt in Points)
-				pts.AppendChild(pt.writeXML(node.OwnerDocument, "", this, dictionary));
+				pts.AppendChild(pt.GetXML(node.OwnerDocument, "", this, dictionary));
 		}
 		#region Rhino
 		internal IfcPolyline(DatabaseIfc m, Line l) : base(m) { Points.Add(new IfcCartesianPoint(m, l.From)); Points.Add(new IfcCartesianPoint(m, l.To)); }
@@ -121,11 +121,11 @@ namespace ZenviNia.Ifc
 		/// With CommonGeometry, the STEP text of the duplicate is the key. If a match exists, the
 		/// new copy's slot is cleared and the existing curve is returned.
 		/// </summary>
-		internal override BaseClassIfc Duplicate(DatabaseIfc m, DuplicateOptions options)
+		internal override BaseClassIfc DuplicateOrReuse(DatabaseIfc m, DuplicateOptions options)
 		{	
 			if (options.CommonGeometry)
 			{
-				IfcPolyline differs = m.Factory.DuplicateEntity(this, options) as IfcPolyline;
+				IfcPolyline differs = m.Factory.DuplicateWorker(this, options) as IfcPolyline;
 				string key = differs.BuildStringSTEP(m.Release);
 				IfcPolyline existing;
 				if (options.UniqueComponents.Polylines.TryGetValue(key, out existing))
@@ -162,7 +162,7 @@ namespace ZenviNia.Ifc
 				for (int n = 0; n < Points.Count; n++)
 				{
 					IfcCartesianPoint pt = Points[n];
-					if (pt != null && pt.Location.DistanceTo(Point3d.Origin) > Database.Tolerance)
+					if (pt != null && pt.Location.DistanceTo(Point3d.Origin) > ModelContext.Tolerance)
 						pt.Dispose(true);
 				}
 			}
@@ -174,7 +174,7 @@ namespace ZenviNia.Ifc
 		/// </summary>
 		internal void SnapClosingPoint()
 		{
-			if (mPoints[0] != mPoints[mPoints.Count - 1] && Points[0].Location.DistanceTo(Points[Points.Count - 1].Location) < Database.Tolerance)
+			if (mPoints[0] != mPoints[mPoints.Count - 1] && Points[0].Location.DistanceTo(Points[Points.Count - 1].Location) < ModelContext.Tolerance)
 				mPoints[mPoints.Count - 1] = mPoints[0]; 
 		}
 		/// <summary>
@@ -191,7 +191,7 @@ namespace ZenviNia.Ifc
 			for (int n = 1; n < Points.Count; n++)
 			{
 				Point3d ptChk = Points[n].Location;
-				if (pt.DistanceTo(ptChk) > Database.Tolerance)
+				if (pt.DistanceTo(ptChk) > ModelContext.Tolerance)
 				{
 					pt = ptChk;
 					poly.Add(pt);
@@ -402,7 +402,7 @@ namespace ZenviNia.Ifc
 		}
 		internal override void SimplifyPoints()
 		{
-			RemoveCollinearPoints(Database.Tolerance);
+			RemoveCollinearPoints(ModelContext.Tolerance);
 			base.SimplifyPoints();
 		}
 		/// <summary>
@@ -588,7 +588,7 @@ namespace ZenviNia.Ifc
 						before = (int)Math.Floor(parameter + r);
 					}
 				}
-				points.InsertRange(before + 1, mods.ConvertAll<IfcCartesianPoint>(x => is2d ? new IfcCartesianPoint(Database, x.X, x.Y) : new IfcCartesianPoint(Database, x.X, x.Y, x.Z))) ;
+				points.InsertRange(before + 1, mods.ConvertAll<IfcCartesianPoint>(x => is2d ? new IfcCartesianPoint(ModelContext, x.X, x.Y) : new IfcCartesianPoint(ModelContext, x.X, x.Y, x.Z))) ;
 				Points = new LIST<IfcCartesianPoint>(points);
 				polyBase = ToPolyline();
 			}
@@ -714,7 +714,7 @@ namespace ZenviNia.Ifc
 							before = (int)Math.Floor(parameter + r);
 						}
 					} 
-					points.InsertRange(before + 1, mods.ConvertAll<IfcCartesianPoint>(x => is2d? new IfcCartesianPoint(Database, x.X, x.Y) : new IfcCartesianPoint(Database, x.X, x.Y, x.Z)));
+					points.InsertRange(before + 1, mods.ConvertAll<IfcCartesianPoint>(x => is2d? new IfcCartesianPoint(ModelContext, x.X, x.Y) : new IfcCartesianPoint(ModelContext, x.X, x.Y, x.Z)));
 					Points = new LIST<IfcCartesianPoint>(points);
 					polyBase = ToPolyline();
 				}

@@ -48,7 +48,7 @@ namespace ZenviNia.Ifc
         /// </summary>
         private void MHasExternalReference_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
-            if (Database != null && Database.mInitializing)
+            if (ModelContext != null && ModelContext.mInitializing)
                 return;
             if (e.NewItems != null)
             {
@@ -78,14 +78,14 @@ namespace ZenviNia.Ifc
             double cw = ProfileDepth / 2, ch = ProfileWidth / 2;
             switch (loc)
             {
-                case IfcCardinalPointReference.BOTLEFT: return new IfcAxis2Placement3D(new IfcCartesianPoint(Database, cw, ch, 0));
-                case IfcCardinalPointReference.BOTMID: return new IfcAxis2Placement3D(new IfcCartesianPoint(Database, 0, ch, 0));
-                case IfcCardinalPointReference.BOTRIGHT: return new IfcAxis2Placement3D(new IfcCartesianPoint(Database, -cw, ch, 0));
-                case IfcCardinalPointReference.MIDLEFT: return new IfcAxis2Placement3D(new IfcCartesianPoint(Database, cw, 0, 0));
-                case IfcCardinalPointReference.MIDRIGHT: return new IfcAxis2Placement3D(new IfcCartesianPoint(Database, -cw, 0, 0));
-                case IfcCardinalPointReference.TOPLEFT: return new IfcAxis2Placement3D(new IfcCartesianPoint(Database, cw, -ch, 0));
-                case IfcCardinalPointReference.TOPMID: return new IfcAxis2Placement3D(new IfcCartesianPoint(Database, 0, -ch, 0));
-                case IfcCardinalPointReference.TOPRIGHT: return new IfcAxis2Placement3D(new IfcCartesianPoint(Database, -cw, -ch, 0));
+                case IfcCardinalPointReference.BOTLEFT: return new IfcAxis2Placement3D(new IfcCartesianPoint(ModelContext, cw, ch, 0));
+                case IfcCardinalPointReference.BOTMID: return new IfcAxis2Placement3D(new IfcCartesianPoint(ModelContext, 0, ch, 0));
+                case IfcCardinalPointReference.BOTRIGHT: return new IfcAxis2Placement3D(new IfcCartesianPoint(ModelContext, -cw, ch, 0));
+                case IfcCardinalPointReference.MIDLEFT: return new IfcAxis2Placement3D(new IfcCartesianPoint(ModelContext, cw, 0, 0));
+                case IfcCardinalPointReference.MIDRIGHT: return new IfcAxis2Placement3D(new IfcCartesianPoint(ModelContext, -cw, 0, 0));
+                case IfcCardinalPointReference.TOPLEFT: return new IfcAxis2Placement3D(new IfcCartesianPoint(ModelContext, cw, -ch, 0));
+                case IfcCardinalPointReference.TOPMID: return new IfcAxis2Placement3D(new IfcCartesianPoint(ModelContext, 0, -ch, 0));
+                case IfcCardinalPointReference.TOPRIGHT: return new IfcAxis2Placement3D(new IfcCartesianPoint(ModelContext, -cw, -ch, 0));
             }
             return null;
         }
@@ -96,17 +96,17 @@ namespace ZenviNia.Ifc
         internal virtual double ProfileWidth { get { return 0; } }
         internal virtual double ProfileDepth { get { return 0; } }
         public void AddConstraintRelationShip(IfcResourceConstraintRelationship constraintRelationship) { mHasConstraintRelationships.Add(constraintRelationship); }
-        internal override void LoadFromJson(JObject jobject)
+        internal override void SetFromJson(JObject jobject)
         {
-            base.LoadFromJson(jobject);
+            base.SetFromJson(jobject);
             JToken jToken = jobject[nameof(ProfileType)];
             if (jToken != null)
                 Enum.TryParse(jToken.GetValue<string>(), true, out mProfileType);
             jToken = jobject[nameof(ProfileName)];
             if (jToken != null)
                 ProfileName = jToken.GetValue<string>();
-            HasExternalReference.AddRange(Database.extractJArray<IfcExternalReferenceRelationship>(jobject[nameof(HasExternalReference)] as JArray));
-            HasProperties.AddRange(Database.extractJArray<IfcProfileProperties>(jobject[nameof(HasProperties)] as JArray));
+            HasExternalReference.AddRange(ModelContext.ExtractJsonArray<IfcExternalReferenceRelationship>(jobject[nameof(HasExternalReference)] as JArray));
+            HasProperties.AddRange(ModelContext.ExtractJsonArray<IfcProfileProperties>(jobject[nameof(HasProperties)] as JArray));
         }
         protected override void setJSON(JObject obj, BaseClassIfc host, BaseClassIfc.SetJsonOptions options)
         {
@@ -114,7 +114,7 @@ namespace ZenviNia.Ifc
             obj[nameof(ProfileType)] = mProfileType.ToString();
             setAttribute(obj, nameof(ProfileName), ProfileName);
             // Releases before IFC2x3 get no external references or properties.
-            if (Database != null && Database.Release < ReleaseVersion.IFC2x3)
+            if (ModelContext != null && ModelContext.Release < ReleaseVersion.IFC2x3)
                 return;
             JArray ja = new JArray();
             foreach (IfcExternalReferenceRelationship hp in mHasExternalReference)
@@ -139,7 +139,7 @@ namespace ZenviNia.Ifc
             // sharing key.
             return "." + mProfileType.ToString() + (string.IsNullOrEmpty(mProfileName) ? ".,$" : ".,'" + ParserSTEP.Encode(mProfileName) + "'");
         }
-        internal override void ParseFields(string s, ref int pos, ReleaseVersion r, int l, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        internal override void parse(string s, ref int pos, ReleaseVersion r, int l, ConcurrentDictionary<int, BaseClassIfc> dictionary)
         {
             string sEnum = ParserSTEP.StripField(s, ref pos, l);
             // Only a dotted enumeration is parsed; any other field leaves the profile type as it
@@ -166,30 +166,30 @@ namespace ZenviNia.Ifc
                     ProfileName = x.InnerText;
             }
         }
-        internal override void setXML(XmlElement xmlElement, BaseClassIfc host, Dictionary<string, XmlElement> options)
+        internal override void WriteXml(XmlElement xmlElement, BaseClassIfc host, Dictionary<string, XmlElement> options)
         {
-            base.setXML(xmlElement, host, options);
+            base.WriteXml(xmlElement, host, options);
             // The type is written in lower case; the readers above parse it ignoring case.
             xmlElement.SetAttribute(nameof(ProfileType), mProfileType.ToString().ToLower());
             setAttribute(xmlElement, nameof(ProfileName), ProfileName);
-            if (Database.Release < ReleaseVersion.IFC2x3)
+            if (ModelContext.Release < ReleaseVersion.IFC2x3)
                 return;
-            XmlElement xmlChildren = xmlElement.OwnerDocument.CreateElement(nameof(HasExternalReference), Database.mXmlNamespace);
+            XmlElement xmlChildren = xmlElement.OwnerDocument.CreateElement(nameof(HasExternalReference), ModelContext.mXmlNamespace);
             foreach (IfcExternalReferenceRelationship hp in mHasExternalReference)
             {
                 if(hp != host)
                 {
-                    XmlElement xmlHP = hp.CreateElement(xmlElement.OwnerDocument, "", this, options);
+                    XmlElement xmlHP = hp.GetXML(xmlElement.OwnerDocument, "", this, options);
                     if (xmlHP != null)
                         xmlChildren.AppendChild(xmlHP);
                 }
             }
             if (xmlChildren.ChildNodes.Count > 0)
                 xmlElement.AppendChild(xmlChildren);
-            XmlElement xmlProps = xmlElement.OwnerDocument.CreateElement(nameof(HasProperties), Database.mXmlNamespace);
+            XmlElement xmlProps = xmlElement.OwnerDocument.CreateElement(nameof(HasProperties), ModelContext.mXmlNamespace);
             foreach (IfcProfileProperties hp in mHasProperties)
             {
-                XmlElement xmlHP = hp.CreateElement(xmlElement.OwnerDocument, "", this, options);
+                XmlElement xmlHP = hp.GetXML(xmlElement.OwnerDocument, "", this, options);
                 if (xmlHP != null)
                     xmlProps.AppendChild(xmlHP);
             }
@@ -689,7 +689,7 @@ namespace ZenviNia.Ifc
                 return Plane.Unset;
             // With an open Rhino document, its absolute tolerance sets the match limit; otherwise
             // the database tolerance does.
-            double tol = Database.Tolerance, limit = tol;
+            double tol = ModelContext.Tolerance, limit = tol;
             if (RhinoDoc.ActiveDoc != null)
                 limit = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
             Plane pln = Plane.WorldXY;

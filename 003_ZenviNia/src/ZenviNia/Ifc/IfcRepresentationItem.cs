@@ -121,22 +121,22 @@ namespace ZenviNia.Ifc
                 }
             }
         }
-        internal override void doWriteXml(XmlElement xElement, BaseClassIfc host, Dictionary<string, XmlElement> dictionary)
+        internal override void WriteXml(XmlElement xElement, BaseClassIfc host, Dictionary<string, XmlElement> dictionary)
         {
-            base.doWriteXml(xElement, host, dictionary);
+            base.WriteXml(xElement, host, dictionary);
             if (mLayerAssignment != null)
             {
                 // The wrapper element names must match the names ReadXml looks for, or the links
                 // are lost on reading.
                 XmlElement xmlSet = xElement.OwnerDocument.CreateElement("LayerAssignment", mXmlNamespace);
                 xElement.AppendChild(xmlSet);
-                xmlSet.AppendChild(mLayerAssignment.WriteXmlAsAttribute(xElement.OwnerDocument, "", this, dictionary));
+                xmlSet.AppendChild(mLayerAssignment.GetXML(xElement.OwnerDocument, "", this, dictionary));
             }
             if (mStyledByItem != null)
             {
                 XmlElement xmlStyled = xElement.OwnerDocument.CreateElement("StyledByItem", mXmlNamespace);
                 xElement.AppendChild(xmlStyled);
-                xmlStyled.AppendChild(mStyledByItem.WriteXmlAsAttribute(xElement.OwnerDocument, "", this, dictionary));
+                xmlStyled.AppendChild(mStyledByItem.GetXML(xElement.OwnerDocument, "", this, dictionary));
             }
         }
         internal virtual int getStepId()

@@ -41,9 +41,9 @@ namespace ZenviNia.Ifc
 			return base.BuildStringSTEP(release) + "," + ParserSTEP.BoolToString(mIsAttenuating) + ".,." + mSoundScale.ToString() + ".,(" + string.Join(",",
 				mSoundValues.Select(x => "#" + x.StepId)) + ")";
 		}
-		internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
-			base.parseFields(str, ref pos, release, len, dictionary);
+			base.parse(str, ref pos, release, len, dictionary);
 			mIsAttenuating = ParserSTEP.StripBool(str, ref pos, len);
 			string f = ParserSTEP.StripField(str, ref pos, len);
 			// The scale is read only from a dotted enumeration field. If the field is not dotted,

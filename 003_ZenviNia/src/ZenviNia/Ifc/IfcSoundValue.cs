@@ -37,9 +37,9 @@ namespace ZenviNia.Ifc
 			return base.BuildStringSTEP(release) + (mSoundLevelTimeSeries == null ? ",$" : ",#" + mSoundLevelTimeSeries.StepId) + "," + ParserSTEP.DoubleToString(mFrequency) + "," +
 				ParserSTEP.DoubleOptionalToString(mSoundLevelSingleValue);
 		}
-		internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
-			base.parseFields(str, ref pos, release, len, dictionary);
+			base.parse(str, ref pos, release, len, dictionary);
 			// Fields are read in the order BuildStringSTEP writes them: time series, frequency,
 			// single value. The reference is looked up directly in the dictionary.
 			mSoundLevelTimeSeries = dictionary[ParserSTEP.StripLink(str, ref pos, len)] as IfcTimeSeries;

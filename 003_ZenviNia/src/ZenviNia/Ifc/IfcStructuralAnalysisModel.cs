@@ -150,9 +150,9 @@ namespace ZenviNia.Ifc
 			return list;
 		}
 		#region json
-		internal override void ReadJson(Newtonsoft.Json.Linq.JObject jSection)
+		internal override void SetFromJson(Newtonsoft.Json.Linq.JObject jSection)
 		{
-			base.ReadJson(jSection);
+			base.SetFromJson(jSection);
 			JToken token = jSection[JSON_PREDEFINEDTYPE];
 			if (token != null)
 				Enum.TryParse<IfcAnalysisModelTypeEnum>(token.GetValue<string>(), true, out mPredefinedType);
@@ -192,9 +192,9 @@ namespace ZenviNia.Ifc
 					+ (release <= ReleaseVersion.IFC2x3 ? "" : "," + ParserSTEP.ObjToLinkString(mSharedPlacement));
 		}
 
-		internal override void parseStepFields(string line, ref int pos, ReleaseVersion release, int depth, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+		internal override void parse(string line, ref int pos, ReleaseVersion release, int depth, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
-			base.parseStepFields(line, ref pos, release, depth, dictionary);
+			base.parse(line, ref pos, release, depth, dictionary);
 			// The fields must be read in the same order BuildStringSTEP writes them, and
 			// SharedPlacement exists only after IFC2x3.
 			Enum.TryParse<IfcAnalysisModelTypeEnum>(ParserSTEP.StripField(line, ref pos, depth).Replace(".", ""), true, out mPredefinedType);
@@ -209,9 +209,9 @@ namespace ZenviNia.Ifc
 		}
 		#endregion
 		#region XML
-		internal override void ReadXmlElement(System.Xml.XmlElement node)
+		internal override void ReadXml(System.Xml.XmlElement node)
 		{
-			base.ReadXmlElement(node);
+			base.ReadXml(node);
 			if(node.HasAttribute(JSON_PREDEFINEDTYPE))
 				Enum.TryParse<IfcAnalysisModelTypeEnum>(node.Attributes[JSON_PREDEFINEDTYPE].Value, true, out mPredefinedType);
 			foreach(System.Xml.XmlNode subNode in node.ChildNodes)
@@ -243,9 +243,9 @@ namespace ZenviNia.Ifc
 					SharedPlacement = ModelContext.ParseXml<IfcObjectPlacement>(subNode as System.Xml.XmlElement);
 			}
 		}
-		internal override void buildXML(System.Xml.XmlElement node, BaseClassIfc host, Dictionary<string, System.Xml.XmlElement> instances)
+		internal override void WriteXml(System.Xml.XmlElement node, BaseClassIfc host, Dictionary<string, System.Xml.XmlElement> instances)
 		{
-			base.buildXML(node, host, instances);
+			base.WriteXml(node, host, instances);
 			if (mPredefinedType != IfcAnalysisModelTypeEnum.NOTDEFINED)
 				node.SetAttribute(JSON_PREDEFINEDTYPE, mPredefinedType.ToString().ToLower());
 			if (mOrientationOf2DPlane != null)
@@ -353,7 +353,7 @@ namespace ZenviNia.Ifc
 				return ssp;
 			}
 			if (icp == null)
-				icp = new IfcCartesianPoint(Database, pt3);
+				icp = new IfcCartesianPoint(ModelContext, pt3);
 			// FindFreeId chooses the node number, starting from the requested id.
 			int is3 = mPoints.FindFreeId(id);
 			ssp = new IfcStructuralPointConnection(this, new IfcVertexPoint(icp), is3, new List<int>()) { AppliedCondition = optBC };

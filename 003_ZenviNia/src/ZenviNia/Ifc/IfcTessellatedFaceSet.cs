@@ -27,7 +27,7 @@ namespace ZenviNia.Ifc
             Coordinates = db.Factory.Duplicate<IfcCartesianPointList>(s.Coordinates);
         }
 
-        protected IfcTessellatedFaceSet(IfcCartesianPointList pl) : base(pl.cax)
+        protected IfcTessellatedFaceSet(IfcCartesianPointList pl) : base(pl.ModelContext)
         {
             Coordinates = pl;
         }
@@ -67,10 +67,10 @@ namespace ZenviNia.Ifc
                 mClosed = ParserIfc.StripLogical(line, ref ipos, hint);
         }
 
-        internal override void xmlAppend(System.Xml.XmlElement element, BaseClassIfc host, Dictionary<string, System.Xml.XmlElement> map)
+        internal override void WriteXml(System.Xml.XmlElement element, BaseClassIfc host, Dictionary<string, System.Xml.XmlElement> map)
         {
-            base.xmlAppend(element, host, map);
-            element.AppendChild(Coordinates.cbo(element.OwnerDocument, "Coordinates", this, map));
+            base.WriteXml(element, host, map);
+            element.AppendChild(Coordinates.GetXML(element.OwnerDocument, "Coordinates", this, map));
         }
 
         internal override bool IsEquivalentTo(BaseClassIfc other, double tol)

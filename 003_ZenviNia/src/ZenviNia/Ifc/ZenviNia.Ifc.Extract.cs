@@ -66,10 +66,10 @@ namespace ZenviNia.Ifc
 			public List<FilteredObjects<T>> Extract(IfcProduct obj, ref List<T> excludedObjects)
 			{
 				string err = "";
-				LicenseStatus status = LicenseChecker.Instance.GetLicenseStatus(ref err);
-				if (status != LicenseStatus.Valid)
+				LicenseChecker.LicenseStatus status = LicenseChecker.Instance.GetLicenseStatus(ref err);
+				if (status != LicenseChecker.LicenseStatus.Licensed)
 				{
-					if (status == LicenseStatus.Expired)
+					if (status == LicenseChecker.LicenseStatus.Failed)
 						throw new Exception(err);
 					throw new Exception(err + StringTable.hdl(72714) + AppInfo.LogFilePath + StringTable.hdl(73422));
 				}

@@ -24,8 +24,8 @@ namespace ZenviNia.Ifc
 		/// </summary>
 		public static IfcContext OpenModel(string filename)
 		{
-			LicenseStatus status = LicenseChecker.Instance.CheckLicense();
-			if(status != LicenseStatus.Valid)
+			LicenseChecker.LicenseStatus status = LicenseChecker.Instance.CheckLicense();
+			if(status != LicenseChecker.LicenseStatus.Licensed)
 				throw new Exception(StringTable.hdl(68822));
 			string fileString = filename;
 			if(string.IsNullOrEmpty(fileString))
@@ -125,8 +125,8 @@ namespace ZenviNia.Ifc
 		/// </summary>
 		public static bool DiffIFC(ref DatabaseIfc revised, ref DatabaseIfc diff)
 		{
-			LicenseStatus status = LicenseChecker.Instance.CheckLicense();
-			if(status != LicenseStatus.Valid)
+			LicenseChecker.LicenseStatus status = LicenseChecker.Instance.CheckLicense();
+			if(status != LicenseChecker.LicenseStatus.Licensed)
 				throw new Exception(StringTable.hdl(68782));
 			string initialDesc = "Set the reference design before generation, set the revised design after generation.";
 			valleBex.printMessage(initialDesc);
