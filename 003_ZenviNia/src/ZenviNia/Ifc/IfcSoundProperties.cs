@@ -38,7 +38,7 @@ namespace ZenviNia.Ifc
 			// Attributes are written in schema order: IsAttenuating, the SoundScale enumeration
 			// between dots, then the list of value references. parseFields must read them in this
 			// same order.
-			return base.BuildStringSTEP(release) + "," + ParserSTEP.BoolToString(mIsAttenuating) + ".,." + mSoundScale.ToString() + ".,(" + string.Join(",",
+			return base.BuildStringSTEP(release) + "," + ParserSTEP.BoolToString(mIsAttenuating) + ",." + mSoundScale.ToString() + ".,(" + string.Join(",",
 				mSoundValues.Select(x => "#" + x.StepId)) + ")";
 		}
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Xml;
 using Newtonsoft.Json.Linq;
 using ZenviNia.STEP;
@@ -42,6 +43,25 @@ namespace ZenviNia.Ifc
 		protected virtual void initialize() { }
 
 		#region STEP
+		static readonly ConcurrentDictionary<Tuple<Type, ReleaseVersion>, string> mClassNames = new ConcurrentDictionary<Tuple<Type, ReleaseVersion>, string>();
+		/// <summary>
+		/// The keyword: the name of the entity's class, or of the nearest base class its model's
+		/// release has when the class came later (VersionAdded).
+		/// </summary>
+		public override string StepClassName
+		{
+			get
+			{
+				ReleaseVersion release = ModelContext == null ? ReleaseVersion.IFC4X3 : ModelContext.mRelease;
+				return mClassNames.GetOrAdd(Tuple.Create(GetType(), release), key =>
+				{
+					Type type = key.Item1;
+					while (type.BaseType != typeof(BaseClassIfc) && type.GetCustomAttribute<VersionAddedAttribute>(false) is VersionAddedAttribute added && added.Release > key.Item2)
+						type = type.BaseType;
+					return type.Name.ToUpperInvariant();
+				});
+			}
+		}
 		/// <summary>The attributes for a release; "" leaves the entity out of a file of that release.</summary>
 		protected virtual string BuildStringSTEP(ReleaseVersion release) { return ""; }
 		protected override string BuildStringSTEP() { return BuildStringSTEP(ModelContext == null ? ReleaseVersion.IFC4X3 : ModelContext.Release); }

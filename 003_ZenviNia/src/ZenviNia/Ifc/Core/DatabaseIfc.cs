@@ -466,8 +466,9 @@ namespace ZenviNia.Ifc
 		#region Comparing revisions
 		/// <summary>
 		/// What this model (the revised one) changes against a reference: a new model holding a
-		/// copy of each rooted entity that is new or changed (owner history ADDED or MODIFIED) and of
-		/// each one the reference has and this model lacks (DELETED); null when nothing differs.
+		/// copy of each rooted entity that is new or changed (owner history ADDED or MODIFIED), of
+		/// each one the reference has and this model lacks (DELETED), and of the rooted entities
+		/// these link to (NOCHANGE); null when nothing differs.
 		/// Rooted entities are matched by GlobalId and compared by their attributes, following links
 		/// to unrooted entities.
 		/// </summary>
@@ -493,6 +494,9 @@ namespace ZenviNia.Ifc
 			DatabaseIfc diff = new DatabaseIfc(false, mRelease) { mModelView = mModelView, mTolerance = mTolerance, mAngleTolerance = mAngleTolerance };
 			DuplicateOptions options = new DuplicateOptions(mTolerance) { DuplicateDownstream = false };
 			Dictionary<IfcChangeActionEnum, IfcOwnerHistory> histories = new Dictionary<IfcChangeActionEnum, IfcOwnerHistory>();
+			// owner histories are not copied: each copy gets the diff's own
+			foreach (IfcOwnerHistory history in this.OfType<IfcOwnerHistory>().Concat(reference.OfType<IfcOwnerHistory>()))
+				diff.Factory.mDuplicateMapping[history] = null;
 			foreach (KeyValuePair<IfcRoot, IfcChangeActionEnum> change in changes)
 				Mark(diff.Factory.Duplicate(change.Key, options), change.Value, histories);
 			// a deleted entity's links to entities the revised model keeps lead to their copies already made
@@ -501,6 +505,9 @@ namespace ZenviNia.Ifc
 					diff.Factory.mDuplicateMapping[old] = copy;
 			foreach (IfcRoot old in deleted)
 				Mark(diff.Factory.Duplicate(old, options), IfcChangeActionEnum.DELETED, histories);
+			// what the copies link to came along unchanged
+			foreach (IfcRoot root in diff.OfType<IfcRoot>().Where(x => x.OwnerHistory == null).ToList())
+				Mark(root, IfcChangeActionEnum.NOCHANGE, histories);
 			diff.mScaleSI = mScaleSI;
 			return diff;
 		}
