@@ -136,12 +136,14 @@ END-ISO-10303-21;
       revised.OfType<IfcBuilding>().Single().Name = "Hall B";
       new IfcSolidStratum(revised.OfType<IfcBuilding>().Single(), null, null) { Name = "Gravel" };
       revised.OfType<IfcSoundProperties>().Single().Dispose(false);
+      revised.OfType<IfcSolidStratum>().Single(x => x.Name == "Sand").Dispose(false);
       diff = revised.CalculateDiff(reference);
       string Changed(IfcChangeActionEnum action) => string.Join(",", diff.OfType<IfcRoot>().Where(x => x.OwnerHistory.ChangeAction == action).Select(x => x.StepClassName + ":" + x.Name).OrderBy(x => x));
       Assert.Equal("IFCBUILDING:Hall B,IFCRELCONTAINEDINSPATIALSTRUCTURE:", Changed(IfcChangeActionEnum.MODIFIED));
       Assert.Equal("IFCSOLIDSTRATUM:Gravel", Changed(IfcChangeActionEnum.ADDED));
-      Assert.Equal("IFCSOUNDPROPERTIES:Fan; noise", Changed(IfcChangeActionEnum.DELETED));
-      Assert.Equal("IFCSOLIDSTRATUM:Clay,IFCSOLIDSTRATUM:Sand,IFCSOUNDVALUE:125 Hz,IFCSOUNDVALUE:63 Hz", Changed(IfcChangeActionEnum.NOCHANGE));
+      Assert.Equal("IFCSOLIDSTRATUM:Sand,IFCSOUNDPROPERTIES:Fan; noise", Changed(IfcChangeActionEnum.DELETED));
+      Assert.Equal("IFCSOLIDSTRATUM:Clay,IFCSOUNDVALUE:125 Hz,IFCSOUNDVALUE:63 Hz", Changed(IfcChangeActionEnum.NOCHANGE));
+      Assert.Equal(new[] { "Clay", "Gravel" }, diff.OfType<IfcRelContainedInSpatialStructure>().Single().RelatedElements.Select(x => x.Name));
 
       List<FilteredObjects<IfcElement>> found = filter.CollectObjects(building, ref unpopulated);
       Assert.Equal(new[] { "Clay" }, found.Single().Objects.Select(x => x.Name));

@@ -68,6 +68,8 @@ namespace ZenviNia.Ifc
 			BaseClassIfc source = entity as BaseClassIfc;
 			if (source == null)
 				return default(T);
+			if (options == null)
+				options = new DuplicateOptions(mDatabase.Tolerance);
 			if (mDuplicateMapping.TryGetValue(source, out BaseClassIfc existing))
 				return existing is T t ? t : default(T);
 			if (mReusing.Add(source))

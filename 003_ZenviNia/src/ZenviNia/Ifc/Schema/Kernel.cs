@@ -123,6 +123,25 @@ namespace ZenviNia.Ifc
 			else
 				mIsDecomposedBy[0].RelatedObjects.Add(part);
 		}
+		/// <summary>Takes the object out of the whole it is part of (a relationship left without parts goes too); children also removes its parts.</summary>
+		protected override bool DisposeWorker(bool children)
+		{
+			if (children)
+				foreach (IfcObjectDefinition part in mIsDecomposedBy.SelectMany(x => x.RelatedObjects).Concat(mIsNestedBy.SelectMany(x => x.RelatedObjects)).Where(x => x != null).ToList())
+					part.Dispose(true);
+			if (mDecomposes != null)
+				Detach(mDecomposes, mDecomposes.RelatedObjects);
+			if (mNests != null)
+				Detach(mNests, mNests.RelatedObjects);
+			return base.DisposeWorker(children);
+		}
+		/// <summary>Removes this from a relationship's related objects, and the relationship once they are empty.</summary>
+		internal void Detach<T>(IfcRelationship relationship, System.Collections.ObjectModel.ObservableCollection<T> related) where T : IfcObjectDefinition
+		{
+			related.Remove(this as T);
+			if (related.Count == 0)
+				relationship.Dispose(false);
+		}
 		/// <summary>Places a product in this object: a spatial element contains elements, others aggregate.</summary>
 		internal virtual void AddElement(IfcProduct product) { AddAggregated(product); }
 		protected override List<T> Extract<T>(Type type)
@@ -280,13 +299,16 @@ namespace ZenviNia.Ifc
 		}
 
 		internal IfcOwnerHistory() : base() { }
-		/// <summary>An owner history of the database's user and application, made now.</summary>
+		/// <summary>An owner history of the database's user and application, made now; a change is also dated now.</summary>
 		internal IfcOwnerHistory(DatabaseIfc db, IfcChangeActionEnum changeAction) : base(db)
 		{
 			mOwningUser = db.Factory.OwningUser;
 			mOwningApplication = db.Factory.OwningApplication;
 			mChangeAction = changeAction;
 			CreationDate = DateTime.Now;
+			// a change is dated (IFC4 requires a date with any change action but NOCHANGE and NOTDEFINED)
+			if (changeAction != IfcChangeActionEnum.NOCHANGE && changeAction != IfcChangeActionEnum.NOTDEFINED)
+				mLastModifiedDate = mCreationDate;
 		}
 		internal IfcOwnerHistory(DatabaseIfc db, IfcOwnerHistory h, DuplicateOptions options) : base(db, h)
 		{

@@ -65,6 +65,14 @@ namespace ZenviNia.Ifc
 			ObjectPlacement = ReadXmlEntity<IfcObjectPlacement>(xml, "ObjectPlacement");
 			mRepresentation = ReadXmlEntity<IfcProductDefinitionShape>(xml, "Representation");
 		}
+		/// <summary>Also takes the product out of the spatial element containing it and off its placement.</summary>
+		protected override bool DisposeWorker(bool children)
+		{
+			if (mContainedInStructure != null)
+				Detach(mContainedInStructure, mContainedInStructure.RelatedElements);
+			ObjectPlacement = null;
+			return base.DisposeWorker(children);
+		}
 		protected override List<T> Extract<T>(Type type)
 		{
 			List<T> result = base.Extract<T>(type);
@@ -156,6 +164,14 @@ namespace ZenviNia.Ifc
 				new IfcRelContainedInSpatialStructure(this, product);
 			else
 				mContainsElements[0].RelatedElements.Add(product);
+		}
+		/// <summary>children also removes the elements it contains.</summary>
+		protected override bool DisposeWorker(bool children)
+		{
+			if (children)
+				foreach (IfcProduct product in mContainsElements.SelectMany(x => x.RelatedElements).Where(x => x != null).ToList())
+					product.Dispose(true);
+			return base.DisposeWorker(children);
 		}
 		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserIfc.TextToString(mLongName); }
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)

@@ -74,6 +74,12 @@ namespace ZenviNia.Ifc
 				foreach (IfcObjectDefinition o in e.OldItems.OfType<IfcObjectDefinition>().Where(x => x.mDecomposes == this))
 					o.mDecomposes = null;
 		}
+		/// <summary>Also takes the relationship off its relating object.</summary>
+		protected override bool DisposeWorker(bool children)
+		{
+			RelatingObject = null;
+			return base.DisposeWorker(children);
+		}
 		protected override string BuildStringSTEP(ReleaseVersion release)
 		{
 			return base.BuildStringSTEP(release) + "," + ParserSTEP.ObjToLinkString(mRelatingObject) + "," + ParserIfc.ListToString(mRelatedObjects);
@@ -145,6 +151,12 @@ namespace ZenviNia.Ifc
 			if (e.OldItems != null)
 				foreach (IfcObjectDefinition o in e.OldItems.OfType<IfcObjectDefinition>().Where(x => x.mNests == this))
 					o.mNests = null;
+		}
+		/// <summary>Also takes the relationship off its relating object.</summary>
+		protected override bool DisposeWorker(bool children)
+		{
+			RelatingObject = null;
+			return base.DisposeWorker(children);
 		}
 		protected override string BuildStringSTEP(ReleaseVersion release)
 		{
@@ -226,6 +238,12 @@ namespace ZenviNia.Ifc
 			if (e.OldItems != null)
 				foreach (IfcProduct p in e.OldItems.OfType<IfcProduct>().Where(x => x.mContainedInStructure == this))
 					p.mContainedInStructure = null;
+		}
+		/// <summary>Also takes the relationship off its relating object.</summary>
+		protected override bool DisposeWorker(bool children)
+		{
+			RelatingStructure = null;
+			return base.DisposeWorker(children);
 		}
 		protected override string BuildStringSTEP(ReleaseVersion release)
 		{
