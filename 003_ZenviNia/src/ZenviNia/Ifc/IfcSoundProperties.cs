@@ -38,12 +38,12 @@ namespace ZenviNia.Ifc
 			// Attributes are written in schema order: IsAttenuating, the SoundScale enumeration
 			// between dots, then the list of value references. parseFields must read them in this
 			// same order.
-			return base.BuildStringSTEP(release) + "," + ParserSTEP.BoolToString(mIsAttenuating) + ".,." + mSoundScale.ToString() + ".,(" + string.Join(",",
+			return base.BuildStringSTEP(release) + "," + ParserSTEP.BoolToString(mIsAttenuating) + ",." + mSoundScale.ToString() + ".,(" + string.Join(",",
 				mSoundValues.Select(x => "#" + x.StepId)) + ")";
 		}
-		internal override void parseFields(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
-			base.parseFields(str, ref pos, release, len, dictionary);
+			base.parse(str, ref pos, release, len, dictionary);
 			mIsAttenuating = ParserSTEP.StripBool(str, ref pos, len);
 			string f = ParserSTEP.StripField(str, ref pos, len);
 			// The scale is read only from a dotted enumeration field. If the field is not dotted,
