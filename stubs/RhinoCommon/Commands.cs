@@ -20,20 +20,6 @@ namespace Rhino.Commands
 
 namespace Rhino
 {
-  public enum UnitSystem { None = 0, Microns = 1, Millimeters = 2, Centimeters = 3, Meters = 4, Kilometers = 5, Microinches = 6, Mils = 7, Inches = 8, Feet = 9, Miles = 10, CustomUnitSystem = 11, Angstroms = 12, Nanometers = 13, Decimeters = 14, Dekameters = 15, Hectometers = 16, Megameters = 17, Gigameters = 18, Yards = 19, PrinterPoints = 20, PrinterPicas = 21, NauticalMiles = 22, AstronomicalUnits = 23, LightYears = 24, Parsecs = 25, Unset = 255 }
-
-  /// <summary>A document: a plain in-memory holder.</summary>
-  public class RhinoDoc
-  {
-    public RhinoDoc() { ActiveDoc = this; }
-    public static RhinoDoc ActiveDoc { get; set; }
-    public string Name { get; set; } = "";
-    public string Path { get; set; } = "";
-    public UnitSystem ModelUnitSystem { get; set; } = UnitSystem.Millimeters;
-    public double ModelAbsoluteTolerance { get; set; } = 0.001;
-    public double ModelAngleToleranceRadians { get; set; } = Math.PI / 180.0;
-  }
-
   /// <summary>The application: what it prints goes to standard output.</summary>
   public static class RhinoApp
   {

@@ -211,6 +211,7 @@ namespace Rhino.Geometry
     public float X, Y, Z;
     public Point3f(float x, float y, float z) { X = x; Y = y; Z = z; }
     public static explicit operator Point3f(Point3d p) => new Point3f((float)p.X, (float)p.Y, (float)p.Z);
+    public double DistanceTo(Point3f other) => ((Point3d)this).DistanceTo(other);
   }
 
   public struct Vector3f

@@ -91,13 +91,7 @@ namespace Rhino.Geometry
       return Rotation(angle, axis, rotationCenter);
     }
     /// <summary>Maps the initial plane's frame onto the final plane's frame.</summary>
-    public static Transform PlaneToPlane(Plane plane0, Plane plane1)
-    {
-      // world -> plane0 coordinates, then plane1 coordinates -> world
-      var toLocal = ChangeBasis(Plane.WorldXY, plane0);
-      var fromLocal = ChangeBasis(plane1, Plane.WorldXY);
-      return fromLocal * toLocal;
-    }
+    public static Transform PlaneToPlane(Plane plane0, Plane plane1) => ChangeBasis(plane1, Plane.WorldXY) * ChangeBasis(Plane.WorldXY, plane0);
     /// <summary>Mirror across a plane.</summary>
     public static Transform Mirror(Plane mirrorPlane)
     {
@@ -111,25 +105,35 @@ namespace Rhino.Geometry
     }
     public static Transform Mirror(Point3d pointOnMirrorPlane, Vector3d normalToMirrorPlane) => Mirror(new Plane(pointOnMirrorPlane, normalToMirrorPlane));
     /// <summary>
-    /// Maps coordinates in plane1's frame to coordinates in plane0's frame: a point with
-    /// coordinates (a,b,c) relative to plane1 gets the coordinates relative to plane0.
+    /// A change of basis: geometry described in plane0's coordinates comes out described in plane1's coordinates
+    /// (ChangeBasis(WorldXY, plane) takes world points into the plane's coordinates).
     /// </summary>
     public static Transform ChangeBasis(Plane plane0, Plane plane1)
     {
-      // world point of coordinates q in plane1: P = O1 + q.x X1 + q.y Y1 + q.z Z1
-      var fromPlane1 = Identity;
-      fromPlane1.M00 = plane1.XAxis.X; fromPlane1.M01 = plane1.YAxis.X; fromPlane1.M02 = plane1.ZAxis.X; fromPlane1.M03 = plane1.Origin.X;
-      fromPlane1.M10 = plane1.XAxis.Y; fromPlane1.M11 = plane1.YAxis.Y; fromPlane1.M12 = plane1.ZAxis.Y; fromPlane1.M13 = plane1.Origin.Y;
-      fromPlane1.M20 = plane1.XAxis.Z; fromPlane1.M21 = plane1.YAxis.Z; fromPlane1.M22 = plane1.ZAxis.Z; fromPlane1.M23 = plane1.Origin.Z;
+      // P = O0 + a.x X0 + a.y Y0 + a.z Z0 (coordinates a in plane0), then the coordinates of P in plane1
       var fromPlane0 = Identity;
       fromPlane0.M00 = plane0.XAxis.X; fromPlane0.M01 = plane0.YAxis.X; fromPlane0.M02 = plane0.ZAxis.X; fromPlane0.M03 = plane0.Origin.X;
       fromPlane0.M10 = plane0.XAxis.Y; fromPlane0.M11 = plane0.YAxis.Y; fromPlane0.M12 = plane0.ZAxis.Y; fromPlane0.M13 = plane0.Origin.Y;
       fromPlane0.M20 = plane0.XAxis.Z; fromPlane0.M21 = plane0.YAxis.Z; fromPlane0.M22 = plane0.ZAxis.Z; fromPlane0.M23 = plane0.Origin.Z;
-      fromPlane0.TryGetInverse(out var toPlane0);
-      return toPlane0 * fromPlane1;
+      var fromPlane1 = Identity;
+      fromPlane1.M00 = plane1.XAxis.X; fromPlane1.M01 = plane1.YAxis.X; fromPlane1.M02 = plane1.ZAxis.X; fromPlane1.M03 = plane1.Origin.X;
+      fromPlane1.M10 = plane1.XAxis.Y; fromPlane1.M11 = plane1.YAxis.Y; fromPlane1.M12 = plane1.ZAxis.Y; fromPlane1.M13 = plane1.Origin.Y;
+      fromPlane1.M20 = plane1.XAxis.Z; fromPlane1.M21 = plane1.YAxis.Z; fromPlane1.M22 = plane1.ZAxis.Z; fromPlane1.M23 = plane1.Origin.Z;
+      fromPlane1.TryGetInverse(out var toPlane1);
+      return toPlane1 * fromPlane0;
     }
-    public static Transform ChangeBasis(Vector3d initialBasisX, Vector3d initialBasisY, Vector3d initialBasisZ, Vector3d finalBasisX, Vector3d finalBasisY, Vector3d finalBasisZ)
-      => ChangeBasis(new Plane(Point3d.Origin, finalBasisX, finalBasisY, finalBasisZ), new Plane(Point3d.Origin, initialBasisX, initialBasisY, initialBasisZ));
+    /// <summary>The projection onto a plane along its normal.</summary>
+    public static Transform PlanarProjection(Plane plane)
+    {
+      var n = plane.ZAxis; n.Unitize();
+      var p = Identity;
+      p.M00 = 1 - n.X * n.X; p.M01 = -n.X * n.Y; p.M02 = -n.X * n.Z;
+      p.M10 = -n.Y * n.X; p.M11 = 1 - n.Y * n.Y; p.M12 = -n.Y * n.Z;
+      p.M20 = -n.Z * n.X; p.M21 = -n.Z * n.Y; p.M22 = 1 - n.Z * n.Z;
+      var o = new Vector3d(plane.Origin); double d = o * n;
+      p.M03 = d * n.X; p.M13 = d * n.Y; p.M23 = d * n.Z;
+      return p;
+    }
 
     public static Transform operator *(Transform a, Transform b)
     {

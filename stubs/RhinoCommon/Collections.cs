@@ -1,0 +1,192 @@
+// Stand-in for RhinoCommon (Rhino's API): Rhino.Collections (RhinoList, Point3dList, CurveList) and the
+// Polyline built on them, with real math.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Rhino.Geometry;
+
+namespace Rhino.Collections
+{
+  /// <summary>A list with the members Rhino's own list offers.</summary>
+  public class RhinoList<T> : IList<T>, IReadOnlyList<T>
+  {
+    internal List<T> m_items;
+    public RhinoList() { m_items = new List<T>(); }
+    public RhinoList(int initialCapacity) { m_items = new List<T>(Math.Max(0, initialCapacity)); }
+    public RhinoList(IEnumerable<T> collection) { m_items = collection == null ? new List<T>() : new List<T>(collection); }
+    public int Count => m_items.Count;
+    public int Capacity { get => m_items.Capacity; set => m_items.Capacity = value; }
+    public bool IsReadOnly => false;
+    public T this[int index] { get => m_items[index]; set => m_items[index] = value; }
+    public T First => m_items.Count > 0 ? m_items[0] : default(T);
+    public T Last => m_items.Count > 0 ? m_items[m_items.Count - 1] : default(T);
+    public void Add(T item) => m_items.Add(item);
+    public void AddRange(IEnumerable<T> collection) { if (collection != null) m_items.AddRange(collection.ToList()); }
+    public void Insert(int index, T item) => m_items.Insert(index, item);
+    public void InsertRange(int index, IEnumerable<T> collection) => m_items.InsertRange(index, collection.ToList());
+    public bool Remove(T item) => m_items.Remove(item);
+    public void RemoveAt(int index) => m_items.RemoveAt(index);
+    public void RemoveRange(int index, int count) => m_items.RemoveRange(index, count);
+    public int RemoveAll(Predicate<T> match) => m_items.RemoveAll(match);
+    public void Clear() => m_items.Clear();
+    public bool Contains(T item) => m_items.Contains(item);
+    public int IndexOf(T item) => m_items.IndexOf(item);
+    public void CopyTo(T[] array, int arrayIndex) => m_items.CopyTo(array, arrayIndex);
+    public RhinoList<TOutput> ConvertAll<TOutput>(Converter<T, TOutput> converter) => new RhinoList<TOutput>(m_items.ConvertAll(converter));
+    public RhinoList<T> GetRange(int index, int count) => new RhinoList<T>(m_items.GetRange(index, count));
+    public void Reverse() => m_items.Reverse();
+    public void Sort(Comparison<T> comparison) => m_items.Sort(comparison);
+    public T[] ToArray() => m_items.ToArray();
+    public IEnumerator<T> GetEnumerator() => m_items.GetEnumerator();
+    IEnumerator IEnumerable.GetEnumerator() => m_items.GetEnumerator();
+  }
+
+  public class Point3dList : RhinoList<Point3d>
+  {
+    public Point3dList() { }
+    public Point3dList(int initialCapacity) : base(initialCapacity) { }
+    public Point3dList(IEnumerable<Point3d> collection) : base(collection) { }
+    public Point3dList(params Point3d[] initialPoints) : base(initialPoints) { }
+    public void Add(double x, double y, double z) => Add(new Point3d(x, y, z));
+    public BoundingBox BoundingBox => new BoundingBox(m_items);
+    /// <summary>The index of the point nearest to testPoint; -1 for an empty list.</summary>
+    public int ClosestIndex(Point3d testPoint)
+    {
+      int best = -1; double d = double.MaxValue;
+      for (int i = 0; i < m_items.Count; i++) { double di = m_items[i].DistanceToSquared(testPoint); if (di < d) { d = di; best = i; } }
+      return best;
+    }
+    public void Transform(Transform xform) { for (int i = 0; i < m_items.Count; i++) m_items[i] = xform * m_items[i]; }
+    public void SetAllX(double x) { for (int i = 0; i < m_items.Count; i++) { var p = m_items[i]; p.X = x; m_items[i] = p; } }
+    public void SetAllY(double y) { for (int i = 0; i < m_items.Count; i++) { var p = m_items[i]; p.Y = y; m_items[i] = p; } }
+    public void SetAllZ(double z) { for (int i = 0; i < m_items.Count; i++) { var p = m_items[i]; p.Z = z; m_items[i] = p; } }
+  }
+
+  public class CurveList : RhinoList<Curve>
+  {
+    public CurveList() { }
+    public CurveList(IEnumerable<Curve> collection) : base(collection) { }
+    public void Add(Line line) => Add(new LineCurve(line));
+    public void Add(Arc arc) => Add(new ArcCurve(arc));
+    public void Add(Circle circle) => Add(new ArcCurve(circle));
+    public void Add(Polyline polyline) => Add(new PolylineCurve(polyline));
+  }
+}
+
+namespace Rhino.Geometry
+{
+  using Rhino.Collections;
+
+  /// <summary>An ordered list of points joined by straight segments.</summary>
+  public class Polyline : Point3dList
+  {
+    public Polyline() { }
+    public Polyline(int initialCapacity) : base(initialCapacity) { }
+    public Polyline(IEnumerable<Point3d> collection) : base(collection) { }
+    public bool IsValid => Count >= 2 && m_items.All(p => p.IsValid) && Length > 0;
+    public int SegmentCount => Math.Max(0, Count - 1);
+    /// <summary>At least four points and the last one equal to the first.</summary>
+    public bool IsClosed => Count >= 4 && m_items[0] == m_items[Count - 1];
+    public bool IsClosedWithinTolerance(double tolerance) => Count >= 4 && m_items[0].DistanceTo(m_items[Count - 1]) <= tolerance;
+    public double Length { get { double l = 0; for (int i = 1; i < Count; i++) l += m_items[i - 1].DistanceTo(m_items[i]); return l; } }
+    public Point3d CenterPoint()
+    {
+      if (Count == 0) return Point3d.Unset;
+      var pts = IsClosed ? m_items.Take(Count - 1).ToList() : m_items;
+      var s = Point3d.Origin; foreach (var p in pts) s += p; return s / pts.Count;
+    }
+    public Line SegmentAt(int index) => index < 0 || index >= SegmentCount ? Line.Unset : new Line(m_items[index], m_items[index + 1]);
+    public Line[] GetSegments() { if (Count < 2) return null; var r = new Line[SegmentCount]; for (int i = 0; i < r.Length; i++) r[i] = SegmentAt(i); return r; }
+    /// <summary>Parameter t runs from 0 at the first point to SegmentCount at the last, one per segment.</summary>
+    public Point3d PointAt(double t)
+    {
+      if (Count == 0) return Point3d.Unset;
+      if (Count == 1) return m_items[0];
+      int i = (int)Math.Floor(t); i = Math.Max(0, Math.Min(SegmentCount - 1, i));
+      return new Line(m_items[i], m_items[i + 1]).PointAt(t - i);
+    }
+    public Vector3d TangentAt(double t)
+    {
+      if (Count < 2) return Vector3d.Unset;
+      int i = (int)Math.Floor(t); i = Math.Max(0, Math.Min(SegmentCount - 1, i));
+      return new Line(m_items[i], m_items[i + 1]).UnitTangent;
+    }
+    public double ClosestParameter(Point3d testPoint)
+    {
+      if (Count == 0) return RhinoMath.UnsetValue;
+      if (Count == 1) return 0;
+      double best = 0, d = double.MaxValue;
+      for (int i = 0; i < SegmentCount; i++)
+      {
+        var l = new Line(m_items[i], m_items[i + 1]);
+        double t = Math.Max(0, Math.Min(1, l.ClosestParameter(testPoint)));
+        double di = l.PointAt(t).DistanceToSquared(testPoint);
+        if (di < d) { d = di; best = i + t; }
+      }
+      return best;
+    }
+    public Point3d ClosestPoint(Point3d testPoint) => PointAt(ClosestParameter(testPoint));
+    /// <summary>The part of the polyline between two parameters (one per segment).</summary>
+    public Polyline Trim(Interval domain)
+    {
+      double t0 = Math.Max(0, domain.Min), t1 = Math.Min(SegmentCount, domain.Max);
+      if (Count < 2 || !(t1 > t0)) return new Polyline();
+      var r = new Polyline { PointAt(t0) };
+      for (int i = (int)Math.Floor(t0) + 1; i < t1; i++) r.Add(m_items[i]);
+      r.Add(PointAt(t1));
+      return r;
+    }
+    /// <summary>
+    /// Collapses segments shorter than the tolerance: an inner short segment becomes its mid point, one at an end
+    /// keeps the end point. Returns the number of segments collapsed.
+    /// </summary>
+    public int CollapseShortSegments(double tolerance)
+    {
+      int n = 0;
+      for (int i = 0; i < Count - 1 && Count > 2;)
+      {
+        if (m_items[i].DistanceTo(m_items[i + 1]) >= tolerance) { i++; continue; }
+        if (i == 0) m_items.RemoveAt(1);
+        else if (i + 1 == Count - 1) m_items.RemoveAt(i);
+        else { m_items[i] = 0.5 * (m_items[i] + m_items[i + 1]); m_items.RemoveAt(i + 1); }
+        n++;
+      }
+      return n;
+    }
+    /// <summary>Removes points that repeat the one before them (within tolerance). Returns the number removed.</summary>
+    public int DeleteShortSegments(double tolerance)
+    {
+      int n = 0;
+      for (int i = 1; i < Count;)
+        if (Count > 2 && m_items[i - 1].DistanceTo(m_items[i]) <= tolerance) { m_items.RemoveAt(i == Count - 1 ? i - 1 : i); n++; } else i++;
+      return n;
+    }
+    /// <summary>Removes inner points where the two segments run on in one direction (within the angle tolerance).</summary>
+    public int MergeColinearSegments(double angleTolerance, bool includeSeam)
+    {
+      int n = 0;
+      for (int i = 1; i < Count - 1;)
+      {
+        var a = m_items[i] - m_items[i - 1]; var b = m_items[i + 1] - m_items[i];
+        if (a.IsParallelTo(b, angleTolerance) == 1) { m_items.RemoveAt(i); n++; } else i++;
+      }
+      if (includeSeam && IsClosed && Count > 4)
+      {
+        var a = m_items[0] - m_items[Count - 2]; var b = m_items[1] - m_items[0];
+        if (a.IsParallelTo(b, angleTolerance) == 1) { m_items.RemoveAt(0); m_items[Count - 1] = m_items[0]; n++; }
+      }
+      return n;
+    }
+    public Polyline Duplicate() => new Polyline(m_items);
+    public PolylineCurve ToPolylineCurve() => new PolylineCurve(m_items);
+    public NurbsCurve ToNurbsCurve() => Count < 2 ? null : NurbsCurve.FromPoints(m_items, 1, null);
+    public static Polyline CreateInscribedPolygon(Circle circle, int sideCount)
+    {
+      if (sideCount < 3 || !circle.IsValid) return null;
+      var pl = new Polyline(sideCount + 1);
+      for (int i = 0; i <= sideCount; i++) pl.Add(circle.PointAt(2 * Math.PI * (i % sideCount) / sideCount));
+      return pl;
+    }
+  }
+}
