@@ -58,9 +58,6 @@ namespace Rhino.Collections
       return best;
     }
     public void Transform(Transform xform) { for (int i = 0; i < m_items.Count; i++) m_items[i] = xform * m_items[i]; }
-    public void SetAllX(double x) { for (int i = 0; i < m_items.Count; i++) { var p = m_items[i]; p.X = x; m_items[i] = p; } }
-    public void SetAllY(double y) { for (int i = 0; i < m_items.Count; i++) { var p = m_items[i]; p.Y = y; m_items[i] = p; } }
-    public void SetAllZ(double z) { for (int i = 0; i < m_items.Count; i++) { var p = m_items[i]; p.Z = z; m_items[i] = p; } }
   }
 
   public class CurveList : RhinoList<Curve>
@@ -90,14 +87,7 @@ namespace Rhino.Geometry
     public bool IsClosed => Count >= 4 && m_items[0] == m_items[Count - 1];
     public bool IsClosedWithinTolerance(double tolerance) => Count >= 4 && m_items[0].DistanceTo(m_items[Count - 1]) <= tolerance;
     public double Length { get { double l = 0; for (int i = 1; i < Count; i++) l += m_items[i - 1].DistanceTo(m_items[i]); return l; } }
-    public Point3d CenterPoint()
-    {
-      if (Count == 0) return Point3d.Unset;
-      var pts = IsClosed ? m_items.Take(Count - 1).ToList() : m_items;
-      var s = Point3d.Origin; foreach (var p in pts) s += p; return s / pts.Count;
-    }
     public Line SegmentAt(int index) => index < 0 || index >= SegmentCount ? Line.Unset : new Line(m_items[index], m_items[index + 1]);
-    public Line[] GetSegments() { if (Count < 2) return null; var r = new Line[SegmentCount]; for (int i = 0; i < r.Length; i++) r[i] = SegmentAt(i); return r; }
     /// <summary>Parameter t runs from 0 at the first point to SegmentCount at the last, one per segment.</summary>
     public Point3d PointAt(double t)
     {
@@ -154,39 +144,8 @@ namespace Rhino.Geometry
       }
       return n;
     }
-    /// <summary>Removes points that repeat the one before them (within tolerance). Returns the number removed.</summary>
-    public int DeleteShortSegments(double tolerance)
-    {
-      int n = 0;
-      for (int i = 1; i < Count;)
-        if (Count > 2 && m_items[i - 1].DistanceTo(m_items[i]) <= tolerance) { m_items.RemoveAt(i == Count - 1 ? i - 1 : i); n++; } else i++;
-      return n;
-    }
-    /// <summary>Removes inner points where the two segments run on in one direction (within the angle tolerance).</summary>
-    public int MergeColinearSegments(double angleTolerance, bool includeSeam)
-    {
-      int n = 0;
-      for (int i = 1; i < Count - 1;)
-      {
-        var a = m_items[i] - m_items[i - 1]; var b = m_items[i + 1] - m_items[i];
-        if (a.IsParallelTo(b, angleTolerance) == 1) { m_items.RemoveAt(i); n++; } else i++;
-      }
-      if (includeSeam && IsClosed && Count > 4)
-      {
-        var a = m_items[0] - m_items[Count - 2]; var b = m_items[1] - m_items[0];
-        if (a.IsParallelTo(b, angleTolerance) == 1) { m_items.RemoveAt(0); m_items[Count - 1] = m_items[0]; n++; }
-      }
-      return n;
-    }
     public Polyline Duplicate() => new Polyline(m_items);
     public PolylineCurve ToPolylineCurve() => new PolylineCurve(m_items);
     public NurbsCurve ToNurbsCurve() => Count < 2 ? null : NurbsCurve.FromPoints(m_items, 1, null);
-    public static Polyline CreateInscribedPolygon(Circle circle, int sideCount)
-    {
-      if (sideCount < 3 || !circle.IsValid) return null;
-      var pl = new Polyline(sideCount + 1);
-      for (int i = 0; i <= sideCount; i++) pl.Add(circle.PointAt(2 * Math.PI * (i % sideCount) / sideCount));
-      return pl;
-    }
   }
 }

@@ -61,14 +61,6 @@ namespace Rhino.DocObjects
     public Guid ParentLayerId { get; set; }
     public int LayerIndex => Index;
     public Render.RenderMaterial RenderMaterial { get; set; }
-    public string FullPath
-    {
-      get
-      {
-        var parent = m_doc?.Layers.FindId(ParentLayerId);
-        return parent == null ? Name : parent.FullPath + "::" + Name;
-      }
-    }
     /// <summary>The layers of the same document whose parent is this layer; null when there are none.</summary>
     public Layer[] GetChildren()
     {
@@ -92,15 +84,12 @@ namespace Rhino.DocObjects
     public ObjectColorSource ColorSource { get; set; } = ObjectColorSource.ColorFromLayer;
     public ObjectMaterialSource MaterialSource { get; set; } = ObjectMaterialSource.MaterialFromLayer;
     public int MaterialIndex { get; set; } = -1;
-    public bool Visible { get; set; } = true;
     public ObjectAttributes Duplicate() => (ObjectAttributes)MemberwiseClone();
   }
 
   public class ObjectEnumeratorSettings
   {
     public bool NormalObjects { get; set; } = true;
-    public bool LockedObjects { get; set; } = true;
-    public bool HiddenObjects { get; set; }
     public bool DeletedObjects { get; set; }
     public ObjectType ObjectTypeFilter { get; set; } = ObjectType.AnyObject;
     public int LayerIndexFilter { get; set; } = -1;
@@ -183,7 +172,6 @@ namespace Rhino.DocObjects.Tables
     internal LayerTable(RhinoDoc doc) { m_doc = doc; }
     public int Count => m.Count;
     public int CurrentLayerIndex { get; set; }
-    public Layer CurrentLayer => this[CurrentLayerIndex];
     /// <summary>The layer at the index; null past the table.</summary>
     public Layer this[int index] => index >= 0 && index < m.Count ? m[index] : null;
     /// <summary>Adds a copy of the layer; -1 when its name is empty or already taken under the same parent.</summary>
@@ -212,8 +200,6 @@ namespace Rhino.DocObjects.Tables
     /// <summary>The index of the layer with the id; -1 when there is none.</summary>
     public int Find(Guid layerId, bool ignoreDeletedLayers) => m.FindIndex(l => l.Id == layerId && !(ignoreDeletedLayers && l.IsDeleted));
     public Layer FindId(Guid layerId) => m.FirstOrDefault(l => l.Id == layerId && !l.IsDeleted);
-    public Layer FindName(string layerName) => m.FirstOrDefault(l => !l.IsDeleted && string.Equals(l.Name, layerName, StringComparison.OrdinalIgnoreCase));
-    public int FindByFullPath(string layerPath, int notFoundReturnValue) { var l = m.FirstOrDefault(x => !x.IsDeleted && string.Equals(x.FullPath, layerPath, StringComparison.OrdinalIgnoreCase)); return l == null ? notFoundReturnValue : l.Index; }
     public IEnumerator<Layer> GetEnumerator() => m.GetEnumerator();
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
   }
@@ -338,7 +324,6 @@ namespace Rhino.DocObjects.Tables
   /// <summary>No views are drawn here: redrawing does nothing.</summary>
   public class ViewTable
   {
-    public bool RedrawEnabled { get; set; } = true;
     public void Redraw() { }
   }
 }

@@ -62,7 +62,6 @@ namespace Rhino.Input.Custom
     internal GetPointDrawEventArgs() { }
     public DisplayPipeline Display => null;
     public RhinoViewport Viewport => null;
-    public Point3d CurrentPoint => Point3d.Unset;
   }
 
   /// <summary>Asks for a point: no one picks one here (Cancel); the mouse and draw events never fire.</summary>

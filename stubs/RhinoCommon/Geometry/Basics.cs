@@ -21,8 +21,6 @@ namespace Rhino.Geometry
     public double Length => m_t1 - m_t0;
     public bool IsValid => RhinoMath.IsValidDouble(m_t0) && RhinoMath.IsValidDouble(m_t1);
     public bool IsIncreasing => IsValid && m_t0 < m_t1;
-    public bool IsDecreasing => IsValid && m_t0 > m_t1;
-    public bool IsSingleton => IsValid && m_t0 == m_t1;
     /// <summary>The parameter at a normalized position (0 = T0, 1 = T1).</summary>
     public double ParameterAt(double normalizedParameter) => m_t0 + normalizedParameter * (m_t1 - m_t0);
     public double NormalizedParameterAt(double intervalParameter) => m_t1 == m_t0 ? 0 : (intervalParameter - m_t0) / (m_t1 - m_t0);
@@ -92,7 +90,6 @@ namespace Rhino.Geometry
       return PointAt(t);
     }
     public double DistanceTo(Point3d testPoint, bool limitToFiniteSegment) => ClosestPoint(testPoint, limitToFiniteSegment).DistanceTo(testPoint);
-    public double MinimumDistanceTo(Point3d testPoint) => DistanceTo(testPoint, true);
     /// <summary>Moves the ends outward along the line (negative lengths shorten it).</summary>
     public bool Extend(double startLength, double endLength)
     {
@@ -148,13 +145,6 @@ namespace Rhino.Geometry
       if (!IsValid) return null;
       return new[] { Corner(true, true, true), Corner(false, true, true), Corner(false, false, true), Corner(true, false, true),
                      Corner(true, true, false), Corner(false, true, false), Corner(false, false, false), Corner(true, false, false) };
-    }
-    public Line[] GetEdges()
-    {
-      var c = GetCorners(); if (c == null) return null;
-      return new[] { new Line(c[0], c[1]), new Line(c[1], c[2]), new Line(c[2], c[3]), new Line(c[3], c[0]),
-                     new Line(c[4], c[5]), new Line(c[5], c[6]), new Line(c[6], c[7]), new Line(c[7], c[4]),
-                     new Line(c[0], c[4]), new Line(c[1], c[5]), new Line(c[2], c[6]), new Line(c[3], c[7]) };
     }
     public Point3d ClosestPoint(Point3d point) => new Point3d(Math.Max(m_min.X, Math.Min(m_max.X, point.X)), Math.Max(m_min.Y, Math.Min(m_max.Y, point.Y)), Math.Max(m_min.Z, Math.Min(m_max.Z, point.Z)));
     public bool Contains(Point3d point) => Contains(point, false);
@@ -274,7 +264,6 @@ namespace Rhino.Geometry
     public static Sphere Unset => new Sphere(Plane.Unset, RhinoMath.UnsetValue);
     public Point3d Center { get => m_plane.Origin; set => m_plane.Origin = value; }
     public double Radius { get => m_radius; set => m_radius = value; }
-    public Plane EquatorialPlane { get => m_plane; set => m_plane = value; }
     public bool IsValid => m_plane.IsValid && m_radius > 0 && RhinoMath.IsValidDouble(m_radius);
   }
 
@@ -302,7 +291,6 @@ namespace Rhino.Geometry
     public double Diameter { get => 2 * m_radius; set => m_radius = 0.5 * value; }
     public Point3d Center { get => m_plane.Origin; set => m_plane.Origin = value; }
     public Vector3d Normal => m_plane.ZAxis;
-    public double Circumference => 2 * Math.PI * Math.Abs(m_radius);
     public BoundingBox BoundingBox => new Arc(this, 2 * Math.PI).BoundingBox();
     public bool IsValid => m_plane.IsValid && m_radius > 0 && RhinoMath.IsValidDouble(m_radius);
     public Point3d PointAt(double t) => m_plane.Origin + m_radius * Math.Cos(t) * m_plane.XAxis + m_radius * Math.Sin(t) * m_plane.YAxis;
@@ -384,13 +372,9 @@ namespace Rhino.Geometry
     public double StartAngle { get => m_angle.T0; set => m_angle.T0 = value; }
     public double EndAngle { get => m_angle.T1; set => m_angle.T1 = value; }
     public double Angle { get => m_angle.Length; set => m_angle.T1 = m_angle.T0 + value; }
-    public double StartAngleDegrees => RhinoMath.ToDegrees(m_angle.T0);
-    public double EndAngleDegrees => RhinoMath.ToDegrees(m_angle.T1);
-    public double AngleDegrees => RhinoMath.ToDegrees(Angle);
     public bool IsValid => m_plane.IsValid && m_radius > 0 && RhinoMath.IsValidDouble(m_radius) && m_angle.IsValid && Angle > RhinoMath.ZeroTolerance && Angle <= 2 * Math.PI + RhinoMath.ZeroTolerance;
     public bool IsCircle => Math.Abs(Math.Abs(Angle) - 2 * Math.PI) <= RhinoMath.ZeroTolerance;
     public double Length => Math.Abs(Angle * m_radius);
-    public double Circumference => 2 * Math.PI * Math.Abs(m_radius);
     public Point3d StartPoint => PointAt(m_angle.T0);
     public Point3d MidPoint => PointAt(m_angle.Mid);
     public Point3d EndPoint => PointAt(m_angle.T1);
@@ -451,8 +435,6 @@ namespace Rhino.Geometry
     Plane m_plane; double m_r1, m_r2;
     public Ellipse(Plane plane, double radius1, double radius2) { m_plane = plane; m_r1 = radius1; m_r2 = radius2; }
     public Plane Plane { get => m_plane; set => m_plane = value; }
-    public double Radius1 { get => m_r1; set => m_r1 = value; }
-    public double Radius2 { get => m_r2; set => m_r2 = value; }
     public bool IsValid => m_plane.IsValid && m_r1 > 0 && m_r2 > 0;
     /// <summary>The ellipse as an exact rational quadratic curve (a circle scaled along the plane's Y axis).</summary>
     public NurbsCurve ToNurbsCurve()
@@ -482,7 +464,6 @@ namespace Rhino.Geometry
     public double Width => Math.Abs(m_x.Length);
     public double Height => Math.Abs(m_y.Length);
     public double Area => Width * Height;
-    public double Circumference => 2 * (Width + Height);
     public Point3d Center => m_plane.PointAt(m_x.Mid, m_y.Mid);
     public bool IsValid => m_plane.IsValid && m_x.IsValid && m_y.IsValid && m_x.Length != 0 && m_y.Length != 0;
     /// <summary>Corner 0 at (X.T0, Y.T0), then counter-clockwise in the plane: 1 (X.T1, Y.T0), 2 (X.T1, Y.T1), 3 (X.T0, Y.T1).</summary>

@@ -251,7 +251,6 @@ namespace Rhino.Geometry
   public class BrepTrim : Curve
   {
     internal BrepTrim() { }
-    public int TrimIndex { get; internal set; } = -1;
     public BrepEdge Edge => null;
     public BrepLoop Loop => null;
     public BrepFace Face => null;
@@ -275,7 +274,6 @@ namespace Rhino.Geometry
   {
     internal BrepVertex(Point3d location) : base(location) { }
     public int VertexIndex { get; internal set; } = -1;
-    public int[] EdgeIndices() => new int[0];
   }
 
   /// <summary>A sweep of shapes along one rail: held settings; the sweep itself is not rebuilt (no Breps).</summary>

@@ -42,12 +42,6 @@ namespace Rhino.Geometry
       if (d == null || !d.Transform(Geometry.Transform.ChangeBasis(Plane.WorldXY, plane))) return BoundingBox.Empty;
       return d.GetBoundingBox(true);
     }
-    public BoundingBox GetBoundingBox(Transform xform)
-    {
-      var d = Duplicate();
-      if (d == null || !d.Transform(xform)) return BoundingBox.Empty;
-      return d.GetBoundingBox(true);
-    }
     /// <summary>Whether a non-uniform transform can be applied (arcs and surfaces of revolution cannot).</summary>
     public virtual bool IsDeformable => true;
     public virtual bool MakeDeformable() => IsDeformable;
@@ -88,7 +82,6 @@ namespace Rhino.Geometry
       }
       /// <summary>The parameter at a length measured from the piece's start.</summary>
       public double ParameterAtLength(double s) { double l = Length; return Dom.ParameterAt(l > 0 ? s / l : 0); }
-      public double LengthAt(double t) => Length * Dom.NormalizedParameterAt(t);
       public BoundingBox BoundingBox => IsArc ? Arc.BoundingBox() : Line.BoundingBox;
       /// <summary>This piece over a part of its domain.</summary>
       public Piece Sub(double t0, double t1)
@@ -114,7 +107,6 @@ namespace Rhino.Geometry
 
     public virtual Interval Domain { get; set; }
     public virtual int Degree => 1;
-    public virtual int Dimension => 3;
     public virtual int SpanCount => GetPieces()?.Count ?? 1;
     public virtual bool IsPeriodic => false;
     public override bool IsValid { get { var p = GetPieces(); return p != null && p.Count > 0 && GetLength() > 0; } }
@@ -140,11 +132,6 @@ namespace Rhino.Geometry
     public Vector3d TangentAtEnd => TangentAt(Domain.T1);
 
     public virtual double GetLength() { var p = GetPieces(); return p == null ? 0 : p.Sum(q => q.Length); }
-    public double GetLength(Interval subdomain)
-    {
-      var c = Trim(subdomain.Min, subdomain.Max);
-      return c == null ? 0 : c.GetLength();
-    }
     /// <summary>The parameter at a length from the start; false past either end.</summary>
     public virtual bool LengthParameter(double segmentLength, out double t)
     {
@@ -228,9 +215,7 @@ namespace Rhino.Geometry
       parameters = new[] { p[0].Dom.T0 }.Concat(p.Select(q => q.Dom.T1)).ToArray();
       return true;
     }
-    public bool IsArc() => IsArc(RhinoMath.ZeroTolerance);
     public bool IsArc(double tolerance) => TryGetArc(out _, tolerance);
-    public bool TryGetArc(out Arc arc) => TryGetArc(out arc, RhinoMath.ZeroTolerance);
     /// <summary>The curve as one arc: its pieces are arcs of one circle, one after the other (or, for a curve with no pieces, every sampled point lies on the arc through its start, middle and end).</summary>
     public virtual bool TryGetArc(out Arc arc, double tolerance)
     {
@@ -256,7 +241,6 @@ namespace Rhino.Geometry
       arc = new Arc(first.Plane, first.Radius, 0); arc.AngleDomain = new Interval(first.StartAngle, first.StartAngle + angle);
       return true;
     }
-    public bool IsCircle() => IsCircle(RhinoMath.ZeroTolerance);
     public bool IsCircle(double tolerance) => TryGetCircle(out _, tolerance);
     public bool TryGetCircle(out Circle circle) => TryGetCircle(out circle, RhinoMath.ZeroTolerance);
     public bool TryGetCircle(out Circle circle, double tolerance)
@@ -315,7 +299,6 @@ namespace Rhino.Geometry
       if (pts.Any(q => Math.Abs(pl.DistanceTo(q)) > tol)) return false;
       plane = pl; return true;
     }
-    public bool IsInPlane(Plane testPlane, double tolerance) => ShapePoints().All(q => Math.Abs(testPlane.DistanceTo(q)) <= tolerance);
 
     /// <summary>The signed area of a closed curve seen in the plane (Green's theorem over its pieces, Gauss-Legendre per piece).</summary>
     internal bool SignedAreaAndCentroid(Plane plane, out double area, out Point3d centroid)
@@ -449,12 +432,6 @@ namespace Rhino.Geometry
         if (LengthParameter(reverse ? len - s : s, out double t)) r.Add(t);
       return r.ToArray();
     }
-    public double[] DivideByLength(double segmentLength, bool includeEnds, out Point3d[] points)
-    {
-      var t = DivideByLength(segmentLength, includeEnds);
-      points = t?.Select(PointAt).ToArray();
-      return t;
-    }
 
     /// <summary>The first place after t0 (up to t1, the end excluded) where the curve's pieces meet with less than the continuity asked for.</summary>
     public bool GetNextDiscontinuity(Continuity continuityType, double t0, double t1, out double t)
@@ -484,28 +461,6 @@ namespace Rhino.Geometry
     public virtual bool Reverse() => false;
     public virtual Curve Trim(double t0, double t1) => null;
     public Curve Trim(Interval domain) => Trim(domain.T0, domain.T1);
-    public Curve Trim(CurveEnd side, double length)
-    {
-      double len = GetLength();
-      double a = (side & CurveEnd.Start) != 0 ? length : 0, b = (side & CurveEnd.End) != 0 ? len - length : len;
-      if (!LengthParameter(a, out double t0) || !LengthParameter(b, out double t1)) return null;
-      return Trim(t0, t1);
-    }
-    /// <summary>The two parts on either side of t; null when t is not inside the domain.</summary>
-    public Curve[] Split(double t)
-    {
-      if (!(Domain.Min < t && t < Domain.Max)) return null;
-      var a = Trim(Domain.T0, t); var b = Trim(t, Domain.T1);
-      return a == null || b == null ? null : new[] { a, b };
-    }
-    public Curve[] Split(IEnumerable<double> t)
-    {
-      var ts = t.Where(x => Domain.Min < x && x < Domain.Max).Distinct().OrderBy(x => x).ToList();
-      var all = new List<double> { Domain.T0 }; all.AddRange(ts); all.Add(Domain.T1);
-      var r = new List<Curve>();
-      for (int i = 0; i + 1 < all.Count; i++) { var c = Trim(all[i], all[i + 1]); if (c != null) r.Add(c); }
-      return r.ToArray();
-    }
     public virtual bool SetStartPoint(Point3d point) => false;
     public virtual bool SetEndPoint(Point3d point) => false;
     /// <summary>Moves the end onto the start when the gap is within tolerance (0: any gap).</summary>
@@ -584,7 +539,6 @@ namespace Rhino.Geometry
     }
     // The kernel's approximation and distance operations: not rebuilt, they fail as RhinoCommon does.
     public Curve[] Offset(Point3d directionPoint, Vector3d normal, double distance, double tolerance, CurveOffsetCornerStyle cornerStyle) => null;
-    public Curve[] Offset(Plane plane, double distance, double tolerance, CurveOffsetCornerStyle cornerStyle) => null;
     public Curve Fit(int degree, double fitTolerance, double angleTolerance) => null;
     public Curve Simplify(CurveSimplifyOptions options, double distanceTolerance, double angleToleranceRadians) => null;
     public static bool GetDistancesBetweenCurves(Curve curveA, Curve curveB, double tolerance, out double maxDistance, out double maxDistanceParameterA, out double maxDistanceParameterB, out double minDistance, out double minDistanceParameterA, out double minDistanceParameterB)

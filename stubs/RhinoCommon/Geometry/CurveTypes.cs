@@ -105,9 +105,6 @@ namespace Rhino.Geometry
     public ArcCurve(Circle circle) : this(new Arc(circle, 2 * Math.PI)) { }
     public Arc Arc => m_arc;
     public double Radius => m_arc.Radius;
-    public double AngleRadians => m_arc.Angle;
-    public double AngleDegrees => m_arc.AngleDegrees;
-    public bool IsCompleteCircle => m_arc.IsCircle;
     public override Interval Domain { get => m_dom; set => m_dom = value; }
     public override int Degree => 2;
     internal override List<Piece> GetPieces() => new List<Piece> { new Piece(m_arc, m_dom) };

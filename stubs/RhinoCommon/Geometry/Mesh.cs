@@ -42,8 +42,6 @@ namespace Rhino.Geometry
     MeshNgon(uint[] boundary, uint[] faces) { m_boundary = boundary; m_faces = faces; }
     public static MeshNgon Create(IList<int> meshVertexIndexList, IList<int> meshFaceIndexList)
       => meshVertexIndexList == null || meshFaceIndexList == null ? null : new MeshNgon(meshVertexIndexList.Select(i => (uint)i).ToArray(), meshFaceIndexList.Select(i => (uint)i).ToArray());
-    public int BoundaryVertexCount => m_boundary.Length;
-    public int FaceCount => m_faces.Length;
     public uint[] BoundaryVertexIndexList() => (uint[])m_boundary.Clone();
     public uint[] FaceIndexList() => (uint[])m_faces.Clone();
     internal MeshNgon Offset(int vertexOffset, int faceOffset) => new MeshNgon(m_boundary.Select(v => (uint)(v + vertexOffset)).ToArray(), m_faces.Select(f => (uint)(f + faceOffset)).ToArray());
@@ -512,7 +510,6 @@ namespace Rhino.Geometry.Collections
     readonly Mesh m;
     internal MeshVertexList(Mesh mesh) { m = mesh; }
     public int Count => m.m_v.Count;
-    public bool UseDoublePrecisionVertices { get => true; set { } }
     public Point3f this[int index] { get => (Point3f)m.m_v[index]; set { m.m_v[index] = value; m.Changed(); } }
     public int Add(Point3d vertex) { m.m_v.Add(vertex); if (m.m_n.Count > 0) m.m_n.Add(new Vector3f()); m.Changed(); return m.m_v.Count - 1; }
     public int Add(Point3f vertex) => Add((Point3d)vertex);
@@ -689,17 +686,10 @@ namespace Rhino.Geometry.Collections
     internal MeshTopologyVertexList(Mesh mesh) { m = mesh; }
     public int Count => m.Topo.Locations.Count;
     public Point3f this[int index] => (Point3f)m.Topo.Locations[index];
-    public int[] MeshVertexIndices(int topologyVertexIndex) => m.Topo.TopoMeshVertices[topologyVertexIndex].ToArray();
-    public int TopologyVertexIndex(int vertexIndex) => m.Topo.VertexTopo[vertexIndex];
     public int[] ConnectedTopologyVertices(int topologyVertexIndex)
     {
       var t = m.Topo;
       return t.EdgeVertices.Where(e => e.I == topologyVertexIndex || e.J == topologyVertexIndex).Select(e => e.I == topologyVertexIndex ? e.J : e.I).ToArray();
-    }
-    public int[] ConnectedFaces(int topologyVertexIndex)
-    {
-      var t = m.Topo;
-      return Enumerable.Range(0, m.m_f.Count).Where(f => m.m_f[f].Corners.Any(c => c < t.VertexTopo.Length && t.VertexTopo[c] == topologyVertexIndex)).ToArray();
     }
   }
 
@@ -712,6 +702,5 @@ namespace Rhino.Geometry.Collections
     public Line EdgeLine(int topologyEdgeIndex) { var t = m.Topo; var e = t.EdgeVertices[topologyEdgeIndex]; return new Line(t.Locations[e.I], t.Locations[e.J]); }
     public int[] GetConnectedFaces(int topologyEdgeIndex) => m.Topo.EdgeFaces[topologyEdgeIndex].ToArray();
     public int GetEdgeIndex(int topologyVertex1, int topologyVertex2) => m.Topo.EdgeIndex.TryGetValue((Math.Min(topologyVertex1, topologyVertex2), Math.Max(topologyVertex1, topologyVertex2)), out int e) ? e : -1;
-    public int[] GetEdgesForFace(int faceIndex) => m.Topo.FaceEdges[faceIndex].ToArray();
   }
 }

@@ -34,7 +34,6 @@ namespace Rhino.Geometry
 
     public override int Degree => m_degree;
     public int Order => m_degree + 1;
-    public bool IsRational => m_w.Any(w => w != 1.0);
     public NurbsCurvePointList Points => new NurbsCurvePointList(this);
     public NurbsCurveKnotList Knots => new NurbsCurveKnotList(this);
     public override GeometryBase Duplicate() => new NurbsCurve(this);

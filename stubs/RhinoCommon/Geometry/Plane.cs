@@ -61,8 +61,6 @@ namespace Rhino.Geometry
     {
       var d = ptSample - m_origin; ptPlane = new Point3d(d * m_x, d * m_y, d * m_z); return true;
     }
-    public double[] GetPlaneEquation() => new[] { m_z.X, m_z.Y, m_z.Z, -(m_z * new Vector3d(m_origin)) };
-    public double ValueAt(Point3d p) => DistanceTo(p);
     public bool Transform(Transform xform)
     {
       var o = xform * m_origin;
@@ -76,7 +74,6 @@ namespace Rhino.Geometry
     public bool Rotate(double angle, Vector3d axis) => Rotate(angle, axis, m_origin);
     public bool Rotate(double angle, Vector3d axis, Point3d centerOfRotation) => Transform(Geometry.Transform.Rotation(angle, axis, centerOfRotation));
     public bool Translate(Vector3d delta) { m_origin += delta; return true; }
-    public bool UpdateEquation() => true;
     public bool EpsilonEquals(Plane other, double epsilon) => m_origin.EpsilonEquals(other.m_origin, epsilon) && m_x.EpsilonEquals(other.m_x, epsilon) && m_y.EpsilonEquals(other.m_y, epsilon) && m_z.EpsilonEquals(other.m_z, epsilon);
     public Plane Clone() => this;
 

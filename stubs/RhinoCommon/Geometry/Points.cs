@@ -22,7 +22,6 @@ namespace Rhino.Geometry
     public bool EpsilonEquals(Point3d other, double epsilon) => Math.Abs(X - other.X) <= epsilon && Math.Abs(Y - other.Y) <= epsilon && Math.Abs(Z - other.Z) <= epsilon;
     public static Point3d Add(Point3d a, Point3d b) => a + b;
     public static Point3d Subtract(Point3d a, Vector3d b) => a - b;
-    public static Point3d Divide(Point3d a, double d) => a / d;
     public static Point3d Multiply(Point3d a, double d) => a * d;
     /// <summary>Sorts the points by X, then Y, then Z, and drops any within tolerance of the one kept before it.</summary>
     public static Point3d[] SortAndCullPointList(IEnumerable<Point3d> points, double minimumDistance)
@@ -71,7 +70,6 @@ namespace Rhino.Geometry
     public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
     public double SquareLength => X * X + Y * Y + Z * Z;
     public bool IsZero => X == 0 && Y == 0 && Z == 0;
-    public bool IsUnitVector => Math.Abs(Length - 1.0) <= RhinoMath.SqrtEpsilon;
     public bool IsTiny(double tolerance) => Math.Abs(X) <= tolerance && Math.Abs(Y) <= tolerance && Math.Abs(Z) <= tolerance;
     public bool IsTiny() => IsTiny(RhinoMath.ZeroTolerance);
     public bool Unitize()
@@ -124,7 +122,6 @@ namespace Rhino.Geometry
     public static Vector3d Multiply(Vector3d a, double d) => a * d;
     public static Vector3d Add(Vector3d a, Vector3d b) => a + b;
     public static Vector3d Subtract(Vector3d a, Vector3d b) => a - b;
-    public static Vector3d Negate(Vector3d a) => -a;
     public static double VectorAngle(Vector3d a, Vector3d b)
     {
       if (!a.Unitize() || !b.Unitize()) return RhinoMath.UnsetValue;

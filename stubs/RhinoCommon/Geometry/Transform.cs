@@ -43,15 +43,6 @@ namespace Rhino.Geometry
       get { var t = new Transform(); for (int i = 0; i < 16; i++) t[i / 4, i % 4] = RhinoMath.UnsetValue; return t; }
     }
     public bool IsValid { get { for (int i = 0; i < 16; i++) if (!RhinoMath.IsValidDouble(this[i / 4, i % 4])) return false; return true; } }
-    public bool IsIdentity => this == Identity;
-    public double Determinant
-    {
-      get
-      {
-        var m = ToArray();
-        return Det4(m);
-      }
-    }
 
     public static Transform Translation(Vector3d motion)
     {
@@ -166,9 +157,7 @@ namespace Rhino.Geometry
     public override bool Equals(object obj) => obj is Transform t && this == t;
     public override int GetHashCode() { int h = 17; for (int i = 0; i < 16; i++) h = h * 31 + this[i / 4, i % 4].GetHashCode(); return h; }
 
-    public Transform Transpose() { var r = new Transform(); for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) r[i, j] = this[j, i]; return r; }
     public double[] ToArray() { var a = new double[16]; for (int i = 0; i < 16; i++) a[i] = this[i / 4, i % 4]; return a; }
-    public float[] ToFloatArray(bool rowDominant) { var a = new float[16]; for (int i = 0; i < 16; i++) a[i] = (float)(rowDominant ? this[i / 4, i % 4] : this[i % 4, i / 4]); return a; }
 
     /// <summary>Gauss-Jordan inversion with partial pivoting.</summary>
     public bool TryGetInverse(out Transform inverseTransform)
@@ -190,18 +179,6 @@ namespace Rhino.Geometry
       return true;
     }
 
-    static double Det3(double a, double b, double c, double d, double e, double f, double g, double h, double i) => a * (e * i - f * h) - b * (d * i - f * g) + c * (d * h - e * g);
-    static double Det4(double[] m)
-    {
-      double det = 0;
-      for (int c = 0; c < 4; c++)
-      {
-        var s = new double[9]; int k = 0;
-        for (int r = 1; r < 4; r++) for (int cc = 0; cc < 4; cc++) if (cc != c) s[k++] = m[r * 4 + cc];
-        det += (c % 2 == 0 ? 1 : -1) * m[c] * Det3(s[0], s[1], s[2], s[3], s[4], s[5], s[6], s[7], s[8]);
-      }
-      return det;
-    }
     public override string ToString() => string.Join(",", ToArray());
   }
 }
