@@ -77,32 +77,53 @@ namespace Rhino.Geometry
     public bool EpsilonEquals(Plane other, double epsilon) => m_origin.EpsilonEquals(other.m_origin, epsilon) && m_x.EpsilonEquals(other.m_x, epsilon) && m_y.EpsilonEquals(other.m_y, epsilon) && m_z.EpsilonEquals(other.m_z, epsilon);
     public Plane Clone() => this;
 
-    /// <summary>Least-squares plane through points (normal from the smallest eigenvector of the covariance).</summary>
+    /// <summary>
+    /// The least-squares plane through the points: origin at their centroid, normal along the covariance's
+    /// smallest eigenvector (turned to agree with the points' running order), X along the largest. Points on one
+    /// line (or in one spot) give a plane through them that is not unique: Inconclusive.
+    /// </summary>
     public static PlaneFitResult FitPlaneToPoints(IEnumerable<Point3d> points, out Plane plane)
     {
-      var pts = points.ToList(); plane = Unset;
-      if (pts.Count < 3) return PlaneFitResult.Failure;
+      var pts = points?.Where(q => q.IsValid).ToList() ?? new List<Point3d>(); plane = Unset;
+      if (pts.Count == 0) return PlaneFitResult.Failure;
       var c = new Point3d(pts.Average(q => q.X), pts.Average(q => q.Y), pts.Average(q => q.Z));
-      double xx = 0, xy = 0, xz = 0, yy = 0, yz = 0, zz = 0;
-      foreach (var p in pts) { var d = p - c; xx += d.X * d.X; xy += d.X * d.Y; xz += d.X * d.Z; yy += d.Y * d.Y; yz += d.Y * d.Z; zz += d.Z * d.Z; }
-      // Newell-like choice: pick the normal of the largest determinant
-      double detX = yy * zz - yz * yz, detY = xx * zz - xz * xz, detZ = xx * yy - xy * xy;
-      double max = Math.Max(detX, Math.Max(detY, detZ));
-      if (max <= 0) return PlaneFitResult.Failure;
-      Vector3d n;
-      if (max == detX) n = new Vector3d(detX, xz * yz - xy * zz, xy * yz - xz * yy);
-      else if (max == detY) n = new Vector3d(xz * yz - xy * zz, detY, xy * xz - yz * xx);
-      else n = new Vector3d(xy * yz - xz * yy, xy * xz - yz * xx, detZ);
-      var fit = new Plane(c, n);
-      plane = fit;
-      bool inPlane = pts.All(q => Math.Abs(fit.DistanceTo(q)) < 1e-9);
-      return inPlane ? PlaneFitResult.Success : PlaneFitResult.Inconclusive;
+      var m = new double[3, 3];
+      foreach (var p in pts) { var d = p - c; for (int i = 0; i < 3; i++) for (int j = 0; j < 3; j++) m[i, j] += d[i] * d[j]; }
+      SymmetricEigen(m, out var values, out var vectors);
+      int[] order = { 0, 1, 2 }; Array.Sort(order, (i, j) => values[j].CompareTo(values[i]));
+      var x = vectors[order[0]]; var n = vectors[order[2]];
+      double scale = values[order[0]];
+      if (scale <= 0) { plane = new Plane(c, Vector3d.XAxis, Vector3d.YAxis); return PlaneFitResult.Inconclusive; }
+      if (values[order[1]] <= 1e-20 * scale) { plane = new Plane(c, x, Vector3d.CrossProduct(Vector3d.CrossProduct(x, n), x)); return PlaneFitResult.Inconclusive; }
+      var newell = new Vector3d();
+      for (int i = 0; i < pts.Count; i++) newell += Vector3d.CrossProduct(pts[i] - c, pts[(i + 1) % pts.Count] - c);
+      if (newell * n < 0) n = -n;
+      plane = new Plane(c, x, Vector3d.CrossProduct(n, x));
+      return PlaneFitResult.Success;
     }
-    public static PlaneFitResult FitPlaneToPoints(IEnumerable<Point3d> points, out Plane plane, out double maximumDeviation)
+    /// <summary>Eigenvalues and unit eigenvectors of a symmetric 3x3 matrix (Jacobi rotations).</summary>
+    static void SymmetricEigen(double[,] a, out double[] values, out Vector3d[] vectors)
     {
-      var r = FitPlaneToPoints(points, out plane); var pl = plane;
-      maximumDeviation = r == PlaneFitResult.Failure ? 0 : points.Max(p => Math.Abs(pl.DistanceTo(p)));
-      return r;
+      var v = new double[3, 3]; for (int i = 0; i < 3; i++) v[i, i] = 1;
+      for (int sweep = 0; sweep < 50; sweep++)
+      {
+        double off = Math.Abs(a[0, 1]) + Math.Abs(a[0, 2]) + Math.Abs(a[1, 2]);
+        if (off <= 1e-30 * (Math.Abs(a[0, 0]) + Math.Abs(a[1, 1]) + Math.Abs(a[2, 2]) + 1e-300)) break;
+        for (int p = 0; p < 2; p++)
+          for (int q = p + 1; q < 3; q++)
+          {
+            if (a[p, q] == 0) continue;
+            double theta = (a[q, q] - a[p, p]) / (2 * a[p, q]);
+            double t = Math.Sign(theta) / (Math.Abs(theta) + Math.Sqrt(theta * theta + 1)); if (theta == 0) t = 1;
+            double cs = 1 / Math.Sqrt(t * t + 1), sn = t * cs;
+            for (int k = 0; k < 3; k++) { double akp = a[k, p], akq = a[k, q]; a[k, p] = cs * akp - sn * akq; a[k, q] = sn * akp + cs * akq; }
+            for (int k = 0; k < 3; k++) { double apk = a[p, k], aqk = a[q, k]; a[p, k] = cs * apk - sn * aqk; a[q, k] = sn * apk + cs * aqk; }
+            for (int k = 0; k < 3; k++) { double vkp = v[k, p], vkq = v[k, q]; v[k, p] = cs * vkp - sn * vkq; v[k, q] = sn * vkp + cs * vkq; }
+          }
+      }
+      values = new[] { a[0, 0], a[1, 1], a[2, 2] };
+      vectors = new Vector3d[3];
+      for (int i = 0; i < 3; i++) { vectors[i] = new Vector3d(v[0, i], v[1, i], v[2, i]); vectors[i].Unitize(); }
     }
 
     public static bool operator ==(Plane a, Plane b) => a.m_origin == b.m_origin && a.m_x == b.m_x && a.m_y == b.m_y && a.m_z == b.m_z;

@@ -87,33 +87,29 @@ namespace Rhino.Geometry
       this = Geometry.Transform.Rotation(angleRadians, rotationAxis, Point3d.Origin) * this;
       return true;
     }
+    /// <summary>A unit vector square to other: the world axis least along it, with its part along other taken off (the Z axis gives the X axis).</summary>
     public bool PerpendicularTo(Vector3d other)
     {
-      // A vector perpendicular to other, chosen from its two largest components.
-      double x = Math.Abs(other.X), y = Math.Abs(other.Y), z = Math.Abs(other.Z);
-      if (y >= x && y >= z) this = new Vector3d(1, -other.X / other.Y, 0);
-      else if (x >= y && x >= z) this = new Vector3d(-other.Y / other.X, 1, 0);
-      else this = new Vector3d(0, 1, -other.Y / other.Z);
-      if (other.IsZero) { this = Zero; return false; }
-      return true;
+      var n = other; if (!n.Unitize()) { this = Zero; return false; }
+      double x = Math.Abs(n.X), y = Math.Abs(n.Y), z = Math.Abs(n.Z);
+      var axis = x <= y && x <= z ? XAxis : y <= z ? YAxis : ZAxis;
+      this = axis - (axis * n) * n; return Unitize();
     }
     /// <summary>1 parallel, -1 antiparallel, 0 otherwise (angle tolerance in radians).</summary>
     public int IsParallelTo(Vector3d other, double angleTolerance)
     {
-      double la = Length, lb = other.Length;
-      if (la <= 0 || lb <= 0) return 0;
-      double cos = Multiply(this, other) / (la * lb);
-      double c = Math.Cos(angleTolerance);
-      if (cos >= c) return 1;
-      if (cos <= -c) return -1;
+      if (Length <= 0 || other.Length <= 0) return 0;
+      // the angle between them, measured where it stays exact for small angles
+      double angle = Math.Atan2(CrossProduct(this, other).Length, Multiply(this, other));
+      if (angle <= angleTolerance) return 1;
+      if (Math.PI - angle <= angleTolerance) return -1;
       return 0;
     }
     public int IsParallelTo(Vector3d other) => IsParallelTo(other, RhinoMath.DefaultAngleTolerance);
     public bool IsPerpendicularTo(Vector3d other, double angleTolerance)
     {
-      double la = Length, lb = other.Length;
-      if (la <= 0 || lb <= 0) return false;
-      return Math.Abs(Multiply(this, other) / (la * lb)) <= Math.Sin(angleTolerance);
+      if (Length <= 0 || other.Length <= 0) return false;
+      return Math.Abs(Math.PI / 2 - Math.Atan2(CrossProduct(this, other).Length, Multiply(this, other))) <= angleTolerance;
     }
     public bool IsPerpendicularTo(Vector3d other) => IsPerpendicularTo(other, RhinoMath.DefaultAngleTolerance);
     public bool EpsilonEquals(Vector3d other, double epsilon) => Math.Abs(X - other.X) <= epsilon && Math.Abs(Y - other.Y) <= epsilon && Math.Abs(Z - other.Z) <= epsilon;
