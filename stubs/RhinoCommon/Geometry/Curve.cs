@@ -132,6 +132,12 @@ namespace Rhino.Geometry
     public Vector3d TangentAtEnd => TangentAt(Domain.T1);
 
     public virtual double GetLength() { var p = GetPieces(); return p == null ? 0 : p.Sum(q => q.Length); }
+    /// <summary>The length of the part of the curve over the sub-domain.</summary>
+    public double GetLength(Interval subdomain)
+    {
+      var c = Trim(subdomain.Min, subdomain.Max);
+      return c == null ? 0 : c.GetLength();
+    }
     /// <summary>The parameter at a length from the start; false past either end.</summary>
     public virtual bool LengthParameter(double segmentLength, out double t)
     {
