@@ -267,7 +267,7 @@ namespace Rhino.Geometry
       double start = 0;
       if (m_segs.Count > 0)
       {
-        if (IsClosed && m_segs.Count > 1) return false;
+        if (IsClosed) return false;
         var end = PointAtEnd;
         if (c.PointAtStart.DistanceTo(end) > 0) c.SetStartPoint(end);
         start = Domain.T1;

@@ -237,7 +237,7 @@ namespace Rhino.Geometry
           if (!newIndex.TryGetValue(root, out int idx))
           {
             if (used.Add(c[k])) idx = c[k];
-            else { idx = m_v.Count; m_v.Add(m_v[c[k]]); if (m_n.Count > 0) m_n.Add(m_n[c[k]]); }
+            else { idx = m_v.Count; if (m_colors.Count == m_v.Count) m_colors.Add(m_colors[c[k]]); m_v.Add(m_v[c[k]]); if (m_n.Count > 0) m_n.Add(m_n[c[k]]); }
             newIndex[root] = idx;
           }
           nc[k] = idx;
