@@ -1,4 +1,4 @@
-// Stand-in for RhinoCommon (Rhino's API): commands, the document and the application's output.
+// Stand-in for RhinoCommon (Rhino's API): commands, the application's output (to standard output) and host utilities.
 using System;
 using System.Collections.Generic;
 
