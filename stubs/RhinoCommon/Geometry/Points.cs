@@ -22,7 +22,6 @@ namespace Rhino.Geometry
     public bool EpsilonEquals(Point3d other, double epsilon) => Math.Abs(X - other.X) <= epsilon && Math.Abs(Y - other.Y) <= epsilon && Math.Abs(Z - other.Z) <= epsilon;
     public static Point3d Add(Point3d a, Point3d b) => a + b;
     public static Point3d Subtract(Point3d a, Vector3d b) => a - b;
-    public static Point3d Divide(Point3d a, double d) => a / d;
     public static Point3d Multiply(Point3d a, double d) => a * d;
     /// <summary>Sorts the points by X, then Y, then Z, and drops any within tolerance of the one kept before it.</summary>
     public static Point3d[] SortAndCullPointList(IEnumerable<Point3d> points, double minimumDistance)
@@ -71,7 +70,6 @@ namespace Rhino.Geometry
     public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
     public double SquareLength => X * X + Y * Y + Z * Z;
     public bool IsZero => X == 0 && Y == 0 && Z == 0;
-    public bool IsUnitVector => Math.Abs(Length - 1.0) <= RhinoMath.SqrtEpsilon;
     public bool IsTiny(double tolerance) => Math.Abs(X) <= tolerance && Math.Abs(Y) <= tolerance && Math.Abs(Z) <= tolerance;
     public bool IsTiny() => IsTiny(RhinoMath.ZeroTolerance);
     public bool Unitize()
@@ -89,33 +87,29 @@ namespace Rhino.Geometry
       this = Geometry.Transform.Rotation(angleRadians, rotationAxis, Point3d.Origin) * this;
       return true;
     }
+    /// <summary>A unit vector square to other: the world axis least along it, with its part along other taken off (the Z axis gives the X axis).</summary>
     public bool PerpendicularTo(Vector3d other)
     {
-      // A vector perpendicular to other, chosen from its two largest components.
-      double x = Math.Abs(other.X), y = Math.Abs(other.Y), z = Math.Abs(other.Z);
-      if (y >= x && y >= z) this = new Vector3d(1, -other.X / other.Y, 0);
-      else if (x >= y && x >= z) this = new Vector3d(-other.Y / other.X, 1, 0);
-      else this = new Vector3d(0, 1, -other.Y / other.Z);
-      if (other.IsZero) { this = Zero; return false; }
-      return true;
+      var n = other; if (!n.Unitize()) { this = Zero; return false; }
+      double x = Math.Abs(n.X), y = Math.Abs(n.Y), z = Math.Abs(n.Z);
+      var axis = x <= y && x <= z ? XAxis : y <= z ? YAxis : ZAxis;
+      this = axis - (axis * n) * n; return Unitize();
     }
     /// <summary>1 parallel, -1 antiparallel, 0 otherwise (angle tolerance in radians).</summary>
     public int IsParallelTo(Vector3d other, double angleTolerance)
     {
-      double la = Length, lb = other.Length;
-      if (la <= 0 || lb <= 0) return 0;
-      double cos = Multiply(this, other) / (la * lb);
-      double c = Math.Cos(angleTolerance);
-      if (cos >= c) return 1;
-      if (cos <= -c) return -1;
+      if (Length <= 0 || other.Length <= 0) return 0;
+      // the angle between them, measured where it stays exact for small angles
+      double angle = Math.Atan2(CrossProduct(this, other).Length, Multiply(this, other));
+      if (angle <= angleTolerance) return 1;
+      if (Math.PI - angle <= angleTolerance) return -1;
       return 0;
     }
     public int IsParallelTo(Vector3d other) => IsParallelTo(other, RhinoMath.DefaultAngleTolerance);
     public bool IsPerpendicularTo(Vector3d other, double angleTolerance)
     {
-      double la = Length, lb = other.Length;
-      if (la <= 0 || lb <= 0) return false;
-      return Math.Abs(Multiply(this, other) / (la * lb)) <= Math.Sin(angleTolerance);
+      if (Length <= 0 || other.Length <= 0) return false;
+      return Math.Abs(Math.PI / 2 - Math.Atan2(CrossProduct(this, other).Length, Multiply(this, other))) <= angleTolerance;
     }
     public bool IsPerpendicularTo(Vector3d other) => IsPerpendicularTo(other, RhinoMath.DefaultAngleTolerance);
     public bool EpsilonEquals(Vector3d other, double epsilon) => Math.Abs(X - other.X) <= epsilon && Math.Abs(Y - other.Y) <= epsilon && Math.Abs(Z - other.Z) <= epsilon;
@@ -124,7 +118,6 @@ namespace Rhino.Geometry
     public static Vector3d Multiply(Vector3d a, double d) => a * d;
     public static Vector3d Add(Vector3d a, Vector3d b) => a + b;
     public static Vector3d Subtract(Vector3d a, Vector3d b) => a - b;
-    public static Vector3d Negate(Vector3d a) => -a;
     public static double VectorAngle(Vector3d a, Vector3d b)
     {
       if (!a.Unitize() || !b.Unitize()) return RhinoMath.UnsetValue;
@@ -211,6 +204,7 @@ namespace Rhino.Geometry
     public float X, Y, Z;
     public Point3f(float x, float y, float z) { X = x; Y = y; Z = z; }
     public static explicit operator Point3f(Point3d p) => new Point3f((float)p.X, (float)p.Y, (float)p.Z);
+    public double DistanceTo(Point3f other) => ((Point3d)this).DistanceTo(other);
   }
 
   public struct Vector3f
