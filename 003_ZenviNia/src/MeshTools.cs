@@ -210,7 +210,7 @@ internal static class MeshTools
             }
             else
             {
-                vertexMap[index] = node.atc;
+                vertexMap[index] = node.Item;
             }
         }
         for (int index = 0; index < mesh.Faces.Count; index++)

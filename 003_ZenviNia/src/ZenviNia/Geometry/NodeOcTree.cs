@@ -95,7 +95,7 @@ namespace ZenviNia.Geometry
             }
             else
             {
-                result.AddRange(branch.Nodes.Select(x => x.mItem.Location));
+                result.AddRange(branch.Nodes.Select(x => x.vertex.Location));
             }
             return result;
         }
@@ -107,7 +107,7 @@ namespace ZenviNia.Geometry
         {
             if (mRoot == null)
                 return new List<Point3d>();
-            return mRoot.GetNodesInBox(bb).ConvertAll(x => x.mItem.Location).ToList();
+            return mRoot.GetNodesInBox(bb).ConvertAll(x => x.vertex.Location).ToList();
         }
     }
 }

@@ -112,7 +112,7 @@ namespace ZenviNia.Geometry
         /// </summary>
         internal void AddNode(TreeNode<TItem, TLocation> Node)
         {
-            Point3d NodePt = Node.mItem.Location;
+            Point3d NodePt = Node.vertex.Location;
             double PtX = NodePt.X;
             double PtY = NodePt.Y;
             double PtZ = NodePt.Z;
@@ -285,7 +285,7 @@ namespace ZenviNia.Geometry
                     BoundingBox bb = BoundingBox.Empty;
                     bb.Union(NodePt);
                     foreach (TreeNode<TItem, TLocation> xx in mRoot.Nodes)
-                        bb.Union(xx.mItem.Location);
+                        bb.Union(xx.vertex.Location);
                     Vector3d v = bb.Diagonal;
                     bb.Inflate(v.Length / 10);
                     mRoot.Initialize(bb.Min.X, bb.Max.X, bb.Min.Y, bb.Max.Y, bb.Min.Z, bb.Max.Z);
@@ -336,7 +336,7 @@ namespace ZenviNia.Geometry
         /// Returns an empty list while the tree has no root, so callers can iterate without a null
         /// check.
         /// </summary>
-        internal List<TreeNode<TItem, TLocation>> GetNodesBetween(double x, double y)
+        internal List<TreeNode<TItem, TLocation>> FindAllWithin(double x, double y)
         {
             if (mRoot == null)
                 return new List<TreeNode<TItem, TLocation>>();
@@ -349,7 +349,7 @@ namespace ZenviNia.Geometry
         /// </summary>
         internal void RemoveNode(TreeNode<TItem, TLocation> Node)
         {
-            if (Node != null && mRoot.Contains(Node.mItem.Location, Tolerance))
+            if (Node != null && mRoot.Contains(Node.vertex.Location, Tolerance))
                 mRoot.Remove(Node, Tolerance);
         }
     }

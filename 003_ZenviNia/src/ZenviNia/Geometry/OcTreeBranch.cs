@@ -286,7 +286,7 @@ namespace ZenviNia.Geometry
                 {
                     // If an equal element is already in the leaf, the insert does nothing. This
                     // check only covers this leaf, not the rest of the tree.
-                    if (tn.element.Equals(node.element))
+                    if (tn.Item.Equals(node.Item))
                         return;
                     if (hasMovementNext && !tn.vertex.Coincident(node.vertex, tol))
                         hasMovementNext = false;
@@ -307,11 +307,11 @@ namespace ZenviNia.Geometry
         }
         public bool Remove(TreeNode<TItem, TLocation> node, double tol)
         {
-            TItem element = node.element;
+            TItem element = node.Item;
             // This level's list is searched first by element equality, because nodes that straddle
             // a midplane are held at the parent. The first match is removed.
             for(int i=0; i<Nodes.Count; i++)
-                if (Nodes[i].element.Equals(element))
+                if (Nodes[i].Item.Equals(element))
                 {
                     Nodes.Remove(Nodes[i]);
                     return true;

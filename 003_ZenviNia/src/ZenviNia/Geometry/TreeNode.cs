@@ -9,15 +9,15 @@ namespace ZenviNia.Geometry
     where TItem : IComparable
     where TLocation : NodeGeometry<TLocation>
   {
-    internal TItem item;
-    internal TLocation location;
+    internal TItem Item;
+    internal TLocation vertex;
     internal TreeNode() { }
-    internal TreeNode(TItem i, TLocation l) { item = i; location = l; }
+    internal TreeNode(TItem i, TLocation l) { Item = i; vertex = l; }
     /// <summary>
     /// Delegates to the location's own zone test, so the zone rules live in the location type and
     /// not in the node.
     /// </summary>
-    internal OcTreeZone Zone(IOcTreeBranch branch) { return location.Zone(branch); }
+    internal OcTreeZone GetZone(IOcTreeBranch branch) { return vertex.Zone(branch); }
     /// <summary>
     /// Provides description of the item and its location
     /// </summary>
@@ -26,7 +26,7 @@ namespace ZenviNia.Geometry
     {
       // Throws NullReferenceException if the item or the location is null; the default constructor
       // leaves both unset.
-      return item.ToString() + " " + location.ToString();
+      return Item.ToString() + " " + vertex.ToString();
     }
   }
 
