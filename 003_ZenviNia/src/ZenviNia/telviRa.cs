@@ -27,9 +27,9 @@ namespace ZenviNia
             // checker's message alone; any other non-valid status also appends the log file path
             // so the user can find details.
             LicenseChecker.LicenseStatus status = new LicenseChecker().GetLicenseStatus(ref modelError);
-            if (status != LicenseChecker.LicenseStatus.Valid)
+            if (status != LicenseChecker.LicenseStatus.Licensed)
             {
-                if (status == LicenseChecker.LicenseStatus.Expired)
+                if (status == LicenseChecker.LicenseStatus.Failed)
                     throw new Exception(modelError);
                 throw new Exception(modelError + StringTable.hdl(9574) + AppInfo.LogFilePath + StringTable.hdl(9586));
             }
@@ -46,7 +46,7 @@ namespace ZenviNia
             string modelError = "";
             // Unlike export, import does not throw when the licence is not valid. It prints the
             // checker's message and returns null, so callers must handle a null model.
-            if (LicenseChecker.Instance.GetLicenseStatus(ref modelError) != LicenseChecker.LicenseStatus.Valid)
+            if (LicenseChecker.Instance.GetLicenseStatus(ref modelError) != LicenseChecker.LicenseStatus.Licensed)
             {
                 valleBex.printMessage(modelError);
                 return null;
@@ -60,7 +60,7 @@ namespace ZenviNia
         }
         public static Structure.telviRaModel importKarambaIFC(IfcStructuralAnalysisModel sam)
         {
-            double scale = sam.Database.ScaleSI; ;
+            double scale = sam.ModelContext.ScaleSI; ;
             Dictionary<int, Karamba.Nodes.Node> nodes = new Dictionary<int, Karamba.Nodes.Node>();
             List<Karamba.Supports.Support> supports = new List<Karamba.Supports.Support>();
             List<IfcStructuralCurveMember> curveMembers = new List<IfcStructuralCurveMember>();
@@ -293,7 +293,7 @@ namespace ZenviNia
             karambaMeshes.Add(member.StepId, mesh);
             // A null thickness compares false here, so it produces no cross section. So does a
             // thickness at or below the database tolerance.
-            if (thickness > member.Database.Tolerance)
+            if (thickness > member.ModelContext.Tolerance)
             {
                 // Shell cross sections are shared by thickness. For example, every 0.2 thick shell
                 // uses the key "EK0.2".
@@ -396,7 +396,7 @@ namespace ZenviNia
             // The first character selects the format: "#" for a STEP line, "{" for JSON and "<"
             // for XML. Any other text returns null.
             if (profileDef[0] == '#')
-				pd = ParserIfc.gyq(profileDef, ReleaseVersion.IFC2x3, null) as IfcProfileDef;
+				pd = ParserIfc.Parse(profileDef, ReleaseVersion.IFC2x3, null) as IfcProfileDef;
 			else if (profileDef[0] == '{')
             {
                 Newtonsoft.Json.Linq.JObject o = Newtonsoft.Json.Linq.JObject.Parse(profileDef);
