@@ -17,7 +17,7 @@ namespace ZenviNia
             // The licence check runs before the file is read, so nothing is imported without a
             // valid licence.
             LicenseChecker.LicenseStatus status = LicenseChecker.Instance.GetLicenseStatus(ref message);
-            if (status != LicenseChecker.LicenseStatus.Valid)
+            if (status != LicenseChecker.LicenseStatus.Licensed)
             {
                 valleBex.printMessage(message);
                 return null;

@@ -25,6 +25,14 @@ namespace ZenviNia {
     public static double RADIANS_TO_DEGREES = 57.29577951308232;
     public static double TWOPI = 6.283185307179586;
     public static double HALFPI = 1.5707963267948966;
+    // Text markers of the STEP-form files the DSTV reader reads and writes: path separators, a
+    // comment's opening and closing, the end of a record and the start of a commented-out line.
+    public const string gs_sBackslash = "\\";
+    public const string gs_sForwardSlash = "/";
+    public const string gs_cComment = "/*";
+    public const string gs_cCommentClose = "*/";
+    public const string gs_cLineEnd = ";";
+    public const string gs_sCommentAttribute = "//";
     public static void warningsOLE(bool enable) => Rhino.Runtime.HostUtils.DisplayOleAlerts(enable);
 
     public static string ASCII(string s) => Encoding.ASCII.GetString(Encoding.ASCII.GetBytes(s));

@@ -270,7 +270,7 @@ namespace ZenviNia.DSTV
                 && (System.Math.Abs(mStiffnessMY) < tol) && (System.Math.Abs(mStiffnessMZ) < tol))
                 return;
             // Replaces any condition already applied to the connection.
-            ZenviNia.Ifc.IfcBoundaryNodeCondition support = ifcSPC.AppliedCondition = new ZenviNia.Ifc.IfcBoundaryNodeCondition(ifcSPC.cax);
+            ZenviNia.Ifc.IfcBoundaryNodeCondition support = ifcSPC.AppliedCondition = new ZenviNia.Ifc.IfcBoundaryNodeCondition(ifcSPC.ModelContext);
             // Fixity wins over stiffness; translational stiffness is scaled by 1000, e.g. 2.5
             // becomes 2500.
             support.TranslationalStiffnessX = mConstrainedUX ? new ZenviNia.Ifc.IfcTranslationalStiffnessSelect(true) : (System.Math.Abs(mStiffnessUX) > tol) ? new ZenviNia.Ifc.IfcTranslationalStiffnessSelect(mStiffnessUX * 1000) : null;

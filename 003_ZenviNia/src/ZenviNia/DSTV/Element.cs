@@ -80,8 +80,8 @@ namespace ZenviNia.DSTV
 
             // The node ids are written as a bracketed list, and the field order here must match
             // Parse.
-            return "'" + label + "'," + ParserSTEP.IntOptionalToString(nr) + ",'" + date + "'," + element_type.ToString() + ",(" + ParserSTEP.ListLinksToString(nodes) + ")," +
-                ParserSTEP.IntOptionalToString(kid) + "," + ParserSTEP.DoubleOptionalToString(dx)+ "," + ParserSTEP.IntOptionalToString(link) + "," + ParserSTEP.LinkToString(cs1) + 
+            return "'" + label + "'," + ParserSTEP.IntOptionalToString(nr) + ",'" + date + "'," + element_type.ToString() + "," + ParserSTEP.ListLinksToString(nodes) + "," +
+                ParserSTEP.LinkToString(kid) + "," + ParserSTEP.DoubleOptionalToString(dx)+ "," + ParserSTEP.LinkToString(link) + "," + ParserSTEP.LinkToString(cs1) + 
                 "," +ParserSTEP.LinkToString(cs2) + "," + ParserSTEP.LinkToString(mat);
         }
         internal static Element Parse(string str)
@@ -137,7 +137,7 @@ namespace ZenviNia.DSTV
                 case ElementTypeEnum.ZERO:
                     strType = "ZERO_LENGTH"; break;
             }
-            IfcDirection dir = IfcDirection.create(model.Model, Direction);
+            IfcDirection dir = IfcDirection.create(model.ModelContext, Direction);
             // The name set here is changed again just below depending on the number.
             IfcStructuralCurveMember ele = new IfcStructuralCurveMember(model, pc1, pc2, profSetUsage, dir, nr) { Name = label, PredefinedType = type, ObjectType = strType };
             // With a positive number the label also goes into the description.
@@ -161,7 +161,7 @@ namespace ZenviNia.DSTV
                 if (reference != null)
                     return reference.Point - n1.Position.Point;
                 else
-                    return n1.SUB.Plane.Normal;
+                    return n1.SUB.LocalPlane.Normal;
             }
         }
         private Node convert(int id) { return database[id] as Node; }

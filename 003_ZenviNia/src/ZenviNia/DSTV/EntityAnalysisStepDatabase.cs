@@ -32,11 +32,11 @@ namespace ZenviNia.DSTV
 		}
 		internal string BuildHeader(string filename)
 		{
-			string s = "EN ISO 10303-21;\n";
+			string s = "ISO-10303-21;\n";
 			s += "HEADER;\n";
 			// Backslashes in the file name become forward slashes so the name is written in the
 			// header as given.
-			s += "FILE_DESCRIPTION(('STEP ver. 6.4.2001, Batch Data Exchange (from Rhino.Detailing)'), '';\nFILE_NAME('" + filename.Replace(valleBex.gs_sBackslash, valleBex.gs_sForwardSlash) + "'";
+			s += "FILE_DESCRIPTION(('STEP ver. 6.4.2001, Batch Data Exchange (from Rhino.Detailing)'), '');\nFILE_NAME('" + filename.Replace(valleBex.gs_sBackslash, valleBex.gs_sForwardSlash) + "'";
 			DateTime dtm = DateTime.Now;
 			// Each date and time part below 10 gets a leading zero, so 9:05 on 3 March is written
 			// as 09:05 and 03.
@@ -45,7 +45,7 @@ namespace ZenviNia.DSTV
 			s += ", '" + Ifc.IfcOrganization.Organization + "'";
 			s += ", '', '', '');\n";
 			s += "FILE_SCHEMA(('BATCH_1'));\n";
-			s += "ENDSEC;";
+			s += "ENDSEC;\nDATA;";
 			return s;
 		}
 		internal string GetFooter()
@@ -282,7 +282,7 @@ namespace ZenviNia.DSTV
 			// given.
 			foreach (char ch in Path.GetInvalidFileNameChars())
 				f = f.Replace(ch, '_');
-			stm = new StreamWriter(Path.Combine(FolderPath, f + Path.GetExtension(filename)));
+			stm = new StreamWriter(Path.Combine(FolderPath, f + Path.GetExtension(filename)), false, Encoding.GetEncoding("Windows-1252"));
 			CultureInfo cuCurrent = System.Threading.Thread.CurrentThread.CurrentCulture;
 			// The invariant culture keeps decimal points in the written numbers, and the caller's
 			// culture is put back at the end.
@@ -364,7 +364,7 @@ namespace ZenviNia.DSTV
 			{
 				// Each entity type needs a static non-public create method taking the key string;
 				// without it null is returned.
-				MethodInfo mi = t.GetMethod("create", BindingFlags.Static | BindingFlags.NonPublic, null, CallingConventions.Any, s_construct, null);
+				MethodInfo mi = t.GetMethod("Parse", BindingFlags.Static | BindingFlags.NonPublic, null, CallingConventions.Any, s_construct, null);
 				if (mi != null)
 					return mi.Invoke(null, new object[] { sKey }) as BaseClassDSTV;
 			}

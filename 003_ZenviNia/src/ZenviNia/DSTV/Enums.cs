@@ -55,6 +55,7 @@ namespace ZenviNia.DSTV
         SCS,
         SCS_ECS,
         ECS,
+        CYS,
     }
 
     public enum Element_ActionRIEnum

@@ -71,7 +71,7 @@ namespace ZenviNia.DSTV
 		/// </summary>
 		internal override void AddToModel(IfcStructuralAnalysisModel model, DatabaseDSTV.LookupTables tables)
 		{
-			IfcMaterial mat = new IfcMaterial(model.Model, Name);
+			IfcMaterial mat = new IfcMaterial(model.ModelContext, Name);
 			// Zeros fill the slots after the model index and after G, which are not supplied by
 			// this record.
 			mat.SetMechanical(0, YoungsModulus, ShearModulus, 0, ALPHA_T, Density, new List<int>());

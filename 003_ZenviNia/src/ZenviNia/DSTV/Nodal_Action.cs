@@ -30,7 +30,7 @@ namespace ZenviNia.DSTV
 
 		protected override string BuildStringSTEP()
 		{
-			return ParserSTEP.IntToString(m_NR) + "," + ParserSTEP.ListLinksToString(m_KP_NR) + "," + ParserSTEP.IntToString(m_ACT) + ",." + m_KS.ToString() + ".,." + m_RI.ToString() + ".,." + m_TYPE.ToString() + ".," + ParserSTEP.DoubleToString(m_Py);
+			return ParserSTEP.IntToString(m_NR) + "," + ParserSTEP.ListLinksToString(m_KP_NR) + "," + ParserSTEP.LinkToString(m_ACT) + ",." + m_KS.ToString() + ".,." + m_RI.ToString() + ".,." + m_TYPE.ToString() + ".," + ParserSTEP.DoubleToString(m_Py);
 		}
 		#region Parsing
 		internal static Nodal_Action Parse(String str)

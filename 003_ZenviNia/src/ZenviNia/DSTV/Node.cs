@@ -66,7 +66,7 @@ namespace ZenviNia.DSTV
 			// Maps local x, y, z onto the plane's axes. For example, (1, 0, 0) becomes the origin
 			// plus one unit along the plane's X axis.
 			Point3d p = ikr.PointAt(v.X, v.Y, v.Z);
-			IfcStructuralPointConnection point = new IfcStructuralPointConnection(model, new IfcVertexPoint(new IfcCartesianPoint(model.Model, p)));
+			IfcStructuralPointConnection point = new IfcStructuralPointConnection(model, new IfcVertexPoint(new IfcCartesianPoint(model.ModelContext, p)));
 			// A positive number becomes the Name and the UID becomes the Description; otherwise
 			// the UID serves as the Name.
 			if(m_NR > 0)
