@@ -312,9 +312,9 @@ internal static partial class CurveUtilities
 		if (crv as ArcCurve != null)
 		{
 			Arc a = ((ArcCurve)crv).Arc;
-			// An arc whose length is close to twice its chord is accepted as a straight run. The
-			// 1000 factor makes this test far stricter than tol.
-			if (Math.Abs(a.Length - line.Length - line.Length) * 1000 < tol)
+			// An arc whose length is close to its chord is accepted as a straight run. The 1000
+			// factor makes this test far stricter than tol.
+			if (Math.Abs(a.Length - line.Length) * 1000 < tol)
 				return true;
 		}
 		if (Math.Abs(crv.GetLength() - line.Length) * 1000 < tol)

@@ -188,9 +188,8 @@ namespace ZenviNia.Geometry
             // moves 1 from the chord.
             double dC = 2 * Math.Sin(dAngle) / dSegLength;
 
-            // This multiplies by dC, the curvature, rather than dividing. The result only matches
-            // the true sagitta where r equals 1.
-            Point3d ptCrv = ptCrvMid + vVert * dC * (1 - Math.Cos(dAngle));
+            // The sagitta is r·(1 − cos(angle)) with r = 1/dC.
+            Point3d ptCrv = ptCrvMid + vVert / dC * (1 - Math.Cos(dAngle));
 
             // create new arc
             return new Arc(ptStart, ptCrv, ptEnd);

@@ -257,12 +257,10 @@ namespace ZenviNia.SolviFen
                     }
                     if (children)
                     {
-                        // Despite its name, dHi is passed as the recursive call's diff, not as an
-                        // upper bound. The child range therefore starts at dLo and spans dHi, not
-                        // dHi-dLo.
+                        // The children share this layer's slot, from dLo to dHi.
                         double dLo = lo + diff * i / layers.Count;
                         double dHi = lo + diff * (i + 1) / layers.Count;
-                        contourSubLayers(doc, layer, color, dLo, dHi);
+                        contourSubLayers(doc, layer, color, dLo, dHi - dLo);
                     }
                 }
             }
@@ -290,7 +288,7 @@ namespace ZenviNia.SolviFen
                     {
                         double dLo = lo + diff * i / layers.Count;
                         double dHi = lo + diff * (i + 1) / layers.Count;
-                        contourSubLayers(doc, layer, color, dLo, dHi);
+                        contourSubLayers(doc, layer, color, dLo, dHi - dLo);
                     }
                 }
             }
