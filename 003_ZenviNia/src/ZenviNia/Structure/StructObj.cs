@@ -220,4 +220,15 @@ namespace ZenviNia.Structure
       }
       public enum STATUS { ACTIVE, EXTERNAL }
    }
+   /// <summary>
+   /// What the structure containers (StructureArray, BindListStructProp) read from an entry: its ID
+   /// is its slot (1-based), the name is the lookup key, and Dummy marks a placeholder filling a gap.
+   /// </summary>
+   public interface IStructObj
+   {
+      int ID { get; set; }
+      string Name { get; set; }
+      Guid Guid { get; }
+      bool Dummy { get; set; }
+   }
 }

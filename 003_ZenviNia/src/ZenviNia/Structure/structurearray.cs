@@ -272,7 +272,7 @@ namespace ZenviNia.Structure
             return ret;
         }
     } //End of Class
-    public class StructureArrayAdvanced<T> : StructureArray<T> where T : class, IStructObj, new()
+    public class StructureArrayAdvanced<T> : StructureArray<T> where T : class, IStructObj, IDisposable, new()
     {
         internal StructureArrayAdvanced(StructureModel model, int size) : base(model, size)
         {
@@ -302,5 +302,11 @@ namespace ZenviNia.Structure
             Add(retObj);
             return retObj;
         }
+    }
+    /// <summary>
+    /// Marks the ID-indexed containers of structure objects.
+    /// </summary>
+    public interface IStructureArray
+    {
     }
 }

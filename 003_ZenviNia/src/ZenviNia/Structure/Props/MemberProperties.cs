@@ -330,7 +330,7 @@ namespace ZenviNia.Structure.Props
             // The first curve is duplicated before scaling so the stored curve keeps its own size.
             Curve outer = Curves[0].DuplicateCurve();
             Plane plane = Plane.Unset;
-            Transform trans = Transform.Identity;
+            Transform trans = Rhino.Geometry.Transform.Identity;
             outer.Scale(scale);
             // Section curves lie in the YZ plane (x = 0). If the outer curve is planar and its
             // normal is not parallel to world Z, it is moved from the YZ plane into XY for the 2D
@@ -339,7 +339,7 @@ namespace ZenviNia.Structure.Props
             {
                 Vector3d dir = plane.ZAxis;
                 if(dir.IsParallelTo(Vector3d.ZAxis, 0.01) == 0)
-                    trans = Transform.ChangeBasis(Plane.WorldXY, Plane.WorldYZ);
+                    trans = Rhino.Geometry.Transform.ChangeBasis(Plane.WorldXY, Plane.WorldYZ);
             }
             // trans stays the identity when the curve is not planar or already lies in XY.
             outer.Transform(trans);

@@ -1058,7 +1058,7 @@ namespace ZenviNia.Structure.Props
 			return false;
 		}
 
-		internal virtual bool IsEquivalent(StructBaseProperties other, double tol)
+		internal virtual bool isEqual(StructBaseProperties other, double tol)
 		{
 			return false;
 		}
@@ -1106,10 +1106,10 @@ namespace ZenviNia.Structure.Props
 		{
 			// cax.ScaleSI turns the profile's length units into metres and defaults to 1 when
 			// there is no context. Every dimension below is multiplied by it.
-			double arg = ((tgtPrf.cax != null) ? tgtPrf.cax.ScaleSI : 1.0);
-			if (tgtPrf.Database != null)
+			double arg = ((tgtPrf.ModelContext != null) ? tgtPrf.ModelContext.ScaleSI : 1.0);
+			if (tgtPrf.ModelContext != null)
 			{
-				_ = tgtPrf.Database.Tolerance;
+				_ = tgtPrf.ModelContext.Tolerance;
 			}
 			string name = tgtPrf.Name;
 			if (tgtPrf is IfcCircleHollowProfileDef)
@@ -1287,7 +1287,7 @@ namespace ZenviNia.Structure.Props
 			// added to propertyIds, which the caller must supply non-null.
 			if (CrossSectionArea > 0.0)
 			{
-				if (profile.cax != null && profile.cax.Release >= ReleaseVersion.IFC4)
+				if (profile.ModelContext != null && profile.ModelContext.Release >= ReleaseVersion.IFC4)
 				{
 					propertyIds.Add(new Pset_ProfileMechanical(profile)
 					{

@@ -223,7 +223,7 @@ namespace ZenviNia.Structure.Props
                 // face).
                 Curve c2 = new LineCurve(new Point3d(0, -ShearCentreZ / 2, -ShearCentreY / 2 + FlangeThickness), new Point3d(0, ShearCentreZ, -ShearCentreY / 2 + FlangeThickness));
                 Point3d ctr = new Point3d(0, RotationOffset, -ShearCentreY / 2 + FlangeThickness);
-                Transform trans = Transform.Rotation(-FlangeAngle * Math.PI / 180, Vector3d.XAxis, ctr);
+                Transform trans = Rhino.Geometry.Transform.Rotation(-FlangeAngle * Math.PI / 180, Vector3d.XAxis, ctr);
                 c2.Transform(trans);
                 double t1, t2;
                 Plane p;
@@ -249,7 +249,7 @@ namespace ZenviNia.Structure.Props
                     // The top half is the bottom-half pieces mirrored across the world XY plane,
                     // which sends Z to -Z. Each piece is reversed first so the loop keeps one
                     // direction.
-                    trans = Transform.Mirror(Plane.WorldXY);
+                    trans = Rhino.Geometry.Transform.Mirror(Plane.WorldXY);
                     Line web = new Line(bot, new Point3d(0, bot.Y, -bot.Z));
                     pc.Append(web);
                     root.Transform(trans);

@@ -85,7 +85,7 @@ namespace ZenviNia.Structure.Props
             List<Curve> curves = new List<Curve>();
             mPerimeter = new Polyline(verts);
             curves.Add(new PolylineCurve(mPerimeter));
-            mGeom = calcXSectFromCurve(curves, null);
+            mGeom = calcXSectFromCurve(curves, null, false, tol);
         }
         internal override IfcProfileDef CreateProfileDef(DatabaseIfc db, string name, double lfactor, List<int> lins)
         {
@@ -129,7 +129,7 @@ namespace ZenviNia.Structure.Props
                 // amount and inner loops keep their place relative to the outer one.
                 line = lines[0];
                 BoundingBox box = line.BoundingBox;
-                Transform tr = Transform.Translation(-box.Center.X, -box.Center.Y, 0);
+                Transform tr = Rhino.Geometry.Transform.Translation(-box.Center.X, -box.Center.Y, 0);
                 List<IfcPolyline> icurves = new List<IfcPolyline>();
                 foreach (Polyline pl in lines)
                 {

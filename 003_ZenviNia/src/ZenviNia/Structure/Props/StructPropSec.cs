@@ -480,7 +480,7 @@ namespace ZenviNia.Structure.Props
             if (sp is StructCProperties)
             {
                 StructCProperties sip = sp as StructCProperties;
-                baseProperties = new StructCProperties(title, sip.Depth * c, sip.Width * c, sip.Girth * c, sip.WebThickness * c, sip.r * c);
+                baseProperties = new StructCProperties(title, sip.Depth * c, sip.Width * c, sip.Girth * c, sip.WebThickness * c, sip.RootFillet * c);
                 definitionText = baseProperties.ToString();
                 return true;
             }
@@ -906,5 +906,23 @@ namespace ZenviNia.Structure.Props
                 weight = weightMod;
             }
         }
+    }
+    /// <summary>
+    /// Insertion point of a section on its member axis; convert maps each value to the
+    /// IfcCardinalPointReference of the same name (the IFC numbers, DEFAULT being the section's own).
+    /// </summary>
+    public enum InsertPoint
+    {
+        DEFAULT = 0,
+        BOTLEFT = 1,
+        BOTMID = 2,
+        BOTRIGHT = 3,
+        MIDLEFT = 4,
+        MID = 5,
+        MIDRIGHT = 6,
+        TOPLEFT = 7,
+        TOPMID = 8,
+        TOPRIGHT = 9,
+        CENTROID = 10
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Rhino.Geometry;
 using Rhino.Display;
-using ZenviNia.Utility;
 using ZenviNia.Ifc;
 using Karamba.Geometry;
 using Karamba.CrossSections;
@@ -56,30 +55,30 @@ namespace ZenviNia.Structure.Props
             // Mirroring in the XY plane flips z. The shift by half of ShearCentreZ then moves the
             // leg off the y = 0 line, so that the mirror in ZX below places the copy back to back
             // with it.
-            curve.Transform(Transform.Mirror(Plane.WorldXY));
-            curve.Transform(Transform.Translation(new Vector3d(0, ShearCentreZ / 2, 0)));
+            curve.Transform(Rhino.Geometry.Transform.Mirror(Plane.WorldXY));
+            curve.Transform(Rhino.Geometry.Transform.Translation(new Vector3d(0, ShearCentreZ / 2, 0)));
             Curve curve2 = curve.DuplicateCurve();
-            curve2.Transform(Transform.Mirror(Plane.WorldZX));
+            curve2.Transform(Rhino.Geometry.Transform.Mirror(Plane.WorldZX));
             // A zero spacing leaves the two legs touching at y = 0. Otherwise each leg moves away
             // by half the gap, so the legs end up Spacing apart.
             if (Spacing != 0)
             {
-                curve.Transform(Transform.Translation(new Vector3d(0, Spacing / 2, 0)));
-                curve2.Transform(Transform.Translation(new Vector3d(0, -Spacing / 2, 0)));
+                curve.Transform(Rhino.Geometry.Transform.Translation(new Vector3d(0, Spacing / 2, 0)));
+                curve2.Transform(Rhino.Geometry.Transform.Translation(new Vector3d(0, -Spacing / 2, 0)));
             }
             List<Curve> list = new List<Curve>(new Curve[] { curve, curve2 });
             // The same transforms must be repeated in the same order here. Otherwise the inner
             // curves will not line up with the outer ones built above.
             curve = getCurve(false);
-            curve.Transform(Transform.Mirror(Plane.WorldXY));
-            curve.Transform(Transform.Translation(new Vector3d(0, ShearCentreZ / 2, 0)));
+            curve.Transform(Rhino.Geometry.Transform.Mirror(Plane.WorldXY));
+            curve.Transform(Rhino.Geometry.Transform.Translation(new Vector3d(0, ShearCentreZ / 2, 0)));
             curve2 = curve.DuplicateCurve();
-            curve2.Transform(Transform.Mirror(Plane.WorldZX));
+            curve2.Transform(Rhino.Geometry.Transform.Mirror(Plane.WorldZX));
             if (Spacing != 0)
             {
-                curve.Transform(Transform.Translation(new Vector3d(0, Spacing / 2, 0)));
+                curve.Transform(Rhino.Geometry.Transform.Translation(new Vector3d(0, Spacing / 2, 0)));
 
-                curve2.Transform(Transform.Translation(new Vector3d(0, -Spacing / 2, 0)));
+                curve2.Transform(Rhino.Geometry.Transform.Translation(new Vector3d(0, -Spacing / 2, 0)));
             }
             mGeom = calcXSectFromCurve(list, new List<Curve>(new Curve[] { curve, curve2 }), forceSecCentroid, tol);
         }

@@ -365,4 +365,15 @@ namespace ZenviNia.Structure.Props
             return StringTable.hdl(10565) + ShearCentreY.ToString(valleBex.CurrentNumberFormat) + StringTable.hdl(13327) + ShearCentreZ.ToString(valleBex.CurrentNumberFormat) + StringTable.hdl(13327) + WebThickTop.ToString(valleBex.CurrentNumberFormat) + StringTable.hdl(13327) + WebThickBottom.ToString(valleBex.CurrentNumberFormat) + StringTable.hdl(13327) + flangeThickness.ToString(valleBex.CurrentNumberFormat);
         }
     }
+  /// <summary>
+  /// Column layout of a tapered section's catalogue row (the dims array): weight, section sizes,
+  /// then the section constants in the order the I-section catalogue row uses.
+  /// </summary>
+  internal static class IG
+  {
+    internal enum tapTNames
+    {
+      weight_tap, h, bf, tw1, tf, A, Iy, Wely, Wply, iy, Avz_tap, Iz, Welz, Wplz, iz, Wt, It, Iw
+    }
+  }
 }
