@@ -6,8 +6,7 @@ internal class ModelHost
    internal static string DefaultFolder;
    internal static StructureModel Model;
    /// <summary>
-   /// The shared model is built once on first use of ModelHost; its 0.0001 tolerance is ignored by
-   /// the constructor.
+   /// The shared model is built once on first use of ModelHost, with a 0.0001 tolerance.
    /// </summary>
    static ModelHost()
    {

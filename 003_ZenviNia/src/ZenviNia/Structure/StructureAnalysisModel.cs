@@ -9,7 +9,7 @@ namespace ZenviNia.Structure
       internal bool IsActive = true;
       internal int FormatVersion = 1;
       /// <summary>
-      /// The default passes 0.001, but the base constructor ignores its argument.
+      /// The default tolerance is 0.001.
       /// </summary>
       internal StructureAnalysisModel() : this(0.001) { }
       internal StructureAnalysisModel(double tolerance) : base(tolerance) { }

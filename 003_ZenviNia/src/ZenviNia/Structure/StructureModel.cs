@@ -18,8 +18,7 @@ namespace ZenviNia.Structure
       {
          // Cosine of one degree, about 0.99985, for comparing directions by dot product.
          CosineOfDegree = Math.Cos(Math.PI / 180);
-         // The tolerance argument is not stored; Tolerance is always 0.001.
-         Tolerance = 0.001;
+         Tolerance = t;
          AngleTolerance = 5 * Math.PI / 180;
          // Ids come from a static counter that is not thread-safe, so models built at once on
          // several threads may share an id.

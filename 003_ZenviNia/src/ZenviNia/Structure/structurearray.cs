@@ -52,10 +52,10 @@ namespace ZenviNia.Structure
             }
             set
             {
-                for (int i = 1; i < m_Length; i++)
+                for (int i = 1; i <= m_Length; i++)
                 {
                     T val = m_Array[i];
-                    if (val != null && string.Compare(val.Name, null, true) == 0)
+                    if (val != null && string.Compare(val.Name, name, true) == 0)
                         Add(value);
                 }
             }

@@ -421,10 +421,10 @@ namespace ZenviNia.Structure.Props
 					}
 					if (text.StartsWith("SHS"))
 					{
-						string[] array2 = text.Substring(2).Split("x*".ToCharArray());
+						string[] array2 = text.Substring(3).Split("x*".ToCharArray());
 						if (array2.Length == 4 || (array2.Length > 4 && array2[4] == "TM"))
 						{
-							return new StructRHSProperties("", double.Parse(array2[0], valleBex.CurrentNumberFormat) * 0.001, double.Parse(array2[3], valleBex.CurrentNumberFormat) * 0.001, double.Parse(array2[1], valleBex.CurrentNumberFormat) * 0.001, double.Parse(array2[3], valleBex.CurrentNumberFormat) * 0.001);
+							return new StructRHSProperties("", double.Parse(array2[0], valleBex.CurrentNumberFormat) * 0.001, double.Parse(array2[3], valleBex.CurrentNumberFormat) * 0.001, double.Parse(array2[1], valleBex.CurrentNumberFormat) * 0.001, double.Parse(array2[2], valleBex.CurrentNumberFormat) * 0.001);
 						}
 					}
 					if (text[0] == 'D' && char.IsDigit(text[1]))
@@ -437,17 +437,16 @@ namespace ZenviNia.Structure.Props
 					}
 					if (text.StartsWith("CHS") || text.StartsWith("Pipe") || text.StartsWith("Tube"))
 					{
-						// Substring(2) keeps the third character of the prefix, so array[0] starts
-						// with "S", "p" or "b" and TryParse fails for these prefixes; the values
-						// are not scaled by 0.001 here either.
-						array = text.Substring(2).Split("x*".ToCharArray());
+						// The values follow the prefix ("CHS" or "Pipe"/"Tube") and are read in
+						// millimetres like the other designations.
+						array = text.Substring(text.StartsWith("CHS") ? 3 : 4).Split("x*".ToCharArray());
 						if (array.Length > 1)
 						{
 							double result10 = 0.0;
 							double result11 = 0.0;
 							if (double.TryParse(array[0], out result10) && double.TryParse(array[1], out result11))
 							{
-								return new StructCHSProperties("", result10, result11);
+								return new StructCHSProperties("", result10 * 0.001, result11 * 0.001);
 							}
 						}
 					}
@@ -585,7 +584,7 @@ namespace ZenviNia.Structure.Props
 					}
 					if (text.StartsWith("RHS_"))
 					{
-						array = text.Substring(2).Split("_".ToCharArray());
+						array = text.Substring(4).Split("_".ToCharArray());
 						double num22 = double.Parse(array[0], valleBex.CurrentNumberFormat) * 0.001;
 						double num23 = double.Parse(array[1], valleBex.CurrentNumberFormat) * 0.001;
 						double num24 = double.Parse(array[2], valleBex.CurrentNumberFormat) * 0.001;
