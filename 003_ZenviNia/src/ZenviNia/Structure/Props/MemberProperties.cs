@@ -346,7 +346,7 @@ namespace ZenviNia.Structure.Props
             // Conversion uses the model tolerance and a 1° angle tolerance. MakeClosed asks for a
             // closed result curve.
             IfcRepresentationItem.ConvertCurveOptions options = new IfcRepresentationItem.ConvertCurveOptions(model.Tolerance, model.Tolerance, Math.PI / 180) { NoCurve2D = true, MakeClosed = true };
-            IfcBoundedCurve bc = IfcBoundedCurve.ConvertCurve(model, outer, options, lExisting);
+            IfcBoundedCurve bc = IfcBoundedCurve.Construct(model, outer, options, lExisting);
             // A single curve becomes a closed or open profile depending on whether the scaled
             // outer curve is closed.
             if (Curves.Count == 1)
@@ -367,7 +367,7 @@ namespace ZenviNia.Structure.Props
                 Curve crv = Curves[i].DuplicateCurve();
                 crv.Scale(scale);
                 crv.Transform(trans);
-                curves.Add(IfcBoundedCurve.ConvertCurve(model, crv, options, lExisting));
+                curves.Add(IfcBoundedCurve.Construct(model, crv, options, lExisting));
             }
             IfcArbitraryProfileDefWithVoids ava = new IfcArbitraryProfileDefWithVoids(name, bc, curves);
             lExisting.Add(ava.StepId) ;
