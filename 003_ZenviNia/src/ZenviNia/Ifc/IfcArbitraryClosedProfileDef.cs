@@ -197,11 +197,11 @@ namespace ZenviNia.Ifc
 				Point3d pCenter = bb.Center;
 				// The box was taken in plane coordinates, so its centre is mapped back to world
 				// before becoming the new origin.
-				pCenter.Transform(Transform.ChangeBasis(p, Plane.WorldXY));
+				pCenter.Transform(Rhino.Geometry.Transform.ChangeBasis(p, Plane.WorldXY));
 				p = new Plane(pCenter, p.XAxis, p.YAxis);
 				// The brep is moved into the plane's local frame so the profile curves are planar
 				// in XY.
-				copy.Transform(Transform.ChangeBasis(Plane.WorldXY, p));
+				copy.Transform(Rhino.Geometry.Transform.ChangeBasis(Plane.WorldXY, p));
 			}
 			return FromCurves(db, name, copy, options, entities);
 		}
@@ -379,7 +379,7 @@ namespace ZenviNia.Ifc
 			if (this is IfcArbitraryProfileDefWithVoids)
 				return null;
 			double tol = ModelContext.Tolerance;
-			BoundingBox bb = GetBoundingBox(true, Transform.Identity, tol);
+			BoundingBox bb = GetBoundingBox(true, Rhino.Geometry.Transform.Identity, tol);
 			// Only an outline whose bounding box is centred on the origin qualifies.
 			if ((-1 * bb.Min).DistanceTo(bb.Max) > tol)
 				return null;

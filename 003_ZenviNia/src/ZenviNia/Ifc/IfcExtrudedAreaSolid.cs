@@ -178,7 +178,7 @@ namespace ZenviNia.Ifc
                 return dir.StepId;
             return base.getContextId();
         }
-        internal IfcExtrudedAreaSolid(IfcProfileDef prof, Plane pln, double depth, List<int> lines) : this(prof, pln, IfcDirection.GetDirection(prof.Database,Vector3d.ZAxis, lines), depth, lines) { }
+        internal IfcExtrudedAreaSolid(IfcProfileDef prof, Plane pln, double depth, List<int> lines) : this(prof, pln, IfcDirection.GetDirection(prof.ModelContext,Vector3d.ZAxis, lines), depth, lines) { }
         internal IfcExtrudedAreaSolid(IfcProfileDef prof, Plane pln, IfcDirection dir, double depth, List<int> lines) : base(prof, pln, lines) { mExtrudedDirection = dir; mDepth = depth; }
         internal static IfcExtrudedAreaSolid CreateFromCurve(DatabaseIfc m, Curve crv, double depth, List<int> lines, double tol)
         {
@@ -304,7 +304,7 @@ namespace ZenviNia.Ifc
                 }
                 else
                 {
-                    IfcBoundedCurve crv = IfcBoundedCurve.convertBoundedCurve(m, c, new IfcRepresentationItem.ConvertCurveOptions(tol, tol, Math.PI / 180) { ExportArcs = true, ExportSplines = true }, lines);
+                    IfcBoundedCurve crv = IfcBoundedCurve.Construct(m, c, new IfcRepresentationItem.ConvertCurveOptions(tol, tol, Math.PI / 180) { ExportArcs = true, ExportSplines = true }, lines);
                     if (crv == null)
                         return null;
                     prof = new IfcArbitraryClosedProfileDef(name, crv);
@@ -367,14 +367,14 @@ namespace ZenviNia.Ifc
             Curve c = crvs[longest].DuplicateCurve();
             c.Transform(projection);
             IfcRepresentationItem.ConvertCurveOptions options = new IfcRepresentationItem.ConvertCurveOptions(tol, tol, Math.PI / 180) { ExportArcs = true, ExportSplines = true };
-            IfcBoundedCurve outer = IfcBoundedCurve.convertBoundedCurve(m, c, options, lines);
+            IfcBoundedCurve outer = IfcBoundedCurve.Construct(m, c, options, lines);
             List<IfcCurve> inners = new List<IfcCurve>(crvs.Length - 1);
             for (int i = 0; i < crvs.Length; i++)
                 if (i != longest)
                 {
                     c = crvs[i].DuplicateCurve();
                     c.Transform(projection);
-                    inners.Add(IfcBoundedCurve.convertBoundedCurve(m, c, options, lines));
+                    inners.Add(IfcBoundedCurve.Construct(m, c, options, lines));
                 }
             // An empty name is replaced by a new GUID string.
             IfcArbitraryProfileDefWithVoids prof = new IfcArbitraryProfileDefWithVoids(string.IsNullOrEmpty(name) ? Guid.NewGuid().ToString() : name, outer, inners);
@@ -579,7 +579,7 @@ namespace ZenviNia.Ifc
                             crv = new PolylineCurve(plc);
                         }
                     }
-                    profile = IfcProfileDef.CreateFromCurve(m, "", crv,opt, lines);
+                    profile = IfcProfileDef.defineProfile(m, "", crv,opt, lines);
                 }
                 else
                 {
@@ -607,12 +607,12 @@ namespace ZenviNia.Ifc
                     }
                     if (profile == null)
                     {
-                        IfcBoundedCurve crv = IfcBoundedCurve.convertBoundedCurve(m, crvs[0], opt, lines);
+                        IfcBoundedCurve crv = IfcBoundedCurve.Construct(m, crvs[0], opt, lines);
                         if (crv == null)
                             return null;
                         List<IfcCurve> inners = new List<IfcCurve>();
                         for (int j = 1; j < i.ProfileCount; j++)
-                            inners.Add(IfcCurve.convertCurve(m, crvs[j], opt, lines));
+                            inners.Add(IfcCurve.Construct(m, crvs[j], opt, lines));
                         profile = new IfcArbitraryProfileDefWithVoids("", crv, inners, lines);
                     }
                 }

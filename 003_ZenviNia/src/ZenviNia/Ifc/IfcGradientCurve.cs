@@ -409,14 +409,14 @@ namespace ZenviNia.Ifc
         /// from the last profile segment whose placement X is more than tol below x. Profile curves
         /// are cached in dictCurves by StepId, so the same dictionary can be reused across calls.
         /// </summary>
-        internal Plane GetPlaneAtDistance(double x, out Point3d pnt, out Vector3d tangent, double tol, Dictionary<int, Curve> dictCurves)
+        internal override Plane GetPlaneAtDistance(double x, out Point3d pnt, out Vector3d tangent, double tol, Dictionary<int, Curve> dictCurves)
         {
             pnt = Point3d.Unset;
             tangent = Vector3d.Unset;
             IfcCurve ver = BaseCurve as IfcCurve;
             if (ver == null)
                 return Plane.Unset;
-            Plane p = ver.dka(x, out pnt, out tangent, tol, dictCurves);
+            Plane p = ver.GetPlaneAtDistance(x, out pnt, out tangent, tol, dictCurves);
             if (!p.IsValid)
                 return Plane.Unset;
             // Segments must not be empty, since First throws otherwise.
@@ -482,7 +482,7 @@ namespace ZenviNia.Ifc
                 double minelev = double.MaxValue, maxelev = double.MinValue;
                 foreach (IfcCurveSegment x in Segments)
                 {
-                    double p = x.Placement.hju.Y;
+                    double p = x.Placement.Plane().Origin.Y;
                     minelev = Math.Min(p, minelev);
                     maxelev = Math.Max(p, maxelev);
                 }

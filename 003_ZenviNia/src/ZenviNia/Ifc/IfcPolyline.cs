@@ -22,11 +22,11 @@ namespace ZenviNia.Ifc
 		{ 
 			Points.AddRange(p.Points.ConvertAll<IfcCartesianPoint>(x=>m.Factory.Duplicate<IfcCartesianPoint>(x, options)));
 		}
-		public IfcPolyline(IfcCartesianPoint start, IfcCartesianPoint end) : base(start.Database) { mPoints.Add(start); mPoints.Add(end);}
+		public IfcPolyline(IfcCartesianPoint start, IfcCartesianPoint end) : base(start.ModelContext) { mPoints.Add(start); mPoints.Add(end);}
 		/// <summary>
 		/// pts must be non-empty; the first point supplies the database.
 		/// </summary>
-		public IfcPolyline(IEnumerable<IfcCartesianPoint> pts) : base(pts.First().Database) { Points.AddRange(pts); }
+		public IfcPolyline(IEnumerable<IfcCartesianPoint> pts) : base(pts.First().ModelContext) { Points.AddRange(pts); }
 		public IfcPolyline(DatabaseIfc db, IEnumerable<Tuple<double, double>> points) : base(db) { Points.AddRange(points.Select(x => new IfcCartesianPoint(db, x.Item1, x.Item2))); }
 		public IfcPolyline(DatabaseIfc db, List<Tuple<double, double, double>> points) : base(db) { Points.AddRange(points.ConvertAll(x => new IfcCartesianPoint(db, x.Item1, x.Item2, x.Item3))); }
 		#endregion
@@ -112,7 +112,7 @@ namespace ZenviNia.Ifc
 			}
 			return base.IsEquivalentTo(other, tol);
 		}
-		internal IfcPolyline(IfcCartesianPoint start, IfcCartesianPoint end, List<int> cache) : base(start.Database)
+		internal IfcPolyline(IfcCartesianPoint start, IfcCartesianPoint end, List<int> cache) : base(start.ModelContext)
 		{
 			cache.Add(StepId);
 			Points.Add(start); Points.Add(end);
@@ -301,7 +301,7 @@ namespace ZenviNia.Ifc
 					octree.AddPoint(ifcPt.StepId, poly[0]);
 				}
 				else
-					ifcPt = m[node.Data] as IfcCartesianPoint;
+					ifcPt = m[node.Item] as IfcCartesianPoint;
 				points.Add(ifcPt);
 				// The last vertex is handled after the loop, so that a closed poly can reuse the
 				// first point instance.
@@ -317,7 +317,7 @@ namespace ZenviNia.Ifc
 							octree.AddPoint(ifcPt.StepId, poly[n]);
 						}
 						else
-							ifcPt = m[node.Data] as IfcCartesianPoint;
+							ifcPt = m[node.Item] as IfcCartesianPoint;
 						points.Add(ifcPt);
 						prev = current;
 					}
@@ -339,7 +339,7 @@ namespace ZenviNia.Ifc
 							points.Add(ifcPt);
 						}
 						else
-							points.Add( m[node.Data] as IfcCartesianPoint);
+							points.Add( m[node.Item] as IfcCartesianPoint);
 					}
 				}
 			}
@@ -354,7 +354,7 @@ namespace ZenviNia.Ifc
 					octree.AddPoint(testPt.StepId, pt);
 				}
 				else
-					testPt = m[testNode.Data] as IfcCartesianPoint;
+					testPt = m[testNode.Item] as IfcCartesianPoint;
 				points.Add(testPt);
 				for (int n = 1; n < poly.Count; n++)
 				{
@@ -368,7 +368,7 @@ namespace ZenviNia.Ifc
 							octree.AddPoint(testPt.StepId, current2);
 						}
 						else
-							testPt = m[testNode.Data] as IfcCartesianPoint;
+							testPt = m[testNode.Item] as IfcCartesianPoint;
 						points.Add(testPt);
 						pt = current2;
 					}

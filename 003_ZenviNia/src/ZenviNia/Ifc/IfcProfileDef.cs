@@ -446,7 +446,7 @@ namespace ZenviNia.Ifc
         /// rectangle, then an arbitrary closed or open profile. Returns null for a null curve, for
         /// one that cannot be flattened onto XY, or when curve conversion fails.
         /// </summary>
-        internal static IfcProfileDef CreateFromCurve(DatabaseIfc db, string name, Curve basisCurve, IfcRepresentationItem.ConvertCurveOptions options, List<int> genData)
+        internal static IfcProfileDef defineProfile(DatabaseIfc db, string name, Curve basisCurve, IfcRepresentationItem.ConvertCurveOptions options, List<int> genData)
         {
             // Arcs and splines are always allowed here, whatever the caller's options say; the
             // caller's options object itself is not changed.
@@ -490,14 +490,14 @@ namespace ZenviNia.Ifc
                         // world axes, gives (60,45).
                         Point3d rLoc = r.Plane.Origin + r.X.Mid * r.Plane.XAxis + r.Y.Mid * r.Plane.YAxis;
                         rect.Position = (rLoc.DistanceTo(Point3d.Origin) <= planeTol && r.Plane.XAxis.IsParallelTo(Vector3d.XAxis, angleTolerance) != 0) ? null :
-                            new IfcAxis2Placement2D(new IfcCartesianPoint(db, new Point2d(rLoc.X, rLoc.Y), genData)) { RefDirection = (r.Plane.XAxis.IsParallelTo(Vector3d.XAxis, 0.1 * RhinoMath.DegreesToRadians) == 0 ? new IfcDirection(db, new Vector2d(r.Plane.XAxis.X, r.Plane.XAxis.Y), genData) : null) };
+                            new IfcAxis2Placement2D(new IfcCartesianPoint(db, new Point2d(rLoc.X, rLoc.Y), genData)) { RefDirection = (r.Plane.XAxis.IsParallelTo(Vector3d.XAxis, 0.1 * valleBex.DEGREES_TO_RADIANS) == 0 ? new IfcDirection(db, new Vector2d(r.Plane.XAxis.X, r.Plane.XAxis.Y), genData) : null) };
                         return rect;
                     }
                 }
                 cc = IfcPolyline.CreateFromPolyline(db, polyline, true, new NodeOctree(dTolerance), planeTol, genData);
             }
             else
-                cc = IfcBoundedCurve.build(db, crv, workingOptions, genData);
+                cc = IfcBoundedCurve.Construct(db, crv, workingOptions, genData);
             if (cc == null)
                 return null;
             IfcProfileDef pd = null;
@@ -525,7 +525,7 @@ namespace ZenviNia.Ifc
                 return null;
             // A single curve needs no sorting or nesting test.
             if (curves.Count == 1)
-                return new List<IfcProfileDef>() { CreateFromCurve(db, name, curves[0], workingOptions, genData) };
+                return new List<IfcProfileDef>() { defineProfile(db, name, curves[0], workingOptions, genData) };
             int iOuter = 0;
             List<Curve> cs = new List<Curve>();
             List<BoundingBox> boxes = new List<BoundingBox>();
@@ -562,7 +562,7 @@ namespace ZenviNia.Ifc
             }
             if(nested)
             {
-                double tol = workingOptions.Tolerance, angleTol = 0.1 * RhinoMath.DegreesToRadians;
+                double tol = workingOptions.Tolerance, angleTol = 0.1 * valleBex.DEGREES_TO_RADIANS;
                 List<Curve> inner = cs.Skip(1).ToList();
                 // Under the GeometricCurveSet view the parametric hollow forms are skipped, and
                 // only curve-bounded profiles are built.
@@ -618,13 +618,13 @@ namespace ZenviNia.Ifc
                         }
                     }
                 }
-                IfcArbitraryProfileDefWithVoids profileDef = new IfcArbitraryProfileDefWithVoids("", IfcBoundedCurve.build(db, cOuter, workingOptions, genData), inner.ConvertAll((x) => IfcCurve.build(db, x, workingOptions, genData)));
+                IfcArbitraryProfileDefWithVoids profileDef = new IfcArbitraryProfileDefWithVoids("", IfcBoundedCurve.Construct(db, cOuter, workingOptions, genData), inner.ConvertAll((x) => IfcCurve.Construct(db, x, workingOptions, genData)));
                 if (genData != null)
                     genData.Add(profileDef.StepId);
                 return new List<IfcProfileDef>() { profileDef };
             }
             // Curves that are not nested each become a separate closed profile.
-            return cs.ConvertAll((x) => new IfcArbitraryClosedProfileDef("", IfcBoundedCurve.build(db, x, workingOptions, genData)));
+            return cs.ConvertAll((x) => new IfcArbitraryClosedProfileDef("", IfcBoundedCurve.Construct(db, x, workingOptions, genData)));
         }
         /// <summary>
         /// Returns a copy of a planar curve moved onto XY. A curve with no fitting plane is
@@ -721,7 +721,7 @@ namespace ZenviNia.Ifc
                         for (int i = 1; i < poly.Count; i++)
                             polyline.Add(new Line(poly[i - 1], poly[i]));
                     }
-                    else if (CurveUtilities.ApproximateCurve(profile, tol, tol, 0.1 * RhinoMath.DegreesToRadians, false) is PolyCurve pc)
+                    else if (CurveUtilities.ApproximateCurve(profile, tol, tol, 0.1 * valleBex.DEGREES_TO_RADIANS, false) is PolyCurve pc)
                     {
                         for (int i = 0; i < pc.SegmentCount; i++)
                         {

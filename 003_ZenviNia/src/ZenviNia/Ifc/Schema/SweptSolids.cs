@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
+using Newtonsoft.Json.Linq;
+using Rhino.Geometry;
+using ZenviNia.STEP;
+
+namespace ZenviNia.Ifc
+{
+	/// <summary>IfcExtrudedAreaSolidTapered (IFC4): an extrusion whose profile changes from SweptArea at the start to EndSweptArea at Depth.</summary>
+	[Serializable]
+	[VersionAdded(ReleaseVersion.IFC4)]
+	public partial class IfcExtrudedAreaSolidTapered : IfcExtrudedAreaSolid
+	{
+		internal IfcProfileDef mEndSweptArea;
+		public IfcProfileDef EndSweptArea { get { return mEndSweptArea; } set { mEndSweptArea = value; } }
+
+		internal IfcExtrudedAreaSolidTapered() : base() { }
+		internal IfcExtrudedAreaSolidTapered(DatabaseIfc db, IfcExtrudedAreaSolidTapered s, DuplicateOptions options) : base(db, s, options) { mEndSweptArea = db.Factory.Duplicate(s.mEndSweptArea, options); }
+		public IfcExtrudedAreaSolidTapered(IfcProfileDef start, IfcAxis2Placement3D position, double depth, IfcProfileDef end) : base(start, position, depth) { mEndSweptArea = end; }
+
+		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.ObjToLinkString(mEndSweptArea); }
+		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+		{
+			base.parse(str, ref pos, release, len, dictionary);
+			mEndSweptArea = ParserIfc.StripLink<IfcProfileDef>(str, ref pos, len, dictionary);
+		}
+		protected override void setJSON(JObject obj, BaseClassIfc host, SetJsonOptions options)
+		{
+			base.setJSON(obj, host, options);
+			if (mEndSweptArea != null)
+				obj["EndSweptArea"] = mEndSweptArea.getJson(this, options);
+		}
+		internal override void SetFromJson(JObject obj)
+		{
+			base.SetFromJson(obj);
+			mEndSweptArea = ModelContext.ParseJsonObject<IfcProfileDef>(obj["EndSweptArea"] as JObject);
+		}
+		internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> processed)
+		{
+			base.WriteXml(xml, host, processed);
+			AppendXml(xml, "EndSweptArea", mEndSweptArea, processed);
+		}
+		internal override void ReadXml(XmlElement xml)
+		{
+			base.ReadXml(xml);
+			mEndSweptArea = ReadXmlEntity<IfcProfileDef>(xml, "EndSweptArea");
+		}
+	}
+
+	/// <summary>
+	/// IfcFixedReferenceSweptAreaSolid (IFC4): a profile swept along a directrix, its X axis kept
+	/// towards FixedReference projected normal to the directrix.
+	/// </summary>
+	[Serializable]
+	[VersionAdded(ReleaseVersion.IFC4)]
+	public partial class IfcFixedReferenceSweptAreaSolid : IfcDirectrixDistanceSweptAreaSolid
+	{
+		internal IfcDirection mFixedReference;
+		public IfcDirection FixedReference { get { return mFixedReference; } set { mFixedReference = value; } }
+
+		internal IfcFixedReferenceSweptAreaSolid() : base() { }
+		internal IfcFixedReferenceSweptAreaSolid(DatabaseIfc db, IfcFixedReferenceSweptAreaSolid s, DuplicateOptions options) : base(db, s, options) { mFixedReference = db.Factory.Duplicate(s.mFixedReference, options); }
+		public IfcFixedReferenceSweptAreaSolid(IfcProfileDef sweptArea, IfcCurve directrix, IfcDirection fixedReference) : base(sweptArea, null, directrix) { mFixedReference = fixedReference; }
+
+		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.ObjToLinkString(mFixedReference); }
+		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+		{
+			base.parse(str, ref pos, release, len, dictionary);
+			mFixedReference = ParserIfc.StripLink<IfcDirection>(str, ref pos, len, dictionary);
+		}
+		internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> processed)
+		{
+			base.WriteXml(xml, host, processed);
+			AppendXml(xml, "FixedReference", mFixedReference, processed);
+		}
+		internal override void ReadXml(XmlElement xml)
+		{
+			base.ReadXml(xml);
+			mFixedReference = ReadXmlEntity<IfcDirection>(xml, "FixedReference");
+		}
+	}
+
+	/// <summary>IfcSectionedSpine: cross sections placed at positions along a spine curve, the solid passing through them.</summary>
+	[Serializable]
+	public partial class IfcSectionedSpine : IfcGeometricRepresentationItem
+	{
+		internal IfcCompositeCurve mSpineCurve;
+		internal LIST<IfcProfileDef> mCrossSections = new LIST<IfcProfileDef>();
+		internal LIST<IfcAxis2Placement3D> mCrossSectionPositions = new LIST<IfcAxis2Placement3D>();
+		public IfcCompositeCurve SpineCurve { get { return mSpineCurve; } set { mSpineCurve = value; } }
+		public LIST<IfcProfileDef> CrossSections { get { return mCrossSections; } }
+		public LIST<IfcAxis2Placement3D> CrossSectionPositions { get { return mCrossSectionPositions; } }
+
+		internal IfcSectionedSpine() : base() { }
+		internal IfcSectionedSpine(DatabaseIfc db, IfcSectionedSpine s, DuplicateOptions options) : base(db, s, options)
+		{
+			mSpineCurve = db.Factory.Duplicate(s.mSpineCurve, options);
+			mCrossSections.AddRange(s.mCrossSections.Select(x => db.Factory.Duplicate(x, options)));
+			mCrossSectionPositions.AddRange(s.mCrossSectionPositions.Select(x => db.Factory.Duplicate(x, options)));
+		}
+		public IfcSectionedSpine(IfcCompositeCurve spineCurve, IEnumerable<IfcProfileDef> crossSections, IEnumerable<IfcAxis2Placement3D> positions) : base(spineCurve.ModelContext)
+		{
+			mSpineCurve = spineCurve;
+			mCrossSections.AddRange(crossSections);
+			mCrossSectionPositions.AddRange(positions);
+		}
+
+		protected override string BuildStringSTEP(ReleaseVersion release)
+		{
+			return base.BuildStringSTEP(release) + "," + ParserSTEP.ObjToLinkString(mSpineCurve) + "," + ParserIfc.ListToString(mCrossSections) + "," + ParserIfc.ListToString(mCrossSectionPositions);
+		}
+		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+		{
+			base.parse(str, ref pos, release, len, dictionary);
+			mSpineCurve = ParserIfc.StripLink<IfcCompositeCurve>(str, ref pos, len, dictionary);
+			mCrossSections.AddRange(ParserIfc.StripListLink<IfcProfileDef>(str, ref pos, len, dictionary));
+			mCrossSectionPositions.AddRange(ParserIfc.StripListLink<IfcAxis2Placement3D>(str, ref pos, len, dictionary));
+		}
+		internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> processed)
+		{
+			base.WriteXml(xml, host, processed);
+			AppendXml(xml, "SpineCurve", mSpineCurve, processed);
+			AppendXml(xml, "CrossSections", mCrossSections, processed);
+			AppendXml(xml, "CrossSectionPositions", mCrossSectionPositions, processed);
+		}
+		internal override void ReadXml(XmlElement xml)
+		{
+			base.ReadXml(xml);
+			mSpineCurve = ReadXmlEntity<IfcCompositeCurve>(xml, "SpineCurve");
+			mCrossSections.AddRange(ReadXmlList<IfcProfileDef>(xml, "CrossSections"));
+			mCrossSectionPositions.AddRange(ReadXmlList<IfcAxis2Placement3D>(xml, "CrossSectionPositions"));
+		}
+	}
+}
+
+// IfcExtrudedAreaSolid.cs names this namespace (using ZenviNia.Utilities;); nothing else declares it.
+namespace ZenviNia.Utilities { }
