@@ -1,20 +1,20 @@
 internal class Edge
 {
-  internal Face face;
-  internal Face adjacentFace;
-  internal Vertex2 start;
-  internal Vertex2 end;
+  internal Face Fc0;
+  internal Face AdjacentFace;
+  internal Vertex2 Start;
+  internal Vertex2 End;
   internal string Key { get { return mKey; } private set { mKey = value; } }
   private string mKey = "";
 
   internal Edge(Face face, Vertex2 start, Vertex2 end)
   {
-    this.face = face;
-    this.start = start;
-    this.end = end;
+    this.Fc0 = face;
+    this.Start = start;
+    this.End = end;
     int f = 0;
     int t = 0;
-    Key = GetKey(this.start, this.end, ref f, ref t);
+    Key = GetKey(this.Start, this.End, ref f, ref t);
     // Registers the edge in the graph under its key; a later edge with the same key replaces it.
     if (face != null && face.graph != null)
       face.graph.Edges[Key] = this;
@@ -25,20 +25,20 @@ internal class Edge
   }
   internal void AddToRhino(Rhino.RhinoDoc doc)
   {
-    doc.Objects.AddLine(this.start.Point, this.end.Point);
+    doc.Objects.AddLine(this.Start.Point, this.End.Point);
   }
-  internal void SwapFace(Face other)
+  internal void AddFace(Face other)
   {
     // The first call fills face, the second fills adjacentFace, and any later call clears face.
-    if (this.face == null)
+    if (this.Fc0 == null)
     {
-      this.face = other;
+      this.Fc0 = other;
       return;
     }
-    else if (this.adjacentFace == null)
-      this.adjacentFace = other;
+    else if (this.AdjacentFace == null)
+      this.AdjacentFace = other;
     else
-      this.face = null;
+      this.Fc0 = null;
   }
   internal static string GetKey(Vertex2 start, Vertex2 end)
   {

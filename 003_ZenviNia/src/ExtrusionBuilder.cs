@@ -21,7 +21,7 @@ internal static class ExtrusionBuilder
 		Plane plane = Plane.Unset;
 		if (!face.TryGetPlane(out plane, tolerance))
 		{
-			face.ShrinkFace(BrepFace.ShrinkDisableSide.DisableNone);
+			face.ShrinkFace(BrepFace.ShrinkDisableSide.ShrinkAllSides);
 			if (!face.TryGetPlane(out plane, tolerance))
 			{
 				Curve cu = face.OuterLoop.To3dCurve();
@@ -446,7 +446,7 @@ internal static class ExtrusionBuilder
 		// dropped.
 		if (options.ProfileDef != null)
 		{
-			BoundingBox boundingBox = options.ProfileDef.fdt(true, adTOL).GetBoundingBox(true);
+			BoundingBox boundingBox = options.ProfileDef.GetPerimeter(true, adTOL).GetBoundingBox(true);
 			double boundingWidth = boundingBox.Max.Y - boundingBox.Min.Y;
 			double boundingHeight = boundingBox.Max.X - boundingBox.Min.X;
 			for (int i = ln.Count - 1; i >= 0; i--)

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 internal class Face
 {
   internal FaceGraph graph;
-  internal int index;
-  internal Rhino.Geometry.Vector3d normal = Rhino.Geometry.Vector3d.Unset;
-  internal List<FaceLoop> loops = new List<FaceLoop>();
-  internal List<Face> children = new List<Face>();
+  internal int StepId;
+  internal Rhino.Geometry.Vector3d Normal = Rhino.Geometry.Vector3d.Unset;
+  internal List<FaceLoop> Loops = new List<FaceLoop>();
+  internal List<Face> AdjacentFaces = new List<Face>();
 
   internal Face(FaceGraph graph, int index, Rhino.Geometry.Vector3d normal)
   {
@@ -17,39 +17,39 @@ internal class Face
       graph.Faces[index] = this;
       this.graph = graph;
     }
-    this.index = index;
-    this.normal = normal;
+    this.StepId = index;
+    this.Normal = normal;
   }
   public override string ToString()
   {
-    return index.ToString() + (this.loops.Count == 1 ? ": " + string.Join(" ", this.loops[0].vertexIndices) : "");
+    return StepId.ToString() + (this.Loops.Count == 1 ? ": " + string.Join(" ", this.Loops[0].CoordIndices) : "");
   }
   /// <summary>
   /// Adds this face and its direct children only, not deeper levels; only this face is marked in
   /// done.
   /// </summary>
-  internal List<int> GetDescendantFaceIndices(FaceGraph graph, HashSet<int> done)
+  internal List<int> segFinder(FaceGraph graph, HashSet<int> done)
   {
     List<int> list = new List<int>();
-    list.Add(this.index);
-    done.Add(index);
-    foreach (FaceLoop loop in this.loops)
+    list.Add(this.StepId);
+    done.Add(StepId);
+    foreach (FaceLoop loop in this.Loops)
     {
-      foreach (Edge edge in loop.edges)
+      foreach (Edge edge in loop.Edges)
       {
         // Keeps the first edge or vertex stored under a key and never replaces it.
         if (graph.Edges.ContainsKey(edge.Key) == false)
           graph.Edges.Add(edge.Key, edge);
-        if (graph.Vertices.ContainsKey(edge.start.Index) == false)
-          graph.Vertices.Add(edge.start.Index, edge.start);
-        if (graph.Vertices.ContainsKey(edge.end.Index) == false)
-          graph.Vertices.Add(edge.end.Index, edge.end);
+        if (graph.Vertices.ContainsKey(edge.Start.Index) == false)
+          graph.Vertices.Add(edge.Start.Index, edge.Start);
+        if (graph.Vertices.ContainsKey(edge.End.Index) == false)
+          graph.Vertices.Add(edge.End.Index, edge.End);
       }
     }
-    foreach (Face child in this.children)
+    foreach (Face child in this.AdjacentFaces)
     {
-      if (!done.Contains(child.index))
-        list.Add(child.index);
+      if (!done.Contains(child.StepId))
+        list.Add(child.StepId);
     }
     return list;
   }

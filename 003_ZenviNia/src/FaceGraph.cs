@@ -25,11 +25,11 @@ class FaceGraph
     internal FaceGraph(IfcConnectedFaceSet fs, Transform fsTrans)
     {
         _Transform = fsTrans;
-        double tol = (fs.Model == null ? 0.00001 : fs.Model.Tolerance);
+        double tol = (fs.ModelContext == null ? 0.00001 : fs.ModelContext.Tolerance);
         NodeOctree tree = new NodeOctree(tol);
         foreach (IfcFace f in fs.CfsFaces)
         {
-            List<IfcFaceBound> bounds = f.FaceBounds;
+            List<IfcFaceBound> bounds = f.GetSortedBounds();
             if (bounds[0].Bound != null)
             {
                 Polyline pl = bounds[0].Bound.Polyline(tol);
@@ -61,15 +61,15 @@ class FaceGraph
     {
         Tuple<List<Point3d>, List<Vertex2>> pfsData = new Tuple<List<Point3d>, List<Vertex2>>(pfs.Coordinates.Points(), new List<Vertex2>());
         _Transform = fsTrans;
-        double tol = (pfs.Model == null ? 0.00001 : pfs.Model.Tolerance);
+        double tol = (pfs.ModelContext == null ? 0.00001 : pfs.ModelContext.Tolerance);
         NodeOctree tree = new NodeOctree(tol);
         int c = 1;
         foreach (Point3d pt in pfsData.Item1) //This seems to be a 1-based array
         {
             Vertex2 fVert = new Vertex2(c++, pt);
             pfsData.Item2.Add(fVert);
-            Vertices[fVert.Value] = fVert;
-            tree.Add(new TreeNode<int, PointLocation>(fVert.Value, new PointLocation(pt)));
+            Vertices[fVert.Index] = fVert;
+            tree.AddNode(new TreeNode<int, PointLocation>(fVert.Index, new PointLocation(pt)));
         }
         foreach (IfcIndexedPolygonalFace ipf in pfs.Faces)
         {
@@ -115,7 +115,7 @@ class FaceGraph
                 List<Vertex2> fVertices = new List<Vertex2>();
                 foreach (uint index in ngon.BoundaryVertexIndexList())
                     fVertices.Add(Vertices[(int)index]);
-                Plane pln = new Plane(fVertices[0].Location, fVertices[1].Location, fVertices[2].Location);
+                Plane pln = new Plane(fVertices[0].Point, fVertices[1].Point, fVertices[2].Point);
                 Face fc = new Face(this, c, pln.Normal);
                 AddLoop(fc, fVertices, tree, Transform.Identity);
                 c++;
@@ -130,7 +130,7 @@ class FaceGraph
             fVertices.Add(Vertices[mf.C]);
             if (mf.IsQuad)
                 fVertices.Add(Vertices[mf.D]);
-            Plane pln = new Plane(fVertices[0].Location, fVertices[1].Location, fVertices[2].Location);
+            Plane pln = new Plane(fVertices[0].Point, fVertices[1].Point, fVertices[2].Point);
             Face fc = new Face(this, c, pln.Normal);
             AddLoop(fc, fVertices, tree, Transform.Identity);
             c++;
@@ -148,7 +148,7 @@ class FaceGraph
     {
         foreach (Edge edge in Edges.Values)
         {
-            if (edge.Fc1 == null)
+            if (edge.AdjacentFace == null)
                 return false;
         }
         return true;
@@ -204,21 +204,21 @@ class FaceGraph
         ObjectAttributes attributes = doc.CreateDefaultAttributes();
         foreach (Vertex2 vertex in Vertices.Values)
         {
-            attributes.Name = vertex.Value.ToString();
-            doc.Objects.AddPoint(vertex.Location, attributes);
-            doc.Objects.AddTextDot(attributes.Name, vertex.Location);
+            attributes.Name = vertex.Index.ToString();
+            doc.Objects.AddPoint(vertex.Point, attributes);
+            doc.Objects.AddTextDot(attributes.Name, vertex.Point);
         }
         foreach (Edge edge in Edges.Values)
         {
-            attributes.Name = edge.NameString;
-            doc.Objects.AddLine(edge.VertexStart.Location, edge.VertexEnd.Location, attributes);
-            Vector3d vector = edge.VertexEnd.Location - edge.VertexStart.Location;
-            doc.Objects.AddTextDot(attributes.Name, edge.VertexStart.Location + 0.25 * vector);
+            attributes.Name = edge.Key;
+            doc.Objects.AddLine(edge.Start.Point, edge.End.Point, attributes);
+            Vector3d vector = edge.End.Point - edge.Start.Point;
+            doc.Objects.AddTextDot(attributes.Name, edge.Start.Point + 0.25 * vector);
         }
         foreach (Face face in Faces.Values)
         {
             attributes.Name = StringTable.Get(10130) + face.StepId.ToString();
-            doc.Objects.AddPolyline(face.Loops[0].Curve, attributes);
+            doc.Objects.AddPolyline(face.Loops[0].boundary, attributes);
         }
     }
 
@@ -233,8 +233,8 @@ class FaceGraph
         int index = 1;
         foreach (Vertex2 vertex in Vertices.Values)
         {
-            points.Add(vertex.Location);
-            indexMap[vertex.Value] = index++;
+            points.Add(vertex.Point);
+            indexMap[vertex.Index] = index++;
         }
         IfcCartesianPointList3D pointList = new IfcCartesianPointList3D(m, points);
         stepIds.Add(pointList.StepId);
@@ -289,8 +289,8 @@ class FaceGraph
         Dictionary<int, IfcCartesianPoint> points = new Dictionary<int, IfcCartesianPoint>();
         foreach (Vertex2 vertex in Vertices.Values)
         {
-            IfcCartesianPoint cp = new IfcCartesianPoint(m, vertex.Location);
-            points[vertex.Value] = cp;
+            IfcCartesianPoint cp = new IfcCartesianPoint(m, vertex.Point);
+            points[vertex.Index] = cp;
         }
         List<IfcFace> result = new List<IfcFace>();
         foreach (Face face in Faces.Values)
@@ -328,8 +328,8 @@ class FaceGraph
         List<Line> result = new List<Line>();
         foreach (Edge edge in Edges.Values)
         {
-            if (edge.Fc1 == null)
-                result.Add(new Line(edge.VertexStart.Location, edge.VertexEnd.Location));
+            if (edge.AdjacentFace == null)
+                result.Add(new Line(edge.Start.Point, edge.End.Point));
         }
         return result;
     }
@@ -345,22 +345,22 @@ class FaceGraph
             return;
         Vertex2 vi = fVertices[fVertices.Count - 1];
         Vertex2 found = null;
-        if (Vertices.TryGetValue(vi.Value, out found))
+        if (Vertices.TryGetValue(vi.Index, out found))
             vi = found;
         else
         {
-            Point3d pt = vi.Location;
+            Point3d pt = vi.Point;
             pt.Transform(remap);
             TreeNode<int, PointLocation> testNode = tree.FindPoint(pt);
             if (testNode == null)
             {
-                Vertices.Add(vi.Value, vi);
-                tree.AddPoint(vi.Value, pt);
+                Vertices.Add(vi.Index, vi);
+                tree.AddPoint(vi.Index, pt);
             }
             else
             {
-                Vertices.Add(vi.Value, Vertices[testNode.Value]);
-                vi = Vertices[testNode.Value];
+                Vertices.Add(vi.Index, Vertices[testNode.Item]);
+                vi = Vertices[testNode.Item];
             }
         }
         List<int> coordIndices = new List<int>();
@@ -369,27 +369,27 @@ class FaceGraph
         for (int j = 0; j < fVertices.Count; ++j)
         {
             Vertex2 vj = fVertices[j];
-            Point3d pt = vj.Location;
+            Point3d pt = vj.Point;
             pt.Transform(remap);
-            if (Vertices.TryGetValue(vj.Value, out found))
+            if (Vertices.TryGetValue(vj.Index, out found))
                 vj = found;
             else
             {
                 TreeNode<int, PointLocation> testNode = tree.FindPoint(pt);
                 if (testNode == null)
                 {
-                    Vertices.Add(vj.Value, vj);
-                    tree.AddPoint(vj.Value, pt);
+                    Vertices.Add(vj.Index, vj);
+                    tree.AddPoint(vj.Index, pt);
                 }
                 else
                 {
-                    Vertices.Add(vj.Value, Vertices[testNode.Value]);
-                    vj = Vertices[testNode.Value];
+                    Vertices.Add(vj.Index, Vertices[testNode.Item]);
+                    vj = Vertices[testNode.Item];
                 }
             }
-            coordIndices.Add(vj.Value);
+            coordIndices.Add(vj.Index);
             int i1 = 0, i2 = 0;
-            string name = Edge.constructName(vi, vj, ref i1, ref i2);
+            string name = Edge.GetKey(vi, vj, ref i1, ref i2);
             // An empty name means a degenerate edge, and the point is left out of the loop.
             if (!string.IsNullOrEmpty(name))
             {
@@ -398,7 +398,7 @@ class FaceGraph
                 {
                     // A known edge makes fc the second face on it. Both faces become adjacent, and
                     // each pair is recorded once.
-                    edge.Fc1 = fc;
+                    edge.AdjacentFace = fc;
                     if (!fc.AdjacentFaces.Contains(edge.Fc0))
                     {
                         fc.AdjacentFaces.Add(edge.Fc0);
@@ -464,7 +464,7 @@ class FaceGraph
         {
             // Forced vertical extrusion takes the horizontal faces, sorts them by height, and
             // extrudes from the lowest to the highest.
-            contours = Faces.Values.Where(x => x.Normal.IsParallelTo(Vector3d.ZAxis, options.AngleTolerance) != 0).OrderBy(x => x.Loops[0].Curve[0].Z).ToList();
+            contours = Faces.Values.Where(x => x.Normal.IsParallelTo(Vector3d.ZAxis, options.AngleTolerance) != 0).OrderBy(x => x.Loops[0].boundary[0].Z).ToList();
             if (contours.Count > 1)
             {
                 ZenviNia.Ifc.IfcRepresentationItem result = simpleExtrusion(contours[0], contours[contours.Count - 1], contours, m, options);
@@ -478,12 +478,12 @@ class FaceGraph
         {
             // Tries the three longest edge directions as extrusion axes, with the caps being the
             // faces most nearly square to each axis.
-            List<Vector3d> normals = Edges.Values.Select(x => x.VertexEnd.Location - x.VertexStart.Location).OrderByDescending(x => x.Length).Take(3).ToList();
+            List<Vector3d> normals = Edges.Values.Select(x => x.End.Point - x.Start.Point).OrderByDescending(x => x.Length).Take(3).ToList();
             for (int i = 0; i < normals.Count; ++i)
             {
                 Vector3d direction = normals[i];
                 contours.Clear();
-                contours = Faces.Values.OrderBy(x => minAngle(x.Loops[0].Curve, direction, options.DeviationTolerance)).ToList();
+                contours = Faces.Values.OrderBy(x => minAngle(x.Loops[0].boundary, direction, options.DeviationTolerance)).ToList();
                 if (contours.Count > 1)
                 {
                     fr = simpleExtrusion(contours[0], contours[1], contours, m, options);
@@ -517,7 +517,7 @@ class FaceGraph
         profile.Transform(Transform.PlanarProjection(profilePlane));
         profile.Transform(Transform.ChangeBasis(Plane.WorldXY, profilePlane));
         IfcProfileDef profileDef = IfcProfileDef.defineProfile(m, "", new PolylineCurve(profile), curveOptions, new List<int>());
-        IfcCurve directrix = IfcBoundedCurve.construct(m, path, new ZenviNia.Ifc.IfcRepresentationItem.ConvertCurveOptions(tol2, tol, angleTol), new List<int>());
+        IfcCurve directrix = IfcBoundedCurve.Construct(m, path, new ZenviNia.Ifc.IfcRepresentationItem.ConvertCurveOptions(tol2, tol, angleTol), new List<int>());
         return new IfcFixedReferenceSweptAreaSolid(profileDef, directrix, m.Factory.ZAxis);
     }
 
@@ -535,8 +535,8 @@ class FaceGraph
         double tol2 = pOptions.DeviationTolerance;
         double groupAngle = pOptions.MinGroupAngle;
         double minExtrDeviation = pOptions.MinExtrusiveDeviation;
-        Polyline base0 = c0.Loops[0].Curve;
-        Polyline base1 = c1.Loops[0].Curve;
+        Polyline base0 = c0.Loops[0].boundary;
+        Polyline base1 = c1.Loops[0].boundary;
         Plane pln0 = CurveUtilities.FitPolylinePlane(base0, tol);
         Plane pln1 = CurveUtilities.FitPolylinePlane(base1, tol);
         // Retries the plane fit with the coarser deviation tolerance before giving up on a base
@@ -582,7 +582,7 @@ class FaceGraph
         List<Polyline> plCurves = new List<Polyline>();
         foreach (FaceLoop fs in c0.Loops)
         {
-            Polyline pl = new Polyline(fs.Curve);
+            Polyline pl = new Polyline(fs.boundary);
             pl.Transform(xForm);
             pl.Transform(Transform.ChangeBasis(Plane.WorldXY, nPlane));
 
@@ -610,13 +610,13 @@ class FaceGraph
             {
                 if (fcUnused.StepId == c0.StepId || fcUnused.StepId == c1.StepId)
                     continue;
-                BoundingBox bbTest = CurveUtilities.GetBoundingBoxInPlane(fcUnused.Loops[0].Curve, pln0);
+                BoundingBox bbTest = CurveUtilities.GetBoundingBoxInPlane(fcUnused.Loops[0].boundary, pln0);
                 Point3d min = bbTest.Min;
                 if (min.Z > bb.Min.Z)
                 {
                     bb = bbTest;
                     c1 = fcUnused;
-                    base1 = fcUnused.Loops[0].Curve;
+                    base1 = fcUnused.Loops[0].boundary;
                     pln1 = CurveUtilities.FitPolylinePlane(base1, tol);
                     opl = new Polyline(base1);
                     opl.Transform(xForm);
@@ -629,7 +629,7 @@ class FaceGraph
             double angleDiff = RhinoMath.ToRadians(5);
             // Only side faces with more than five points after simplifying are tested here. Each
             // one's normal is checked against the chosen cut direction.
-            List<Plane> planesTotest = contours.Where(x => x.StepId != c0.StepId && x.StepId != c1.StepId).Select(x => CurveUtilities.SimplifyPolyline(x.Loops[0].Curve, tol2)).Where(x => x.Count > 5).Select(x => CurveUtilities.FitPolylinePlane(x, tol)).ToList();
+            List<Plane> planesTotest = contours.Where(x => x.StepId != c0.StepId && x.StepId != c1.StepId).Select(x => CurveUtilities.SimplifyPolyline(x.Loops[0].boundary, tol2)).Where(x => x.Count > 5).Select(x => CurveUtilities.FitPolylinePlane(x, tol)).ToList();
             foreach (Plane pln in planesTotest)
             {
                 Vector3d vect = pln.Normal;
@@ -675,7 +675,7 @@ class FaceGraph
                     plCurves.Clear();
                     foreach (FaceLoop fs in c1.Loops)
                     {
-                        Polyline pl = new Polyline(fs.Curve);
+                        Polyline pl = new Polyline(fs.boundary);
                         pl.Transform(Transform.ChangeBasis(Plane.WorldXY, nPlane));
                         pl.Transform(xForm);
                         plCurves.Add(pl);
@@ -698,7 +698,7 @@ class FaceGraph
                         bool failure = false;
                         for (int j = 1; j < c0.Loops.Count; ++j)
                         {
-                            Point3d closestPoint = c0.Loops[j].Curve.ClosestPoint(work2);
+                            Point3d closestPoint = c0.Loops[j].boundary.ClosestPoint(work2);
                             if (closestPoint.DistanceTo(work2) < tol2)
                             {
                                 failure = true;
@@ -733,7 +733,7 @@ class FaceGraph
             if (success)
             {
                 fullCheck = true;
-                foreach (Polyline loopCurve in c0.Loops.Select(x => x.Curve))
+                foreach (Polyline loopCurve in c0.Loops.Select(x => x.boundary))
                     nTree.AddPoints(loopCurve);
                 nTree.AddPoints(base1);
 
@@ -748,10 +748,10 @@ class FaceGraph
                         success = false;
                         break;
                     }
-                    Polyline testPolyline = CurveUtilities.SimplifyPolyline(fc.Loops[0].Curve, tol);
+                    Polyline testPolyline = CurveUtilities.SimplifyPolyline(fc.Loops[0].boundary, tol);
                     foreach (int index in fc.Loops[0].CoordIndices)
                     {
-                        Point3d testPt = Vertices[index].Location;
+                        Point3d testPt = Vertices[index].Point;
                         int nIndex = testPolyline.ClosestIndex(testPt);
                         Point3d pointi = testPolyline[nIndex];
                         if (pointi.DistanceTo(testPt) > tol2 && nTree.FindPoint(testPt) == null)
@@ -933,7 +933,7 @@ class FaceGraph
                     {
                         if (du.Contains(i) || fcVertIndices.Contains(i))
                             continue;
-                        Point3d pt = Vertices[i].Location;
+                        Point3d pt = Vertices[i].Point;
                         du.Add(i);
                         pos.AddPoint(i, pt);
                         pt.Transform(Transform.PlanarProjection(nPlane)); //project to the base's plane
@@ -992,19 +992,19 @@ class FaceGraph
                     }
                     foreach (Edge fs in fc.Loops[0].Edges)
                     {
-                        if (ls.Contains(fs.NameString))
+                        if (ls.Contains(fs.Key))
                             continue;
-                        ls.Add(fs.NameString);
-                        soleLines.Add(new Line(fs.VertexStart.Location, fs.VertexEnd.Location));
-                        if (!du.Contains(fs.VertexStart.Value))
+                        ls.Add(fs.Key);
+                        soleLines.Add(new Line(fs.Start.Point, fs.End.Point));
+                        if (!du.Contains(fs.Start.Index))
                         {
-                            du.Add(fs.VertexStart.Value);
-                            pos.AddPoint(fs.VertexStart.Value, fs.VertexStart.Location);
+                            du.Add(fs.Start.Index);
+                            pos.AddPoint(fs.Start.Index, fs.Start.Point);
                         }
-                        if (!du.Contains(fs.VertexEnd.Value))
+                        if (!du.Contains(fs.End.Index))
                         {
-                            du.Add(fs.VertexEnd.Value);
-                            pos.AddPoint(fs.VertexEnd.Value, fs.VertexEnd.Location);
+                            du.Add(fs.End.Index);
+                            pos.AddPoint(fs.End.Index, fs.End.Point);
                         }
                     }
                 }
@@ -1154,7 +1154,7 @@ class FaceGraph
                 FaceLoop fs = c0.Loops[i];
                 Plane basePlaneAngle = nPlane;
                 Vector3d rVector = fs.getVector(tol);
-                Polyline ci = new Polyline(fs.Curve);
+                Polyline ci = new Polyline(fs.boundary);
                 if (!rVector.IsValid)
                     rVector = v;
                 else if (rVector.IsParallelTo(nPlane.ZAxis, angleTol) == 0)
@@ -1168,7 +1168,7 @@ class FaceGraph
                 Polyline matchPolyline = null;
                 for (int j = 0; j < fcSegs.Count; ++j)
                 {
-                    Polyline compare = new Polyline(fcSegs[j].Curve);
+                    Polyline compare = new Polyline(fcSegs[j].boundary);
                     compare.Transform(xForm);
                     Point3d pointI = compare.ClosestPoint(ci[0]);
                     // A hole in the far cap is matched by closeness of its first projected point.
@@ -1235,7 +1235,7 @@ class FaceGraph
             ZenviNia.Ifc.IfcRepresentationItem.ConvertCurveOptions profileOptions = new ZenviNia.Ifc.IfcRepresentationItem.ConvertCurveOptions(pOptions.DeviationTolerance, pOptions.Tolerance, angleTol) { FitArcs = true, FitLines = true };
             IfcProfileDef defined = null;
             if (lc.Count > 0)
-                defined = new IfcArbitraryProfileDefWithVoids("", IfcBoundedCurve.construct(m, ic, profileOptions), lc.ConvertAll(x => IfcCurve.construct(m, x, profileOptions, new List<int>())));
+                defined = new IfcArbitraryProfileDefWithVoids("", IfcBoundedCurve.Construct(m, ic, profileOptions), lc.ConvertAll(x => IfcCurve.Construct(m, x, profileOptions, new List<int>())));
             else
                 defined = IfcProfileDef.defineProfile(m, "", ic, curveOptions, new List<int>());
             Point3d localOrigin = nPlane.Origin;
@@ -1314,31 +1314,31 @@ class FaceGraph
         // Each cap edge is shared with exactly one side face, so the other face on that edge is
         // the first face of that ring position.
         foreach (Edge edge in prevFS)
-            nxt.Add(edge.Fc0 == initialCF ? edge.Fc1 : edge.Fc0);
+            nxt.Add(edge.Fc0 == initialCF ? edge.AdjacentFace : edge.Fc0);
         Edge edge0 = prevFS[0];
         Edge edge1 = prevFS[1];
-        int fF = edge0.VertexStart.Value;
-        int fL = edge0.VertexEnd.Value;
+        int fF = edge0.Start.Index;
+        int fL = edge0.End.Index;
         Vertex2 realVertex = null;
         List<int> matchPath = new List<int>();
         // Orders the first two vertex ids so that the path continues through the vertex shared
         // with the second edge. This keeps matchPath in loop order.
-        if (fF == edge1.VertexStart.Value || fF == edge1.VertexEnd.Value)
+        if (fF == edge1.Start.Index || fF == edge1.End.Index)
         {
-            realVertex = edge1.VertexStart;
+            realVertex = edge1.Start;
             matchPath.Add(fL);
             matchPath.Add(fF);
         }
         else
         {
-            realVertex = edge1.VertexEnd;
+            realVertex = edge1.End;
             matchPath.Add(fF);
             matchPath.Add(fL);
         }
         foreach (Edge edge in prevFS.Skip(1))
         {
-            realVertex = edge.VertexEnd == realVertex ? edge.VertexStart : edge.VertexEnd;
-            matchPath.Add(realVertex.Value);
+            realVertex = edge.End == realVertex ? edge.Start : edge.End;
+            matchPath.Add(realVertex.Index);
         }
         // The walk around the loop returns to its start vertex, so the repeated last id is
         // dropped.
@@ -1367,12 +1367,12 @@ class FaceGraph
                 Edge fsn = null;
                 foreach (Edge edge in ncLoop.Edges)
                 {
-                    if (edge.Fc0 == previous && edge.Fc1 == nc)
+                    if (edge.Fc0 == previous && edge.AdjacentFace == nc)
                     {
                         fsn = edge;
                         break;
                     }
-                    if (edge.Fc0 == nc && edge.Fc1 == previous)
+                    if (edge.Fc0 == nc && edge.AdjacentFace == previous)
                     {
                         fsn = edge;
                         break;
@@ -1382,9 +1382,9 @@ class FaceGraph
                     return null;
                 // Takes the far end of the edge shared with the previous side face, seen from the
                 // current ring vertex. This gives the matching vertex on the next cross-section.
-                Vertex2 pF = fsn.VertexStart.Value == p1Compare ? fsn.VertexEnd : fsn.VertexStart;
-                matchPath2.Add(pF.Value);
-                revise.Add(pF.Location);
+                Vertex2 pF = fsn.Start.Index == p1Compare ? fsn.End : fsn.Start;
+                matchPath2.Add(pF.Index);
+                revise.Add(pF.Point);
                 Edge opposite = null;
                 // Side faces are quads, so the edge two places further along the loop is the one
                 // facing the edge just crossed. That opposite edge leads to the face in the next
@@ -1397,7 +1397,7 @@ class FaceGraph
                     opposite = ncLoop.Edges[0];
                 else if (ncLoop.Edges[3] == fsPrev)
                     opposite = ncLoop.Edges[1];
-                next.Add(opposite.Fc0 == nc ? opposite.Fc1 : opposite.Fc0);
+                next.Add(opposite.Fc0 == nc ? opposite.AdjacentFace : opposite.Fc0);
                 prev2.Add(opposite);
                 previous = nc;
             }
@@ -1422,6 +1422,6 @@ class FaceGraph
 
     private Point3d findPoint(int xUnused)
     {
-        return Vertices[xUnused].Location;
+        return Vertices[xUnused].Point;
     }
 }

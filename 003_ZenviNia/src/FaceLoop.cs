@@ -6,15 +6,15 @@ internal class FaceLoop
 {
   internal Face face;
   internal Rhino.Geometry.Polyline boundary;
-  internal List<int> vertexIndices = new List<int>();
-  internal List<Edge> edges = new List<Edge>();
+  internal List<int> CoordIndices = new List<int>();
+  internal List<Edge> Edges = new List<Edge>();
 
   internal FaceLoop(Face face, List<Vertex2> vertices, List<Edge> edges)
   {
     this.face = face;
     // Index order follows the vertex order, which is also the order of the boundary points.
-    this.vertexIndices.AddRange(vertices.Select(x => x.Index));
-    this.edges.AddRange(edges);
+    this.CoordIndices.AddRange(vertices.Select(x => x.Index));
+    this.Edges.AddRange(edges);
     this.boundary = new Rhino.Geometry.Polyline(vertices.Select(x => x.Point));
     // Closes the polyline, so n vertices give n+1 points.
     this.boundary.Add(this.boundary[0]);
@@ -22,24 +22,24 @@ internal class FaceLoop
   internal FaceLoop(Face face, List<int> vertIndices, List<Edge> edges, Rhino.Geometry.Polyline bound)
   {
     this.face = face;
-    this.vertexIndices.AddRange(vertIndices);
-    this.edges.AddRange(edges);
+    this.CoordIndices.AddRange(vertIndices);
+    this.Edges.AddRange(edges);
     this.boundary = bound;
   }
 
-  internal Rhino.Geometry.Vector3d GetPlanarDirection(double tol)
+  internal Rhino.Geometry.Vector3d getVector(double tol)
   {
     Rhino.Geometry.Polyline b = this.boundary;
     // One tenth of a degree in radians, used as the tolerance for parallel sides.
     double ang = Math.PI / 1800.0;
-    foreach (Edge te in this.edges)
+    foreach (Edge te in this.Edges)
     {
       // Whichever side of the edge is not this face is the neighbour.
-      Face neighbour = te.face == this.face ? te.adjacentFace : te.face;
+      Face neighbour = te.Fc0 == this.face ? te.AdjacentFace : te.Fc0;
       // An open edge ends the whole search, even if later edges would match.
       if (neighbour == null)
         return Rhino.Geometry.Vector3d.Unset;
-      Rhino.Geometry.Polyline poly = CurveUtilities.SimplifyPolyline(neighbour.loops[0].boundary, tol);
+      Rhino.Geometry.Polyline poly = CurveUtilities.SimplifyPolyline(neighbour.Loops[0].boundary, tol);
       // Five points is a closed four-sided loop after simplification; other neighbours are
       // skipped.
       if (poly.Count != 5)

@@ -414,7 +414,7 @@ internal class MeshConverter
             }
             else
             {
-                list_vertexIds.Add(pointType.atc);
+                list_vertexIds.Add(pointType.Item);
             }
         }
 
@@ -1419,7 +1419,7 @@ internal class MeshConverter
             if (node == null)
                 octree.AddPoint(vertexIndex, point);
             else
-                vertices[vertexIndex] = node.atd.Location;
+                vertices[vertexIndex] = node.vertex.Location;
         }
 
         // Turn the remaining edges of every merged face into boundary polylines

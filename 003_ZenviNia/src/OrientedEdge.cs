@@ -1,21 +1,21 @@
 internal class OrientedEdge
 {
-  internal Edge edge;
-  internal bool reversed;
+  internal Edge Edge;
+  internal bool Orientation;
 
   internal OrientedEdge(Edge edge, bool reversed)
   {
-    this.edge = edge;
-    this.reversed = reversed;
+    this.Edge = edge;
+    this.Orientation = reversed;
   }
   /// <summary>
   /// The reversed flag swaps the ends without changing the shared edge.
   /// </summary>
-  internal Vertex2 Start { get { return reversed ? edge.end : edge.start; } }
-  internal Vertex2 End { get { return reversed ? edge.start : edge.end; } }
+  internal Vertex2 Start { get { return Orientation ? Edge.End : Edge.Start; } }
+  internal Vertex2 End { get { return Orientation ? Edge.Start : Edge.End; } }
 
   public override string ToString()
   {
-    return StringTable.hdl(10118) + Start.Index.ToString() + StringTable.hdl(10128) + End.Index.ToString() + StringTable.hdl(10128) + edge.ToString();
+    return StringTable.hdl(10118) + Start.Index.ToString() + StringTable.hdl(10128) + End.Index.ToString() + StringTable.hdl(10128) + Edge.ToString();
   }
 }

@@ -435,6 +435,8 @@ namespace Rhino.Geometry
     Plane m_plane; double m_r1, m_r2;
     public Ellipse(Plane plane, double radius1, double radius2) { m_plane = plane; m_r1 = radius1; m_r2 = radius2; }
     public Plane Plane { get => m_plane; set => m_plane = value; }
+    public double Radius1 { get => m_r1; set => m_r1 = value; }
+    public double Radius2 { get => m_r2; set => m_r2 = value; }
     public bool IsValid => m_plane.IsValid && m_r1 > 0 && m_r2 > 0;
     /// <summary>The ellipse as an exact rational quadratic curve (a circle scaled along the plane's Y axis).</summary>
     public NurbsCurve ToNurbsCurve()
@@ -516,6 +518,23 @@ namespace Rhino.Geometry
       }
       return r;
     }
+  }
+
+  /// <summary>A cylinder: a circle's plane and radius, and the heights of its ends along the plane's normal.</summary>
+  public struct Cylinder
+  {
+    public Cylinder(Circle baseCircle, double height) { BasePlane = baseCircle.Plane; Radius = baseCircle.Radius; Height1 = height < 0 ? height : 0; Height2 = height < 0 ? 0 : height; }
+    public static Cylinder Unset => new Cylinder(new Circle(Plane.Unset, RhinoMath.UnsetValue), 0);
+    public Plane BasePlane { get; set; }
+    public double Radius { get; set; }
+    public double Height1 { get; set; }
+    public double Height2 { get; set; }
+    public double TotalHeight => Height2 - Height1;
+    public Vector3d Axis => BasePlane.ZAxis;
+    public Point3d Center => BasePlane.Origin;
+    public bool IsValid => BasePlane.IsValid && Radius > 0 && RhinoMath.IsValidDouble(Radius) && Height1 < Height2;
+    /// <summary>A closed cylinder as a Brep is the kernel's work, not rebuilt here: null.</summary>
+    public Brep ToBrep(bool capBottom, bool capTop) => null;
   }
 
   public struct Torus

@@ -186,6 +186,13 @@ namespace Rhino.Geometry
     public BrepSolidOrientation SolidOrientation => BrepSolidOrientation.None;
     public override bool Transform(Transform xform) => true;
     public Brep DuplicateBrep() => new Brep();
+    /// <summary>Adds other's faces, edges, loops, trims, surfaces and curves to this Brep.</summary>
+    public void Append(Brep other)
+    {
+      if (other == null) return;
+      m_faces.AddRange(other.m_faces); m_edges.AddRange(other.m_edges); m_loops.AddRange(other.m_loops);
+      m_trims.AddRange(other.m_trims); m_surfaces.AddRange(other.m_surfaces); m_curves.AddRange(other.m_curves);
+    }
     public override GeometryBase Duplicate() => new Brep();
     public Curve[] DuplicateEdgeCurves() => new Curve[0];
     public Curve[] DuplicateEdgeCurves(bool nakedOnly) => new Curve[0];

@@ -39,7 +39,7 @@ namespace ZenviNia.Ifc
 
 		public Brep getBrep(int maxFaces, double tol, double angTol)
 		{
-			return getBrep(maxFaces, false, tol, angTol);
+			return ToBrep2(maxFaces, false, tol, angTol);
 		}
 
 
@@ -49,7 +49,7 @@ namespace ZenviNia.Ifc
 			List<IfcFace> z = CfsFaces.ToList();
 			GeometryOptimizeOptions goop = new GeometryOptimizeOptions(options);
 			NodeOctree no = new Geometry.NodeOctree(ModelContext.Tolerance);
-			List<IfcFace> results = optimize(goop, no);
+			List<IfcFace> results = OptimizeFaces(goop, no);
 			if (results != null)
 			{
 				mCfsFaces.Clear();
@@ -66,7 +66,7 @@ namespace ZenviNia.Ifc
 			double area;
 			foreach (IfcFace face in faces)
 			{
-				profile = face.dso()[0].Bound.Polyline(tol);
+				profile = face.GetSortedBounds()[0].Bound.Polyline(tol);
 				if (profile != null)
 				{
 					pl = CurveUtilities.FitPolylinePlane(profile, tol);
@@ -124,7 +124,7 @@ namespace ZenviNia.Ifc
 											}
 										}
 									}
-									IfcExtrudedAreaSolid extruded = new IfcExtrudedAreaSolid(IfcProfileDef.Create(ModelContext, "",
+									IfcExtrudedAreaSolid extruded = new IfcExtrudedAreaSolid(IfcProfileDef.defineProfile(ModelContext, "",
 										new PolylineCurve(pline), xOptions, new List<int>()), new IfcAxis2Placement3D(ModelContext, plane, new List<int>()), Math.Abs(testPt.Z));
 									geometry = extruded;
 									if (halfPlanes.Count > 0)
@@ -158,7 +158,7 @@ namespace ZenviNia.Ifc
 			// in temporarily.
 			SET<IfcFace> storedFaces = CfsFaces;
 			NodeOctree no = new Geometry.NodeOctree(ModelContext.Tolerance);
-			List<IfcFace> ff = optimize(new GeometryOptimizeOptions(options), no);
+			List<IfcFace> ff = OptimizeFaces(new GeometryOptimizeOptions(options), no);
 			if (ff != null)
 			{
 				CfsFaces.Clear();
@@ -191,7 +191,7 @@ namespace ZenviNia.Ifc
 				double angTol = options.AngleTolerance, tol = options.Tolerance;
 				foreach (IfcFace face in faces)
 				{
-					List<IfcFaceBound> bounds = face.dso();
+					List<IfcFaceBound> bounds = face.GetSortedBounds();
 					if (bounds.Count != 1)
 					{
 						result = extrusionBounds(faces, options);
@@ -410,14 +410,14 @@ namespace ZenviNia.Ifc
 								}
 							}
 						}
-						shell = minXHull(options, false);
+						shell = GetBrep(options, false);
 						shell.Transform(xTransform);
 					}
 				}
 				done:
 				if (faces.Count < 150)
 				{
-					shell = getBrep(options);
+					shell = GetBrep(options, false);
 					if (shell != null)
 					{
 						shell.Transform(xTransform);
@@ -440,7 +440,7 @@ namespace ZenviNia.Ifc
 			double tol = options.Tolerance;
 			foreach (IfcFace face in faces)
 			{
-				List<IfcFaceBound> bounds = face.dso();
+				List<IfcFaceBound> bounds = face.GetSortedBounds();
 				// More than two bounds means more than one hole, which a circular profile cannot
 				// represent here.
 				if (bounds.Count > 2)
@@ -572,7 +572,7 @@ namespace ZenviNia.Ifc
 			NodeOctree points = new NodeOctree(tol);
 			foreach (IfcFace f in faces)
 			{
-				List<IfcFaceBound> fbs = f.dso();
+				List<IfcFaceBound> fbs = f.GetSortedBounds();
 				if (fbs.Count == 1)
 				{
 					Polyline pl = fbs[0].Bound.Polyline(tol);

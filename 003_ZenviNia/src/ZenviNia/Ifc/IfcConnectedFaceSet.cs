@@ -563,7 +563,7 @@ namespace ZenviNia.Ifc
 						// A loop with fewer than three usable edges yields null, and the face is
 						// removed again by its index.
 						if (loop == null)
-							graph.Faces.Remove(face.Index);
+							graph.Faces.Remove(face.StepId);
 						else
 						{
 							face.Loops.Add(loop);
@@ -1770,7 +1770,7 @@ namespace ZenviNia.Ifc
 						}
 						else
 						{
-							edges.Add(edge.Key, new MeshConverter.EdgeRecord(nodeStart.Value.Location.DistanceTo(nodeEnd.Value.Location), edgeKeys.Count, i));
+							edges.Add(edge.Key, new MeshConverter.EdgeRecord(nodeStart.vertex.Location.DistanceTo(nodeEnd.vertex.Location), edgeKeys.Count, i));
 							faceInt.Add(edgeKeys.Count);
 							edgeKeys.Add(edge);
 						}

@@ -186,7 +186,7 @@ namespace ZenviNia.Ifc
                 return new Line(EdgeStart.Location, EdgeEnd.Location);
             // A curve that is nearly straight within the scale tolerance is replaced by the chord
             // between the vertices.
-            if(CurveUtilities.IsNearlyLinear(EdgeGeometry.ToCurve(scale, scale), scale))
+            if(CurveUtilities.IsNearlyLinear(EdgeGeometry.ToRhinoCurve(scale, scale), scale))
                 return new Line(EdgeStart.Location, EdgeEnd.Location);
             return Line.Unset;
         }
@@ -231,7 +231,7 @@ namespace ZenviNia.Ifc
                 arc = (ec as IfcBSplineCurveWithKnots).GetArc(tol);
                 return arc.IsValid;
             }
-            else if (ec is IfcIntersectionCurve && CurveUtilities.TryFitArc((ec as IfcIntersectionCurve).Curve3D.ToCurve(tol, tol), tol, out arc))
+            else if (ec is IfcIntersectionCurve && CurveUtilities.TryFitArc((ec as IfcIntersectionCurve).Curve3D.ToRhinoCurve(tol, tol), tol, out arc))
                 return arc.IsValid;
             if(!circle.IsValid)
                 return false;
@@ -309,7 +309,7 @@ namespace ZenviNia.Ifc
             }
             // This path handles non-point vertices and all other curve types, using the curve
             // untrimmed.
-            Curve curve = EdgeGeometry.ToCurve(tol, tol);
+            Curve curve = EdgeGeometry.ToRhinoCurve(tol, tol);
             if (curve == null)
                 return false;
             // The two reversals cancel out. With both sense and orientation false, the curve keeps
@@ -354,7 +354,7 @@ namespace ZenviNia.Ifc
                     return c2;
                 }
             }
-            Curve curve = EdgeGeometry.ToCurve(ModelContext.Tolerance, scale);
+            Curve curve = EdgeGeometry.ToRhinoCurve(ModelContext.Tolerance, scale);
             if (curve == null)
                 return null;
             if (!mSameSense) curve.Reverse();
@@ -373,7 +373,7 @@ namespace ZenviNia.Ifc
                 else
                     return l;
             }
-            Curve c = EdgeGeometry.ToCurve(tol, tol);
+            Curve c = EdgeGeometry.ToRhinoCurve(tol, tol);
             if (c.IsLinear(tol))
             {
                 if (!l.IsValid)
@@ -402,7 +402,7 @@ namespace ZenviNia.Ifc
                     octreeCurves.AddPoint(point0.StepId, curve.PointAtStart);
                 }
                 else
-                    point0 = m[node.index] as IfcCartesianPoint;
+                    point0 = m[node.Item] as IfcCartesianPoint;
                 IfcVertexPoint vertexPoint0 = new IfcVertexPoint(point0);
                 // octreeVertices stores vertex StepIds, which is why m[node.index] below yields
                 // the vertex.
@@ -418,13 +418,13 @@ namespace ZenviNia.Ifc
                     octreeCurves.AddPoint(point1.StepId, curve.PointAtEnd);
                 }
                 else
-                    point1 = m[node.index] as IfcCartesianPoint;
+                    point1 = m[node.Item] as IfcCartesianPoint;
                 IfcVertexPoint vertexPoint1 = new IfcVertexPoint(point1);
                 node1 = octreeVertices.AddPoint(vertexPoint1.StepId, curve.PointAtEnd);
             }
-            IfcVertexPoint v0 = m[node0.index] as IfcVertexPoint;
-            IfcVertexPoint v1 = m[node1.index] as IfcVertexPoint;
-            IfcBoundedCurve bc = IfcBoundedCurve.FromCurve(m, curve, new IfcRepresentationItem.ConvertCurveOptions(scale, scale, ltol), octreeCurves, new List<int>());
+            IfcVertexPoint v0 = m[node0.Item] as IfcVertexPoint;
+            IfcVertexPoint v1 = m[node1.Item] as IfcVertexPoint;
+            IfcBoundedCurve bc = IfcBoundedCurve.Construct(m, curve, new IfcRepresentationItem.ConvertCurveOptions(scale, scale, ltol), octreeCurves, new List<int>());
             // Vertices and points registered above stay in the model and octrees even when this
             // returns null.
             if (bc == null)
@@ -463,7 +463,7 @@ namespace ZenviNia.Ifc
             }
             else
             {
-                EdgeGeometry = IfcBoundedCurve.WriteCurve(ModelContext, curve, options, genData);
+                EdgeGeometry = IfcBoundedCurve.Construct(ModelContext, curve, options, genData);
                 genData.Add(mEdgeGeometry.StepId);
             }
             // The geometry is built in the input curve's direction, so the sense is always true.
@@ -483,7 +483,7 @@ namespace ZenviNia.Ifc
             if (TryGetArc(p0,p1, out arc, tol))
                 return (arc.Length < ltol);
             if (EdgeGeometry is IfcEllipse)
-                return p0.DistanceTo((EdgeGeometry as IfcEllipse).ToCurve(tol, tol).PointAtStart) > ltol;
+                return p0.DistanceTo((EdgeGeometry as IfcEllipse).ToRhinoCurve(tol, tol).PointAtStart) > ltol;
             return true;
         }
     }

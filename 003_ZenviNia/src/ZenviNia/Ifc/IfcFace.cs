@@ -183,13 +183,13 @@ namespace ZenviNia.Ifc
             return null;
          IfcFace f = db.Factory.DuplicateWorker(this, options) as IfcFace;
          string key = string.Join(",", f.mBounds.Select(x => x.StepId));
-         if (options.eOptions.FacetedBrepStepFace.TryGetValue(key, out IfcFace oFace))
+         if (options.Cache.FacetedBrepStepFace.TryGetValue(key, out IfcFace oFace))
          {
             db[f.StepId] = null;
             return oFace;
          }
          else
-            options.eOptions.FacetedBrepStepFace[key] = f;
+            options.Cache.FacetedBrepStepFace[key] = f;
          return f;
       }
       /// <summary>

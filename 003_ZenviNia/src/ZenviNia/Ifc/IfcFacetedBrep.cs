@@ -109,8 +109,8 @@ namespace ZenviNia.Ifc
 							}
 							else
 							{
-								key = node._mValue;
-								v = node._mLocation.Location;
+								key = node.Item;
+								v = node.vertex.Location;
 							}
 						}
 						// lastVert is shared by all loops of this face, so a corner already used
@@ -166,8 +166,8 @@ namespace ZenviNia.Ifc
 											}
 											else
 											{
-												key = node._mValue;
-												v = node._mLocation.Location;
+												key = node.Item;
+												v = node.vertex.Location;
 											}
 										}
 										// Every hole corner must lie within tolerance of the
@@ -424,7 +424,7 @@ namespace ZenviNia.Ifc
 							ZenviNia.Geometry.TreeNode<int, ZenviNia.Geometry.PointLocation> node = tree.FindPoint(location);
 							if (node != null)
 							{
-								mapped = points[node._mValue];
+								mapped = points[node.Item];
 								if (mapped.StepId != cp.StepId)
 									points[cp.StepId] = mapped;
 							}
@@ -880,7 +880,7 @@ namespace ZenviNia.Ifc
                             ev[vertex.StepId] = cp;
                         }
                         else
-                            cp = ev[node._mValue];
+                            cp = ev[node.Item];
                     }
                     pts.Add(cp);
                     Line newline = new Line(lastVertex, cp.Location);
@@ -922,9 +922,9 @@ namespace ZenviNia.Ifc
                     IfcCartesianPoint cFrom = null;
                     IfcCartesianPoint cTo = null;
                     if (CurveUtilities.TryFindPointOnPolyline(pl, line.From, deviation, out fromCoord))
-                        cFrom = ev[tp.FindPoint(line.From)._mValue];
+                        cFrom = ev[tp.FindPoint(line.From).Item];
                     if (CurveUtilities.TryFindPointOnPolyline(pl, line.To, deviation, out toCoord))
-                        cTo = ev[tp.FindPoint(line.To)._mValue];
+                        cTo = ev[tp.FindPoint(line.To).Item];
                     if (cFrom != null && cTo != null)
                     {//Insert lines into loop
                         if (toCoord < fromCoord)

@@ -140,12 +140,12 @@ namespace ZenviNia.Ifc
                 {
                     IfcPolyLoop pl = db.Factory.DuplicateWorker(this, options) as IfcPolyLoop;
                     string s = String.Join(";", pl.mPolygon.Select(x => x.StepId));
-                    if (options.GeometricCache.PolyLookup.TryGetValue(s, out IfcPolyLoop plo))
+                    if (options.Cache.PolyLookup.TryGetValue(s, out IfcPolyLoop plo))
                     {
                         db[pl.StepId] = null;
                         return plo;
                     }
-                    options.GeometricCache.PolyLookup[s] = pl;
+                    options.Cache.PolyLookup[s] = pl;
                     return pl;
                 }
             }
@@ -211,7 +211,7 @@ namespace ZenviNia.Ifc
                         createdIDs.Add(addCp.StepId);
                 }
                 else
-                    addCp = model[finder.Data] as IfcCartesianPoint;
+                    addCp = model[finder.Item] as IfcCartesianPoint;
                 // Consecutive hits on the same point are skipped, so zero-length edges never reach
                 // a loop.
                 if (lastCp != null && lastCp.StepId == addCp.StepId)
@@ -272,7 +272,7 @@ namespace ZenviNia.Ifc
             {
                 TreeNode<int, PointLocation> finderF = tree.FindPoint(locF);
                 if (finderF != null)
-                    currentPoly.Add(model[finderF.Data] as IfcCartesianPoint);
+                    currentPoly.Add(model[finderF.Item] as IfcCartesianPoint);
                 else
                 {
                     IfcCartesianPoint addCpF = new IfcCartesianPoint(model, locF);
@@ -407,8 +407,8 @@ namespace ZenviNia.Ifc
                         Point3d p = cp2.Location;
                         TreeNode<int, PointLocation> finder = tree.FindPoint(p);
                         if (finder != null)
-                        { if (!ids.Contains(finder.Data))
-                                ids.Add(finder.Data);
+                        { if (!ids.Contains(finder.Item))
+                                ids.Add(finder.Item);
                         }
                         else
                         {
@@ -468,13 +468,13 @@ namespace ZenviNia.Ifc
                     tree.AddPoint(cp.StepId, cp.Location);
                     continue;
                 }
-                if (ModelContext[finder.Data] is IfcCartesianPoint replacement)
+                if (ModelContext[finder.Item] is IfcCartesianPoint replacement)
                 {
                     newPolygon.Add(replacement);
                     continue;
                 }
                 IfcCartesianPoint item = cp;
-                if (ModelContext[finder.Data] is IfcStructuralPointConnection spc)
+                if (ModelContext[finder.Item] is IfcStructuralPointConnection spc)
                 {
                     IfcVertexPoint vertex = spc.Vertex;
                     if (vertex != null && vertex.VertexGeometry is IfcCartesianPoint cpVertex)

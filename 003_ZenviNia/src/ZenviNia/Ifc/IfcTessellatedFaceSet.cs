@@ -177,7 +177,7 @@ namespace ZenviNia.Ifc
                 {
                     Geometry.TreeNode<int, Geometry.PointLocation> n = octree.FindPoint(pt);
                     if (n != null)
-                        reindex.Add(n.Data);
+                        reindex.Add(n.Item);
                     else
                     {
                         int iPt = octree.NextIndex + 1;
