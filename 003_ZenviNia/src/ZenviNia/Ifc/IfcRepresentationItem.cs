@@ -13,7 +13,7 @@ using ZenviNia.STEP;
 namespace ZenviNia.Ifc
 {
     [Serializable]
-    public abstract class IfcRepresentationItem : BaseClassIfc, IfcLayeredItem
+    public abstract partial class IfcRepresentationItem : BaseClassIfc, IfcLayeredItem
     {
         private IfcPresentationLayerAssignment mLayerAssignment = null;
         public IfcPresentationLayerAssignment LayerAssignment { get { return mLayerAssignment; } set { mLayerAssignment = value; } }
@@ -81,11 +81,11 @@ namespace ZenviNia.Ifc
             base.SetFromJson(obj);
             // Each assignment in the array takes this item. The styled item is linked through the
             // StyledByItem setter, which sets its Item.
-            foreach (IfcPresentationLayerAssignment pla in (obj["LayerAssignment"] as JArray).ParseJsonArray<IfcPresentationLayerAssignment>())
+            foreach (IfcPresentationLayerAssignment pla in ModelContext.ExtractJsonArray<IfcPresentationLayerAssignment>(obj["LayerAssignment"] as JArray))
                 pla.AssignedItems.Add(this);
             JObject jo = obj["StyledByItem"] as JObject;
             if (jo != null)
-                StyledByItem = jo.ParseJsonObject<IfcStyledItem>();
+                StyledByItem = ModelContext.ParseJsonObject<IfcStyledItem>(jo);
         }
         protected override void setJSON(JObject obj, BaseClassIfc host, SetJsonOptions options)
         {
@@ -105,7 +105,7 @@ namespace ZenviNia.Ifc
                 {
                     foreach (XmlNode child in xn.ChildNodes)
                     {
-                        IfcPresentationLayerAssignment step = (child as XmlElement).ParseXml<IfcPresentationLayerAssignment>();
+                        IfcPresentationLayerAssignment step = ModelContext.ParseXml<IfcPresentationLayerAssignment>(child as XmlElement);
                         if (step != null)
                             step.AssignedItems.Add(this);
                     }
@@ -114,7 +114,7 @@ namespace ZenviNia.Ifc
                 {
                     foreach (XmlNode child in xn.ChildNodes)
                     {
-                        IfcStyledItem si = (child as XmlElement).ParseXml<IfcStyledItem>();
+                        IfcStyledItem si = ModelContext.ParseXml<IfcStyledItem>(child as XmlElement);
                         if (si != null)
                             si.Item = this;               
                     }
@@ -194,7 +194,7 @@ namespace ZenviNia.Ifc
                             // Height1 = 2 and Height2 = 5, the profile sits 2 along the axis and
                             // is extruded 3.
                             Plane plane = new Plane(cyl.BasePlane.Origin + cyl.BasePlane.Normal * cyl.Height1, cyl.BasePlane.XAxis, cyl.BasePlane.YAxis);
-                            ans.Add(new IfcSurfaceOfLinearExtrusion(new IfcCircleProfileDef(db, "", cyl.Radius), new IfcAxis2Placement3D(db, plane), cyl.TotalHeight));
+                            ans.Add(new IfcSurfaceOfLinearExtrusion(new IfcCircleProfileDef(ModelContext, "", cyl.Radius), new IfcAxis2Placement3D(ModelContext, plane), cyl.TotalHeight));
                         }        
                     }
                 }
@@ -371,7 +371,7 @@ namespace ZenviNia.Ifc
                     return index;
                 TreeNode<int,PointLocation> ptNode = ot.FindPoint(cp.Location);
                 if(ptNode != null)
-                    return stepId2Id[cp.StepId] = ptNode.Tag;
+                    return stepId2Id[cp.StepId] = ptNode.Item;
                 points.Add(cp.Location);
                 // Indices are 1-based, the way the indexed face sets number their coordinates: the
                 // first new point is added and gets index 1, the second gets 2.
@@ -461,7 +461,7 @@ namespace ZenviNia.Ifc
         {
             // The meshing tolerance becomes the deviation tolerance. The database supplies the
             // modelling and angle tolerances.
-            GeometryGenerateOptions options = new GeometryGenerateOptions(mp.Tolerance, db.Tolerance, db.ToleranceAngleRadians);
+            GeometryGenerateOptions options = new GeometryGenerateOptions(mp.Tolerance, ModelContext.Tolerance, ModelContext.ToleranceAngleRadians);
             Brep brep = CreateBrep(options);
             if (brep == null)
                 return null;
@@ -470,7 +470,7 @@ namespace ZenviNia.Ifc
         }
         public BoundingBox GetBoundingBox(bool accurate)
         {
-            return GetBoundingBox(accurate, db == null ? 0.00001 : db.Tolerance);
+            return GetBoundingBox(accurate, ModelContext == null ? 0.00001 : ModelContext.Tolerance);
         }
         /// <summary>
         /// The box is the union of the boxes of all collected geometry. It stays BoundingBox.Empty
@@ -480,7 +480,7 @@ namespace ZenviNia.Ifc
         {
             BoundingBox bb = BoundingBox.Empty;
             int idx = 0;
-            List<GeometryBase> geom = CollectGeometry(new GeometryGenerateOptions(db.Tolerance, db.Tolerance, db.ToleranceAngleRadians) { Precise = accurate }, ref idx);
+            List<GeometryBase> geom = CollectGeometry(new GeometryGenerateOptions(ModelContext.Tolerance, ModelContext.Tolerance, ModelContext.ToleranceAngleRadians) { Precise = accurate }, ref idx);
             if (geom != null)
             {
                 foreach (GeometryBase gb in geom)
@@ -496,7 +496,7 @@ namespace ZenviNia.Ifc
         public virtual BoundingBox GetBoundingBox(Plane plane, bool accurate, double tol)
         {
             int dum = 0;
-            List<GeometryBase> drawCrvs = CollectGeometry(new GeometryGenerateOptions(db) { Precise = accurate }, ref dum);
+            List<GeometryBase> drawCrvs = CollectGeometry(new GeometryGenerateOptions(ModelContext) { Precise = accurate }, ref dum);
             BoundingBox bb = BoundingBox.Empty;
             if (drawCrvs != null && drawCrvs.Count > 0)
             {
@@ -560,7 +560,7 @@ namespace ZenviNia.Ifc
                 if (ia3 != null)
                 {
                     Plane newPos = BasicOpenNurbs.TransformPlaneWithMirror(ia3.Plane(), trans.transform, angTol, out xFormPosition);
-                    iexa.Position = new IfcAxis2Placement3D(db, newPos);
+                    iexa.Position = new IfcAxis2Placement3D(ModelContext, newPos);
                     transform = xFormPosition.IsValid ? xFormPosition : Transform.Unset;
                 }
                 if (transform.IsValid)
@@ -575,7 +575,7 @@ namespace ZenviNia.Ifc
                             Plane newPos = BasicOpenNurbs.TransformPlaneWithMirror(ia2.Plane(), transform, angTol, out xFormPosition);
                             // A 2D placement keeps only the origin and X axis from the transformed
                             // plane. Any z component is dropped.
-                            ipp.Position = new IfcAxis2Placement2D(db, new Point2d(newPos.Origin.X, newPos.Origin.Y), new Vector2d(newPos.XAxis.X, newPos.XAxis.Y));
+                            ipp.Position = new IfcAxis2Placement2D(ModelContext, new Point2d(newPos.Origin.X, newPos.Origin.Y), new Vector2d(newPos.XAxis.X, newPos.XAxis.Y));
                         }
                     }
                     else if (pd is IfcArbitraryClosedProfileDef iacpd)
@@ -617,12 +617,12 @@ namespace ZenviNia.Ifc
                 IfcCartesianTransformationOperator ictoTarget = imi.MappingTarget;
                 if (ictoTarget != null)
                     transform = transform * ictoTarget.Transform();
-                imi.MappingTarget = IfcCartesianTransformationOperator3D.create(db, transform, new List<int>());
+                imi.MappingTarget = IfcCartesianTransformationOperator3D.create(ModelContext, transform, new List<int>());
             }
             else if (this is IfcPlane ip)
             {
                 Plane plane = BasicOpenNurbs.TransformPlaneWithMirror(ip.Position.Plane(), trans.transform, angTol, out Transform xFormPosition);
-                ip.Position = new IfcAxis2Placement3D(db, plane);
+                ip.Position = new IfcAxis2Placement3D(ModelContext, plane);
             }
             else if (this is IfcPolyline ipl)
             {
@@ -641,27 +641,27 @@ namespace ZenviNia.Ifc
             else if (this is IfcConic ic)
             {
                 Plane plane = BasicOpenNurbs.TransformPlaneWithMirror(ic.Position.Plane(), trans.transform, angTol, out Transform xFormPosition);
-                ic.Position = new IfcAxis2Placement3D(db, plane);
+                ic.Position = new IfcAxis2Placement3D(ModelContext, plane);
             }
             else if (this is IfcLine il)
             {
                 Line line = il.Line();
                 line.Transform(trans.transform);
-                il.Pnt = new IfcCartesianPoint(db, line.From);
+                il.Pnt = new IfcCartesianPoint(ModelContext, line.From);
                 // The direction vector keeps the transformed segment length, so a scaling
                 // transform also scales the line's vector.
-                il.mDir = new IfcVector(db, line.To - line.From);
+                il.mDir = new IfcVector(ModelContext, line.To - line.From);
             }
             else if (this is IfcTrimmedCurve it)
             {
                 Arc arc;
-                if (it.getTransformedArc(out arc, db.Tolerance))
+                if (it.getTransformedArc(out arc, ModelContext.Tolerance))
                 {
                     // The arc is rebuilt and re-trimmed through a temporary trimmed curve. Its
                     // trim parameters, sense and basis curve are then copied onto this curve.
                     Arc transArc = new Arc(new Circle(arc.Plane, arc.Radius), arc.AngleDomain); transArc.Transform(trans.transform);
                     bool trim1 = it.IsStartPointFlagged();
-                    IfcTrimmedCurve trimmedArc = new IfcTrimmedCurve(db, transArc, trim1);
+                    IfcTrimmedCurve trimmedArc = new IfcTrimmedCurve(ModelContext, transArc, trim1);
                     it.mTrim1.ParameterValue = trimmedArc.Trim1.ParameterValue;
                     it.mTrim2.ParameterValue = trimmedArc.Trim2.ParameterValue;
                     it.SenseAgreement = trimmedArc.SenseAgreement;
@@ -694,7 +694,7 @@ namespace ZenviNia.Ifc
                 IfcAxis2Placement ia = itle.Placement;
                 // A missing placement is passed as Plane.Unset.
                 Plane newPos = BasicOpenNurbs.TransformPlaneWithMirror(ia == null ? Plane.Unset : ia.Plane(), trans.transform, angTol, out Transform xFormPosition);
-                itle.Placement = new IfcAxis2Placement3D(db, newPos);
+                itle.Placement = new IfcAxis2Placement3D(ModelContext, newPos);
             }
             else if (this is IfcAnnotationFillArea iafa)
             {
@@ -717,6 +717,15 @@ namespace ZenviNia.Ifc
             internal bool ExportLines { get => mExportLines; set => mExportLines = value; }
             internal bool ExportBounds { get => mExportBounds; set => mExportBounds = value; }
             bool mExportLines = true;
+            bool mFitArcs = false, mFitLines = false, mNoCurve2D = false, mMakeClosed = false;
+            /// <summary>Arcs are fitted (an arc within the deviation tolerance is written as one) whatever ExportArcs says.</summary>
+            internal bool FitArcs { get => mFitArcs; set => mFitArcs = value; }
+            /// <summary>Polyline vertices closer than the tolerance are merged.</summary>
+            internal bool FitLines { get => mFitLines; set => mFitLines = value; }
+            /// <summary>A curve in the XY plane is still written with 3D points.</summary>
+            internal bool NoCurve2D { get => mNoCurve2D; set => mNoCurve2D = value; }
+            /// <summary>A nearly closed curve is closed before it is written.</summary>
+            internal bool MakeClosed { get => mMakeClosed; set => mMakeClosed = value; }
 
             internal ConvertCurveOptions(DatabaseIfc db) : base(db.Tolerance, db.Tolerance, db.ToleranceAngleRadians) { }
             internal ConvertCurveOptions(double deviationTolerance, double tolerance, double angTol) : base(deviationTolerance, tolerance, angTol) { }
@@ -728,6 +737,10 @@ namespace ZenviNia.Ifc
                     ExportSplines = ccOptions.ExportSplines;
                     ExportLines = ccOptions.ExportLines;
                     ExportBounds = ccOptions.ExportBounds;
+                    FitArcs = ccOptions.FitArcs;
+                    FitLines = ccOptions.FitLines;
+                    NoCurve2D = ccOptions.NoCurve2D;
+                    MakeClosed = ccOptions.MakeClosed;
                 }
             }
             internal override GeometryOptions Clone()
@@ -735,6 +748,18 @@ namespace ZenviNia.Ifc
                 return new ConvertCurveOptions(this) { ExportArcs = ExportArcs, ExportSplines = ExportSplines, 
                     ExportLines = ExportLines, ExportBounds = ExportBounds, MaxArcRadius = MaxArcRadius }; 
             }
+        }
+        /// <summary>Settings for building extruded solids from faces (FaceGraph): how far apart face groups may turn.</summary>
+        public class ExtrusionOptions : GeometryOptions
+        {
+            double mMinGroupAngle = Math.PI / 6;
+            public double MinGroupAngle { get { return mMinGroupAngle; } set { mMinGroupAngle = value; } }
+            public ExtrusionOptions(GeometryOptions options) : base(options)
+            {
+                if (options is ExtrusionOptions extrusionOptions)
+                    mMinGroupAngle = extrusionOptions.mMinGroupAngle;
+            }
+            internal override GeometryOptions Clone() { return new ExtrusionOptions(this); }
         }
         public class GeometryOptimizeOptions : GeometryOptions
         {

@@ -6,7 +6,7 @@ using System.Linq;
 namespace ZenviNia.Ifc
 {
     [Serializable]
-    public abstract class IfcShapeModel : IfcRepresentation<IfcRepresentationItem>
+    public abstract partial class IfcShapeModel : IfcRepresentation<IfcRepresentationItem>
     {
         internal IfcShapeAspect mOfShapeAspect = null;
         private bool mOptimized;
@@ -184,6 +184,6 @@ namespace ZenviNia.Ifc
         /// returns its directrix at once. Mapped items are searched only when nothing was found
         /// directly, using the composed mapping transform, and the first hit is returned.
         /// </summary>
-        internal IfcBoundedCurve GetCurve(ref Rhino.Geometry.Plane sweptPlane, ref IfcSweptAreaSolid sas, List<IfcBooleanOperand> brios, Rhino.Geometry.Transform transform, double dub) { IfcBoundedCurve c = null;List<IfcMappedItem> mappeds = new List<IfcMappedItem>();foreach (IfcRepresentationItem i in Items) { if(i is IfcBoundedCurve curve) { c = curve; continue; } else if (i is IfcGeometricCurveSet icgs) { if (icgs.Elements.Count != 1) continue; c = icgs.Elements.First() as IfcBoundedCurve; continue; } else if (i is IfcSweptAreaSolid areaSolid) { sas = areaSolid; sweptPlane = areaSolid.__ne26e8be10bed0b13f0e906aa(transform, dub); continue; } else if (i is IfcSweptDiskSolid diskSolid) { return diskSolid.Directrix as IfcBoundedCurve; } else if (i is IfcBooleanResult form) { sas = form.cvh(brios) as IfcSweptAreaSolid; if (sas != null) sweptPlane = sas.__ne26e8be10bed0b13f0e906aa(transform, dub); } else if (i is IfcMappedItem mItem) mappeds.Add(mItem); } if (sas == null && c == null) { foreach (IfcMappedItem mapped in mappeds) { if (mapped.MappingSource.MappedRepresentation is IfcShapeRepresentation sr) { c = sr.GetCurve(ref sweptPlane, ref sas, brios, transform * mapped.MappingTarget.Transform(), dub); if (c != null || sas != null) return c; } } } return c; }
+        internal IfcBoundedCurve GetCurve(ref Rhino.Geometry.Plane sweptPlane, ref IfcSweptAreaSolid sas, List<IfcBooleanOperand> brios, Rhino.Geometry.Transform transform, double dub) { IfcBoundedCurve c = null;List<IfcMappedItem> mappeds = new List<IfcMappedItem>();foreach (IfcRepresentationItem i in Items) { if(i is IfcBoundedCurve curve) { c = curve; continue; } else if (i is IfcGeometricCurveSet icgs) { if (icgs.Elements.Count != 1) continue; c = icgs.Elements.First() as IfcBoundedCurve; continue; } else if (i is IfcSweptAreaSolid areaSolid) { sas = areaSolid; sweptPlane = areaSolid.GetTransformedPlane(transform, dub); continue; } else if (i is IfcSweptDiskSolid diskSolid) { return diskSolid.Directrix as IfcBoundedCurve; } else if (i is IfcBooleanResult form) { sas = form.childSweptAreaSolid(brios) as IfcSweptAreaSolid; if (sas != null) sweptPlane = sas.GetTransformedPlane(transform, dub); } else if (i is IfcMappedItem mItem) mappeds.Add(mItem); } if (sas == null && c == null) { foreach (IfcMappedItem mapped in mappeds) { if (mapped.MappingSource.MappedRepresentation is IfcShapeRepresentation sr) { c = sr.GetCurve(ref sweptPlane, ref sas, brios, transform * mapped.MappingTarget.Transform(), dub); if (c != null || sas != null) return c; } } } return c; }
     }
 }

@@ -10,7 +10,7 @@ namespace ZenviNia.Ifc
 	/// tessellated sets, faceted breps or open surface models.
 	/// </summary>
 	[Serializable]
-	public abstract class IfcSolidModel : IfcGeometricRepresentationItem, IfcBooleanOperand, IfcSolidOrShell
+	public abstract partial class IfcSolidModel : IfcGeometricRepresentationItem, IfcBooleanOperand, IfcSolidOrShell
 	{
 		protected IfcSolidModel() { }
 		protected IfcSolidModel(DatabaseIfc db) : base(db) { }
