@@ -156,14 +156,14 @@ namespace ZenviNia.Ifc
             string result = "";
             // Geometry output needs a valid licence. Otherwise the call throws with the status
             // text and the log file path.
-            if (LicenseChecker.Instance.GetLicenseStatus(ref result) != LicenseChecker.LicenseStatus.Valid)
+            if (LicenseChecker.Instance.GetLicenseStatus(ref result) != LicenseChecker.LicenseStatus.Licensed)
                 throw new Exception(result + " " + AppInfo.LogFilePath + " cannot be used to create Brep");
             return CreateBrep(options);
         }
         public List<GeometryBase> GetGeometry(GeometryGenerateOptions options)
         {
             string result = "";
-            if (LicenseChecker.Instance.GetLicenseStatus(ref result) != LicenseChecker.LicenseStatus.Valid)
+            if (LicenseChecker.Instance.GetLicenseStatus(ref result) != LicenseChecker.LicenseStatus.Licensed)
                 throw new Exception(result + " " + AppInfo.LogFilePath + " does not define geometry");
             int cnt = 0;
             // The count of items that produced no geometry is not returned to the caller.
@@ -752,12 +752,17 @@ namespace ZenviNia.Ifc
         /// <summary>Settings for building extruded solids from faces (FaceGraph): how far apart face groups may turn.</summary>
         public class ExtrusionOptions : GeometryOptions
         {
-            double mMinGroupAngle = Math.PI / 6;
+            double mMinGroupAngle = Math.PI / 6, mMinExtrusiveDeviation = 6;
             public double MinGroupAngle { get { return mMinGroupAngle; } set { mMinGroupAngle = value; } }
+            /// <summary>The largest ratio of consecutive segment lengths still fitted as one arc (CurveUtilities.ApproximateCurve; 6 as in LegacyGeometryOptions).</summary>
+            public double MinExtrusiveDeviation { get { return mMinExtrusiveDeviation; } set { mMinExtrusiveDeviation = value; } }
             public ExtrusionOptions(GeometryOptions options) : base(options)
             {
                 if (options is ExtrusionOptions extrusionOptions)
+                {
                     mMinGroupAngle = extrusionOptions.mMinGroupAngle;
+                    mMinExtrusiveDeviation = extrusionOptions.mMinExtrusiveDeviation;
+                }
             }
             internal override GeometryOptions Clone() { return new ExtrusionOptions(this); }
         }

@@ -246,6 +246,15 @@ namespace ZenviNia.Ifc
 		public static IfcDirection create(DatabaseIfc db, Vector3d v) { return new IfcDirection(db, v); }
 		/// <summary>A new direction along v; genData gets its StepId.</summary>
 		internal static IfcDirection CreateDirection(DatabaseIfc db, Vector3d v, List<int> genData) { return new IfcDirection(db, v, genData); }
+		/// <summary>The model's shared Z axis for a direction up the Z axis, else a new direction (genData gets its StepId).</summary>
+		internal static IfcDirection GetDirection(DatabaseIfc db, Vector3d v, List<int> genData)
+		{
+			Vector3d unit = v;
+			unit.Unitize();
+			if (unit.EpsilonEquals(Vector3d.ZAxis, 1e-9))
+				return db.Factory.ZAxis;
+			return new IfcDirection(db, v, genData);
+		}
 
 		protected override string BuildStringSTEP(ReleaseVersion release)
 		{
@@ -376,35 +385,37 @@ namespace ZenviNia.Ifc
 	[Serializable]
 	public abstract partial class IfcPlacement : IfcGeometricRepresentationItem
 	{
-		internal IfcCartesianPoint mLocation = null;
+		internal IfcCartesianPoint mLocationPoint = null;
 
-		public IfcCartesianPoint Location { get { return mLocation; } set { mLocation = value; } }
+		public IfcCartesianPoint Location { get { return mLocationPoint; } set { mLocationPoint = value; } }
+		/// <summary>The location as a point (the origin when there is none).</summary>
+		internal Point3d mLocation { get { return mLocationPoint == null ? Point3d.Origin : mLocationPoint.Location; } }
 
 		protected IfcPlacement() : base() { }
 		protected IfcPlacement(DatabaseIfc db) : base(db) { }
-		protected IfcPlacement(IfcCartesianPoint location) : base(location.ModelContext) { mLocation = location; }
-		protected IfcPlacement(DatabaseIfc db, IfcPlacement p, DuplicateOptions options) : base(db, p, options) { mLocation = db.Factory.Duplicate(p.mLocation, options); }
+		protected IfcPlacement(IfcCartesianPoint location) : base(location.ModelContext) { mLocationPoint = location; }
+		protected IfcPlacement(DatabaseIfc db, IfcPlacement p, DuplicateOptions options) : base(db, p, options) { mLocationPoint = db.Factory.Duplicate(p.mLocationPoint, options); }
 
 		/// <summary>The placement's plane in model coordinates.</summary>
 		public abstract Plane Plane();
 		/// <summary>The transform from the placement's coordinates to the model's.</summary>
 		public virtual Transform Transform() { return Rhino.Geometry.Transform.ChangeBasis(Plane(), Rhino.Geometry.Plane.WorldXY); }
 
-		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.ObjToLinkString(mLocation); }
+		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.ObjToLinkString(mLocationPoint); }
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
 			base.parse(str, ref pos, release, len, dictionary);
-			mLocation = ParserIfc.StripLink<IfcCartesianPoint>(str, ref pos, len, dictionary);
+			mLocationPoint = ParserIfc.StripLink<IfcCartesianPoint>(str, ref pos, len, dictionary);
 		}
 		internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> processed)
 		{
 			base.WriteXml(xml, host, processed);
-			AppendXml(xml, "Location", mLocation, processed);
+			AppendXml(xml, "Location", mLocationPoint, processed);
 		}
 		internal override void ReadXml(XmlElement xml)
 		{
 			base.ReadXml(xml);
-			mLocation = ReadXmlEntity<IfcCartesianPoint>(xml, "Location");
+			mLocationPoint = ReadXmlEntity<IfcCartesianPoint>(xml, "Location");
 		}
 		/// <summary>
 		/// The unit axis a direction gives, orthogonal to the axes before it (IFC's IfcFirstProjAxis and
@@ -449,9 +460,9 @@ namespace ZenviNia.Ifc
 		/// <summary>A placement at location with its X axis along xAxis (written only when it is not (1,0)).</summary>
 		public IfcAxis2Placement2D(DatabaseIfc db, Point2d location, Vector2d xAxis) : this(db, location, xAxis, null) { }
 		public IfcAxis2Placement2D(DatabaseIfc db, Point2d location, List<int> genData) : this(db, location, new Vector2d(1, 0), genData) { }
-		IfcAxis2Placement2D(DatabaseIfc db, Point2d location, Vector2d xAxis, List<int> genData) : base(db)
+		internal IfcAxis2Placement2D(DatabaseIfc db, Point2d location, Vector2d xAxis, List<int> genData) : base(db)
 		{
-			mLocation = new IfcCartesianPoint(db, location, genData);
+			mLocationPoint = new IfcCartesianPoint(db, location, genData);
 			Vector2d unit = xAxis;
 			unit.Unitize();
 			if (Math.Abs(unit.X - 1) > 1e-9 || Math.Abs(unit.Y) > 1e-9)
@@ -462,7 +473,7 @@ namespace ZenviNia.Ifc
 		/// <summary>The plane at the location with X along RefDirection, in the model's XY plane.</summary>
 		public override Plane Plane()
 		{
-			Point3d origin = mLocation == null ? Point3d.Origin : mLocation.Location;
+			Point3d origin = mLocation;
 			Vector3d x = ProjectAxis(mRefDirection, Vector3d.XAxis, Vector3d.ZAxis);
 			return new Plane(origin, x, Vector3d.CrossProduct(Vector3d.ZAxis, x));
 		}
@@ -523,7 +534,7 @@ namespace ZenviNia.Ifc
 		/// <summary>genData gets the StepIds of the location, the directions, then the placement.</summary>
 		public IfcAxis2Placement3D(DatabaseIfc db, Plane plane, List<int> genData) : base(db)
 		{
-			mLocation = new IfcCartesianPoint(db, plane.Origin, genData);
+			mLocationPoint = new IfcCartesianPoint(db, plane.Origin, genData);
 			Vector3d z = plane.ZAxis, x = plane.XAxis;
 			z.Unitize();
 			x.Unitize();
@@ -539,7 +550,7 @@ namespace ZenviNia.Ifc
 		/// <summary>The plane at the location, Z along Axis and X along RefDirection made orthogonal to it.</summary>
 		public override Plane Plane()
 		{
-			Point3d origin = mLocation == null ? Point3d.Origin : mLocation.Location;
+			Point3d origin = mLocation;
 			Vector3d z = ProjectAxis(mAxis, Vector3d.ZAxis);
 			Vector3d x = ProjectAxis(mRefDirection, Math.Abs(z * Vector3d.XAxis) < 1 - 1e-9 ? Vector3d.XAxis : Vector3d.YAxis, z);
 			return new Plane(origin, x, Vector3d.CrossProduct(z, x));
@@ -641,6 +652,8 @@ namespace ZenviNia.Ifc
 		internal IfcCartesianTransformationOperator2D() : base() { }
 		internal IfcCartesianTransformationOperator2D(DatabaseIfc db, IfcCartesianTransformationOperator2D o, DuplicateOptions options) : base(db, o, options) { }
 		public IfcCartesianTransformationOperator2D(IfcCartesianPoint origin) : base(origin) { }
+		/// <summary>An operator about the 2D origin.</summary>
+		public IfcCartesianTransformationOperator2D(DatabaseIfc db) : base(new IfcCartesianPoint(db, 0, 0)) { }
 		protected override Vector3d[] BaseAxes()
 		{
 			Vector3d u1 = ProjectedAxis(mAxis1, Vector3d.XAxis);
@@ -736,7 +749,7 @@ namespace ZenviNia.Ifc
 			Point3d min = mCorner == null ? Point3d.Origin : mCorner.Location;
 			return new BoundingBox(min, min + new Vector3d(mXDim, mYDim, mZDim));
 		}
-		internal override Brep CreateBrep(IfcRepresentationItem.GeometryGenerateOptions options) { return Brep.CreateFromBox(Box()); }
+		internal override Brep CreateBrep(IfcRepresentationItem.GeometryGenerateOptions options) { return new Box(Box()).ToBrep(); }
 		public override BoundingBox GetBoundingBox(bool accurate, double tol) { return Box(); }
 		protected override string BuildStringSTEP(ReleaseVersion release)
 		{

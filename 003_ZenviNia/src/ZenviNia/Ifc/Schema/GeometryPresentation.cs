@@ -425,6 +425,21 @@ namespace ZenviNia.Ifc
 		/// <summary>A style that styles no item (as in a material's styled representation).</summary>
 		public IfcStyledItem(IfcStyleAssignmentSelect style) : base(style.ModelContext) { mStyles.Add(style); }
 
+		/// <summary>
+		/// Gives Rhino object attributes the style's name and the colour of its first surface
+		/// style's shading (also inside a style assignment), taken from the object.
+		/// </summary>
+		internal void SetAtts(Rhino.DocObjects.ObjectAttributes attributes)
+		{
+			if (!string.IsNullOrEmpty(mName))
+				attributes.Name = mName;
+			IEnumerable<IfcSurfaceStyle> surfaceStyles = mStyles.OfType<IfcSurfaceStyle>().Concat(mStyles.OfType<IfcPresentationStyleAssignment>().SelectMany(x => x.Styles.OfType<IfcSurfaceStyle>()));
+			IfcColourRgb colour = surfaceStyles.SelectMany(x => x.Styles.OfType<IfcSurfaceStyleShading>()).Select(x => x.SurfaceColour).FirstOrDefault(x => x != null);
+			if (colour == null)
+				return;
+			attributes.ObjectColor = colour.Colour;
+			attributes.ColorSource = Rhino.DocObjects.ObjectColorSource.ColorFromObject;
+		}
 		/// <summary>Styled items are alike when their names and styles are (the items they style are not compared).</summary>
 		internal override bool IsGeometricallyEqual(BaseClassIfc e, double tol)
 		{
