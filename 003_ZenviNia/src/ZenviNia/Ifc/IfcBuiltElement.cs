@@ -8,7 +8,7 @@ using ZenviNia.STEP;
 namespace ZenviNia.Ifc
 {   
    [Serializable]
-   public class IfcBuiltElement : IfcElement
+   public partial class IfcBuiltElement : IfcElement
    {
       protected IfcBuiltElement() : base() { }
       public IfcBuiltElement(DatabaseIfc db) : base(db) { }
@@ -165,7 +165,7 @@ namespace ZenviNia.Ifc
             }
             IfcProduct pr = getHost();
             ObjectPlacement = pr == null ? new IfcLocalPlacement(new IfcAxis2Placement3D(db, pln, genData), genData) : pr.getInsertPoint(pln, genData);
-            return IfcProfileDef.CreateFromCurve(db, name, f, options, genData);
+            return IfcProfileDef.defineProfile(db, name, f, options, genData);
          }
          else
          {
@@ -295,7 +295,7 @@ namespace ZenviNia.Ifc
          IfcStructuralMember.MemberAxis m = new IfcStructuralMember.MemberAxis(this);
          if (curve != null)
          {
-            Curve cc = curve.ToNurbsCurve(elementSize, elementSize);
+            Curve cc = curve.ToRhinoCurve(elementSize, elementSize);
             if(cc != null)
             {
                cc.Transform(transform);
@@ -327,7 +327,7 @@ namespace ZenviNia.Ifc
          gToIFCOptions.DetectExtrusions = false;
          double tol = ModelContext.Tolerance;
 
-         Plane pln = ObjectPlacement.getPlane();
+         Plane pln = ObjectPlacement.GetPlane();
          Transform trans = ObjectPlacement.Transform();
          List<IfcBuiltElement> els = new List<IfcBuiltElement>();
          IfcShapeModel sm = ips.freeShapeModel();
@@ -362,7 +362,7 @@ namespace ZenviNia.Ifc
                   throw new Exception("Invalid Height order");
                IfcAxis2Placement3D pl = extr.Position;
                if (pl == null)
-                  pl = db.Factory.mPlacementPlaneXY;
+                  pl = db.Factory.XYPlanePlacement;
                // Heights are absolute world Z values, and the first one sets the depth of the
                // trimmed original. For example, with FromZ 2, depth 10 and heights {5, 8}, the
                // original keeps depth 3, the next piece gets depth 3 at local offset 3, and the

@@ -9,7 +9,7 @@ using ZenviNia.STEP;
 namespace ZenviNia.Ifc
 {
 		[Serializable]
-		public class IfcStructuralAnalysisModel : IfcSystem
+		public partial class IfcStructuralAnalysisModel : IfcSystem
 		{
 		private IfcAnalysisModelTypeEnum mPredefinedType;
 		/// <summary>
@@ -324,7 +324,7 @@ namespace ZenviNia.Ifc
 			{
 				ZenviNia.Geometry.TreeNode<int, ZenviNia.Geometry.PointLocation> n = mOcTree.FindPointWithTolerance(pt3, lt);
 				if (n != null)
-					return ModelContext[n.data] as IfcStructuralPointConnection;
+					return ModelContext[n.Item] as IfcStructuralPointConnection;
 			}
 			return null;
 		}
@@ -364,7 +364,7 @@ namespace ZenviNia.Ifc
 		}
 		internal List<Point3d> GetOctreePoints(double mintol, double maxtol)
 		{
-			return mOcTree.FindAllWithin(mintol, maxtol).ConvertAll(x => x.element.Location);
+			return mOcTree.FindAllWithin(mintol, maxtol).ConvertAll(x => x.vertex.Location);
 		}
 		internal List<IfcStructuralSurfaceMember> CreateSurfaceMembersFromMesh(string name, string desc, Mesh m, IfcStructuralSurfaceMemberTypeEnum ssmt, double thickness, IfcMaterial mat, double tol, int sId, int mId, List<int> referenced)
 		{
@@ -456,7 +456,7 @@ namespace ZenviNia.Ifc
 				result = new IfcStructuralCurveMember(this, start, ea, end, eb, mp, zz, memberId, referenced) { PredefinedType = options.PredefinedType };
 			else
 			{
-				IfcEdgeCurve edge = new IfcEdgeCurve(start.Vertex, end.Vertex, IfcBoundedCurve.Convert(ModelContext, c, new ZenviNia.Ifc.IfcRepresentationItem.ConvertCurveOptions(ModelContext.Tolerance, ModelContext.Tolerance, 0.017453292519943295), referenced), true);
+				IfcEdgeCurve edge = new IfcEdgeCurve(start.Vertex, end.Vertex, IfcBoundedCurve.Construct(ModelContext, c, new ZenviNia.Ifc.IfcRepresentationItem.ConvertCurveOptions(ModelContext.Tolerance, ModelContext.Tolerance, 0.017453292519943295), referenced), true);
 				referenced.Add(edge.StepId);
 				result = new IfcStructuralCurveMember(this, edge, start, ea, end, eb, mp, zz, memberId, referenced) { PredefinedType = options.PredefinedType };
 			}
@@ -629,7 +629,7 @@ namespace ZenviNia.Ifc
 			{
 				ZenviNia.Geometry.TreeNode<int, ZenviNia.Geometry.PointLocation> n = PointOctree.FindPointInRange(pt, tol, vtol);
 				if (n != null)
-					return Database[n.data] as IfcCartesianPoint;
+					return Database[n.Item] as IfcCartesianPoint;
 				IfcCartesianPoint pp = new IfcCartesianPoint(Database, pt);
 				PointOctree.AddPoint(pp.StepId, pt);
 				return pp;
@@ -653,7 +653,7 @@ namespace ZenviNia.Ifc
 				}
 				ZenviNia.Geometry.TreeNode<int, ZenviNia.Geometry.PointLocation> n = NodeOctree.FindPointInRange(new Point3d(pt.X, pt.Y, 0), tol1, tol0);
 				if (n != null)
-					return whiteNoise(new Point3d(n.element.Location.X,n.element.Location.Y,elevation), tol1, tol0);
+					return whiteNoise(new Point3d(n.vertex.Location.X,n.vertex.Location.Y,elevation), tol1, tol0);
 				int count = 0;
 				Point3d req = new Point3d(pt.X, pt.Y, elevation);
 				Point3d per = Point3d.Unset;
@@ -1159,7 +1159,7 @@ namespace ZenviNia.Ifc
 				// strips, not as a bar. For example, 200 × 1000 gives 1000 > 800, so it becomes
 				// strips. Hollow rectangles are never treated this way.
 				double ratio = 4;
-				double tol = profile.Database.Tolerance;
+				double tol = profile.ModelContext.Tolerance;
 				Vector3d xAxis = Vector3d.CrossProduct(orientation, line.To - line.From);
 				PlaneDetectionContext dr = data.DetectionContext;
 				// The section plane's X axis is orientation × axis, and its Y axis is the member
