@@ -89,7 +89,7 @@ namespace ZenviNia.Ifc
 			foreach (IfcFace cfsFace in CfsFaces)
 				eCFS.AppendChild(cfsFace.GetXML(node.OwnerDocument, "", host, sdaiInstances));
 		}
-		internal override bool IsEquivalent(BaseClassIfc obj, double tol)
+		internal override bool IsEquivalentTo(BaseClassIfc obj, double tol)
 		{
 			if (obj is IfcConnectedFaceSet cfs)
 			{
@@ -113,7 +113,7 @@ namespace ZenviNia.Ifc
 							return false;
 					}
 					// The base comparison runs only once every face has found a partner.
-					return base.IsEquivalent(obj, tol);
+					return base.IsEquivalentTo(obj, tol);
 				}
 			}
 			return false;
@@ -146,13 +146,13 @@ namespace ZenviNia.Ifc
 			// Null means no shared instance was made here.
 			return null;
 		}
-		internal override int GetMaxStepId()
+		internal override int LastStepId()
 		{
 			// The last face's highest id stands for the whole set; an empty set falls back to its
 			// own id.
 			IfcFace last = mCfsFaces.LastOrDefault();
 			if (last != null)
-				return last.GetMaxStepId();
+				return last.LastStepId();
 			return StepId;
 		}
 		protected override bool DisposeWorker(bool children)
