@@ -196,9 +196,9 @@ namespace ZenviNia.Ifc
             valleBex.printMessage("Failed to generate extrusion");
             return null;
         }
-        internal static IfcExtrudedAreaSolid CreateFromClosedCurve(DatabaseIfc m, Curve crv, Vector3d extent, string name, List<int> lines, double tol)
+        internal static IfcExtrudedAreaSolid CreateFromClosedCurve(DatabaseIfc m, Curve curve, Vector3d extent, string name, List<int> lines, double tol)
         {
-            Curve c = crv.DuplicateCurve();
+            Curve c = curve.DuplicateCurve();
             // An open curve is closed only if its gap is within tol. Otherwise there is no solid.
             if (c.IsClosed == false)
             {

@@ -482,7 +482,7 @@ namespace ZenviNia.Ifc
                 double minelev = double.MaxValue, maxelev = double.MinValue;
                 foreach (IfcCurveSegment x in Segments)
                 {
-                    double p = x.Placement.Plane().Origin.Y;
+                    double p = x.Placement.mLocation.Y;
                     minelev = Math.Min(p, minelev);
                     maxelev = Math.Max(p, maxelev);
                 }

@@ -128,22 +128,22 @@ namespace ZenviNia.Ifc
 				IfcPolyline differs = m.Factory.DuplicateWorker(this, options) as IfcPolyline;
 				string key = differs.BuildStringSTEP(m.Release);
 				IfcPolyline existing;
-				if (options.UniqueComponents.Polylines.TryGetValue(key, out existing))
+				if (options.Cache.Polylines.TryGetValue(key, out existing))
 				{
 					m[differs.StepId] = null;
 					return existing;
 				}
-				options.UniqueComponents.Polylines[key] = differs;
+				options.Cache.Polylines[key] = differs;
 				return differs;
 			}
 			return null;
 		}
-		internal override int collectAsStepID()
+		internal override int LastStepId()
 		{
 			// An empty list falls back to this curve's own StepId.
 			IfcRepresentationItem rep = Points.LastOrDefault();
 			if (rep != null)
-				return rep.collectAsStepID();
+				return rep.LastStepId();
 			return StepId;
 		}
 		public override void roundDimensions(int digits)

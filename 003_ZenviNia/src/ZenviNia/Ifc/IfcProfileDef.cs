@@ -239,7 +239,7 @@ namespace ZenviNia.Ifc
                     // The key is the duplicate's STEP text in the target release, so two profiles
                     // match only if every written attribute, name included, is the same.
                     string s2 = p2.BuildStringSTEP(db.Release);
-                    if (options.Normalisation.normalisedProfiles.TryGetValue(s2, out IfcProfileDef p))
+                    if (options.Cache.normalisedProfiles.TryGetValue(s2, out IfcProfileDef p))
                     {
                         // A match already exists, so the fresh duplicate is cleared from its
                         // database slot and the earlier profile is returned instead.
@@ -247,7 +247,7 @@ namespace ZenviNia.Ifc
                         return p;
                     }
                     else
-                        options.Normalisation.normalisedProfiles[s2] = p2;
+                        options.Cache.normalisedProfiles[s2] = p2;
                     return p2;
                 }
             }
@@ -266,12 +266,12 @@ namespace ZenviNia.Ifc
                 if (cp is IfcArbitraryProfileDefWithVoids)
                 {
                     IfcArbitraryProfileDefWithVoids voids = (IfcArbitraryProfileDefWithVoids)cp;
-                    return voids.InnerCurves.LastOrDefault().getBestStepOrigin();
+                    return voids.InnerCurves.LastOrDefault().LastStepId();
                 }
-                return cp.OuterCurve.getBestStepOrigin();
+                return cp.OuterCurve.LastStepId();
             }
             else if (this is IfcArbitraryOpenProfileDef)
-                return ((IfcArbitraryOpenProfileDef)this).Curve.getBestStepOrigin();
+                return ((IfcArbitraryOpenProfileDef)this).Curve.LastStepId();
             else if (this is IfcCompositeProfileDef)
             {
                 IfcCompositeProfileDef cp = this as IfcCompositeProfileDef;
@@ -624,7 +624,7 @@ namespace ZenviNia.Ifc
                 return new List<IfcProfileDef>() { profileDef };
             }
             // Curves that are not nested each become a separate closed profile.
-            return cs.ConvertAll((x) => new IfcArbitraryClosedProfileDef("", IfcBoundedCurve.Construct(db, x, workingOptions, genData)));
+            return cs.ConvertAll<IfcProfileDef>((x) => new IfcArbitraryClosedProfileDef("", IfcBoundedCurve.Construct(db, x, workingOptions, genData)));
         }
         /// <summary>
         /// Returns a copy of a planar curve moved onto XY. A curve with no fitting plane is
