@@ -37,6 +37,12 @@ namespace ZenviNia.Ifc
 		internal new virtual List<IfcRepresentationItem> OptimizeGeometry(GeometryOptimizeOptions options) { return base.OptimizeGeometry(options); }
 	}
 
+	public abstract partial class IfcCurve
+	{
+		/// <summary>The StepId an edge on this curve is placed along (see IfcEdge.LinearPlacementReference): the curve's own.</summary>
+		internal int LinearPlacementReference() { return StepId; }
+	}
+
 	/// <summary>IfcVertex: a point of topology; AttachedEdges are the edges that start or end at it.</summary>
 	[Serializable]
 	public partial class IfcVertex : IfcTopologicalRepresentationItem
