@@ -14,7 +14,7 @@ using ZenviNia.Utilities;
 namespace ZenviNia.Ifc
 {
     [Serializable]
-    public class IfcExtrudedAreaSolid : IfcSweptAreaSolid
+    public partial class IfcExtrudedAreaSolid : IfcSweptAreaSolid
     {//https://standards.buildingsmart.org/IFC/RELEASE/IFC4/ADD2_TC1/HTML/schema/ifcgeometricmodelresource/lexical/ifcextrudedareasolid.htm
         private IfcDirection mExtrudedDirection;
         private double mDepth;

@@ -9,6 +9,44 @@ using ZenviNia.STEP;
 
 namespace ZenviNia.Ifc
 {
+	public partial class IfcExtrudedAreaSolid
+	{
+		/// <summary>The solid as a Rhino Brep: the extrusion (see CreateExtrusion) turned into one; null where that fails.</summary>
+		internal override Brep CreateBrep(IfcRepresentationItem.GeometryGenerateOptions options) { return CreateExtrusion(options.Tolerance)?.ToBrep(true); }
+		/// <summary>
+		/// The solid as a Rhino extrusion: the profile's curves (placed by the profile's own
+		/// position) swept Depth along ExtrudedDirection from the solid's position, capped for an
+		/// area profile. Null without a profile or curves, and for a direction oblique to the
+		/// profile's plane, which an extrusion cannot hold.
+		/// </summary>
+		internal Extrusion CreateExtrusion(double tol)
+		{
+			if (SweptArea == null || ExtrudedDirection == null || mDepth <= 0)
+				return null;
+			List<Curve> curves = SweptArea.GetCurves(true, tol);
+			if (curves == null || curves.Count == 0 || curves.Any(x => x == null))
+				return null;
+			double angleTol = ModelContext == null ? Math.PI / 1800 : ModelContext.ToleranceAngleRadians;
+			int parallel = ExtrudedDirection.Vector3d.IsParallelTo(Vector3d.ZAxis, angleTol);
+			if (parallel == 0)
+				return null;
+			Plane plane = GetTransformedPlane(Rhino.Geometry.Transform.Identity, tol);
+			Point3d start = plane.Origin, end = plane.Origin + plane.ZAxis * mDepth;
+			Extrusion extrusion = new Extrusion();
+			// Against the profile's normal the same solid runs from the far end back to the profile.
+			if (!extrusion.SetPathAndUp(parallel > 0 ? start : end - 2 * mDepth * plane.ZAxis, parallel > 0 ? end : start, plane.YAxis))
+				return null;
+			Rhino.Geometry.Transform profile = SweptArea.Transform();
+			foreach (Curve curve in curves)
+				curve.Transform(profile);
+			if (!extrusion.SetOuterProfile(curves[0], SweptArea.ProfileType == IfcProfileTypeEnum.AREA))
+				return null;
+			foreach (Curve inner in curves.Skip(1))
+				extrusion.AddInnerProfile(inner);
+			return extrusion;
+		}
+	}
+
 	/// <summary>IfcExtrudedAreaSolidTapered (IFC4): an extrusion whose profile changes from SweptArea at the start to EndSweptArea at Depth.</summary>
 	[Serializable]
 	[VersionAdded(ReleaseVersion.IFC4)]
@@ -65,6 +103,24 @@ namespace ZenviNia.Ifc
 		internal IfcFixedReferenceSweptAreaSolid(DatabaseIfc db, IfcFixedReferenceSweptAreaSolid s, DuplicateOptions options) : base(db, s, options) { mFixedReference = db.Factory.Duplicate(s.mFixedReference, options); }
 		public IfcFixedReferenceSweptAreaSolid(IfcProfileDef sweptArea, IfcCurve directrix, IfcDirection fixedReference) : base(sweptArea, null, directrix) { mFixedReference = fixedReference; }
 
+		/// <summary>
+		/// The plane the profile is swept from: at the directrix's StartParam (its start when
+		/// unset), Z along the directrix, X towards FixedReference made square to it; placed by the
+		/// position and moved by xform. Unset when the directrix has no Rhino curve.
+		/// </summary>
+		internal override Plane GetTransformedPlane(Rhino.Geometry.Transform xform, double tol)
+		{
+			Curve directrix = mDirectrix?.ToRhinoCurve(tol, tol);
+			if (directrix == null)
+				return Plane.Unset;
+			double t = double.IsNaN(mStartParam) || !directrix.Domain.IncludesParameter(mStartParam) ? directrix.Domain.Min : mStartParam;
+			Vector3d z = directrix.TangentAt(t);
+			Vector3d x = IfcPlacement.ProjectAxis(mFixedReference, Math.Abs(z.X) < 0.9 ? Vector3d.XAxis : Vector3d.YAxis, z);
+			Plane plane = new Plane(directrix.PointAt(t), x, Vector3d.CrossProduct(z, x));
+			plane.Transform(getRelativeTransform());
+			plane.Transform(xform);
+			return plane;
+		}
 		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.ObjToLinkString(mFixedReference); }
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
