@@ -51,7 +51,7 @@ namespace ZenviNia.Ifc
 		/// STEP attribute order is the base attributes followed by the outer curve reference, and
 		/// parse reads them back in that order.
 		/// </summary>
-		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + mOuterCurve.StepId.ToString(); }
+		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",#" + mOuterCurve.StepId.ToString(); }
 		internal override void parse(string str, ref int ipos, ReleaseVersion release, int index, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
 			base.parse(str, ref ipos, release, index, dictionary);

@@ -43,15 +43,14 @@ namespace ZenviNia.Ifc
 		}
 		#endregion
 		/// <summary>
-		/// Point references are written in list order, followed by a false literal for the final
-		/// attribute.
+		/// Point references are written in list order, the polyline's one attribute.
 		/// </summary>
-		protected override string BuildStringSTEP(ReleaseVersion release) { return "((" + string.Join(",", Points.ConvertAll(x => "#" + x.StepId.ToString())) + "),.F.);";}
+		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",(" + string.Join(",", Points.ConvertAll(x => "#" + x.StepId.ToString())) + ")";}
 		internal override void parse(string value, ref int s, ReleaseVersion schema, int index, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{ 
 			// Strips the outer brackets and resolves each #id through the dictionary. An entry
 			// that is not a point becomes null.
-			Points.AddRange(ParserSTEP.SplitListLinks(value.Substring(1, value.Length - 2)).ConvertAll( x => dictionary[x] as IfcCartesianPoint));
+			Points.AddRange(ParserSTEP.StripListLink(value, ref s, index).ConvertAll( x => dictionary[x] as IfcCartesianPoint));
 		}
 		internal override void ReadXml(XmlElement xml)
 		{

@@ -597,7 +597,7 @@ namespace ZenviNia.Ifc
                                     // (100 - 80) / 2 = 10.
                                     if(Math.Abs((b0.X.Length-b1.X.Length) - (b0.Y.Length-b1.Y.Length)) < tol)
                                     {
-                                        if (b0.Plane.Origin.DistanceTo(b1.Plane.Origin) < tol &&
+                                        if (b0.Center.DistanceTo(b1.Center) < tol &&
                                                 b0.Plane.XAxis.IsParallelTo(b1.Plane.XAxis, angleTol) != 0)
                                         {
                                             Point3d ptCentre = b0.Plane.Origin + b0.X.Mid * b0.Plane.XAxis + b0.Y.Mid * b0.Plane.YAxis;

@@ -319,7 +319,11 @@ namespace ZenviNia.Ifc
 		internal IfcRectangleProfileDef() : base() { }
 		internal IfcRectangleProfileDef(DatabaseIfc db, IfcRectangleProfileDef p, DuplicateOptions options) : base(db, p, options) { mXDim = p.mXDim; mYDim = p.mYDim; }
 		public IfcRectangleProfileDef(DatabaseIfc db, string name, double xDim, double yDim) : base(db, name) { mXDim = xDim; mYDim = yDim; }
-		public IfcRectangleProfileDef(DatabaseIfc db, string name, double xDim, double yDim, List<int> genData) : base(db, name, genData) { mXDim = xDim; mYDim = yDim; }
+		/// <summary>
+		/// With genData (profiles made from drawn curves) the depth (YDim) comes first, then the
+		/// width (XDim): the callers pass a rectangle's Y extent, then its X extent.
+		/// </summary>
+		public IfcRectangleProfileDef(DatabaseIfc db, string name, double depth, double width, List<int> genData) : base(db, name, genData) { mXDim = width; mYDim = depth; }
 
 		internal override List<ProfileOutline> Outlines()
 		{
@@ -377,7 +381,8 @@ namespace ZenviNia.Ifc
 			mOuterFilletRadius = p.mOuterFilletRadius;
 		}
 		public IfcRectangleHollowProfileDef(DatabaseIfc db, string name, double xDim, double yDim, double wallThickness) : base(db, name, xDim, yDim) { mWallThickness = wallThickness; }
-		public IfcRectangleHollowProfileDef(DatabaseIfc db, string name, double xDim, double yDim, double wallThickness, List<int> genData) : base(db, name, xDim, yDim, genData) { mWallThickness = wallThickness; }
+		/// <summary>With genData the depth (YDim) comes first, then the width (XDim), as for a rectangle.</summary>
+		public IfcRectangleHollowProfileDef(DatabaseIfc db, string name, double depth, double width, double wallThickness, List<int> genData) : base(db, name, depth, width, genData) { mWallThickness = wallThickness; }
 
 		internal override List<ProfileOutline> Outlines()
 		{
