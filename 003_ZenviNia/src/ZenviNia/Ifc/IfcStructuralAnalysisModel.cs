@@ -185,7 +185,7 @@ namespace ZenviNia.Ifc
 			// LoadedBy list or $, HasResults list or $, then SharedPlacement only after IFC2x3.
 			// The LoadedBy part supplies the commas on both sides of itself, so the orientation
 			// part has none. Example: ".NOTDEFINED.,$,(#12,#13),$,#20".
-			return base.BuildStringSTEP(release) + "." + mPredefinedType.ToString() + ".,"
+			return base.BuildStringSTEP(release) + ",." + mPredefinedType.ToString() + ".,"
 					+ (mOrientationOf2DPlane == null ? "$" : "#" + mOrientationOf2DPlane.StepId.ToString())
 					+ (mLoadedBy.Count == 0 ? ",$," : (",(" + string.Join(",", mLoadedBy.Select(x => ("#" + x.StepId.ToString())).ToArray()) + "),"))
 					+ (mHasResults.Count == 0 ? "$" : ("(" + string.Join(",", mHasResults.Select(x => ("#" + x.StepId.ToString())).ToArray()) + ")"))

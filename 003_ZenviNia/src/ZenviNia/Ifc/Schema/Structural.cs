@@ -57,12 +57,20 @@ namespace ZenviNia.Ifc
 	{
 		/// <summary>
 		/// Associates the (first) properties of the profile with the member: IFC2x3 relates
-		/// profiles to members so; later releases use material profiles, and there the
-		/// relationship is kept but not written.
+		/// profiles to members so (a profile without properties gets general ones there);
+		/// later releases use material profiles, and there the relationship is kept but not
+		/// written.
 		/// </summary>
 		internal void AssociateProfileProperties(IfcStructuralMember member, IfcProfileDef profile, List<int> referenced)
 		{
-			IfcProfileProperties properties = profile?.HasProperties.FirstOrDefault();
+			if (profile == null)
+				return;
+			IfcProfileProperties properties = profile.HasProperties.FirstOrDefault();
+			if (properties == null && ModelContext.Release < ReleaseVersion.IFC4)
+			{
+				properties = new IfcGeneralProfileProperties(profile);
+				referenced?.Add(properties.StepId);
+			}
 			if (properties == null)
 				return;
 			if (properties.mAssociates == null)
