@@ -44,7 +44,7 @@ namespace ZenviNia.Ifc
             return list;
         }
         protected override string BuildStringSTEP(ReleaseVersion release)
-        { return base.BuildStringSTEP(release) + "," + mEdgeGeometry.StepId + "," + ParserSTEP.BoolToString(mSameSense); }
+        { return base.BuildStringSTEP(release) + ",#" + mEdgeGeometry.StepId + "," + ParserSTEP.BoolToString(mSameSense); }
         internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
         {
             base.parse(str, ref pos, release, len, dictionary);

@@ -70,7 +70,7 @@ namespace ZenviNia.Ifc
         internal override void parse(string str, ref int pos, ReleaseVersion release, int lineNumber, ConcurrentDictionary<int, BaseClassIfc> dictionary)
         {
             // Strips the outer parentheses. Every referenced id must already be in the dictionary.
-            mPolygon.AddRange(ParserSTEP.SplitListLinks(str.Substring(1, str.Length - 2)).ConvertAll(x => dictionary[x] as IfcCartesianPoint));
+            mPolygon.AddRange(ParserSTEP.StripListLink(str, ref pos, lineNumber).ConvertAll(x => dictionary[x] as IfcCartesianPoint));
         }
         internal override void ReadXml(XmlElement e)
         {

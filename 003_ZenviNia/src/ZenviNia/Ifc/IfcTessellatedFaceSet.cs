@@ -56,7 +56,7 @@ namespace ZenviNia.Ifc
         }
         protected override string BuildStringSTEP(ReleaseVersion release)
         {
-            return ",#" + mCoordinates.StepId.ToString() + (release == ReleaseVersion.IFC4X3 ? (mClosed == IfcLogicalEnum.UNKNOWN ? ",$" : ",." + STEP.ParserSTEP.BoolToString(Closed)) : ""); 
+            return ",#" + mCoordinates.StepId.ToString() + (release == ReleaseVersion.IFC4X3 ? (mClosed == IfcLogicalEnum.UNKNOWN ? ",$" : "," + STEP.ParserSTEP.BoolToString(Closed)) : ""); 
         }
         
         internal override void parse(string line, ref int ipos, ReleaseVersion release, int hint, ConcurrentDictionary<int, BaseClassIfc> dictionary)
