@@ -167,6 +167,49 @@ namespace ZenviNia.Tests
     }
 
     [Fact]
+    public void MirroredAndCompositeProfilesPlaceTheirParts()
+    {
+      foreach (ReleaseVersion release in new[] { ReleaseVersion.IFC4, ReleaseVersion.IFC2x3 })
+      {
+        var db = new DatabaseIfc(false, release);
+        // a channel 200 deep with 80 wide flanges, its web's back moved onto the Y axis; the mirror faces the other way
+        var channel = new IfcUShapeProfileDef(db, "U", 200, 80, 6, 10) { Position = new IfcAxis2Placement2D(db, new Point2d(40, 0), new Vector2d(1, 0)) };
+        new IfcCompositeProfileDef("2U", channel, new IfcMirroredProfileDef(channel, "U mirrored"));
+        var composite = WriteAndRead(db, ".ifc").OfType<IfcCompositeProfileDef>().Single();
+        Box(composite.GetBoundingBox(true, Transform.Identity, 0.01), -80, -100, 80, 100);
+        // IFC2x3 has no mirrored profile: a derived profile with the mirroring operator
+        var mirrored = composite.Profiles.OfType<IfcDerivedProfileDef>().Single();
+        Assert.Equal(release == ReleaseVersion.IFC2x3 ? typeof(IfcDerivedProfileDef) : typeof(IfcMirroredProfileDef), mirrored.GetType());
+        Box(mirrored.GetBoundingBox(true, Transform.Identity, 0.01), -80, -100, 0, 100);
+        Assert.Equal(2, composite.CalcPolylines(false, 0.01).Count);
+      }
+    }
+
+    [Fact]
+    public void MechanicalValuesOfAProfileTravelAsItsPsetFromIfc4AndAsStructuralPropertiesBefore()
+    {
+      foreach (ReleaseVersion release in new[] { ReleaseVersion.IFC4, ReleaseVersion.IFC2x3 })
+      {
+        var db = new DatabaseIfc(false, release);
+        new Pset_ProfileMechanical(new IfcCircleProfileDef(db, "D100", 50)) { CrossSectionArea = 7854, MomentOfInertiaY = 4.9e6, ShearAreaY = 7000 };
+        IfcProfileProperties properties = WriteAndRead(db, ".ifc").OfType<IfcCircleProfileDef>().Single().HasProperties.Single();
+        if (release == ReleaseVersion.IFC2x3)
+        {
+          var values = Assert.IsType<IfcStructuralProfileProperties>(properties);
+          Assert.Equal(new[] { 7854, 4.9e6, 7000 }, new[] { values.CrossSectionArea, values.MomentOfInertiaY, values.ShearDeformationAreaY });
+          Assert.True(double.IsNaN(values.MomentOfInertiaZ));
+          Assert.Equal("D100", values.Name);
+        }
+        else
+        {
+          Assert.Equal("Pset_ProfileMechanical", properties.Name);
+          Assert.Equal(new[] { "CrossSectionArea", "MomentOfInertiaY", "ShearAreaY" }, properties.Properties.Keys.OrderBy(x => x));
+          Assert.Equal(4.9e6, ((IfcMeasureValue)((IfcPropertySingleValue)properties.Properties["MomentOfInertiaY"]).NominalValue).Measure);
+        }
+      }
+    }
+
+    [Fact]
     public void ExtrudedAreaSolidWrittenReadBackAndConvertedForRhino()
     {
       var db = new DatabaseIfc(false, ReleaseVersion.IFC4);

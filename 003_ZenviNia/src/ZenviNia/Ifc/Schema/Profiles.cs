@@ -1403,7 +1403,7 @@ namespace ZenviNia.Ifc
 	/// <summary>
 	/// IfcMirroredProfileDef: the parent mirrored about its Y axis. From IFC4 the operator is
 	/// derived (written "*"); IFC2x3 has no such entity and gets an IfcDerivedProfileDef with the
-	/// mirroring operator (X axis reversed) that every mirrored profile holds.
+	/// mirroring operator (axes (-1,0) and (0,1)) that every mirrored profile holds.
 	/// </summary>
 	[Serializable]
 	[VersionAdded(ReleaseVersion.IFC4)]
@@ -1415,7 +1415,7 @@ namespace ZenviNia.Ifc
 
 		static IfcCartesianTransformationOperator2D MirrorOperator(DatabaseIfc db)
 		{
-			return new IfcCartesianTransformationOperator2D(db) { Axis1 = new IfcDirection(db, -1.0, 0.0) };
+			return new IfcCartesianTransformationOperator2D(db) { Axis1 = new IfcDirection(db, -1.0, 0.0), Axis2 = new IfcDirection(db, 0.0, 1.0) };
 		}
 		protected override string OperatorString(ReleaseVersion release) { return release < ReleaseVersion.IFC4 ? base.OperatorString(release) : "*"; }
 		/// <summary>An IFC4 file has no operator ("*"): the mirror is made here.</summary>
