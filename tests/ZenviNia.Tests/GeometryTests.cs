@@ -102,6 +102,24 @@ namespace ZenviNia.Tests
     }
 
     [Fact]
+    public void ItemsAreEquivalentByTheirAttributesWithinToleranceAndByTheirStyles()
+    {
+      var db = new DatabaseIfc(false, ReleaseVersion.IFC4X3);
+      var options = new IfcRepresentationItem.ConvertCurveOptions(db) { ExportArcs = true };
+      IfcBoundedCurve Arc(double y) => IfcBoundedCurve.Construct(db, new ArcCurve(new Arc(new Point3d(0, y, 1), new Point3d(1, y + 1, 1), new Point3d(2, y, 1))), options);
+      IfcBoundedCurve a = Arc(0), b = Arc(1e-5), c = Arc(0.1);
+      Assert.True(a.IsEquivalentTo(b, 1e-4));
+      Assert.False(a.IsEquivalentTo(b, 1e-6));
+      Assert.False(a.IsEquivalentTo(c, 1e-4));
+      Assert.False(a.IsEquivalentTo(new IfcBoundingBox(db, new BoundingBox(Point3d.Origin, new Point3d(1, 1, 1))), 1e-4));
+      // an item is equivalent only to one styled alike
+      new IfcStyledItem(a, new IfcStyleAssignmentSelect[0]) { Name = "red" };
+      Assert.False(a.IsEquivalentTo(b, 1e-4));
+      new IfcStyledItem(b, new IfcStyleAssignmentSelect[0]) { Name = "red" };
+      Assert.True(a.IsEquivalentTo(b, 1e-4));
+    }
+
+    [Fact]
     public void GeometryIsRefusedAtTheLicenceCheckAndComputedBehindIt()
     {
       var host = Host.Rhino;

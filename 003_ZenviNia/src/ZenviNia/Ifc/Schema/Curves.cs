@@ -144,8 +144,9 @@ namespace ZenviNia.Ifc
 		}
 		/// <summary>
 		/// The IFC curve of a Rhino curve: a poly curve of several segments becomes a composite
-		/// curve; a line a polyline; an arc a circle or trimmed circle when ExportArcs or FitArcs is
-		/// set; a polyline a polyline (an indexed poly curve from IFC4 on); any other curve a
+		/// curve; a line a polyline; an arc (or a whole circle) a trimmed circle when ExportArcs or
+		/// FitArcs is set; a polyline a polyline (an indexed poly curve from IFC4 on), with FitLines
+		/// its straight runs merged and with FitArcs its arcs fitted (a composite curve); any other curve a
 		/// polyline within the deviation tolerance. MakeClosed closes a nearly closed curve first.
 		/// A curve in the XY plane is written in 2D unless NoCurve2D is set. Points found in the
 		/// octree (by StepId) are shared. genData gets the StepIds made; null for no curve.
@@ -181,22 +182,38 @@ namespace ZenviNia.Ifc
 			{
 				double radius = options.MaxArcRadius;
 				if (double.IsNaN(radius) || arc.Radius <= radius)
-				{
-					if (arc.IsCircle)
-					{
-						IfcCircle circle = new IfcCircle(db, new Circle(arc.Plane, arc.Radius), twoD, genData);
-						return new IfcTrimmedCurve(circle, 0, 2 * Math.PI, true, twoD, genData);
-					}
 					return new IfcTrimmedCurve(db, arc, twoD, genData);
-				}
 			}
 			if (c.TryGetPolyline(out Polyline polyline))
 			{
 				if (options.FitLines)
-					polyline.CollapseShortSegments(tol);
+					polyline = FitLines(polyline, tol);
+				if (options.FitArcs && polyline.Count > 3)
+				{
+					PolyCurve fitted = CurveUtilities.ApproximateCurve(polyline, Math.PI / 6, deviation, 6);
+					if (fitted != null && fitted.SegmentCount > 1 && !fitted.IsPolyline())
+					{
+						IfcCompositeCurve composite = new IfcCompositeCurve(db);
+						composite.ConstructSegments(fitted, options, octree, genData);
+						return composite;
+					}
+				}
 				return FromPoints(db, polyline, twoD, octree, tol, genData);
 			}
 			return FromPoints(db, Approximate(c, deviation), twoD, octree, tol, genData);
+		}
+		/// <summary>The polyline without its short segments and without vertices within tol of the straight line through their neighbours.</summary>
+		static Polyline FitLines(Polyline polyline, double tol)
+		{
+			Polyline result = new Polyline(polyline);
+			result.CollapseShortSegments(tol);
+			for (int i = result.Count - 2; i > 0; i--)
+			{
+				Line chord = new Line(result[i - 1], result[i + 1]);
+				if (chord.DistanceTo(result[i], true) <= tol)
+					result.RemoveAt(i);
+			}
+			return result;
 		}
 		/// <summary>Points along a curve whose chords stay within deviation of it (at most 1024 chords).</summary>
 		internal static List<Point3d> Approximate(Curve curve, double deviation)
@@ -436,8 +453,7 @@ namespace ZenviNia.Ifc
 			if (curve != null && curve.ClosestPoint(point, out double t))
 				onCurve = curve.PointAt(t);
 			ellipse.Plane.ClosestParameter(onCurve, out double u, out double v);
-			Interval radii = new Interval(ellipse.Radius1, ellipse.Radius2);
-			double angle = Math.Atan2(v / radii.T1, u / radii.T0);
+			double angle = Math.Atan2(v / ellipse.Radius2, u / ellipse.Radius1);
 			return angle < -tol ? angle + 2 * Math.PI : Math.Max(0, angle);
 		}
 		internal override Curve ToRhinoCurve(double tol, double curveTol) { return Ellipse(true).ToNurbsCurve(); }
@@ -538,16 +554,6 @@ namespace ZenviNia.Ifc
 			mTrim2 = trim2;
 			mSenseAgreement = senseAgreement;
 			mMasterRepresentation = master;
-		}
-		/// <summary>A circle trimmed between two angles (radians), written in the model's angle unit.</summary>
-		internal IfcTrimmedCurve(IfcCircle circle, double start, double end, bool senseAgreement, bool twoD, List<int> genData) : base(circle.ModelContext)
-		{
-			double unit = AngleUnit();
-			mBasisCurve = circle;
-			mTrim1 = new IfcTrimmingSelect(start / unit);
-			mTrim2 = new IfcTrimmingSelect(end / unit);
-			mSenseAgreement = senseAgreement;
-			genData?.Add(StepId);
 		}
 		/// <summary>The trimmed circle of an arc (trimmed by angle and by end point); in 2D when twoD is set.</summary>
 		public IfcTrimmedCurve(DatabaseIfc db, Arc arc, bool twoD) : this(db, arc, twoD, null) { }
@@ -664,18 +670,12 @@ namespace ZenviNia.Ifc
 				result.Reverse();
 			return result;
 		}
+		/// <summary>The parameters keep their values: a line's scale with its direction's magnitude, a conic's are angles.</summary>
 		internal override void ScaleAllPoints(double factor)
 		{
 			mBasisCurve?.ScaleAllPoints(factor);
 			mTrim1.CartesianPoint?.transform(factor);
 			mTrim2.CartesianPoint?.transform(factor);
-			if (mBasisCurve is IfcLine)
-				return;
-			if (!(mBasisCurve is IfcConic))
-			{
-				mTrim1.ParameterValue *= factor;
-				mTrim2.ParameterValue *= factor;
-			}
 		}
 		protected override string BuildStringSTEP(ReleaseVersion release)
 		{
