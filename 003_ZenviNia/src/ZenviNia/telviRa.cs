@@ -273,7 +273,7 @@ namespace ZenviNia
                     {
                         int n = mesh.Vertices.Count;
                         foreach (Rhino.Geometry.Point3d pt in pts)
-                            mesh.AddVertex(pt.X, pt.Y, pt.Z);
+                            mesh.AddVertex(pt.X * scale, pt.Y * scale, pt.Z * scale);
                         if (pts.Count == 4)
                         {
                             mesh.AddFace(n, n + 1, n + 2);
