@@ -232,10 +232,25 @@ namespace ZenviNia.Ifc
 		/// </summary>
 		internal override Curve ToRhinoCurve(double tol, double curveTol)
 		{
-			Curve parent = mParentCurve?.ToRhinoCurve(tol, curveTol);
+			double segmentStart = mSegmentStart, start = Math.Min(mSegmentStart, mSegmentStart + mSegmentLength), end = Math.Max(mSegmentStart, mSegmentStart + mSegmentLength);
+			Curve parent = null;
+			if (mParentCurve is IfcLine line)
+			{
+				// a line is unbounded: the part of it the segment needs, lengths from its point
+				Line l = line.Line();
+				Vector3d u = l.Direction;
+				if (!u.Unitize())
+					return null;
+				double low = Math.Min(0, start), high = Math.Max(0, end);
+				parent = new LineCurve(l.From + u * low, l.From + u * high);
+				segmentStart -= low;
+				start -= low;
+				end -= low;
+			}
+			else
+				parent = mParentCurve?.ToRhinoCurve(tol, curveTol);
 			if (parent == null)
 				return null;
-			double start = Math.Min(mSegmentStart, mSegmentStart + mSegmentLength), end = Math.Max(mSegmentStart, mSegmentStart + mSegmentLength);
 			if (!parent.LengthParameter(start, out double t0) || !parent.LengthParameter(end, out double t1))
 				return null;
 			Curve part = Math.Abs(t1 - t0) < 1e-12 ? null : parent.Trim(t0, t1);
@@ -243,7 +258,7 @@ namespace ZenviNia.Ifc
 				return null;
 			if (mSegmentLength < 0)
 				part.Reverse();
-			parent.LengthParameter(mSegmentStart, out double ts);
+			parent.LengthParameter(segmentStart, out double ts);
 			Vector3d tangent = parent.TangentAt(ts);
 			if (mSegmentLength < 0)
 				tangent.Reverse();
