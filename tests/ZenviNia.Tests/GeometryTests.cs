@@ -62,9 +62,13 @@ namespace ZenviNia.Tests
         Assert.True(db.WriteFile(path));
         var read = new DatabaseIfc(path);
         Assert.Empty(read.mErrors);
+        // and as JSON (how profiles are exchanged), read into another model
+        var json = new DatabaseIfc(false, release);
+        IfcCurve[] fromJson = ids.Select(x => json.ParseJsonObject<IfcCurve>(db[x].getJson(null, new BaseClassIfc.SetJsonOptions()))).ToArray();
         for (int i = 0; i < curves.Length; i++)
+        foreach (IfcCurve ifc in new[] { (IfcCurve)read[ids[i]], fromJson[i] })
         {
-          Curve back = ((IfcCurve)read[ids[i]]).ToRhinoCurve(read.Tolerance, read.Tolerance);
+          Curve back = ifc.ToRhinoCurve(read.Tolerance, read.Tolerance);
           Assert.Equal(curves[i].GetLength(), back.GetLength(), 6);
           foreach (double s in new[] { 0, 0.3, 0.5, 0.8, 1 })
             Near(curves[i].PointAtNormalizedLength(s), back.PointAtNormalizedLength(s));

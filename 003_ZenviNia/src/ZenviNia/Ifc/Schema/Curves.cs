@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using Rhino.Geometry;
 using ZenviNia.Geometry;
 using ZenviNia.STEP;
@@ -359,6 +360,20 @@ namespace ZenviNia.Ifc
 			mPnt = ParserIfc.StripLink<IfcCartesianPoint>(str, ref pos, len, dictionary);
 			mDir = ParserIfc.StripLink<IfcVector>(str, ref pos, len, dictionary);
 		}
+		protected override void setJSON(JObject obj, BaseClassIfc host, SetJsonOptions options)
+		{
+			base.setJSON(obj, host, options);
+			if (mPnt != null)
+				obj["Pnt"] = mPnt.getJson(this, options);
+			if (mDir != null)
+				obj["Dir"] = mDir.getJson(this, options);
+		}
+		internal override void SetFromJson(JObject obj)
+		{
+			base.SetFromJson(obj);
+			mPnt = ModelContext.ParseJsonObject<IfcCartesianPoint>(obj["Pnt"] as JObject);
+			mDir = ModelContext.ParseJsonObject<IfcVector>(obj["Dir"] as JObject);
+		}
 	}
 
 	/// <summary>IfcConic: a circle or an ellipse, placed by Position (its centre and axes).</summary>
@@ -385,6 +400,17 @@ namespace ZenviNia.Ifc
 		{
 			base.parse(str, ref pos, release, len, dictionary);
 			mPosition = ParserIfc.StripLink<IfcAxis2Placement>(str, ref pos, len, dictionary);
+		}
+		protected override void setJSON(JObject obj, BaseClassIfc host, SetJsonOptions options)
+		{
+			base.setJSON(obj, host, options);
+			if (mPosition != null)
+				obj["Position"] = mPosition.getJson(this, options);
+		}
+		internal override void SetFromJson(JObject obj)
+		{
+			base.SetFromJson(obj);
+			mPosition = ModelContext.ParseJsonObject<BaseClassIfc>(obj["Position"] as JObject) as IfcAxis2Placement;
 		}
 	}
 
@@ -423,6 +449,16 @@ namespace ZenviNia.Ifc
 		{
 			base.parse(str, ref pos, release, len, dictionary);
 			mRadius = ParserSTEP.StripDouble(str, ref pos, len);
+		}
+		protected override void setJSON(JObject obj, BaseClassIfc host, SetJsonOptions options)
+		{
+			base.setJSON(obj, host, options);
+			obj["Radius"] = mRadius;
+		}
+		internal override void SetFromJson(JObject obj)
+		{
+			base.SetFromJson(obj);
+			mRadius = obj["Radius"]?.Value<double>() ?? 0;
 		}
 	}
 
@@ -472,6 +508,18 @@ namespace ZenviNia.Ifc
 			mSemiAxis1 = ParserSTEP.StripDouble(str, ref pos, len);
 			mSemiAxis2 = ParserSTEP.StripDouble(str, ref pos, len);
 		}
+		protected override void setJSON(JObject obj, BaseClassIfc host, SetJsonOptions options)
+		{
+			base.setJSON(obj, host, options);
+			obj["SemiAxis1"] = mSemiAxis1;
+			obj["SemiAxis2"] = mSemiAxis2;
+		}
+		internal override void SetFromJson(JObject obj)
+		{
+			base.SetFromJson(obj);
+			mSemiAxis1 = obj["SemiAxis1"]?.Value<double>() ?? 0;
+			mSemiAxis2 = obj["SemiAxis2"]?.Value<double>() ?? 0;
+		}
 	}
 
 	/// <summary>IfcTrimmingSelect: where a trimmed curve ends, by a point, a parameter, or both.</summary>
@@ -494,6 +542,24 @@ namespace ZenviNia.Ifc
 			if (!double.IsNaN(ParameterValue))
 				items.Add("IFCPARAMETERVALUE(" + ParserSTEP.DoubleToString(ParameterValue) + ")");
 			return "(" + string.Join(",", items) + ")";
+		}
+		internal JObject Json(BaseClassIfc host, BaseClassIfc.SetJsonOptions options)
+		{
+			JObject obj = new JObject();
+			if (CartesianPoint != null)
+				obj["CartesianPoint"] = CartesianPoint.getJson(host, options);
+			if (!double.IsNaN(ParameterValue))
+				obj["ParameterValue"] = ParameterValue;
+			return obj;
+		}
+		internal static IfcTrimmingSelect FromJson(DatabaseIfc db, JObject obj)
+		{
+			IfcTrimmingSelect result = new IfcTrimmingSelect();
+			if (obj == null)
+				return result;
+			result.CartesianPoint = db.ParseJsonObject<IfcCartesianPoint>(obj["CartesianPoint"] as JObject);
+			result.ParameterValue = obj["ParameterValue"]?.Value<double>() ?? double.NaN;
+			return result;
 		}
 		internal static IfcTrimmingSelect Parse(string field, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
@@ -691,6 +757,26 @@ namespace ZenviNia.Ifc
 			mSenseAgreement = ParserSTEP.StripBool(str, ref pos, len);
 			mMasterRepresentation = ParserIfc.StripEnum(str, ref pos, len, IfcTrimmingPreference.UNSPECIFIED);
 		}
+		protected override void setJSON(JObject obj, BaseClassIfc host, SetJsonOptions options)
+		{
+			base.setJSON(obj, host, options);
+			if (mBasisCurve != null)
+				obj["BasisCurve"] = mBasisCurve.getJson(this, options);
+			obj["Trim1"] = mTrim1.Json(this, options);
+			obj["Trim2"] = mTrim2.Json(this, options);
+			obj["SenseAgreement"] = mSenseAgreement;
+			obj["MasterRepresentation"] = mMasterRepresentation.ToString();
+		}
+		internal override void SetFromJson(JObject obj)
+		{
+			base.SetFromJson(obj);
+			mBasisCurve = ModelContext.ParseJsonObject<IfcCurve>(obj["BasisCurve"] as JObject);
+			mTrim1 = IfcTrimmingSelect.FromJson(ModelContext, obj["Trim1"] as JObject);
+			mTrim2 = IfcTrimmingSelect.FromJson(ModelContext, obj["Trim2"] as JObject);
+			mSenseAgreement = obj["SenseAgreement"]?.Value<bool>() ?? true;
+			if (Enum.TryParse(obj["MasterRepresentation"]?.ToString(), true, out IfcTrimmingPreference master))
+				mMasterRepresentation = master;
+		}
 		internal override int LastStepId() { return Math.Max(StepId, Math.Max(mTrim1.CartesianPoint?.StepId ?? 0, mTrim2.CartesianPoint?.StepId ?? 0)); }
 	}
 
@@ -713,6 +799,17 @@ namespace ZenviNia.Ifc
 		{
 			base.parse(str, ref pos, release, len, dictionary);
 			mTransition = ParserIfc.StripEnum(str, ref pos, len, TransitionCode.CONTINUOUS);
+		}
+		protected override void setJSON(JObject obj, BaseClassIfc host, SetJsonOptions options)
+		{
+			base.setJSON(obj, host, options);
+			obj["Transition"] = mTransition.ToString();
+		}
+		internal override void SetFromJson(JObject obj)
+		{
+			base.SetFromJson(obj);
+			if (Enum.TryParse(obj["Transition"]?.ToString(), true, out TransitionCode transition))
+				mTransition = transition;
 		}
 	}
 
@@ -755,6 +852,19 @@ namespace ZenviNia.Ifc
 			base.parse(str, ref pos, release, len, dictionary);
 			mSameSense = ParserSTEP.StripBool(str, ref pos, len);
 			mParentCurve = ParserIfc.StripLink<IfcCurve>(str, ref pos, len, dictionary);
+		}
+		protected override void setJSON(JObject obj, BaseClassIfc host, SetJsonOptions options)
+		{
+			base.setJSON(obj, host, options);
+			obj["SameSense"] = mSameSense;
+			if (mParentCurve != null)
+				obj["ParentCurve"] = mParentCurve.getJson(this, options);
+		}
+		internal override void SetFromJson(JObject obj)
+		{
+			base.SetFromJson(obj);
+			mSameSense = obj["SameSense"]?.Value<bool>() ?? true;
+			mParentCurve = ModelContext.ParseJsonObject<IfcCurve>(obj["ParentCurve"] as JObject);
 		}
 		internal override int LastStepId() { return Math.Max(StepId, mParentCurve == null ? 0 : mParentCurve.LastStepId()); }
 	}
@@ -842,6 +952,16 @@ namespace ZenviNia.Ifc
 			base.parse(str, ref pos, release, len, dictionary);
 			mSegments.AddRange(ParserIfc.StripListLink<IfcSegment>(str, ref pos, len, dictionary));
 			mSelfIntersect = ParserIfc.StripLogical(str, ref pos, len);
+		}
+		protected override void setJSON(JObject obj, BaseClassIfc host, SetJsonOptions options)
+		{
+			base.setJSON(obj, host, options);
+			createArray(obj, "Segments", mSegments, this, options);
+		}
+		internal override void SetFromJson(JObject obj)
+		{
+			base.SetFromJson(obj);
+			mSegments.AddRange(ModelContext.ExtractJsonArray<IfcSegment>(obj["Segments"] as JArray));
 		}
 		internal override int LastStepId() { return Math.Max(StepId, mSegments.Count == 0 ? 0 : mSegments.Max(x => x.LastStepId())); }
 	}
@@ -944,6 +1064,21 @@ namespace ZenviNia.Ifc
 			if (segments.StartsWith("("))
 				mSegments.AddRange(ParserSTEP.SplitLineFields(segments.Substring(1, segments.Length - 2)).Select(x => IfcSegmentIndexSelect.Parse(x)).Where(x => x != null));
 			mSelfIntersect = ParserIfc.StripLogical(str, ref pos, len);
+		}
+		protected override void setJSON(JObject obj, BaseClassIfc host, SetJsonOptions options)
+		{
+			base.setJSON(obj, host, options);
+			if (mPoints != null)
+				obj["Points"] = mPoints.getJson(this, options);
+			if (mSegments.Count > 0)
+				obj["Segments"] = new JArray(mSegments.Select(x => x.STEPString()));
+		}
+		internal override void SetFromJson(JObject obj)
+		{
+			base.SetFromJson(obj);
+			mPoints = ModelContext.ParseJsonObject<IfcCartesianPointList>(obj["Points"] as JObject);
+			if (obj["Segments"] is JArray segments)
+				mSegments.AddRange(segments.Select(x => IfcSegmentIndexSelect.Parse(x.ToString())).Where(x => x != null));
 		}
 		internal override int LastStepId() { return Math.Max(StepId, mPoints == null ? 0 : mPoints.StepId); }
 	}

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Xml;
+using Newtonsoft.Json.Linq;
 using Rhino.Geometry;
 using ZenviNia.STEP;
 
@@ -87,6 +88,19 @@ namespace ZenviNia.Ifc
 			mY = coordinates.Count > 1 ? coordinates[1] : 0;
 			mZ = coordinates.Count > 2 ? coordinates[2] : double.NaN;
 		}
+		protected override void setJSON(JObject obj, BaseClassIfc host, SetJsonOptions options)
+		{
+			base.setJSON(obj, host, options);
+			obj["Coordinates"] = new JArray(Is2D ? new double[] { mX, mY } : new double[] { mX, mY, mZ });
+		}
+		internal override void SetFromJson(JObject obj)
+		{
+			base.SetFromJson(obj);
+			List<double> coordinates = (obj["Coordinates"] as JArray)?.Select(x => x.Value<double>()).ToList() ?? new List<double>();
+			mX = coordinates.Count > 0 ? coordinates[0] : 0;
+			mY = coordinates.Count > 1 ? coordinates[1] : 0;
+			mZ = coordinates.Count > 2 ? coordinates[2] : double.NaN;
+		}
 		public override void roundDimensions(int digits)
 		{
 			mX = Math.Round(mX, digits);
@@ -145,6 +159,11 @@ namespace ZenviNia.Ifc
 			if (field.StartsWith("("))
 				mTagList.AddRange(ParserSTEP.SplitLineFields(field.Substring(1, field.Length - 2)).Select(x => ParserSTEP.Decode(x.Trim('\''))));
 		}
+		protected static JArray CoordinatesToJson(IEnumerable<IEnumerable<double>> coordinates) { return new JArray(coordinates.Select(x => new JArray(x))); }
+		protected static List<List<double>> CoordinatesFromJson(JToken token)
+		{
+			return (token as JArray)?.OfType<JArray>().Select(x => x.Select(d => d.Value<double>()).ToList()).ToList() ?? new List<List<double>>();
+		}
 		protected static string CoordinatesToString(IEnumerable<IEnumerable<double>> coordinates)
 		{
 			return "(" + string.Join(",", coordinates.Select(x => "(" + string.Join(",", x.Select(d => ParserSTEP.DoubleToString(d))) + ")")) + ")";
@@ -180,6 +199,16 @@ namespace ZenviNia.Ifc
 			mCoordList.AddRange(StripCoordinates(str, ref pos, len).Where(x => x.Count >= 2).Select(x => Tuple.Create(x[0], x[1])));
 			ParseTagList(str, ref pos, release, len);
 		}
+		protected override void setJSON(JObject obj, BaseClassIfc host, SetJsonOptions options)
+		{
+			base.setJSON(obj, host, options);
+			obj["CoordList"] = CoordinatesToJson(mCoordList.Select(x => new double[] { x.Item1, x.Item2 }));
+		}
+		internal override void SetFromJson(JObject obj)
+		{
+			base.SetFromJson(obj);
+			mCoordList.AddRange(CoordinatesFromJson(obj["CoordList"]).Where(x => x.Count >= 2).Select(x => Tuple.Create(x[0], x[1])));
+		}
 		public override void roundDimensions(int digits)
 		{
 			for (int i = 0; i < mCoordList.Count; i++)
@@ -210,6 +239,16 @@ namespace ZenviNia.Ifc
 			base.parse(str, ref pos, release, len, dictionary);
 			mCoordList.AddRange(StripCoordinates(str, ref pos, len).Select(x => Tuple.Create(x.Count > 0 ? x[0] : 0, x.Count > 1 ? x[1] : 0, x.Count > 2 ? x[2] : 0)));
 			ParseTagList(str, ref pos, release, len);
+		}
+		protected override void setJSON(JObject obj, BaseClassIfc host, SetJsonOptions options)
+		{
+			base.setJSON(obj, host, options);
+			obj["CoordList"] = CoordinatesToJson(mCoordList.Select(x => new double[] { x.Item1, x.Item2, x.Item3 }));
+		}
+		internal override void SetFromJson(JObject obj)
+		{
+			base.SetFromJson(obj);
+			mCoordList.AddRange(CoordinatesFromJson(obj["CoordList"]).Where(x => x.Count >= 3).Select(x => Tuple.Create(x[0], x[1], x[2])));
 		}
 		public override void roundDimensions(int digits)
 		{
@@ -277,6 +316,19 @@ namespace ZenviNia.Ifc
 		{
 			base.ReadXml(xml);
 			List<double> ratios = xml.GetAttribute("DirectionRatios").Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToList();
+			mX = ratios.Count > 0 ? ratios[0] : 0;
+			mY = ratios.Count > 1 ? ratios[1] : 0;
+			mZ = ratios.Count > 2 ? ratios[2] : double.NaN;
+		}
+		protected override void setJSON(JObject obj, BaseClassIfc host, SetJsonOptions options)
+		{
+			base.setJSON(obj, host, options);
+			obj["DirectionRatios"] = new JArray(DirectionRatios);
+		}
+		internal override void SetFromJson(JObject obj)
+		{
+			base.SetFromJson(obj);
+			List<double> ratios = (obj["DirectionRatios"] as JArray)?.Select(x => x.Value<double>()).ToList() ?? new List<double>();
 			mX = ratios.Count > 0 ? ratios[0] : 0;
 			mY = ratios.Count > 1 ? ratios[1] : 0;
 			mZ = ratios.Count > 2 ? ratios[2] : double.NaN;
@@ -371,6 +423,19 @@ namespace ZenviNia.Ifc
 			Orientation = ParserIfc.StripLink<IfcDirection>(str, ref pos, len, dictionary);
 			mMagnitude = ParserSTEP.StripDouble(str, ref pos, len);
 		}
+		protected override void setJSON(JObject obj, BaseClassIfc host, SetJsonOptions options)
+		{
+			base.setJSON(obj, host, options);
+			if (mOrientation != null)
+				obj["Orientation"] = mOrientation.getJson(this, options);
+			obj["Magnitude"] = mMagnitude;
+		}
+		internal override void SetFromJson(JObject obj)
+		{
+			base.SetFromJson(obj);
+			Orientation = ModelContext.ParseJsonObject<IfcDirection>(obj["Orientation"] as JObject);
+			mMagnitude = obj["Magnitude"]?.Value<double>() ?? 1;
+		}
 		public override void roundDimensions(int digits) { mMagnitude = Math.Round(mMagnitude, digits); }
 	}
 
@@ -416,6 +481,17 @@ namespace ZenviNia.Ifc
 		{
 			base.ReadXml(xml);
 			mLocationPoint = ReadXmlEntity<IfcCartesianPoint>(xml, "Location");
+		}
+		protected override void setJSON(JObject obj, BaseClassIfc host, SetJsonOptions options)
+		{
+			base.setJSON(obj, host, options);
+			if (mLocationPoint != null)
+				obj["Location"] = mLocationPoint.getJson(this, options);
+		}
+		internal override void SetFromJson(JObject obj)
+		{
+			base.SetFromJson(obj);
+			mLocationPoint = ModelContext.ParseJsonObject<IfcCartesianPoint>(obj["Location"] as JObject);
 		}
 		/// <summary>
 		/// The unit axis a direction gives, orthogonal to the axes before it (IFC's IfcFirstProjAxis and
@@ -492,6 +568,17 @@ namespace ZenviNia.Ifc
 		{
 			base.ReadXml(xml);
 			RefDirection = ReadXmlEntity<IfcDirection>(xml, "RefDirection");
+		}
+		protected override void setJSON(JObject obj, BaseClassIfc host, SetJsonOptions options)
+		{
+			base.setJSON(obj, host, options);
+			if (mRefDirection != null)
+				obj["RefDirection"] = mRefDirection.getJson(this, options);
+		}
+		internal override void SetFromJson(JObject obj)
+		{
+			base.SetFromJson(obj);
+			RefDirection = ModelContext.ParseJsonObject<IfcDirection>(obj["RefDirection"] as JObject);
 		}
 	}
 
@@ -576,6 +663,20 @@ namespace ZenviNia.Ifc
 			base.ReadXml(xml);
 			Axis = ReadXmlEntity<IfcDirection>(xml, "Axis");
 			RefDirection = ReadXmlEntity<IfcDirection>(xml, "RefDirection");
+		}
+		protected override void setJSON(JObject obj, BaseClassIfc host, SetJsonOptions options)
+		{
+			base.setJSON(obj, host, options);
+			if (mAxis != null)
+				obj["Axis"] = mAxis.getJson(this, options);
+			if (mRefDirection != null)
+				obj["RefDirection"] = mRefDirection.getJson(this, options);
+		}
+		internal override void SetFromJson(JObject obj)
+		{
+			base.SetFromJson(obj);
+			Axis = ModelContext.ParseJsonObject<IfcDirection>(obj["Axis"] as JObject);
+			RefDirection = ModelContext.ParseJsonObject<IfcDirection>(obj["RefDirection"] as JObject);
 		}
 		/// <summary>Placements are equivalent when their planes are within tol.</summary>
 		internal override bool IsGeometricallyEqual(BaseClassIfc e, double tol)
