@@ -58,17 +58,22 @@ namespace ZenviNia.Tests
         Assert.IsType<IfcTrimmedCurve>(db[ids[1]]);
         Assert.IsType<IfcCompositeCurve>(db[ids[2]]);
         Assert.IsType(release == ReleaseVersion.IFC2x3 ? typeof(IfcPolyline) : typeof(IfcIndexedPolyCurve), db[ids[0]]);
-        string path = Path.Combine(Path.GetTempPath(), "zenvinia-" + Guid.NewGuid().ToString("N") + ".ifc");
-        Assert.True(db.WriteFile(path));
-        var read = new DatabaseIfc(path);
-        Assert.Empty(read.mErrors);
+        var read = new List<IfcCurve[]>();
+        foreach (string extension in new[] { ".ifc", ".ifcxml" })
+        {
+          string path = Path.Combine(Path.GetTempPath(), "zenvinia-" + Guid.NewGuid().ToString("N") + extension);
+          Assert.True(db.WriteFile(path));
+          var file = new DatabaseIfc(path);
+          Assert.Empty(file.mErrors);
+          read.Add(ids.Select(x => (IfcCurve)file[x]).ToArray());
+        }
         // and as JSON (how profiles are exchanged), read into another model
         var json = new DatabaseIfc(false, release);
-        IfcCurve[] fromJson = ids.Select(x => json.ParseJsonObject<IfcCurve>(db[x].getJson(null, new BaseClassIfc.SetJsonOptions()))).ToArray();
+        read.Add(ids.Select(x => json.ParseJsonObject<IfcCurve>(db[x].getJson(null, new BaseClassIfc.SetJsonOptions()))).ToArray());
         for (int i = 0; i < curves.Length; i++)
-        foreach (IfcCurve ifc in new[] { (IfcCurve)read[ids[i]], fromJson[i] })
+        foreach (IfcCurve ifc in read.Select(x => x[i]))
         {
-          Curve back = ifc.ToRhinoCurve(read.Tolerance, read.Tolerance);
+          Curve back = ifc.ToRhinoCurve(db.Tolerance, db.Tolerance);
           Assert.Equal(curves[i].GetLength(), back.GetLength(), 6);
           foreach (double s in new[] { 0, 0.3, 0.5, 0.8, 1 })
             Near(curves[i].PointAtNormalizedLength(s), back.PointAtNormalizedLength(s));

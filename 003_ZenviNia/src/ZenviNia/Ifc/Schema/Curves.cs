@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Xml;
 using Newtonsoft.Json.Linq;
 using Rhino.Geometry;
 using ZenviNia.Geometry;
@@ -374,6 +375,18 @@ namespace ZenviNia.Ifc
 			mPnt = ModelContext.ParseJsonObject<IfcCartesianPoint>(obj["Pnt"] as JObject);
 			mDir = ModelContext.ParseJsonObject<IfcVector>(obj["Dir"] as JObject);
 		}
+		internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> processed)
+		{
+			base.WriteXml(xml, host, processed);
+			AppendXml(xml, "Pnt", mPnt, processed);
+			AppendXml(xml, "Dir", mDir, processed);
+		}
+		internal override void ReadXml(XmlElement xml)
+		{
+			base.ReadXml(xml);
+			mPnt = ReadXmlEntity<IfcCartesianPoint>(xml, "Pnt");
+			mDir = ReadXmlEntity<IfcVector>(xml, "Dir");
+		}
 	}
 
 	/// <summary>IfcConic: a circle or an ellipse, placed by Position (its centre and axes).</summary>
@@ -411,6 +424,16 @@ namespace ZenviNia.Ifc
 		{
 			base.SetFromJson(obj);
 			mPosition = ModelContext.ParseJsonObject<BaseClassIfc>(obj["Position"] as JObject) as IfcAxis2Placement;
+		}
+		internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> processed)
+		{
+			base.WriteXml(xml, host, processed);
+			AppendXml(xml, "Position", mPosition as BaseClassIfc, processed);
+		}
+		internal override void ReadXml(XmlElement xml)
+		{
+			base.ReadXml(xml);
+			mPosition = ReadXmlEntity<BaseClassIfc>(xml, "Position") as IfcAxis2Placement;
 		}
 	}
 
@@ -459,6 +482,16 @@ namespace ZenviNia.Ifc
 		{
 			base.SetFromJson(obj);
 			mRadius = obj["Radius"]?.Value<double>() ?? 0;
+		}
+		internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> processed)
+		{
+			base.WriteXml(xml, host, processed);
+			xml.SetAttribute("Radius", XmlDouble(mRadius));
+		}
+		internal override void ReadXml(XmlElement xml)
+		{
+			base.ReadXml(xml);
+			mRadius = ReadXmlDouble(xml, "Radius");
 		}
 	}
 
@@ -519,6 +552,18 @@ namespace ZenviNia.Ifc
 			base.SetFromJson(obj);
 			mSemiAxis1 = obj["SemiAxis1"]?.Value<double>() ?? 0;
 			mSemiAxis2 = obj["SemiAxis2"]?.Value<double>() ?? 0;
+		}
+		internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> processed)
+		{
+			base.WriteXml(xml, host, processed);
+			xml.SetAttribute("SemiAxis1", XmlDouble(mSemiAxis1));
+			xml.SetAttribute("SemiAxis2", XmlDouble(mSemiAxis2));
+		}
+		internal override void ReadXml(XmlElement xml)
+		{
+			base.ReadXml(xml);
+			mSemiAxis1 = ReadXmlDouble(xml, "SemiAxis1");
+			mSemiAxis2 = ReadXmlDouble(xml, "SemiAxis2");
 		}
 	}
 
@@ -777,6 +822,36 @@ namespace ZenviNia.Ifc
 			if (Enum.TryParse(obj["MasterRepresentation"]?.ToString(), true, out IfcTrimmingPreference master))
 				mMasterRepresentation = master;
 		}
+		/// <summary>A trim is an element holding its point and, as an attribute, its parameter.</summary>
+		internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> processed)
+		{
+			base.WriteXml(xml, host, processed);
+			AppendXml(xml, "BasisCurve", mBasisCurve, processed);
+			foreach (Tuple<string, IfcTrimmingSelect> trim in new[] { Tuple.Create("Trim1", mTrim1), Tuple.Create("Trim2", mTrim2) })
+			{
+				XmlElement element = xml.OwnerDocument.CreateElement(trim.Item1, mXmlNamespace);
+				setAttribute(element, "ParameterValue", XmlDouble(trim.Item2.ParameterValue));
+				AppendXml(element, "CartesianPoint", trim.Item2.CartesianPoint, processed);
+				xml.AppendChild(element);
+			}
+			xml.SetAttribute("SenseAgreement", mSenseAgreement ? "true" : "false");
+			xml.SetAttribute("MasterRepresentation", mMasterRepresentation.ToString().ToLowerInvariant());
+		}
+		internal override void ReadXml(XmlElement xml)
+		{
+			base.ReadXml(xml);
+			mBasisCurve = ReadXmlEntity<IfcCurve>(xml, "BasisCurve");
+			foreach (XmlElement element in xml.ChildNodes.OfType<XmlElement>().Where(x => x.LocalName == "Trim1" || x.LocalName == "Trim2"))
+			{
+				IfcTrimmingSelect trim = new IfcTrimmingSelect(ReadXmlDouble(element, "ParameterValue"), ReadXmlEntity<IfcCartesianPoint>(element, "CartesianPoint"));
+				if (element.LocalName == "Trim1")
+					mTrim1 = trim;
+				else
+					mTrim2 = trim;
+			}
+			mSenseAgreement = xml.GetAttribute("SenseAgreement") != "false";
+			mMasterRepresentation = ReadXmlEnum(xml, "MasterRepresentation", IfcTrimmingPreference.UNSPECIFIED);
+		}
 		internal override int LastStepId() { return Math.Max(StepId, Math.Max(mTrim1.CartesianPoint?.StepId ?? 0, mTrim2.CartesianPoint?.StepId ?? 0)); }
 	}
 
@@ -810,6 +885,16 @@ namespace ZenviNia.Ifc
 			base.SetFromJson(obj);
 			if (Enum.TryParse(obj["Transition"]?.ToString(), true, out TransitionCode transition))
 				mTransition = transition;
+		}
+		internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> processed)
+		{
+			base.WriteXml(xml, host, processed);
+			xml.SetAttribute("Transition", mTransition.ToString().ToLowerInvariant());
+		}
+		internal override void ReadXml(XmlElement xml)
+		{
+			base.ReadXml(xml);
+			mTransition = ReadXmlEnum(xml, "Transition", TransitionCode.CONTINUOUS);
 		}
 	}
 
@@ -865,6 +950,18 @@ namespace ZenviNia.Ifc
 			base.SetFromJson(obj);
 			mSameSense = obj["SameSense"]?.Value<bool>() ?? true;
 			mParentCurve = ModelContext.ParseJsonObject<IfcCurve>(obj["ParentCurve"] as JObject);
+		}
+		internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> processed)
+		{
+			base.WriteXml(xml, host, processed);
+			xml.SetAttribute("SameSense", mSameSense ? "true" : "false");
+			AppendXml(xml, "ParentCurve", mParentCurve, processed);
+		}
+		internal override void ReadXml(XmlElement xml)
+		{
+			base.ReadXml(xml);
+			mSameSense = xml.GetAttribute("SameSense") != "false";
+			mParentCurve = ReadXmlEntity<IfcCurve>(xml, "ParentCurve");
 		}
 		internal override int LastStepId() { return Math.Max(StepId, mParentCurve == null ? 0 : mParentCurve.LastStepId()); }
 	}
@@ -962,6 +1059,16 @@ namespace ZenviNia.Ifc
 		{
 			base.SetFromJson(obj);
 			mSegments.AddRange(ModelContext.ExtractJsonArray<IfcSegment>(obj["Segments"] as JArray));
+		}
+		internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> processed)
+		{
+			base.WriteXml(xml, host, processed);
+			AppendXml(xml, "Segments", mSegments, processed);
+		}
+		internal override void ReadXml(XmlElement xml)
+		{
+			base.ReadXml(xml);
+			mSegments.AddRange(ReadXmlList<IfcSegment>(xml, "Segments"));
 		}
 		internal override int LastStepId() { return Math.Max(StepId, mSegments.Count == 0 ? 0 : mSegments.Max(x => x.LastStepId())); }
 	}
@@ -1079,6 +1186,19 @@ namespace ZenviNia.Ifc
 			mPoints = ModelContext.ParseJsonObject<IfcCartesianPointList>(obj["Points"] as JObject);
 			if (obj["Segments"] is JArray segments)
 				mSegments.AddRange(segments.Select(x => IfcSegmentIndexSelect.Parse(x.ToString())).Where(x => x != null));
+		}
+		/// <summary>The segments are written as their STEP values, separated by spaces.</summary>
+		internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> processed)
+		{
+			base.WriteXml(xml, host, processed);
+			AppendXml(xml, "Points", mPoints, processed);
+			setAttribute(xml, "Segments", string.Join(" ", mSegments.Select(x => x.STEPString())));
+		}
+		internal override void ReadXml(XmlElement xml)
+		{
+			base.ReadXml(xml);
+			mPoints = ReadXmlEntity<IfcCartesianPointList>(xml, "Points");
+			mSegments.AddRange(xml.GetAttribute("Segments").Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(x => IfcSegmentIndexSelect.Parse(x)).Where(x => x != null));
 		}
 		internal override int LastStepId() { return Math.Max(StepId, mPoints == null ? 0 : mPoints.StepId); }
 	}

@@ -160,6 +160,11 @@ namespace ZenviNia.Ifc
 				mTagList.AddRange(ParserSTEP.SplitLineFields(field.Substring(1, field.Length - 2)).Select(x => ParserSTEP.Decode(x.Trim('\''))));
 		}
 		protected static JArray CoordinatesToJson(IEnumerable<IEnumerable<double>> coordinates) { return new JArray(coordinates.Select(x => new JArray(x))); }
+		/// <summary>The numbers of an XML attribute written as a list separated by spaces.</summary>
+		protected static List<double> XmlNumbers(XmlElement xml, string name)
+		{
+			return xml.GetAttribute(name).Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToList();
+		}
 		protected static List<List<double>> CoordinatesFromJson(JToken token)
 		{
 			return (token as JArray)?.OfType<JArray>().Select(x => x.Select(d => d.Value<double>()).ToList()).ToList() ?? new List<List<double>>();
@@ -209,6 +214,18 @@ namespace ZenviNia.Ifc
 			base.SetFromJson(obj);
 			mCoordList.AddRange(CoordinatesFromJson(obj["CoordList"]).Where(x => x.Count >= 2).Select(x => Tuple.Create(x[0], x[1])));
 		}
+		internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> processed)
+		{
+			base.WriteXml(xml, host, processed);
+			xml.SetAttribute("CoordList", string.Join(" ", mCoordList.Select(x => XmlDouble(x.Item1) + " " + XmlDouble(x.Item2))));
+		}
+		internal override void ReadXml(XmlElement xml)
+		{
+			base.ReadXml(xml);
+			List<double> values = XmlNumbers(xml, "CoordList");
+			for (int i = 0; i + 1 < values.Count; i += 2)
+				mCoordList.Add(Tuple.Create(values[i], values[i + 1]));
+		}
 		public override void roundDimensions(int digits)
 		{
 			for (int i = 0; i < mCoordList.Count; i++)
@@ -249,6 +266,18 @@ namespace ZenviNia.Ifc
 		{
 			base.SetFromJson(obj);
 			mCoordList.AddRange(CoordinatesFromJson(obj["CoordList"]).Where(x => x.Count >= 3).Select(x => Tuple.Create(x[0], x[1], x[2])));
+		}
+		internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> processed)
+		{
+			base.WriteXml(xml, host, processed);
+			xml.SetAttribute("CoordList", string.Join(" ", mCoordList.Select(x => XmlDouble(x.Item1) + " " + XmlDouble(x.Item2) + " " + XmlDouble(x.Item3))));
+		}
+		internal override void ReadXml(XmlElement xml)
+		{
+			base.ReadXml(xml);
+			List<double> values = XmlNumbers(xml, "CoordList");
+			for (int i = 0; i + 2 < values.Count; i += 3)
+				mCoordList.Add(Tuple.Create(values[i], values[i + 1], values[i + 2]));
 		}
 		public override void roundDimensions(int digits)
 		{
@@ -435,6 +464,18 @@ namespace ZenviNia.Ifc
 			base.SetFromJson(obj);
 			Orientation = ModelContext.ParseJsonObject<IfcDirection>(obj["Orientation"] as JObject);
 			mMagnitude = obj["Magnitude"]?.Value<double>() ?? 1;
+		}
+		internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> processed)
+		{
+			base.WriteXml(xml, host, processed);
+			AppendXml(xml, "Orientation", mOrientation, processed);
+			xml.SetAttribute("Magnitude", XmlDouble(mMagnitude));
+		}
+		internal override void ReadXml(XmlElement xml)
+		{
+			base.ReadXml(xml);
+			Orientation = ReadXmlEntity<IfcDirection>(xml, "Orientation");
+			mMagnitude = ReadXmlDouble(xml, "Magnitude");
 		}
 		public override void roundDimensions(int digits) { mMagnitude = Math.Round(mMagnitude, digits); }
 	}
