@@ -186,5 +186,15 @@ namespace ZenviNia.Tests
       Assert.NotSame(pinned, db.Factory.FindOrCreateBoundaryNodeCondition(false, true, true, true, false, false, false));
       Assert.Equal(3, db.OfType<IfcBoundaryNodeCondition>().Count());
     }
+
+    [Fact]
+    public void PredefinedTypeOfALaterReleaseIsNotDefined()
+    {
+      var db = new DatabaseIfc(true, ReleaseVersion.IFC4);
+      var profile = new IfcMaterialProfile("I", null, new IfcRectangleProfileDef(db, "R", 0.1, 0.2));
+      Assert.Equal(IfcBeamTypeEnum.NOTDEFINED, new IfcBeamType("Girder", profile, IfcBeamTypeEnum.GIRDER_SEGMENT).PredefinedType);
+      Assert.Equal(IfcBeamTypeEnum.JOIST, new IfcBeamType("Joist", profile, IfcBeamTypeEnum.JOIST).PredefinedType);
+      Assert.Equal(IfcAnalysisModelTypeEnum.LOADING_3D, new IfcBuilding(db, "B").CreateOrFindStructAnalysisModel().PredefinedType);
+    }
   }
 }

@@ -92,10 +92,24 @@ namespace ZenviNia.Ifc
 	{
 		internal string mName = "", mDescription = "";
 		internal Dictionary<string, IfcProperty> mProperties = new Dictionary<string, IfcProperty>();
+		/// <summary>Properties read from a file, keyed once they are read too (a file may hold them after this).</summary>
+		List<IfcProperty> mPending = new List<IfcProperty>();
 		public string Name { get { return mName; } set { mName = value ?? ""; } }
 		public string Description { get { return mDescription; } set { mDescription = value ?? ""; } }
 		/// <summary>The properties by name.</summary>
-		public Dictionary<string, IfcProperty> Properties { get { return mProperties; } }
+		public Dictionary<string, IfcProperty> Properties
+		{
+			get
+			{
+				if (mPending.Count > 0)
+				{
+					List<IfcProperty> pending = mPending;
+					mPending = new List<IfcProperty>();
+					pending.ForEach(x => AddProperty(x));
+				}
+				return mProperties;
+			}
+		}
 
 		protected IfcExtendedProperties() : base() { }
 		protected IfcExtendedProperties(DatabaseIfc db) : base(db) { }
@@ -103,7 +117,7 @@ namespace ZenviNia.Ifc
 		{
 			mName = p.mName;
 			mDescription = p.mDescription;
-			foreach (IfcProperty property in p.mProperties.Values)
+			foreach (IfcProperty property in p.Properties.Values)
 				AddProperty(db.Factory.Duplicate(property, options));
 		}
 		/// <summary>Adds (or replaces) the property of its name.</summary>
@@ -115,21 +129,20 @@ namespace ZenviNia.Ifc
 		protected override bool DisposeWorker(bool children)
 		{
 			if (children)
-				foreach (IfcProperty property in mProperties.Values.ToList())
+				foreach (IfcProperty property in Properties.Values.ToList())
 					property.Dispose(true);
 			return base.DisposeWorker(children);
 		}
 		protected override string BuildStringSTEP(ReleaseVersion release)
 		{
-			return base.BuildStringSTEP(release) + "," + ParserIfc.TextToString(mName) + "," + ParserIfc.TextToString(mDescription) + "," + ParserIfc.ListToString(mProperties.Values);
+			return base.BuildStringSTEP(release) + "," + ParserIfc.TextToString(mName) + "," + ParserIfc.TextToString(mDescription) + "," + ParserIfc.ListToString(Properties.Values);
 		}
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
 			base.parse(str, ref pos, release, len, dictionary);
 			mName = ParserIfc.StripText(str, ref pos, len);
 			mDescription = ParserIfc.StripText(str, ref pos, len);
-			foreach (IfcProperty property in ParserIfc.StripListLink<IfcProperty>(str, ref pos, len, dictionary))
-				AddProperty(property);
+			mPending.AddRange(ParserIfc.StripListLink<IfcProperty>(str, ref pos, len, dictionary));
 		}
 	}
 
