@@ -1325,13 +1325,13 @@ class FaceGraph
         // with the second edge. This keeps matchPath in loop order.
         if (fF == edge1.Start.Index || fF == edge1.End.Index)
         {
-            realVertex = edge1.Start;
+            realVertex = edge0.Start;
             matchPath.Add(fL);
             matchPath.Add(fF);
         }
         else
         {
-            realVertex = edge1.End;
+            realVertex = edge0.End;
             matchPath.Add(fF);
             matchPath.Add(fL);
         }

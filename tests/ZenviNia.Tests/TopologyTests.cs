@@ -220,5 +220,37 @@ END-ISO-10303-21;
       Assert.Same(loops[0].Polygon[0], loops[1].Polygon[1]);
       Assert.Equal(5, db.OfType<IfcCartesianPoint>().Count());
     }
+
+    [Fact]
+    public void TwistedTube_OptimizedIntoASweep_KeepsEveryCornerOfItsSection()
+    {
+      // a hexagonal tube of two rings of side faces, each ring turned 20° further: no extrusion
+      // fits, so the faceted Brep becomes a swept solid through its cross-sections. The corners
+      // are numbered out of order around the ring (StepIds 2,1,4,3,6,5 …).
+      var db = new DatabaseIfc(false, ReleaseVersion.IFC4X3);
+      int n = 6;
+      int[] order = { 1, 0, 3, 2, 5, 4 };
+      var corners = new IfcCartesianPoint[3, n];
+      for (int r = 0; r < 3; r++)
+        foreach (int k in order)
+        {
+          double angle = 2 * Math.PI * k / n + 0.35 * r;
+          corners[r, k] = new IfcCartesianPoint(db, new Point3d(Math.Cos(angle), Math.Sin(angle), 2 * r));
+        }
+      var faces = new List<IfcFace>();
+      foreach (int r in new[] { 0, 2 })
+        faces.Add(new IfcFace(new IfcFaceOuterBound(new IfcPolyLoop(Enumerable.Range(0, n).Select(k => corners[r, k])), true)));
+      for (int r = 0; r < 2; r++)
+        for (int k = 0; k < n; k++)
+          faces.Add(new IfcFace(new IfcFaceOuterBound(new IfcPolyLoop(corners[r, k], corners[r, (k + 1) % n], corners[r + 1, (k + 1) % n], corners[r + 1, k]), true)));
+      var brep = new IfcFacetedBrep(new IfcClosedShell(faces));
+
+      var sweep = (IfcFixedReferenceSweptAreaSolid)brep.OptimizeGeometry(new IfcRepresentationItem.GeometryOptimizeOptions(db) { OptimizeFaceted = true }).Single();
+      Curve profile = ((IfcArbitraryClosedProfileDef)sweep.SweptArea).OuterCurve.ToRhinoCurve(db.Tolerance, db.Tolerance);
+      Assert.True(profile.TryGetPolyline(out Polyline section));
+      Assert.Equal(n + 1, section.Count);
+      // the six corners of the hexagon (sides 1) seen square to the slightly leaning path: none repeated, none skipped
+      Assert.All(Enumerable.Range(1, n), i => Assert.InRange(section[i].DistanceTo(section[i - 1]), 0.95, 1.000001));
+    }
   }
 }
