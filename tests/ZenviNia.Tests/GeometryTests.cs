@@ -32,6 +32,11 @@ namespace ZenviNia.Tests
       var op = new IfcCartesianTransformationOperator3D(new IfcCartesianPoint(db, 10, 0, 0)) { Axis1 = new IfcDirection(db, 0, 1, 0), Axis3 = new IfcDirection(db, 0, 0, 1), Scale = 2 };
       Near(new Point3d(10, 2, 0), op.Transform() * new Point3d(1, 0, 0));
       Near(new Point3d(8, 0, 0), op.Transform() * new Point3d(0, 1, 0));
+      // in 2D, U2 is U1's complement turned to Axis2's side: with Axis2 against it the operator mirrors, without it turns
+      var mirror = new IfcCartesianTransformationOperator2D(db) { Axis1 = new IfcDirection(db, -1, 0), Axis2 = new IfcDirection(db, 0, 1) };
+      Near(new Point3d(-1, 2, 0), mirror.Transform() * new Point3d(1, 2, 0));
+      mirror.Axis2 = null;
+      Near(new Point3d(-1, -2, 0), mirror.Transform() * new Point3d(1, 2, 0));
       // an operator made from a transform gives that transform back
       Transform t = Transform.Translation(1, 2, 3) * Transform.Rotation(0.3, new Vector3d(1, 2, 2), Point3d.Origin) * Transform.Scale(Point3d.Origin, 1.5);
       var ids = new List<int>();

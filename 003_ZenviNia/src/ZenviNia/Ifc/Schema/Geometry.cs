@@ -796,13 +796,39 @@ namespace ZenviNia.Ifc
 		public IfcCartesianTransformationOperator2D(IfcCartesianPoint origin) : base(origin) { }
 		/// <summary>An operator about the 2D origin.</summary>
 		public IfcCartesianTransformationOperator2D(DatabaseIfc db) : base(new IfcCartesianPoint(db, 0, 0)) { }
+		/// <summary>
+		/// IFC's IfcBaseAxis in 2D: U1 along Axis1 and U2 its orthogonal complement, turned to
+		/// Axis2's side (a mirror when Axis2 is against it); with Axis2 alone, U1 is the complement
+		/// of U2 turned back.
+		/// </summary>
 		protected override Vector3d[] BaseAxes()
 		{
-			Vector3d u1 = ProjectedAxis(mAxis1, Vector3d.XAxis);
-			Vector3d u2 = mAxis2 == null ? Vector3d.CrossProduct(Vector3d.ZAxis, u1) : ProjectedAxis(mAxis2, Vector3d.YAxis);
+			Vector3d u1, u2;
+			if (mAxis1 != null)
+			{
+				u1 = Unit(mAxis1);
+				u2 = new Vector3d(-u1.Y, u1.X, 0);
+				if (mAxis2 != null && Unit(mAxis2) * u2 < 0)
+					u2 = -u2;
+			}
+			else if (mAxis2 != null)
+			{
+				u2 = Unit(mAxis2);
+				u1 = new Vector3d(u2.Y, -u2.X, 0);
+			}
+			else
+			{
+				u1 = Vector3d.XAxis;
+				u2 = Vector3d.YAxis;
+			}
 			return new Vector3d[] { u1, u2, Vector3d.ZAxis };
 		}
-		static Vector3d ProjectedAxis(IfcDirection d, Vector3d fallback) { return IfcPlacement.ProjectAxis(d, fallback, Vector3d.ZAxis); }
+		static Vector3d Unit(IfcDirection d)
+		{
+			Vector3d v = new Vector3d(d.Vector3d.X, d.Vector3d.Y, 0);
+			v.Unitize();
+			return v;
+		}
 	}
 
 	/// <summary>IfcCartesianTransformationOperator3D: a transformation in space, with a third axis (Axis3).</summary>
