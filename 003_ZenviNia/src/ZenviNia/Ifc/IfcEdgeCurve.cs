@@ -128,7 +128,7 @@ namespace ZenviNia.Ifc
         /// <summary>
         /// With no curve, the edge refers to itself.
         /// </summary>
-        internal override int LinearPlacementReference() { return (EdgeGeometry == null ? StepId : EdgeGeometry.LinearPlacementReference()); }
+        internal override int LastStepId() { return (EdgeGeometry == null ? StepId : EdgeGeometry.LastStepId()); }
         internal override Vector3d GetTangentAtStart(double at) 
         {
             // Curved edges try an exact arc tangent first, and fall back to the tangent of the

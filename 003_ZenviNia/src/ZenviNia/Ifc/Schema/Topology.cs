@@ -37,12 +37,6 @@ namespace ZenviNia.Ifc
 		internal new virtual List<IfcRepresentationItem> OptimizeGeometry(GeometryOptimizeOptions options) { return base.OptimizeGeometry(options); }
 	}
 
-	public abstract partial class IfcCurve
-	{
-		/// <summary>The StepId an edge on this curve is placed along (see IfcEdge.LinearPlacementReference): the curve's own.</summary>
-		internal int LinearPlacementReference() { return StepId; }
-	}
-
 	/// <summary>IfcVertex: a point of topology; AttachedEdges are the edges that start or end at it.</summary>
 	[Serializable]
 	public partial class IfcVertex : IfcTopologicalRepresentationItem
@@ -214,8 +208,6 @@ namespace ZenviNia.Ifc
 			return v;
 		}
 		internal virtual Vector3d GetTangentAtEnd(double tol) { return GetTangentAtStart(tol); }
-		/// <summary>The StepId that places the edge along a line (the edge itself when it has no curve).</summary>
-		internal virtual int LinearPlacementReference() { return StepId; }
 		/// <summary>The edge as a curve from its start to its end; null without vertex locations.</summary>
 		internal virtual Curve ToCurve(double tol)
 		{
