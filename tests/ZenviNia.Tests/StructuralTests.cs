@@ -44,7 +44,7 @@ namespace ZenviNia.Tests
       var b = model.FindOrCreatePoint(new Point3d(6, 0, 0), pinned, db.Tolerance, 2);
       Assert.Same(b, model.FindOrCreatePoint(new Point3d(6, 0, 0.00001), null, 0.001, 3));
       var material = new IfcMaterial(db, "S355");
-      material.SetMechanical(0, 2.1e11, 8.1e10, 0.3, 1.2e-5, 7850, new List<int>());
+      material.SetMechanical(0, 2.1e11, 8.1e10, 0.3, 1.2e-5, 7850, null);
       var profile = new IfcRectangleProfileDef(db, "RHS 100x200", 0.1, 0.2);
       var member = new IfcStructuralCurveMember(model, a, null, b, null, new IfcMaterialProfile("S355 RHS", material, profile), Vector3d.ZAxis, 7) { PredefinedType = IfcStructuralCurveMemberTypeEnum.RIGID_JOINED_MEMBER };
       var loadCase = new IfcStructuralLoadCase(model, "Live") { SelfWeightVector = new Vector3d(0, 0, -1) };
@@ -167,6 +167,8 @@ namespace ZenviNia.Tests
         Assert.Same(material, shell.MaterialSelect);
         Assert.Equal(4, shell.ConnectedBy.Count);
         Assert.Contains(model.StructuralItems.OfType<IfcStructuralPointConnection>(), x => x.Coordinates == new Point3d(4, 0, 0) && x.ConnectsStructuralMembers.Count == 2);
+        var corners = new List<IfcCartesianPoint>() { new IfcCartesianPoint(db, 0, 0, 3), new IfcCartesianPoint(db, 4, 0, 3), new IfcCartesianPoint(db, 4, 3, 3) };
+        Assert.Same(material, new IfcStructuralSurfaceMember(model, new IfcFace(new IfcFaceOuterBound(new IfcPolyLoop(corners), true)), surfaceParams.MemberType, 0.2, material, 2).MaterialSelect);
 
         var instances = new List<BaseClassIfc>();
         factory.CollectInstances(instances);

@@ -123,8 +123,10 @@ namespace ZenviNia.Ifc
 			IfcPropertySingleValue massDensity = new IfcPropertySingleValue(db, "MassDensity", new IfcMassDensityMeasure(density));
 			genData?.AddRange(values.Select(x => x.StepId));
 			genData?.Add(massDensity.StepId);
-			genData?.Add(new IfcMaterialProperties("Pset_MaterialMechanical", this, values).StepId);
-			genData?.Add(new IfcMaterialProperties("Pset_MaterialCommon", this, new List<IfcProperty>() { massDensity }).StepId);
+			IfcMaterialProperties mechanicalSet = new IfcMaterialProperties("Pset_MaterialMechanical", this, values);
+			IfcMaterialProperties commonSet = new IfcMaterialProperties("Pset_MaterialCommon", this, new List<IfcProperty>() { massDensity });
+			genData?.Add(mechanicalSet.StepId);
+			genData?.Add(commonSet.StepId);
 		}
 		/// <summary>A mechanical value: the property of the name in the material's property sets, else of the IFC2x3 properties; NaN when absent.</summary>
 		internal double MechanicalValue(string name)

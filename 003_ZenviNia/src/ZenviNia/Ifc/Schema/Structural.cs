@@ -340,7 +340,10 @@ namespace ZenviNia.Ifc
 				referenced?.Add(mAxis.StepId);
 			}
 			if (materialProfile != null)
-				referenced?.Add(IfcRelAssociatesMaterial.Associate(materialProfile, this).StepId);
+			{
+				IfcRelAssociatesMaterial association = IfcRelAssociatesMaterial.Associate(materialProfile, this);
+				referenced?.Add(association.StepId);
+			}
 			model.AssociateProfileProperties(this, materialProfile?.Profile, referenced);
 			referenced?.Add(StepId);
 		}
@@ -462,7 +465,10 @@ namespace ZenviNia.Ifc
 			referenced?.Add(shape.StepId);
 			referenced?.Add(Representation.StepId);
 			if (material != null)
-				referenced?.Add(IfcRelAssociatesMaterial.Associate(material, this).StepId);
+			{
+				IfcRelAssociatesMaterial association = IfcRelAssociatesMaterial.Associate(material, this);
+				referenced?.Add(association.StepId);
+			}
 			referenced?.Add(StepId);
 		}
 		/// <summary>A member over the face, of the thickness and material.</summary>
