@@ -24,7 +24,7 @@ DATA;
 #2= IFCSOUNDVALUE('2kTvXnbbzCWw8lcMd1dR4o',$,'125 Hz',$,
   $,125.,$);
 #3= IFCSOUNDPROPERTIES('3kTvXnbbzCWw8lcMd1dR4o',$,'Fan; noise',$,.T.,.DBA.,(#1,#2));
-#4= IFCWALL('4kTvXnbbzCWw8lcMd1dR4o',$,'Wall',$,$,$,$,$);
+#4= IFCCHIMNEY('4kTvXnbbzCWw8lcMd1dR4o',$,'Chimney',$,$,$,$,$);
 ENDSEC;
 END-ISO-10303-21;
 ";
@@ -61,7 +61,7 @@ END-ISO-10303-21;
       Assert.Equal(ModelView.Ifc2x3_CoordinationView, source.ModelView);
       Assert.Equal("Other; program", source.OriginatingFileInformation.OriginatingSystem);
       Assert.Equal(3, source.Count());
-      Assert.Contains(source.mErrors, x => x.Contains("IFCWALL (1)"));
+      Assert.Contains(source.mErrors, x => x.Contains("IFCCHIMNEY (1)"));
 
       var db = Model();
       Assert.Equal(0.001, db.ScaleSI);
