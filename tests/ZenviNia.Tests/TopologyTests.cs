@@ -37,13 +37,18 @@ namespace ZenviNia.Tests
 
     static string[] Sorted(IEnumerable<Point3d> points) => points.Select(p => $"{p.X:0.###} {p.Y:0.###} {p.Z:0.###}").Distinct().OrderBy(x => x).ToArray();
 
-    static DatabaseIfc WriteAndRead(DatabaseIfc db)
+    /// <summary>The model written (as ifcXML and STEP, or STEP alone) and read back to the same entities; the STEP one is returned.</summary>
+    static DatabaseIfc WriteAndRead(DatabaseIfc db, bool xml = true)
     {
-      string path = Path.Combine(Path.GetTempPath(), "zenvinia-" + Guid.NewGuid().ToString("N") + ".ifc");
-      Assert.True(db.WriteFile(path));
-      var read = new DatabaseIfc(path);
-      Assert.Empty(read.mErrors);
-      Assert.Equal(db.Select(x => x.StringSTEP()), read.Select(x => x.StringSTEP()));
+      DatabaseIfc read = null;
+      foreach (string extension in xml ? new[] { ".ifcxml", ".ifc" } : new[] { ".ifc" })
+      {
+        string path = Path.Combine(Path.GetTempPath(), "zenvinia-" + Guid.NewGuid().ToString("N") + extension);
+        Assert.True(db.WriteFile(path));
+        read = new DatabaseIfc(path);
+        Assert.Empty(read.mErrors);
+        Assert.Equal(db.Select(x => x.StringSTEP()), read.Select(x => x.StringSTEP()));
+      }
       return read;
     }
 
@@ -189,7 +194,7 @@ END-ISO-10303-21;
       var db = new DatabaseIfc(path);
       Assert.Empty(db.mErrors);
       // written again and read back, the Brep keeps its topology
-      foreach (DatabaseIfc model in new[] { db, WriteAndRead(db) })
+      foreach (DatabaseIfc model in new[] { db, WriteAndRead(db, false) })
       {
         IfcAdvancedBrep brep = model.OfType<IfcAdvancedBrep>().Single();
         Assert.Equal(6, brep.GetUniqueEdges().Count());

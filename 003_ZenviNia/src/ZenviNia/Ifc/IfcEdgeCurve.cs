@@ -53,6 +53,20 @@ namespace ZenviNia.Ifc
             EdgeGeometry = dictionary[ParserSTEP.StripLink(str, ref pos, len)] as IfcCurve;
             mSameSense = ParserSTEP.StripBool(str, ref pos, len);
         }
+        internal override void WriteXml(System.Xml.XmlElement xml, BaseClassIfc host, Dictionary<string, System.Xml.XmlElement> processed)
+        {
+            base.WriteXml(xml, host, processed);
+            AppendXml(xml, "EdgeGeometry", mEdgeGeometry, processed);
+            xml.SetAttribute("SameSense", mSameSense ? "true" : "false");
+        }
+        internal override void ReadXml(System.Xml.XmlElement xml)
+        {
+            base.ReadXml(xml);
+            IfcCurve curve = ReadXmlEntity<IfcCurve>(xml, "EdgeGeometry");
+            if (curve != null)
+                EdgeGeometry = curve;
+            mSameSense = xml.GetAttribute("SameSense") == "true";
+        }
 
         /// <summary>
         ///     <para>Constructor for IfcEdgeCurve.</para>

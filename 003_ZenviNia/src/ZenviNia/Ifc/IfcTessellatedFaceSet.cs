@@ -72,6 +72,11 @@ namespace ZenviNia.Ifc
             base.WriteXml(element, host, map);
             element.AppendChild(Coordinates.GetXML(element.OwnerDocument, "Coordinates", this, map));
         }
+        internal override void ReadXml(System.Xml.XmlElement element)
+        {
+            base.ReadXml(element);
+            mCoordinates = ReadXmlEntity<IfcCartesianPointList>(element, "Coordinates");
+        }
 
         internal override bool IsEquivalentTo(BaseClassIfc other, double tol)
         {
