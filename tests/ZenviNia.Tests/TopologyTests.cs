@@ -73,7 +73,10 @@ namespace ZenviNia.Tests
       // the corners are shared: eight points for 24 face corners
       Assert.Equal(8, faces.SelectMany(f => ((IfcPolyLoop)f.Bounds.Single().Bound).Polygon).Distinct().Count());
 
-      Mesh mesh = brep.Outer.CreateMesh(Welded(brep.ModelContext));
+      // as a mesh (how a representation shows connected face sets): the box's eight corners, closed
+      var generate = Welded(brep.ModelContext);
+      generate.ConnectedFaceSetsAsMesh = true;
+      var mesh = (Mesh)brep.CreateGeometry(generate);
       Assert.Equal(Sorted(Corners), Sorted(mesh.Vertices.ToPoint3dArray()));
       Assert.Equal(8, mesh.Vertices.Count);
       Assert.True(mesh.IsClosed);
