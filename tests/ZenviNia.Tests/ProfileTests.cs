@@ -236,6 +236,31 @@ namespace ZenviNia.Tests
       Assert.Null(solid.CreateExtrusion(0.01));
     }
 
+    static IfcCurveSegment Straight(DatabaseIfc db, double x, double y, double dx, double dy, double length)
+    {
+      var line = new IfcLine(new IfcCartesianPoint(db, 0, 0), new IfcVector(db, new Vector3d(1, 0, 0)));
+      return new IfcCurveSegment(TransitionCode.CONTINUOUS, new IfcAxis2Placement2D(db, new Point2d(x, y), new Vector2d(dx, dy)), 0, length, line);
+    }
+
+    [Fact]
+    public void GradientCurveOverItsPlanCurveWrittenReadBackAndDrawnIn3D()
+    {
+      foreach (ReleaseVersion release in new[] { ReleaseVersion.IFC4X3, ReleaseVersion.IFC4X3_RC2 })
+      {
+        var db = new DatabaseIfc(false, release);
+        var plan = new IfcCompositeCurve(new IfcSegment[] { Straight(db, 0, 0, 1, 0, 100), Straight(db, 100, 0, 1, 0, 50) });
+        // level at 10 for 60, then rising 1 in 10 (segment lengths along the slope)
+        new IfcGradientCurve(plan, new[] { Straight(db, 0, 10, 1, 0, 60), Straight(db, 60, 10, 1, 0.1, Math.Sqrt(90 * 90 + 9 * 9)) });
+        var read = WriteAndRead(db, ".ifc").OfType<IfcGradientCurve>().Single();
+        Assert.Equal(2, read.Segments.Count);
+        Assert.Equal(2, ((IfcCompositeCurve)read.BaseCurve).Segments.Count);
+        // one section per stretch where neither plan nor profile changes segment: 0-60, 60-100, 100-150
+        Assert.Equal(new[] { 60, 100, 150.0 }, read.GetSections(0.001, double.NaN, double.NaN).Select(x => Math.Round(x.Path.Last().X, 6)));
+        Curve curve = read.ToRhinoCurve(0.001, 0.001);
+        Assert.True(new Point3d(0, 0, 10).DistanceTo(curve.PointAtStart) < Tol && new Point3d(150, 0, 19).DistanceTo(curve.PointAtEnd) < Tol, curve.PointAtEnd.ToString());
+      }
+    }
+
     [Fact]
     public void PolylineDropsRepeatedAndBacktrackingPointsAndClosesOnItsFirstPoint()
     {
