@@ -1,7 +1,7 @@
 // Stand-in for Grasshopper: the hook a plug-in assembly runs before its components load.
 namespace Grasshopper.Kernel
 {
-  public enum GH_LoadingInstruction { Proceed = 0, Abort = 1 }
+  public enum GH_LoadingInstruction { Proceed = 0 }
 
   public abstract class GH_AssemblyPriority
   {

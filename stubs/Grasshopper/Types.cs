@@ -3,8 +3,6 @@ namespace Grasshopper.Kernel.Types
 {
   public interface IGH_Goo
   {
-    bool IsValid { get; }
-    string TypeName { get; }
   }
 
   /// <summary>Goo that Grasshopper treats as geometry.</summary>
@@ -17,7 +15,6 @@ namespace Grasshopper.Kernel.Types
   {
     protected GH_Goo(T value) { Value = value; }
     public T Value { get; set; }
-    public virtual bool IsValid => Value != null;
     public virtual string TypeName => typeof(T).Name;
     public override string ToString() => Value == null ? "Null " + TypeName : Value.ToString();
   }

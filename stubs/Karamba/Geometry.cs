@@ -53,7 +53,6 @@ namespace Karamba.Geometry
     public Point3 Origin { get; }
     public Vector3 XAxis { get; }
     public Vector3 YAxis { get; }
-    public Vector3 ZAxis => Vector3.CrossProduct(XAxis, YAxis);
   }
 
   public struct Face3

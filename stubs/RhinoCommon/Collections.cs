@@ -16,19 +16,14 @@ namespace Rhino.Collections
     public RhinoList(int initialCapacity) { m_items = new List<T>(Math.Max(0, initialCapacity)); }
     public RhinoList(IEnumerable<T> collection) { m_items = collection == null ? new List<T>() : new List<T>(collection); }
     public int Count => m_items.Count;
-    public int Capacity { get => m_items.Capacity; set => m_items.Capacity = value; }
     public bool IsReadOnly => false;
     public T this[int index] { get => m_items[index]; set => m_items[index] = value; }
-    public T First => m_items.Count > 0 ? m_items[0] : default(T);
     public T Last => m_items.Count > 0 ? m_items[m_items.Count - 1] : default(T);
     public void Add(T item) => m_items.Add(item);
     public void AddRange(IEnumerable<T> collection) { if (collection != null) m_items.AddRange(collection.ToList()); }
     public void Insert(int index, T item) => m_items.Insert(index, item);
-    public void InsertRange(int index, IEnumerable<T> collection) => m_items.InsertRange(index, collection.ToList());
     public bool Remove(T item) => m_items.Remove(item);
     public void RemoveAt(int index) => m_items.RemoveAt(index);
-    public void RemoveRange(int index, int count) => m_items.RemoveRange(index, count);
-    public int RemoveAll(Predicate<T> match) => m_items.RemoveAll(match);
     public void Clear() => m_items.Clear();
     public bool Contains(T item) => m_items.Contains(item);
     public int IndexOf(T item) => m_items.IndexOf(item);
@@ -36,7 +31,6 @@ namespace Rhino.Collections
     public RhinoList<TOutput> ConvertAll<TOutput>(Converter<T, TOutput> converter) => new RhinoList<TOutput>(m_items.ConvertAll(converter));
     public RhinoList<T> GetRange(int index, int count) => new RhinoList<T>(m_items.GetRange(index, count));
     public void Reverse() => m_items.Reverse();
-    public void Sort(Comparison<T> comparison) => m_items.Sort(comparison);
     public T[] ToArray() => m_items.ToArray();
     public IEnumerator<T> GetEnumerator() => m_items.GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => m_items.GetEnumerator();
@@ -47,7 +41,6 @@ namespace Rhino.Collections
     public Point3dList() { }
     public Point3dList(int initialCapacity) : base(initialCapacity) { }
     public Point3dList(IEnumerable<Point3d> collection) : base(collection) { }
-    public Point3dList(params Point3d[] initialPoints) : base(initialPoints) { }
     public void Add(double x, double y, double z) => Add(new Point3d(x, y, z));
     public BoundingBox BoundingBox => new BoundingBox(m_items);
     /// <summary>The index of the point nearest to testPoint; -1 for an empty list.</summary>
@@ -62,12 +55,7 @@ namespace Rhino.Collections
 
   public class CurveList : RhinoList<Curve>
   {
-    public CurveList() { }
     public CurveList(IEnumerable<Curve> collection) : base(collection) { }
-    public void Add(Line line) => Add(new LineCurve(line));
-    public void Add(Arc arc) => Add(new ArcCurve(arc));
-    public void Add(Circle circle) => Add(new ArcCurve(circle));
-    public void Add(Polyline polyline) => Add(new PolylineCurve(polyline));
   }
 }
 
@@ -95,12 +83,6 @@ namespace Rhino.Geometry
       if (Count == 1) return m_items[0];
       int i = (int)Math.Floor(t); i = Math.Max(0, Math.Min(SegmentCount - 1, i));
       return new Line(m_items[i], m_items[i + 1]).PointAt(t - i);
-    }
-    public Vector3d TangentAt(double t)
-    {
-      if (Count < 2) return Vector3d.Unset;
-      int i = (int)Math.Floor(t); i = Math.Max(0, Math.Min(SegmentCount - 1, i));
-      return new Line(m_items[i], m_items[i + 1]).UnitTangent;
     }
     public double ClosestParameter(Point3d testPoint)
     {
@@ -146,6 +128,5 @@ namespace Rhino.Geometry
     }
     public Polyline Duplicate() => new Polyline(m_items);
     public PolylineCurve ToPolylineCurve() => new PolylineCurve(m_items);
-    public NurbsCurve ToNurbsCurve() => Count < 2 ? null : NurbsCurve.FromPoints(m_items, 1, null);
   }
 }

@@ -30,7 +30,7 @@ namespace Rhino.Render
   public abstract class RenderContent { }
   public abstract class RenderTexture : RenderContent
   {
-    public enum TextureGeneration { Allow = 0, Disallow = 1, Skip = 2 }
+    public enum TextureGeneration { Disallow = 1 }
   }
   /// <summary>A render material: its simulation as a plain material.</summary>
   public abstract class RenderMaterial : RenderContent

@@ -10,7 +10,7 @@ using Rhino.Geometry;
 
 namespace Rhino
 {
-  public enum UnitSystem { None = 0, Microns = 1, Millimeters = 2, Centimeters = 3, Meters = 4, Kilometers = 5, Microinches = 6, Mils = 7, Inches = 8, Feet = 9, Miles = 10, CustomUnits = 11, Angstroms = 12, Nanometers = 13, Decimeters = 14, Dekameters = 15, Hectometers = 16, Megameters = 17, Gigameters = 18, Yards = 19, PrinterPoints = 20, PrinterPicas = 21, NauticalMiles = 22, AstronomicalUnits = 23, LightYears = 24, Parsecs = 25, Unset = 255 }
+  public enum UnitSystem { None = 0, Microns = 1, Millimeters = 2, Centimeters = 3, Meters = 4, Kilometers = 5, Microinches = 6, Mils = 7, Inches = 8, Feet = 9, Miles = 10, CustomUnits = 11, Angstroms = 12, Nanometers = 13, Decimeters = 14, Dekameters = 15, Hectometers = 16, Megameters = 17, Gigameters = 18, Yards = 19, PrinterPoints = 20, PrinterPicas = 21, NauticalMiles = 22, AstronomicalUnits = 23, LightYears = 24, Parsecs = 25 }
 
   /// <summary>A document: a plain in-memory holder. It starts with one layer, "Default", as Rhino's documents do.</summary>
   public class RhinoDoc
@@ -23,8 +23,6 @@ namespace Rhino
       Layers.Add(new Layer { Name = "Default" });
     }
     public static RhinoDoc ActiveDoc { get; set; }
-    public string Name { get; set; } = "";
-    public string Path { get; set; } = "";
     public UnitSystem ModelUnitSystem { get; set; } = UnitSystem.Millimeters;
     public double ModelAbsoluteTolerance { get; set; } = 0.001;
     public double ModelAngleToleranceRadians { get; set; } = Math.PI / 180.0;
@@ -40,9 +38,9 @@ namespace Rhino
 namespace Rhino.DocObjects
 {
   [Flags]
-  public enum ObjectType : uint { None = 0, Point = 1, PointSet = 2, Curve = 4, Surface = 8, Brep = 0x10, Mesh = 0x20, InstanceReference = 0x1000, TextDot = 0x2000, Extrusion = 0x40000000, AnyObject = 0xFFFFFFFF }
-  public enum ObjectColorSource { ColorFromLayer = 0, ColorFromObject = 1, ColorFromMaterial = 2, ColorFromParent = 3 }
-  public enum ObjectMaterialSource { MaterialFromLayer = 0, MaterialFromObject = 1, MaterialFromParent = 3 }
+  public enum ObjectType : uint { None = 0, Point = 1, Curve = 4, Surface = 8, Brep = 0x10, Mesh = 0x20, InstanceReference = 0x1000, TextDot = 0x2000, Extrusion = 0x40000000, AnyObject = 0xFFFFFFFF }
+  public enum ObjectColorSource { ColorFromLayer = 0, ColorFromObject = 1 }
+  public enum ObjectMaterialSource { MaterialFromLayer = 0, MaterialFromObject = 1 }
 
   public abstract class ModelComponent : Runtime.CommonObject
   {
@@ -152,7 +150,6 @@ namespace Rhino.DocObjects
   public class ObjRef
   {
     readonly RhinoDoc m_doc;
-    public ObjRef(RhinoObject rhinoObject) { m_doc = rhinoObject?.Document; ObjectId = rhinoObject?.Id ?? Guid.Empty; }
     public ObjRef(RhinoDoc doc, Guid id) { m_doc = doc; ObjectId = id; }
     public Guid ObjectId { get; }
     public RhinoObject Object() => m_doc?.Objects.Find(ObjectId);
@@ -160,7 +157,6 @@ namespace Rhino.DocObjects
     public Brep Brep() => Geometry() as Brep;
     public Curve Curve() => Geometry() as Curve;
     public Point Point() => Geometry() as Point;
-    public Mesh Mesh() => Geometry() as Mesh;
   }
 }
 
@@ -182,7 +178,6 @@ namespace Rhino.DocObjects.Tables
       if (c.Id == Guid.Empty) c.Id = Guid.NewGuid();
       m.Add(c); return c.Index;
     }
-    public int Add(string layerName, Color layerColor) => Add(new Layer { Name = layerName, Color = layerColor });
     /// <summary>Copies the settings of the layer into the table's layer at the index.</summary>
     public bool Modify(Layer newSettings, int layerIndex, bool quiet)
     {
@@ -196,7 +191,6 @@ namespace Rhino.DocObjects.Tables
       l.IsDeleted = true; return true;
     }
     public bool Delete(Layer layer) => layer != null && Delete(layer.Index, true);
-    public bool Delete(Guid layerId, bool quiet) => Delete(Find(layerId, true), quiet);
     /// <summary>The index of the layer with the id; -1 when there is none.</summary>
     public int Find(Guid layerId, bool ignoreDeletedLayers) => m.FindIndex(l => l.Id == layerId && !(ignoreDeletedLayers && l.IsDeleted));
     public Layer FindId(Guid layerId) => m.FirstOrDefault(l => l.Id == layerId && !l.IsDeleted);
@@ -208,7 +202,6 @@ namespace Rhino.DocObjects.Tables
   {
     readonly RhinoDoc m_doc; readonly List<RhinoObject> m = new List<RhinoObject>();
     internal ObjectTable(RhinoDoc doc) { m_doc = doc; }
-    public int Count => m.Count;
     Guid Add(RhinoObject o) { m.Add(o); o.Index = m.Count - 1; return o.Id; }
     /// <summary>Adds a copy of valid geometry; Guid.Empty for null or invalid geometry.</summary>
     public Guid Add(GeometryBase geometry, ObjectAttributes attributes)
@@ -216,21 +209,16 @@ namespace Rhino.DocObjects.Tables
       if (geometry == null || !geometry.IsValid) return Guid.Empty;
       return Add(RhinoObject.Create(m_doc, geometry.Duplicate(), attributes));
     }
-    public Guid Add(GeometryBase geometry) => Add(geometry, null);
-    public Guid AddPoint(Point3d point) => AddPoint(point, null);
     public Guid AddPoint(Point3d point, ObjectAttributes attributes) => Add(new Point(point), attributes);
     public Guid AddLine(Point3d from, Point3d to) => AddLine(from, to, null);
     public Guid AddLine(Point3d from, Point3d to, ObjectAttributes attributes) => Add(new LineCurve(from, to), attributes);
-    public Guid AddPolyline(IEnumerable<Point3d> points) => AddPolyline(points, null);
     public Guid AddPolyline(IEnumerable<Point3d> points, ObjectAttributes attributes) => Add(new PolylineCurve(points), attributes);
     public Guid AddCurve(Curve curve) => Add(curve, null);
-    public Guid AddCurve(Curve curve, ObjectAttributes attributes) => Add(curve, attributes);
     public Guid AddBrep(Brep brep) => Add(brep, null);
     public Guid AddBrep(Brep brep, ObjectAttributes attributes) => Add(brep, attributes);
     public Guid AddExtrusion(Extrusion extrusion) => Add(extrusion, null);
     public Guid AddExtrusion(Extrusion extrusion, ObjectAttributes attributes) => Add(extrusion, attributes);
     public Guid AddMesh(Mesh mesh) => Add(mesh, null);
-    public Guid AddMesh(Mesh mesh, ObjectAttributes attributes) => Add(mesh, attributes);
     public Guid AddTextDot(string text, Point3d location) => AddTextDot(text, location, null);
     public Guid AddTextDot(string text, Point3d location, ObjectAttributes attributes) => location.IsValid ? Add(new TextDotObject(m_doc, text, location, attributes)) : Guid.Empty;
     /// <summary>A placement of the instance definition at the index; Guid.Empty when there is none.</summary>
@@ -244,20 +232,17 @@ namespace Rhino.DocObjects.Tables
     public IEnumerable<RhinoObject> GetObjectList(ObjectEnumeratorSettings settings)
       => m.Where(o => (settings.DeletedObjects || !o.IsDeleted) && (settings.ObjectTypeFilter & o.ObjectType) != 0 && (settings.LayerIndexFilter < 0 || o.Attributes.LayerIndex == settings.LayerIndexFilter)).ToList();
     public bool Delete(Guid objectId, bool quiet) { var o = Find(objectId); if (o == null) return false; o.IsDeleted = true; return true; }
-    public bool Delete(RhinoObject obj, bool quiet) => obj != null && Delete(obj.Id, quiet);
     public bool ModifyAttributes(RhinoObject obj, ObjectAttributes newAttributes, bool quiet)
     {
       if (obj == null || newAttributes == null || Find(obj.Id) == null) return false;
       obj.Attributes = newAttributes.Duplicate(); return true;
     }
-    public bool ModifyAttributes(Guid objectId, ObjectAttributes newAttributes, bool quiet) => ModifyAttributes(Find(objectId), newAttributes, quiet);
     public bool Replace(Guid objectId, GeometryBase geometry)
     {
       var o = Find(objectId); if (o == null || geometry == null || !geometry.IsValid) return false;
       o.Geometry = geometry.Duplicate(); return true;
     }
     public bool Replace(Guid objectId, Extrusion extrusion) => Replace(objectId, (GeometryBase)extrusion);
-    public bool Replace(Guid objectId, Curve curve) => Replace(objectId, (GeometryBase)curve);
     public bool Select(Guid objectId) { var o = Find(objectId); if (o == null) return false; o.IsSelected = true; return true; }
     public bool Select(ObjRef objref) => objref != null && Select(objref.ObjectId);
     public int UnselectAll() { int n = m.Count(o => o.IsSelected); foreach (var o in m) o.IsSelected = false; return n; }
@@ -282,7 +267,6 @@ namespace Rhino.DocObjects.Tables
   {
     readonly RhinoDoc m_doc; readonly List<InstanceDefinition> m = new List<InstanceDefinition>();
     internal InstanceDefinitionTable(RhinoDoc doc) { m_doc = doc; }
-    public int Count => m.Count;
     public InstanceDefinition this[int index] => index >= 0 && index < m.Count ? m[index] : null;
     /// <summary>A definition of the geometry moved so that the base point is at the origin; -1 when the name is taken.</summary>
     public int Add(string name, string description, Point3d basePoint, GeometryBase geometry, ObjectAttributes attributes)
@@ -313,10 +297,8 @@ namespace Rhino.DocObjects.Tables
   public class MaterialTable : IEnumerable<Material>
   {
     readonly List<Material> m = new List<Material>();
-    public int Count => m.Count;
     /// <summary>The material at the index; null past the table.</summary>
     public Material this[int index] => index >= 0 && index < m.Count ? m[index] : null;
-    public int Add(Material material) { if (material == null) return -1; material.Index = m.Count; if (material.Id == Guid.Empty) material.Id = Guid.NewGuid(); m.Add(material); return material.Index; }
     public IEnumerator<Material> GetEnumerator() => m.GetEnumerator();
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
   }

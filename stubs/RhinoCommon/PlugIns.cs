@@ -5,9 +5,9 @@ using System.Collections.Generic;
 
 namespace Rhino.PlugIns
 {
-  public enum PlugInLoadTime { Disabled, AtStartup, WhenNeeded, WhenNeededIgnoreDockingBars, WhenNeededOrOptionsDialog, WhenNeededOrTabbedDockBar }
-  public enum LoadReturnCode { Success = 1, ErrorShowDialog = 0, ErrorNoDialog = -1 }
-  public enum DescriptionType { Address, Country, Email, Phone, Fax, Organization, UpdateUrl, WebSite, Website = WebSite, Icon }
+  public enum PlugInLoadTime { Disabled, AtStartup, WhenNeeded }
+  public enum LoadReturnCode { Success = 1, ErrorShowDialog = 0 }
+  public enum DescriptionType { Address, Email, Organization, UpdateUrl, WebSite, Website = WebSite, Icon }
 
   [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
   public sealed class PlugInDescriptionAttribute : Attribute
@@ -41,8 +41,6 @@ namespace Rhino.PlugIns
 
     /// <summary>What Rhino does when it loads a plug-in: OnLoad, then its answer.</summary>
     public LoadReturnCode Load(ref string errorMessage) => OnLoad(ref errorMessage);
-    public void Shutdown() => OnShutdown();
-    public bool CallsWriteDocument(Rhino.FileIO.FileWriteOptions options) => ShouldCallWriteDocument(options);
   }
 }
 
@@ -50,6 +48,5 @@ namespace Rhino.FileIO
 {
   public class FileWriteOptions
   {
-    public bool WriteSelectedObjectsOnly { get; set; }
   }
 }

@@ -6,17 +6,12 @@ namespace Rhino
   public static class RhinoMath
   {
     public const double UnsetValue = -1.23432101234321E+308;
-    public const float UnsetSingle = -1.234321E+38f;
     public const double ZeroTolerance = 2.3283064365386963E-10;
     public const double SqrtEpsilon = 1.490116119385000000e-8;
     public const double DefaultAngleTolerance = Math.PI / 180.0;
-    public const double DefaultDistanceToleranceMillimeters = 0.01;
     public static bool IsValidDouble(double x) => x != UnsetValue && !double.IsInfinity(x) && !double.IsNaN(x);
     public static double ToRadians(double degrees) => degrees * Math.PI / 180.0;
-    public static double ToDegrees(double radians) => radians * 180.0 / Math.PI;
     public static double Clamp(double value, double bound1, double bound2) => Math.Max(Math.Min(bound1, bound2), Math.Min(value, Math.Max(bound1, bound2)));
-    public static int Clamp(int value, int bound1, int bound2) => Math.Max(Math.Min(bound1, bound2), Math.Min(value, Math.Max(bound1, bound2)));
-    public static bool EpsilonEquals(double x, double y, double epsilon) => Math.Abs(x - y) <= epsilon;
     /// <summary>The factor from one unit system to another (length).</summary>
     public static double UnitScale(UnitSystem from, UnitSystem to) => MetersPerUnit(from) / MetersPerUnit(to);
     static double MetersPerUnit(UnitSystem u)

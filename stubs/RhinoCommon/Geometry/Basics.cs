@@ -10,7 +10,6 @@ namespace Rhino.Geometry
   {
     double m_t0, m_t1;
     public Interval(double t0, double t1) { m_t0 = t0; m_t1 = t1; }
-    public Interval(Interval other) { m_t0 = other.m_t0; m_t1 = other.m_t1; }
     public static Interval Unset => new Interval(RhinoMath.UnsetValue, RhinoMath.UnsetValue);
     public double T0 { get => m_t0; set => m_t0 = value; }
     public double T1 { get => m_t1; set => m_t1 = value; }
@@ -41,7 +40,6 @@ namespace Rhino.Geometry
     Point3d m_from, m_to;
     public Line(Point3d from, Point3d to) { m_from = from; m_to = to; }
     public Line(Point3d start, Vector3d span) { m_from = start; m_to = start + span; }
-    public Line(Point3d start, Vector3d direction, double length) { var d = direction; d.Unitize(); m_from = start; m_to = start + d * length; }
     public Line(double x0, double y0, double z0, double x1, double y1, double z1) { m_from = new Point3d(x0, y0, z0); m_to = new Point3d(x1, y1, z1); }
     public static Line Unset => new Line(Point3d.Unset, Point3d.Unset);
     public Point3d From { get => m_from; set => m_from = value; }
@@ -98,8 +96,6 @@ namespace Rhino.Geometry
     }
     public void Flip() { var t = m_from; m_from = m_to; m_to = t; }
     public bool Transform(Transform xform) { m_from = xform * m_from; m_to = xform * m_to; return true; }
-    public LineCurve ToNurbsCurve() => new LineCurve(this);
-    public bool EpsilonEquals(Line other, double epsilon) => m_from.EpsilonEquals(other.m_from, epsilon) && m_to.EpsilonEquals(other.m_to, epsilon);
     public static bool operator ==(Line a, Line b) => a.m_from == b.m_from && a.m_to == b.m_to;
     public static bool operator !=(Line a, Line b) => !(a == b);
     public bool Equals(Line other) => this == other;
@@ -136,8 +132,6 @@ namespace Rhino.Geometry
     public bool IsValid => m_min.IsValid && m_max.IsValid && m_min.X <= m_max.X && m_min.Y <= m_max.Y && m_min.Z <= m_max.Z;
     public Point3d Center => 0.5 * (m_min + m_max);
     public Vector3d Diagonal => m_max - m_min;
-    public double Volume { get { var d = Diagonal; return d.X * d.Y * d.Z; } }
-    public double Area { get { var d = Diagonal; return 2 * (d.X * d.Y + d.Y * d.Z + d.Z * d.X); } }
     public Point3d Corner(bool minX, bool minY, bool minZ) => new Point3d(minX ? m_min.X : m_max.X, minY ? m_min.Y : m_max.Y, minZ ? m_min.Z : m_max.Z);
     /// <summary>The 8 corners: the bottom (min Z) four counter-clockwise from Min, then the top four.</summary>
     public Point3d[] GetCorners()
@@ -186,7 +180,6 @@ namespace Rhino.Geometry
       var c = GetCorners(); if (c == null) return false;
       this = new BoundingBox(c, xform); return IsValid;
     }
-    public BoundingBox Clone() => this;
     /// <summary>Brep topology is not rebuilt by this stand-in: no Brep (null).</summary>
     public Brep ToBrep() => null;
     public override string ToString() => m_min + " - " + m_max;
@@ -197,26 +190,12 @@ namespace Rhino.Geometry
     Plane m_plane; Interval m_x, m_y, m_z;
     public Box(Plane basePlane, Interval xSize, Interval ySize, Interval zSize) { m_plane = basePlane; m_x = xSize; m_y = ySize; m_z = zSize; }
     public Box(BoundingBox bbox) { m_plane = Plane.WorldXY; m_x = new Interval(bbox.Min.X, bbox.Max.X); m_y = new Interval(bbox.Min.Y, bbox.Max.Y); m_z = new Interval(bbox.Min.Z, bbox.Max.Z); }
-    /// <summary>The box aligned to the plane that holds the points.</summary>
-    public Box(Plane basePlane, IEnumerable<Point3d> points)
-    {
-      m_plane = basePlane; var pl = basePlane;
-      var bb = new BoundingBox(points.Select(p => { pl.RemapToPlaneSpace(p, out var q); return q; }));
-      m_x = new Interval(bb.Min.X, bb.Max.X); m_y = new Interval(bb.Min.Y, bb.Max.Y); m_z = new Interval(bb.Min.Z, bb.Max.Z);
-      if (!bb.IsValid) this = Unset;
-    }
-    public static Box Empty => new Box(Plane.WorldXY, new Interval(0, 0), new Interval(0, 0), new Interval(0, 0));
     public static Box Unset => new Box(Plane.Unset, Interval.Unset, Interval.Unset, Interval.Unset);
     public Plane Plane { get => m_plane; set => m_plane = value; }
     public Interval X { get => m_x; set => m_x = value; }
     public Interval Y { get => m_y; set => m_y = value; }
     public Interval Z { get => m_z; set => m_z = value; }
     public bool IsValid => m_plane.IsValid && m_x.IsValid && m_y.IsValid && m_z.IsValid && m_x.Length >= 0 && m_y.Length >= 0 && m_z.Length >= 0;
-    public Point3d Center => m_plane.PointAt(m_x.Mid, m_y.Mid, m_z.Mid);
-    public double Volume => Math.Abs(m_x.Length * m_y.Length * m_z.Length);
-    public double Area => 2 * Math.Abs(m_x.Length * m_y.Length) + 2 * Math.Abs(m_y.Length * m_z.Length) + 2 * Math.Abs(m_z.Length * m_x.Length);
-    /// <summary>The point at normalized box coordinates (0..1 along each side).</summary>
-    public Point3d PointAt(double x, double y, double z) => m_plane.PointAt(m_x.ParameterAt(x), m_y.ParameterAt(y), m_z.ParameterAt(z));
     public BoundingBox BoundingBox => IsValid ? new BoundingBox(GetCorners()) : BoundingBox.Empty;
     /// <summary>The 8 corners in the same order as BoundingBox.GetCorners, in the box's plane.</summary>
     public Point3d[] GetCorners()
@@ -231,11 +210,6 @@ namespace Rhino.Geometry
       if (!IsValid) return false;
       m_plane.RemapToPlaneSpace(point, out var q);
       return m_x.IncludesParameter(q.X, strict) && m_y.IncludesParameter(q.Y, strict) && m_z.IncludesParameter(q.Z, strict);
-    }
-    public Point3d ClosestPoint(Point3d point)
-    {
-      m_plane.RemapToPlaneSpace(point, out var q);
-      return m_plane.PointAt(RhinoMath.Clamp(q.X, m_x.T0, m_x.T1), RhinoMath.Clamp(q.Y, m_y.T0, m_y.T1), RhinoMath.Clamp(q.Z, m_z.T0, m_z.T1));
     }
     /// <summary>Moves the box; a transform that does not keep the axes at right angles fails.</summary>
     public bool Transform(Transform xform)
@@ -260,11 +234,8 @@ namespace Rhino.Geometry
   {
     Plane m_plane; double m_radius;
     public Sphere(Point3d center, double radius) { m_plane = new Plane(center, Vector3d.XAxis, Vector3d.YAxis); m_radius = radius; }
-    public Sphere(Plane equatorialPlane, double radius) { m_plane = equatorialPlane; m_radius = radius; }
-    public static Sphere Unset => new Sphere(Plane.Unset, RhinoMath.UnsetValue);
     public Point3d Center { get => m_plane.Origin; set => m_plane.Origin = value; }
     public double Radius { get => m_radius; set => m_radius = value; }
-    public bool IsValid => m_plane.IsValid && m_radius > 0 && RhinoMath.IsValidDouble(m_radius);
   }
 
   public struct Circle
@@ -272,8 +243,6 @@ namespace Rhino.Geometry
     Plane m_plane; double m_radius;
     public Circle(Plane plane, double radius) { m_plane = plane; m_radius = radius; }
     public Circle(double radius) : this(Plane.WorldXY, radius) { }
-    public Circle(Point3d center, double radius) : this(new Plane(center, Vector3d.XAxis, Vector3d.YAxis), radius) { }
-    public Circle(Plane plane, Point3d center, double radius) { m_plane = plane; m_plane.Origin = center; m_radius = radius; }
     public Circle(Arc arc) { m_plane = arc.Plane; m_radius = arc.Radius; }
     /// <summary>The circle through three points; it runs from the first through the second to the third.</summary>
     public Circle(Point3d point1, Point3d point2, Point3d point3)
@@ -290,7 +259,6 @@ namespace Rhino.Geometry
     public double Radius { get => m_radius; set => m_radius = value; }
     public double Diameter { get => 2 * m_radius; set => m_radius = 0.5 * value; }
     public Point3d Center { get => m_plane.Origin; set => m_plane.Origin = value; }
-    public Vector3d Normal => m_plane.ZAxis;
     public BoundingBox BoundingBox => new Arc(this, 2 * Math.PI).BoundingBox();
     public bool IsValid => m_plane.IsValid && m_radius > 0 && RhinoMath.IsValidDouble(m_radius);
     public Point3d PointAt(double t) => m_plane.Origin + m_radius * Math.Cos(t) * m_plane.XAxis + m_radius * Math.Sin(t) * m_plane.YAxis;
@@ -303,15 +271,7 @@ namespace Rhino.Geometry
       return IsValid;
     }
     public Point3d ClosestPoint(Point3d testPoint) => ClosestParameter(testPoint, out double t) ? PointAt(t) : Point3d.Unset;
-    public bool Transform(Transform xform)
-    {
-      var a = new Arc(this, 2 * Math.PI);
-      if (!a.Transform(xform)) return false;
-      m_plane = a.Plane; m_radius = a.Radius; return true;
-    }
-    public bool Translate(Vector3d delta) => Transform(Geometry.Transform.Translation(delta));
     public void Reverse() { m_plane.YAxis = -m_plane.YAxis; m_plane.ZAxis = -m_plane.ZAxis; }
-    public NurbsCurve ToNurbsCurve() => IsValid ? NurbsCurve.FromArc(new Arc(this, 2 * Math.PI)) : null;
   }
 
   public struct Arc
@@ -320,7 +280,6 @@ namespace Rhino.Geometry
     public Arc(Circle circle, double angleRadians) : this(circle.Plane, circle.Radius, angleRadians) { }
     public Arc(Circle circle, Interval angleIntervalRadians) { m_plane = circle.Plane; m_radius = circle.Radius; m_angle = angleIntervalRadians; }
     public Arc(Plane plane, double radius, double angleRadians) { m_plane = plane; m_radius = radius; m_angle = new Interval(0, angleRadians); }
-    public Arc(Plane plane, Point3d center, double radius, double angleRadians) { m_plane = plane; m_plane.Origin = center; m_radius = radius; m_angle = new Interval(0, angleRadians); }
     /// <summary>The arc from startPoint through pointOnInterior to endPoint.</summary>
     public Arc(Point3d startPoint, Point3d pointOnInterior, Point3d endPoint)
     {
@@ -365,7 +324,6 @@ namespace Rhino.Geometry
     public static Arc Unset => new Arc(Plane.Unset, RhinoMath.UnsetValue, RhinoMath.UnsetValue);
     public Plane Plane { get => m_plane; set => m_plane = value; }
     public double Radius { get => m_radius; set => m_radius = value; }
-    public double Diameter { get => 2 * m_radius; set => m_radius = 0.5 * value; }
     public Point3d Center { get => m_plane.Origin; set => m_plane.Origin = value; }
     public Vector3d Normal => m_plane.ZAxis;
     public Interval AngleDomain { get => m_angle; set => m_angle = value; }
@@ -426,8 +384,6 @@ namespace Rhino.Geometry
       m_angle = new Interval(-m_angle.T1, -m_angle.T0);
       m_plane.YAxis = -m_plane.YAxis; m_plane.ZAxis = -m_plane.ZAxis;
     }
-    public bool Trim(Interval domain) { if (!domain.IsIncreasing) return false; m_angle = domain; return true; }
-    public NurbsCurve ToNurbsCurve() => IsValid ? NurbsCurve.FromArc(this) : null;
   }
 
   public struct Ellipse
@@ -452,7 +408,6 @@ namespace Rhino.Geometry
   public struct Rectangle3d
   {
     Plane m_plane; Interval m_x, m_y;
-    public Rectangle3d(Plane plane, double width, double height) { m_plane = plane; m_x = new Interval(0, width); m_y = new Interval(0, height); }
     public Rectangle3d(Plane plane, Interval width, Interval height) { m_plane = plane; m_x = width; m_y = height; }
     public Rectangle3d(Plane plane, Point3d cornerA, Point3d cornerB)
     {
@@ -465,7 +420,6 @@ namespace Rhino.Geometry
     public Interval Y { get => m_y; set => m_y = value; }
     public double Width => Math.Abs(m_x.Length);
     public double Height => Math.Abs(m_y.Length);
-    public double Area => Width * Height;
     public Point3d Center => m_plane.PointAt(m_x.Mid, m_y.Mid);
     public bool IsValid => m_plane.IsValid && m_x.IsValid && m_y.IsValid && m_x.Length != 0 && m_y.Length != 0;
     /// <summary>Corner 0 at (X.T0, Y.T0), then counter-clockwise in the plane: 1 (X.T1, Y.T0), 2 (X.T1, Y.T1), 3 (X.T0, Y.T1).</summary>
@@ -479,15 +433,6 @@ namespace Rhino.Geometry
         case 3: return m_plane.PointAt(m_x.T0, m_y.T1);
         default: return Point3d.Unset;
       }
-    }
-    public Polyline ToPolyline() => new Polyline(new[] { Corner(0), Corner(1), Corner(2), Corner(3), Corner(0) });
-    public NurbsCurve ToNurbsCurve() => ToPolyline().ToNurbsCurve();
-    public bool Transform(Transform xform)
-    {
-      var c0 = xform * Corner(0); var c1 = xform * Corner(1); var c3 = xform * Corner(3);
-      var x = c1 - c0; var y = c3 - c0;
-      if (x.Length <= 0 || y.Length <= 0 || Math.Abs(x * y) > 1e-9 * x.Length * y.Length) return false;
-      this = new Rectangle3d(new Plane(c0, x, y), new Interval(0, x.Length), new Interval(0, y.Length)); return true;
     }
     /// <summary>
     /// The rectangle through the first four points of a polyline: corner 0 at the first point, X toward the second,
@@ -530,8 +475,6 @@ namespace Rhino.Geometry
     public double Height1 { get; set; }
     public double Height2 { get; set; }
     public double TotalHeight => Height2 - Height1;
-    public Vector3d Axis => BasePlane.ZAxis;
-    public Point3d Center => BasePlane.Origin;
     public bool IsValid => BasePlane.IsValid && Radius > 0 && RhinoMath.IsValidDouble(Radius) && Height1 < Height2;
     /// <summary>A closed cylinder as a Brep is the kernel's work, not rebuilt here: null.</summary>
     public Brep ToBrep(bool capBottom, bool capTop) => null;

@@ -10,11 +10,11 @@ using Rhino.Geometry.Collections;
 
 namespace Rhino.Geometry
 {
-  public enum LoftType { Normal = 0, Loose = 1, Tight = 2, Straight = 3, Developable = 4, Uniform = 5 }
-  public enum BrepLoopType { Unknown = 0, Outer = 1, Inner = 2, Slit = 3, CurveOnSurface = 4, PointOnSurface = 5 }
-  public enum BrepSolidOrientation { None = 0, Outward = 1, Inward = -1, Unknown = 2 }
-  public enum BrepTrimType { Unknown = 0, Boundary = 1, Mated = 2, Seam = 3, Singular = 4, CurveOnSurface = 5, PointOnSurface = 6, Slit = 7 }
-  public enum ComponentIndexType { InvalidType = 0, BrepVertex = 1, BrepEdge = 2, BrepFace = 3, BrepTrim = 4, BrepLoop = 5, MeshVertex = 11, MeshTopologyVertex = 12, MeshTopologyEdge = 13, MeshFace = 14, NoType = 268435455 }
+  public enum LoftType { Normal = 0, Tight = 2 }
+  public enum BrepLoopType { Unknown = 0, Outer = 1, Inner = 2 }
+  public enum BrepSolidOrientation { None = 0, Inward = -1 }
+  public enum BrepTrimType { Unknown = 0, Seam = 3 }
+  public enum ComponentIndexType { InvalidType = 0, BrepFace = 3 }
 
   public struct ComponentIndex
   {
@@ -35,11 +35,9 @@ namespace Rhino.Geometry
     public bool IsPlanar(double tolerance) => TryGetPlane(out _, tolerance);
     public bool TryGetPlane(out Plane plane) => TryGetPlane(out plane, RhinoMath.ZeroTolerance);
     public virtual bool TryGetPlane(out Plane plane, double tolerance) { plane = Plane.Unset; return false; }
-    public bool TryGetTorus(out Torus torus) { torus = Torus.Unset; return false; }
     public bool TryGetTorus(out Torus torus, double tolerance) { torus = Torus.Unset; return false; }
     /// <summary>NURBS surfaces are not rebuilt here: null.</summary>
     public NurbsSurface ToNurbsSurface() => null;
-    public bool IsCylinder() => false;
     public bool IsCylinder(double tolerance) => false;
     public Curve IsoCurve(int direction, double constantParameter) => null;
     /// <summary>Surfaces become Breps through Brep topology, not rebuilt here: null.</summary>
@@ -172,7 +170,6 @@ namespace Rhino.Geometry
     public Brep() { }
     public BrepFaceList Faces => new BrepFaceList(m_faces);
     public BrepEdgeList Edges => new BrepEdgeList(m_edges);
-    public BrepLoopList Loops => new BrepLoopList(m_loops);
     public BrepTrimList Trims => new BrepTrimList(m_trims);
     public BrepSurfaceList Surfaces => new BrepSurfaceList(m_surfaces);
     public BrepCurveList Curves3D => new BrepCurveList(m_curves);
@@ -195,7 +192,6 @@ namespace Rhino.Geometry
     }
     public override GeometryBase Duplicate() => new Brep();
     public Curve[] DuplicateEdgeCurves() => new Curve[0];
-    public Curve[] DuplicateEdgeCurves(bool nakedOnly) => new Curve[0];
     public bool Compact() => true;
     public void Flip() { }
     public double GetArea() => 0;
@@ -208,7 +204,6 @@ namespace Rhino.Geometry
     public bool IsPointInside(Point3d point, double tolerance, bool strictlyIn) => false;
     public Brep CapPlanarHoles(double tolerance) => null;
     public bool MergeCoplanarFaces(double tolerance) => false;
-    public bool MergeCoplanarFaces(double tolerance, double angleTolerance) => false;
     public Brep RemoveHoles(double tolerance) => null;
     // Brep builders: the kernel's work, not rebuilt; they fail as RhinoCommon does.
     public static Brep[] CreatePlanarBreps(Curve inputLoop, double tolerance) => null;
@@ -226,7 +221,6 @@ namespace Rhino.Geometry
   public class BrepFace : Surface
   {
     internal BrepFace() { }
-    public Brep Brep { get; internal set; }
     public int FaceIndex { get; internal set; } = -1;
     public int SurfaceIndex { get; internal set; } = -1;
     public bool OrientationIsReversed { get; set; }
@@ -238,13 +232,12 @@ namespace Rhino.Geometry
     public Brep Split(IEnumerable<Curve> curves, double tolerance) => null;
     public Surface UnderlyingSurface() => null;
     public bool ShrinkFace(ShrinkDisableSide disableSide) => false;
-    public enum ShrinkDisableSide { ShrinkAllSides = 0, DoNotShrinkSouthSide = 1, DoNotShrinkEastSide = 2, DoNotShrinkNorthSide = 4, DoNotShrinkWestSide = 8 }
+    public enum ShrinkDisableSide { ShrinkAllSides = 0 }
   }
 
   public class BrepEdge : Curve
   {
     internal BrepEdge() { }
-    public Brep Brep { get; internal set; }
     public int EdgeIndex { get; internal set; } = -1;
     public int TrimCount => 0;
     public double Tolerance { get; set; }
@@ -260,7 +253,6 @@ namespace Rhino.Geometry
     internal BrepTrim() { }
     public BrepEdge Edge => null;
     public BrepLoop Loop => null;
-    public BrepFace Face => null;
     public BrepTrimType TrimType => BrepTrimType.Unknown;
     public bool IsReversed() => false;
     public void GetTolerances(ref double toleranceU, ref double toleranceV) { }
@@ -339,7 +331,6 @@ namespace Rhino.Geometry.Collections
     public BrepFace this[int index] => m[index];
     public bool ShrinkFaces() => false;
     public bool SplitKinkyFaces() => false;
-    public bool SplitKinkyFaces(double kinkTolerance) => false;
     public bool SplitFacesAtTangents() => false;
     public IEnumerator<BrepFace> GetEnumerator() => m.GetEnumerator();
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
@@ -377,7 +368,6 @@ namespace Rhino.Geometry.Collections
   {
     readonly List<Surface> m;
     internal BrepSurfaceList(List<Surface> surfaces) { m = surfaces; }
-    public int Count => m.Count;
     public Surface this[int index] => m[index];
     public IEnumerator<Surface> GetEnumerator() => m.GetEnumerator();
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
@@ -386,8 +376,6 @@ namespace Rhino.Geometry.Collections
   {
     readonly List<BrepVertex> m;
     internal BrepVertexList(List<BrepVertex> vertices) { m = vertices; }
-    public int Count => m.Count;
-    public BrepVertex this[int index] => m[index];
     public IEnumerator<BrepVertex> GetEnumerator() => m.GetEnumerator();
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
   }

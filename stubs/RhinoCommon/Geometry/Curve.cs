@@ -19,12 +19,11 @@ namespace Rhino.Runtime
 namespace Rhino.Geometry
 {
   public enum CurveEnd { None = 0, Start = 1, End = 2, Both = 3 }
-  public enum CurveExtensionStyle { Line = 0, Arc = 1, Smooth = 2 }
-  public enum CurveKnotStyle { Uniform = 0, Chord = 1, ChordSquareRoot = 2, UniformPeriodic = 3, ChordPeriodic = 4, ChordSquareRootPeriodic = 5 }
-  public enum CurveOffsetCornerStyle { None = 0, Sharp = 1, Round = 2, Smooth = 3, Chamfer = 4 }
-  [Flags] public enum CurveSimplifyOptions { None = 0, SplitAtFullyMultipleKnots = 1, RebuildLines = 2, RebuildArcs = 4, RebuildRationals = 8, AdjustG1 = 16, Merge = 32, All = 63 }
-  public enum CurveOrientation { Undefined = 0, Clockwise = -1, CounterClockwise = 1 }
-  public enum Continuity { None = 0, C0_continuous = 1, C1_continuous = 2, C2_continuous = 3, G1_continuous = 4, G2_continuous = 5, C0_locus_continuous = 11, C1_locus_continuous = 12, C2_locus_continuous = 13, G1_locus_continuous = 14, G2_locus_continuous = 15, Cinfinity_continuous = 6, Gsmooth_continuous = 7 }
+  public enum CurveExtensionStyle { Line = 0, Smooth = 2 }
+  public enum CurveKnotStyle { Uniform = 0, Chord = 1, ChordSquareRoot = 2, UniformPeriodic = 3, ChordSquareRootPeriodic = 5 }
+  public enum CurveOffsetCornerStyle { None = 0 }
+  [Flags] public enum CurveSimplifyOptions { None = 0, Merge = 32 }
+  public enum Continuity { None = 0, C0_continuous = 1, C1_continuous = 2, C2_continuous = 3, G1_continuous = 4, C0_locus_continuous = 11, C1_locus_continuous = 12, G1_locus_continuous = 14 }
   public enum PointContainment { Unset = 0, Inside = 1, Outside = 2, Coincident = 3 }
 
   public abstract class GeometryBase : Runtime.CommonObject
@@ -335,14 +334,6 @@ namespace Rhino.Geometry
       centroid = plane.PointAt(mx / a, my / a);
       return true;
     }
-    public CurveOrientation ClosedCurveOrientation() => ClosedCurveOrientation(Vector3d.ZAxis);
-    public CurveOrientation ClosedCurveOrientation(Vector3d upDirection) => ClosedCurveOrientation(new Plane(Point3d.Origin, upDirection));
-    public CurveOrientation ClosedCurveOrientation(Plane plane)
-    {
-      if (!SignedAreaAndCentroid(plane, out double a, out _) || a == 0) return CurveOrientation.Undefined;
-      return a > 0 ? CurveOrientation.CounterClockwise : CurveOrientation.Clockwise;
-    }
-    public PointContainment Contains(Point3d testPoint) => Contains(testPoint, Plane.WorldXY, RhinoMath.ZeroTolerance);
     public PointContainment Contains(Point3d testPoint, Plane plane) => Contains(testPoint, plane, RhinoMath.ZeroTolerance);
     /// <summary>Where a point lies against a closed planar curve, seen in the plane: counts the crossings of a ray with its pieces.</summary>
     public PointContainment Contains(Point3d testPoint, Plane plane, double tolerance)
@@ -534,7 +525,6 @@ namespace Rhino.Geometry
       if (p.Count == 1) { var n = NurbsCurve.FromArc(p[0].Arc); n.Domain = p[0].Dom; return n; }
       return null;
     }
-    public NurbsCurve ToNurbsCurve(Interval subdomain) => Trim(subdomain)?.ToNurbsCurve();
     /// <summary>The curve as a poly curve of its own lines and arcs (exact); a curve of other kinds is not approximated here (null).</summary>
     public PolyCurve ToArcsAndLines(double tolerance, double angleTolerance, double minimumLength, double maximumLength)
     {

@@ -13,7 +13,6 @@ namespace Rhino.Geometry
     public LineCurve(Line line) { m_line = line; m_dom = new Interval(0, line.Length); }
     public LineCurve(Point3d from, Point3d to) : this(new Line(from, to)) { }
     public LineCurve(Line line, double t0, double t1) { m_line = line; m_dom = new Interval(t0, t1); }
-    public Line Line { get => m_line; set => m_line = value; }
     public override Interval Domain { get => m_dom; set => m_dom = value; }
     internal override List<Piece> GetPieces() => new List<Piece> { new Piece(m_line, m_dom) };
     public override bool IsValid => m_line.IsValid && m_dom.IsIncreasing;
@@ -33,7 +32,6 @@ namespace Rhino.Geometry
   public class PolylineCurve : Curve
   {
     List<Point3d> m_pts; List<double> m_t;
-    public PolylineCurve() { m_pts = new List<Point3d>(); m_t = new List<double>(); }
     public PolylineCurve(IEnumerable<Point3d> points) : this(points, null) { }
     public PolylineCurve(IEnumerable<Point3d> points, IEnumerable<double> parameters)
     {
@@ -42,7 +40,6 @@ namespace Rhino.Geometry
     }
     public int PointCount => m_pts.Count;
     public Point3d Point(int index) => m_pts[index];
-    public void SetPoint(int index, Point3d point) => m_pts[index] = point;
     public Polyline ToPolyline() => new Polyline(m_pts);
     public override Interval Domain
     {
@@ -104,7 +101,6 @@ namespace Rhino.Geometry
     public ArcCurve(Arc arc, double t0, double t1) { m_arc = arc; m_dom = new Interval(t0, t1); }
     public ArcCurve(Circle circle) : this(new Arc(circle, 2 * Math.PI)) { }
     public Arc Arc => m_arc;
-    public double Radius => m_arc.Radius;
     public override Interval Domain { get => m_dom; set => m_dom = value; }
     public override int Degree => 2;
     internal override List<Piece> GetPieces() => new List<Piece> { new Piece(m_arc, m_dom) };

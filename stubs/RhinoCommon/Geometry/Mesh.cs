@@ -18,7 +18,6 @@ namespace Rhino.Geometry
     public int B { get; set; }
     public int C { get; set; }
     public int D { get; set; }
-    public int this[int index] => index == 0 ? A : index == 1 ? B : index == 2 ? C : D;
     public bool IsTriangle => C == D;
     public bool IsQuad => C != D;
     public bool IsValid() => A >= 0 && B >= 0 && C >= 0 && D >= 0 && A != B && B != C && C != A && (IsTriangle || (D != A && D != B));
@@ -32,7 +31,6 @@ namespace Rhino.Geometry
     public IndexPair(int i, int j) { I = i; J = j; }
     public int I { get; set; }
     public int J { get; set; }
-    public int this[int index] => index == 0 ? I : J;
   }
 
   /// <summary>An n-gon: an outer boundary of mesh vertices over a set of mesh faces.</summary>
@@ -51,7 +49,6 @@ namespace Rhino.Geometry
   public class MeshingParameters
   {
     public static MeshingParameters Minimal => new MeshingParameters { JaggedSeams = true, RefineGrid = false, SimplePlanes = true, GridMinCount = 16, GridAngle = 0, GridAspectRatio = 6 };
-    public static MeshingParameters Default => new MeshingParameters();
     public bool ComputeCurvature { get; set; }
     public double GridAmplification { get; set; } = 1.0;
     public double GridAngle { get; set; } = 20.0 * Math.PI / 180.0;
@@ -126,7 +123,6 @@ namespace Rhino.Geometry
       m_ngons.AddRange(other.m_ngons.Select(g => g.Offset(vo, fo)));
       Changed();
     }
-    public void Append(IEnumerable<Mesh> meshes) { foreach (var m in meshes) Append(m); }
     /// <summary>Removes invalid faces and unused vertices.</summary>
     public bool Compact()
     {
@@ -516,9 +512,7 @@ namespace Rhino.Geometry.Collections
     public int Add(double x, double y, double z) => Add(new Point3d(x, y, z));
     public void AddVertices(IEnumerable<Point3d> vertices) { foreach (var v in vertices) Add(v); }
     public bool SetVertex(int index, Point3d vertex) { if (index < 0 || index >= Count) return false; m.m_v[index] = vertex; m.Changed(); return true; }
-    public bool SetVertex(int index, double x, double y, double z) => SetVertex(index, new Point3d(x, y, z));
     public Point3d[] ToPoint3dArray() => m.m_v.ToArray();
-    public void Clear() { m.m_v.Clear(); m.m_n.Clear(); m.Changed(); }
     /// <summary>Removes vertices no face uses and renumbers the faces. Returns the number removed.</summary>
     public int CullUnused()
     {
@@ -551,7 +545,6 @@ namespace Rhino.Geometry.Collections
     public MeshFace GetFace(int index) => m.m_f[index];
     public bool SetFace(int index, MeshFace face) { if (index < 0 || index >= Count) return false; m.m_f[index] = face; m.Changed(); return true; }
     public bool SetFace(int index, int vertex1, int vertex2, int vertex3) => SetFace(index, new MeshFace(vertex1, vertex2, vertex3));
-    public bool SetFace(int index, int vertex1, int vertex2, int vertex3, int vertex4) => SetFace(index, new MeshFace(vertex1, vertex2, vertex3, vertex4));
     public void RemoveAt(int index) { m.m_f.RemoveAt(index); m.m_ngons.Clear(); m.Changed(); }
     public void Clear() { m.m_f.Clear(); m.m_ngons.Clear(); m.Changed(); }
     public Point3d GetFaceCenter(int faceIndex)
@@ -597,10 +590,7 @@ namespace Rhino.Geometry.Collections
   {
     readonly Mesh m;
     internal MeshVertexColorList(Mesh mesh) { m = mesh; }
-    public int Count => m.m_colors.Count;
-    public System.Drawing.Color this[int index] { get => m.m_colors[index]; set => m.m_colors[index] = value; }
     public int Add(System.Drawing.Color color) { m.m_colors.Add(color); return m.m_colors.Count - 1; }
-    public void Clear() => m.m_colors.Clear();
   }
 
   public class MeshVertexNormalList
@@ -608,9 +598,7 @@ namespace Rhino.Geometry.Collections
     readonly Mesh m;
     internal MeshVertexNormalList(Mesh mesh) { m = mesh; }
     public int Count => m.m_n.Count;
-    public Vector3f this[int index] { get => m.m_n[index]; set => m.m_n[index] = value; }
     public bool ComputeNormals() => m.ComputeNormals();
-    public void Clear() => m.m_n.Clear();
   }
 
   public class MeshFaceNormalList
@@ -627,7 +615,6 @@ namespace Rhino.Geometry.Collections
     readonly Mesh m;
     internal MeshNgonList(Mesh mesh) { m = mesh; }
     public int Count => m.m_ngons.Count;
-    public MeshNgon this[int index] => m.m_ngons[index];
     public int AddNgon(MeshNgon ngon) { if (ngon == null) return -1; m.m_ngons.Add(ngon); return m.m_ngons.Count - 1; }
     public void Clear() => m.m_ngons.Clear();
     /// <summary>

@@ -11,7 +11,6 @@ namespace Rhino.Geometry
 {
   public struct ControlPoint
   {
-    public ControlPoint(Point3d location) { Location = location; Weight = 1.0; }
     public ControlPoint(Point3d location, double weight) { Location = location; Weight = weight; }
     public Point3d Location { get; set; }
     public double Weight { get; set; }
@@ -33,7 +32,6 @@ namespace Rhino.Geometry
     public NurbsCurve(NurbsCurve other) : this(other.m_degree, other.m_cv.ToList(), other.m_w.ToList(), other.m_knots.ToList()) { }
 
     public override int Degree => m_degree;
-    public int Order => m_degree + 1;
     public NurbsCurvePointList Points => new NurbsCurvePointList(this);
     public NurbsCurveKnotList Knots => new NurbsCurveKnotList(this);
     public override GeometryBase Duplicate() => new NurbsCurve(this);
@@ -338,7 +336,6 @@ namespace Rhino.Geometry.Collections
       set { m_curve.m_cv[index] = value.Location; m_curve.m_w[index] = value.Weight; }
     }
     public bool SetPoint(int index, Point3d point) { m_curve.m_cv[index] = point; return true; }
-    public bool SetPoint(int index, Point3d point, double weight) { m_curve.m_cv[index] = point; m_curve.m_w[index] = weight; return true; }
     public IEnumerator<ControlPoint> GetEnumerator() { for (int i = 0; i < Count; i++) yield return this[i]; }
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
   }

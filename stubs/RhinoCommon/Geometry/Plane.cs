@@ -25,13 +25,6 @@ namespace Rhino.Geometry
     }
     internal Plane(Point3d origin, Vector3d x, Vector3d y, Vector3d z) : this() { m_origin = origin; m_x = x; m_y = y; m_z = z; }
     public Plane(Point3d origin, Point3d xPoint, Point3d yPoint) : this(origin, xPoint - origin, yPoint - origin) { }
-    public Plane(Plane other) : this() { this = other; }
-    public Plane(double a, double b, double c, double d) : this()
-    {
-      var n = new Vector3d(a, b, c); double l = n.Length;
-      m_origin = new Point3d(-a * d / (l * l), -b * d / (l * l), -c * d / (l * l));
-      this = new Plane(m_origin, n);
-    }
 
     public Point3d Origin { get => m_origin; set => m_origin = value; }
     public double OriginX { get => m_origin.X; set => m_origin.X = value; }
@@ -73,9 +66,7 @@ namespace Rhino.Geometry
     public void Flip() { var t = m_x; m_x = m_y; m_y = t; m_z = -m_z; }
     public bool Rotate(double angle, Vector3d axis) => Rotate(angle, axis, m_origin);
     public bool Rotate(double angle, Vector3d axis, Point3d centerOfRotation) => Transform(Geometry.Transform.Rotation(angle, axis, centerOfRotation));
-    public bool Translate(Vector3d delta) { m_origin += delta; return true; }
     public bool EpsilonEquals(Plane other, double epsilon) => m_origin.EpsilonEquals(other.m_origin, epsilon) && m_x.EpsilonEquals(other.m_x, epsilon) && m_y.EpsilonEquals(other.m_y, epsilon) && m_z.EpsilonEquals(other.m_z, epsilon);
-    public Plane Clone() => this;
 
     /// <summary>
     /// The least-squares plane through the points: origin at their centroid, normal along the covariance's

@@ -11,7 +11,6 @@ namespace Rhino.Geometry
     public Point3d(double x, double y, double z) { X = x; Y = y; Z = z; }
     public Point3d(Point3d p) { X = p.X; Y = p.Y; Z = p.Z; }
     public Point3d(Point3f p) { X = p.X; Y = p.Y; Z = p.Z; }
-    public Point3d(Vector3d v) { X = v.X; Y = v.Y; Z = v.Z; }
     public static Point3d Origin => new Point3d(0, 0, 0);
     public static Point3d Unset => new Point3d(RhinoMath.UnsetValue, RhinoMath.UnsetValue, RhinoMath.UnsetValue);
     public bool IsValid => RhinoMath.IsValidDouble(X) && RhinoMath.IsValidDouble(Y) && RhinoMath.IsValidDouble(Z);
@@ -21,8 +20,6 @@ namespace Rhino.Geometry
     public void Transform(Transform xform) => this = xform * this;
     public bool EpsilonEquals(Point3d other, double epsilon) => Math.Abs(X - other.X) <= epsilon && Math.Abs(Y - other.Y) <= epsilon && Math.Abs(Z - other.Z) <= epsilon;
     public static Point3d Add(Point3d a, Point3d b) => a + b;
-    public static Point3d Subtract(Point3d a, Vector3d b) => a - b;
-    public static Point3d Multiply(Point3d a, double d) => a * d;
     /// <summary>Sorts the points by X, then Y, then Z, and drops any within tolerance of the one kept before it.</summary>
     public static Point3d[] SortAndCullPointList(IEnumerable<Point3d> points, double minimumDistance)
     {
@@ -34,7 +31,6 @@ namespace Rhino.Geometry
     }
     public static Point3d operator +(Point3d a, Point3d b) => new Point3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
     public static Point3d operator +(Point3d a, Vector3d b) => new Point3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
-    public static Point3d operator +(Vector3d a, Point3d b) => new Point3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
     public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
     public static Point3d operator -(Point3d a, Vector3d b) => new Point3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
     public static Point3d operator -(Point3d a) => new Point3d(-a.X, -a.Y, -a.Z);
@@ -43,10 +39,7 @@ namespace Rhino.Geometry
     public static Point3d operator /(Point3d a, double d) => new Point3d(a.X / d, a.Y / d, a.Z / d);
     public static bool operator ==(Point3d a, Point3d b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
     public static bool operator !=(Point3d a, Point3d b) => !(a == b);
-    public static bool operator <(Point3d a, Point3d b) => a.X < b.X || (a.X == b.X && (a.Y < b.Y || (a.Y == b.Y && a.Z < b.Z)));
-    public static bool operator >(Point3d a, Point3d b) => b < a;
     public static implicit operator Point3d(Point3f p) => new Point3d(p.X, p.Y, p.Z);
-    public static explicit operator Point3d(Vector3d v) => new Point3d(v.X, v.Y, v.Z);
     public bool Equals(Point3d other) => this == other;
     public override bool Equals(object obj) => obj is Point3d p && this == p;
     public override int GetHashCode() => X.GetHashCode() ^ (Y.GetHashCode() * 397) ^ (Z.GetHashCode() * 7919);
@@ -58,7 +51,6 @@ namespace Rhino.Geometry
     public double X, Y, Z;
     public Vector3d(double x, double y, double z) { X = x; Y = y; Z = z; }
     public Vector3d(Point3d p) { X = p.X; Y = p.Y; Z = p.Z; }
-    public Vector3d(Vector3d v) { X = v.X; Y = v.Y; Z = v.Z; }
     public Vector3d(Vector3f v) { X = v.X; Y = v.Y; Z = v.Z; }
     public static Vector3d Zero => new Vector3d(0, 0, 0);
     public static Vector3d XAxis => new Vector3d(1, 0, 0);
@@ -80,7 +72,6 @@ namespace Rhino.Geometry
       return true;
     }
     public bool Reverse() { X = -X; Y = -Y; Z = -Z; return true; }
-    public void Transform(Transform xform) => this = xform * this;
     public bool Rotate(double angleRadians, Vector3d rotationAxis)
     {
       if (!rotationAxis.Unitize()) return false;
@@ -115,9 +106,6 @@ namespace Rhino.Geometry
     public bool EpsilonEquals(Vector3d other, double epsilon) => Math.Abs(X - other.X) <= epsilon && Math.Abs(Y - other.Y) <= epsilon && Math.Abs(Z - other.Z) <= epsilon;
     public static Vector3d CrossProduct(Vector3d a, Vector3d b) => new Vector3d(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
     public static double Multiply(Vector3d a, Vector3d b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
-    public static Vector3d Multiply(Vector3d a, double d) => a * d;
-    public static Vector3d Add(Vector3d a, Vector3d b) => a + b;
-    public static Vector3d Subtract(Vector3d a, Vector3d b) => a - b;
     public static double VectorAngle(Vector3d a, Vector3d b)
     {
       if (!a.Unitize() || !b.Unitize()) return RhinoMath.UnsetValue;
@@ -143,8 +131,6 @@ namespace Rhino.Geometry
     public static Vector3d operator /(Vector3d a, double d) => new Vector3d(a.X / d, a.Y / d, a.Z / d);
     public static bool operator ==(Vector3d a, Vector3d b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
     public static bool operator !=(Vector3d a, Vector3d b) => !(a == b);
-    public static explicit operator Vector3d(Point3d p) => new Vector3d(p.X, p.Y, p.Z);
-    public static implicit operator Vector3d(Vector3f v) => new Vector3d(v.X, v.Y, v.Z);
     public bool Equals(Vector3d other) => this == other;
     public override bool Equals(object obj) => obj is Vector3d v && this == v;
     public override int GetHashCode() => X.GetHashCode() ^ (Y.GetHashCode() * 397) ^ (Z.GetHashCode() * 7919);
@@ -155,17 +141,8 @@ namespace Rhino.Geometry
   {
     public double X, Y;
     public Point2d(double x, double y) { X = x; Y = y; }
-    public Point2d(Point3d p) { X = p.X; Y = p.Y; }
-    public static Point2d Origin => new Point2d(0, 0);
     public static Point2d Unset => new Point2d(RhinoMath.UnsetValue, RhinoMath.UnsetValue);
-    public bool IsValid => RhinoMath.IsValidDouble(X) && RhinoMath.IsValidDouble(Y);
     public double DistanceTo(Point2d other) => Math.Sqrt((X - other.X) * (X - other.X) + (Y - other.Y) * (Y - other.Y));
-    public static Point2d operator +(Point2d a, Vector2d b) => new Point2d(a.X + b.X, a.Y + b.Y);
-    public static Point2d operator +(Point2d a, Point2d b) => new Point2d(a.X + b.X, a.Y + b.Y);
-    public static Vector2d operator -(Point2d a, Point2d b) => new Vector2d(a.X - b.X, a.Y - b.Y);
-    public static Point2d operator -(Point2d a, Vector2d b) => new Point2d(a.X - b.X, a.Y - b.Y);
-    public static Point2d operator *(Point2d a, double d) => new Point2d(a.X * d, a.Y * d);
-    public static Point2d operator /(Point2d a, double d) => new Point2d(a.X / d, a.Y / d);
     public static bool operator ==(Point2d a, Point2d b) => a.X == b.X && a.Y == b.Y;
     public static bool operator !=(Point2d a, Point2d b) => !(a == b);
     public bool Equals(Point2d other) => this == other;
@@ -178,20 +155,8 @@ namespace Rhino.Geometry
   {
     public double X, Y;
     public Vector2d(double x, double y) { X = x; Y = y; }
-    public static Vector2d Zero => new Vector2d(0, 0);
-    public static Vector2d XAxis => new Vector2d(1, 0);
-    public static Vector2d YAxis => new Vector2d(0, 1);
-    public static Vector2d Unset => new Vector2d(RhinoMath.UnsetValue, RhinoMath.UnsetValue);
-    public bool IsValid => RhinoMath.IsValidDouble(X) && RhinoMath.IsValidDouble(Y);
     public double Length => Math.Sqrt(X * X + Y * Y);
     public bool Unitize() { double l = Length; if (l <= 0) return false; X /= l; Y /= l; return true; }
-    public bool Rotate(double angleRadians) { double c = Math.Cos(angleRadians), s = Math.Sin(angleRadians); double x = X * c - Y * s; Y = X * s + Y * c; X = x; return true; }
-    public static Vector2d operator +(Vector2d a, Vector2d b) => new Vector2d(a.X + b.X, a.Y + b.Y);
-    public static Vector2d operator -(Vector2d a, Vector2d b) => new Vector2d(a.X - b.X, a.Y - b.Y);
-    public static Vector2d operator -(Vector2d a) => new Vector2d(-a.X, -a.Y);
-    public static Vector2d operator *(Vector2d a, double d) => new Vector2d(a.X * d, a.Y * d);
-    public static Vector2d operator *(double d, Vector2d a) => new Vector2d(a.X * d, a.Y * d);
-    public static double operator *(Vector2d a, Vector2d b) => a.X * b.X + a.Y * b.Y;
     public static bool operator ==(Vector2d a, Vector2d b) => a.X == b.X && a.Y == b.Y;
     public static bool operator !=(Vector2d a, Vector2d b) => !(a == b);
     public bool Equals(Vector2d other) => this == other;

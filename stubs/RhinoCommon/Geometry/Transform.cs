@@ -94,7 +94,6 @@ namespace Rhino.Geometry
       var o = new Vector3d(mirrorPlane.Origin);
       return Translation(o) * m * Translation(-o);
     }
-    public static Transform Mirror(Point3d pointOnMirrorPlane, Vector3d normalToMirrorPlane) => Mirror(new Plane(pointOnMirrorPlane, normalToMirrorPlane));
     /// <summary>
     /// A change of basis: geometry described in plane0's coordinates comes out described in plane1's coordinates
     /// (ChangeBasis(WorldXY, plane) takes world points into the plane's coordinates).
