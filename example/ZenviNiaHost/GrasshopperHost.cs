@@ -17,14 +17,12 @@ namespace ZenviNiaHost
   /// </summary>
   public class GrasshopperHost
   {
-    GrasshopperHost(RhinoHost rhino) { Rhino = rhino; }
-    public RhinoHost Rhino { get; }
     public List<Type> ComponentTypes { get; } = new List<Type>();
     public GH_Document Document { get; private set; }
 
     public static GrasshopperHost Start(RhinoHost rhino)
     {
-      var host = new GrasshopperHost(rhino);
+      var host = new GrasshopperHost();
       Assembly.Load("Karamba");
       var types = rhino.PlugInAssembly.GetTypes();
       foreach (var t in types.Where(t => typeof(GH_AssemblyPriority).IsAssignableFrom(t) && !t.IsAbstract))

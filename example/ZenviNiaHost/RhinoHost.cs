@@ -35,7 +35,7 @@ namespace ZenviNiaHost
       var plugInType = types.First(t => typeof(PlugIn).IsAssignableFrom(t) && !t.IsAbstract);
       PlugIn = (PlugIn)Activator.CreateInstance(plugInType);
       var guid = assembly.GetCustomAttribute<System.Runtime.InteropServices.GuidAttribute>();
-      PlugIn.RegisterPlugInInfo(new PlugInInfo(guid == null ? plugInType.GUID : new Guid(guid.Value), assembly.GetName().Name, assembly.GetName().Version.ToString()));
+      PlugIn.RegisterPlugInInfo(new PlugInInfo(guid == null ? plugInType.GUID : new Guid(guid.Value), assembly.GetName().Version.ToString()));
       if (PlugIn.LoadTime == PlugInLoadTime.AtStartup)
       {
         string error = "";

@@ -29,15 +29,14 @@ namespace Grasshopper.Kernel
   /// <summary>One input or output of a component, with the data it holds.</summary>
   public class GH_Param
   {
-    public GH_Param(string typeName, string name, string nickName, string description, GH_ParamAccess access, object persistentData)
+    public GH_Param(string typeName, string name, string nickName, GH_ParamAccess access, object persistentData)
     {
-      TypeName = typeName; Name = name; NickName = nickName; Description = description; Access = access; PersistentData = persistentData;
+      TypeName = typeName; Name = name; NickName = nickName; Access = access; PersistentData = persistentData;
     }
     /// <summary>Boolean, Text, Generic Data or Point: what the parameter turns its data into.</summary>
     public string TypeName { get; }
     public string Name { get; }
     public string NickName { get; set; }
-    public string Description { get; }
     public GH_ParamAccess Access { get; }
     /// <summary>The value set in the parameter itself: its default, or what the host gives it.</summary>
     public object PersistentData { get; set; }
@@ -125,16 +124,13 @@ namespace Grasshopper.Kernel
     /// <summary>Like Grasshopper, the constructor registers the component's parameters.</summary>
     protected GH_Component(string name, string nickname, string description, string category, string subCategory)
     {
-      Name = name; NickName = nickname; Description = description; Category = category; SubCategory = subCategory;
+      Name = name; NickName = nickname;
       RegisterInputParams(new GH_InputParamManager(Params.Input));
       RegisterOutputParams(new GH_OutputParamManager(Params.Output));
     }
 
     public string Name { get; }
     public string NickName { get; set; }
-    public string Description { get; }
-    public string Category { get; }
-    public string SubCategory { get; }
     /// <summary>Hidden switches the component's preview off.</summary>
     public bool Hidden { get; set; }
     public GH_ComponentParamServer Params { get; } = new GH_ComponentParamServer();
@@ -236,15 +232,15 @@ namespace Grasshopper.Kernel
       readonly List<GH_Param> list;
       internal GH_InputParamManager(List<GH_Param> list) { this.list = list; }
 
-      int Add(string typeName, string name, string nickname, string description, GH_ParamAccess access, object dflt)
+      int Add(string typeName, string name, string nickname, GH_ParamAccess access, object dflt)
       {
-        list.Add(new GH_Param(typeName, name, nickname, description, access, dflt));
+        list.Add(new GH_Param(typeName, name, nickname, access, dflt));
         return list.Count - 1;
       }
-      public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool @default) => Add("Boolean", name, nickname, description, access, @default);
-      public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Generic Data", name, nickname, description, access, null);
-      public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Text", name, nickname, description, access, null);
-      public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string @default) => Add("Text", name, nickname, description, access, @default);
+      public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool @default) => Add("Boolean", name, nickname, access, @default);
+      public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Generic Data", name, nickname, access, null);
+      public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Text", name, nickname, access, null);
+      public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string @default) => Add("Text", name, nickname, access, @default);
     }
 
     public class GH_OutputParamManager
@@ -252,14 +248,14 @@ namespace Grasshopper.Kernel
       readonly List<GH_Param> list;
       internal GH_OutputParamManager(List<GH_Param> list) { this.list = list; }
 
-      int Add(string typeName, string name, string nickname, string description, GH_ParamAccess access)
+      int Add(string typeName, string name, string nickname, GH_ParamAccess access)
       {
-        list.Add(new GH_Param(typeName, name, nickname, description, access, null));
+        list.Add(new GH_Param(typeName, name, nickname, access, null));
         return list.Count - 1;
       }
-      public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Text", name, nickname, description, access);
-      public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Generic Data", name, nickname, description, access);
-      public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Point", name, nickname, description, access);
+      public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Text", name, nickname, access);
+      public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Generic Data", name, nickname, access);
+      public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Point", name, nickname, access);
     }
   }
 }

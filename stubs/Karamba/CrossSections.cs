@@ -13,10 +13,9 @@ namespace Karamba.CrossSections
   {
     protected CroSec(string family, string name, string country, Color color, FemMaterial material)
     {
-      this.family = family; this.name = name; this.country = country; this.color = color; this.material = material;
+      this.name = name; this.material = material;
     }
-    public string family, name, country;
-    public Color color;
+    public string name;
     public FemMaterial material;
     public Guid guid = Guid.NewGuid();
     /// <summary>Section values by slot (see CroSec_Beam); null for a section that has none.</summary>
@@ -66,13 +65,12 @@ namespace Karamba.CrossSections
   /// <summary>An I section: height, upper and lower flange widths and thicknesses, web thickness, fillet radius.</summary>
   public class CroSec_I : CroSec_Beam
   {
-    /// <param name="extra1">further dimensions the callers give as 0; carried, not used in the values</param>
+    /// <param name="extra1">further dimensions the callers give as 0; not used here</param>
     public CroSec_I(string family, string name, string country, Color color, FemMaterial material, double height, double uf_width, double lf_width,
       double uf_thick, double lf_thick, double w_thick, double fillet_r, double extra1, double extra2)
       : base(family, name, country, color, material)
     {
       SetDimensions(height, uf_width, lf_width, uf_thick, lf_thick, w_thick, fillet_r);
-      extra = new[] { extra1, extra2 };
       double hw = height - uf_thick - lf_thick;
       SetFromRectangles((uf_width, uf_thick, 0, height - uf_thick / 2), (lf_width, lf_thick, 0, lf_thick / 2), (w_thick, hw, 0, lf_thick + hw / 2));
       Ipp = (uf_width * Math.Pow(uf_thick, 3) + lf_width * Math.Pow(lf_thick, 3) + hw * Math.Pow(w_thick, 3)) / 3;
@@ -81,12 +79,11 @@ namespace Karamba.CrossSections
     }
     protected CroSec_I(string family, string name, string country, Color color, FemMaterial material) : base(family, name, country, color, material) { }
 
-    public double _height, uf_width, lf_width, uf_thick, lf_thick, w_thick, fillet_r;
-    public double[] extra;
+    public double _height, uf_width, lf_width, uf_thick, w_thick, fillet_r;
 
     protected void SetDimensions(double height, double uf_width, double lf_width, double uf_thick, double lf_thick, double w_thick, double fillet_r)
     {
-      _height = height; this.uf_width = uf_width; this.lf_width = lf_width; this.uf_thick = uf_thick; this.lf_thick = lf_thick;
+      _height = height; this.uf_width = uf_width; this.lf_width = lf_width; this.uf_thick = uf_thick;
       this.w_thick = w_thick; this.fillet_r = fillet_r;
     }
     public override double getHeight() => _height;
@@ -95,13 +92,12 @@ namespace Karamba.CrossSections
   /// <summary>A box: flanges of the I's widths and two webs; with no wall thickness, a solid rectangle.</summary>
   public class CroSec_Box : CroSec_I
   {
-    /// <param name="extra1">a further dimension the callers give as -1; carried, not used in the values</param>
+    /// <param name="extra1">a further dimension the callers give as -1; not used here</param>
     public CroSec_Box(string family, string name, string country, Color color, FemMaterial material, double height, double uf_width, double lf_width,
       double uf_thick, double lf_thick, double w_thick, double fillet_r, double extra1)
       : base(family, name, country, color, material)
     {
       SetDimensions(height, uf_width, lf_width, uf_thick, lf_thick, w_thick, fillet_r);
-      extra = new[] { extra1 };
       if (uf_thick <= 0 && lf_thick <= 0 && w_thick <= 0)
       {
         SetFromRectangles((uf_width, height, 0, height / 2));
@@ -172,12 +168,12 @@ namespace Karamba.CrossSections
   /// <summary>One layer of a shell section.</summary>
   public class CroSec_Shell_ElemData
   {
-    /// <param name="extra">a further value the callers give as 0; carried, not used here</param>
+    /// <param name="extra">a further value the callers give as 0; not used here</param>
     public CroSec_Shell_ElemData(double thickness, double extra, FemMaterial material)
     {
-      this.thickness = thickness; this.extra = extra; this.material = material;
+      this.thickness = thickness; this.material = material;
     }
-    public double thickness, extra;
+    public double thickness;
     public FemMaterial material;
   }
 

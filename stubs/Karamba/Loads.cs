@@ -25,11 +25,10 @@ namespace Karamba.Loads
   {
     public PointLoad(int nodeInd, Vector3 force, Vector3 moment, string lcName, bool local) : base(lcName)
     {
-      node_ind = nodeInd; this.force = force; this.moment = moment; this.local = local;
+      node_ind = nodeInd; this.force = force; this.moment = moment;
     }
     public int node_ind;
     public Vector3 force, moment;
-    public bool local;
   }
 
   /// <summary>A load on one element, named by its id.</summary>
@@ -44,9 +43,9 @@ namespace Karamba.Loads
   {
     public StrainLoad(string elemId, Vector3 strain, Vector3 curvature, string lcName) : base(elemId, lcName)
     {
-      this.strain = strain; this.curvature = curvature;
+      this.strain = strain;
     }
-    public Vector3 strain, curvature;
+    public Vector3 strain;
   }
 
   /// <summary>Loads per area on a mesh, turned into loads at its vertices.</summary>
@@ -54,14 +53,12 @@ namespace Karamba.Loads
   {
     public MeshUnitLoad(IMesh mesh, LoadOrientation orientation, List<Vector3> loads, List<bool> flags)
     {
-      this.mesh = mesh; this.orientation = orientation; this.loads = loads; this.flags = flags;
+      this.mesh = mesh; this.orientation = orientation; this.loads = loads;
     }
     public IMesh mesh;
     public LoadOrientation orientation;
     /// <summary>Load per area: one for all faces, or one per face.</summary>
     public List<Vector3> loads;
-    /// <summary>Carried as given.</summary>
-    public List<bool> flags;
     public List<Vector3> vertexLoads = new List<Vector3>();
 
     /// <summary>
@@ -103,10 +100,8 @@ namespace Karamba.Loads
   {
     public ModelUnitLoads(List<Point3> points, List<string> elemIds, MeshUnitLoad meshUnitLoad)
     {
-      this.points = points; this.elemIds = elemIds; this.meshUnitLoad = meshUnitLoad;
+      this.meshUnitLoad = meshUnitLoad;
     }
-    public List<Point3> points;
-    public List<string> elemIds;
     public MeshUnitLoad meshUnitLoad;
   }
 

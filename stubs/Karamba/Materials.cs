@@ -10,11 +10,10 @@ namespace Karamba.Materials
 
     protected FemMaterial(string family, string name, Color color)
     {
-      this.family = family; this.name = name; this.color = color;
+      this.family = family; this.name = name;
     }
     public string family;
     public string name;
-    public Color color;
     public Guid guid = Guid.NewGuid();
 
     /// <summary>Young's modulus in direction i.</summary>
@@ -31,16 +30,13 @@ namespace Karamba.Materials
   /// <summary>The same properties in every direction.</summary>
   public class FemMaterial_Isotrop : FemMaterial
   {
-    /// <param name="extra">a further value the callers give as 0; carried, not used here</param>
+    /// <param name="extra">a further value the callers give as 0; not used here</param>
     public FemMaterial_Isotrop(string family, string name, double E, double G12, double G3, double gamma, double fy, double extra,
       FlowHypothesis flowHypothesis, double alphaT, Color color) : base(family, name, color)
     {
-      this.e = E; this.G12 = G12; this.g3 = G3; this.specificWeight = gamma; this.fy = fy; this.extra = extra;
-      this.flowHypothesis = flowHypothesis; this.alpha = alphaT;
+      this.e = E; this.g3 = G3; this.specificWeight = gamma; this.alpha = alphaT;
     }
     readonly double e, g3, specificWeight, alpha;
-    public double G12, fy, extra;
-    public FlowHypothesis flowHypothesis;
 
     public override double E(int i) => e;
     public override double G3(int i) => g3;

@@ -129,8 +129,7 @@ namespace Rhino.DocObjects
   }
   public class TextDotObject : RhinoObject
   {
-    internal TextDotObject(RhinoDoc doc, string text, Point3d location, ObjectAttributes a) : base(doc, new Point(location), a) { Text = text; }
-    public string Text { get; }
+    internal TextDotObject(RhinoDoc doc, string text, Point3d location, ObjectAttributes a) : base(doc, new Point(location), a) { }
   }
   public class InstanceObject : RhinoObject
   {
@@ -142,7 +141,6 @@ namespace Rhino.DocObjects
   public class InstanceDefinition : ModelComponent
   {
     internal readonly List<RhinoObject> m_objects = new List<RhinoObject>();
-    public string Description { get; internal set; } = "";
     public RhinoObject[] GetObjects() => m_objects.ToArray();
   }
 
@@ -274,7 +272,7 @@ namespace Rhino.DocObjects.Tables
     public int Add(string name, string description, Point3d basePoint, IEnumerable<GeometryBase> geometry, IEnumerable<ObjectAttributes> attributes)
     {
       if (string.IsNullOrEmpty(name) || Find(name) != null || geometry == null) return -1;
-      var d = new InstanceDefinition { Name = name, Description = description ?? "", Id = Guid.NewGuid(), Index = m.Count };
+      var d = new InstanceDefinition { Name = name, Id = Guid.NewGuid(), Index = m.Count };
       var atts = attributes?.ToList() ?? new List<ObjectAttributes>();
       int i = 0;
       foreach (var g in geometry)

@@ -20,9 +20,8 @@ namespace Rhino.PlugIns
   /// <summary>What the host knows of an installed plug-in.</summary>
   public class PlugInInfo
   {
-    public PlugInInfo(Guid id, string name, string version) { Id = id; Name = name; Version = version; }
+    public PlugInInfo(Guid id, string version) { Id = id; Version = version; }
     public Guid Id { get; }
-    public string Name { get; }
     public string Version { get; }
   }
 

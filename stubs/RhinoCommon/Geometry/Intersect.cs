@@ -16,13 +16,10 @@ namespace Rhino.Geometry.Intersect
     public bool IsPoint => !IsOverlap;
     public bool IsOverlap { get; internal set; }
     public Point3d PointA { get; internal set; }
-    public Point3d PointA2 { get; internal set; }
     public Point3d PointB { get; internal set; }
-    public Point3d PointB2 { get; internal set; }
     public double ParameterA { get; internal set; }
     public double ParameterB { get; internal set; }
     public Interval OverlapA { get; internal set; }
-    public Interval OverlapB { get; internal set; }
   }
 
   public class CurveIntersections : IEnumerable<IntersectionEvent>
@@ -127,7 +124,7 @@ namespace Rhino.Geometry.Intersect
           double d0 = plane.DistanceTo(q.Start), d1 = plane.DistanceTo(q.End);
           if (Math.Abs(d0) <= tolerance && Math.Abs(d1) <= tolerance)
           {
-            events.Add(new IntersectionEvent { IsOverlap = true, PointA = q.Start, PointA2 = q.End, PointB = plane.ClosestPoint(q.Start), PointB2 = plane.ClosestPoint(q.End), ParameterA = q.Dom.T0, OverlapA = q.Dom });
+            events.Add(new IntersectionEvent { IsOverlap = true, PointA = q.Start, PointB = plane.ClosestPoint(q.Start), ParameterA = q.Dom.T0, OverlapA = q.Dom });
             continue;
           }
           if (Math.Abs(d0) <= tolerance) AddPoint(events, q.Start, q.Dom.T0, tolerance);
@@ -139,7 +136,7 @@ namespace Rhino.Geometry.Intersect
           var a = q.Arc;
           if (Math.Abs(plane.DistanceTo(a.Center)) <= tolerance && a.Normal.IsParallelTo(plane.ZAxis, 1e-9) != 0)
           {
-            events.Add(new IntersectionEvent { IsOverlap = true, PointA = q.Start, PointA2 = q.End, PointB = q.Start, PointB2 = q.End, ParameterA = q.Dom.T0, OverlapA = q.Dom });
+            events.Add(new IntersectionEvent { IsOverlap = true, PointA = q.Start, PointB = q.Start, ParameterA = q.Dom.T0, OverlapA = q.Dom });
             continue;
           }
           // distance along the arc: c + r(cos θ X + sin θ Y) against the plane: A cos θ + B sin θ + C = 0
@@ -246,8 +243,8 @@ namespace Rhino.Geometry.Intersect
         events.Add(new IntersectionEvent { PointA = p0, PointB = b.PointAt(b.ClosestParameter(p0)), ParameterA = lo, ParameterB = b.ClosestParameter(p0) });
         return true;
       }
-      double u0 = b.ClosestParameter(p0), u1 = b.ClosestParameter(p1);
-      events.Add(new IntersectionEvent { IsOverlap = true, PointA = p0, PointA2 = p1, PointB = b.PointAt(u0), PointB2 = b.PointAt(u1), ParameterA = lo, ParameterB = u0, OverlapA = new Interval(lo, hi), OverlapB = new Interval(u0, u1) });
+      double u0 = b.ClosestParameter(p0);
+      events.Add(new IntersectionEvent { IsOverlap = true, PointA = p0, PointB = b.PointAt(u0), ParameterA = lo, ParameterB = u0, OverlapA = new Interval(lo, hi) });
       return true;
     }
     /// <summary>Points of a line near a circle: where it crosses the circle's plane, or (in the plane) the two roots.</summary>
