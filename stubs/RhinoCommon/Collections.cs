@@ -76,27 +76,12 @@ namespace Rhino.Geometry
     public bool IsClosedWithinTolerance(double tolerance) => Count >= 4 && m_items[0].DistanceTo(m_items[Count - 1]) <= tolerance;
     public double Length { get { double l = 0; for (int i = 1; i < Count; i++) l += m_items[i - 1].DistanceTo(m_items[i]); return l; } }
     public Line SegmentAt(int index) => index < 0 || index >= SegmentCount ? Line.Unset : new Line(m_items[index], m_items[index + 1]);
-    /// <summary>Parameter t runs from 0 at the first point to SegmentCount at the last, one per segment.</summary>
-    public Point3d PointAt(double t)
-    {
-      if (Count == 0) return Point3d.Unset;
-      if (Count == 1) return m_items[0];
-      int i = (int)Math.Floor(t); i = Math.Max(0, Math.Min(SegmentCount - 1, i));
-      return new Line(m_items[i], m_items[i + 1]).PointAt(t - i);
-    }
+    /// <summary>Parameter t runs from 0 at the first point to SegmentCount at the last, one per segment (as its PolylineCurve's).</summary>
+    public Point3d PointAt(double t) => Count == 1 ? m_items[0] : ToPolylineCurve().PointAt(t);
     public double ClosestParameter(Point3d testPoint)
     {
-      if (Count == 0) return RhinoMath.UnsetValue;
       if (Count == 1) return 0;
-      double best = 0, d = double.MaxValue;
-      for (int i = 0; i < SegmentCount; i++)
-      {
-        var l = new Line(m_items[i], m_items[i + 1]);
-        double t = Math.Max(0, Math.Min(1, l.ClosestParameter(testPoint)));
-        double di = l.PointAt(t).DistanceToSquared(testPoint);
-        if (di < d) { d = di; best = i + t; }
-      }
-      return best;
+      return ToPolylineCurve().ClosestPoint(testPoint, out double t) ? t : RhinoMath.UnsetValue;
     }
     public Point3d ClosestPoint(Point3d testPoint) => PointAt(ClosestParameter(testPoint));
     /// <summary>The part of the polyline between two parameters (one per segment).</summary>

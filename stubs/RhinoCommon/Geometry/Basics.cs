@@ -336,8 +336,15 @@ namespace Rhino.Geometry
     public Point3d StartPoint => PointAt(m_angle.T0);
     public Point3d MidPoint => PointAt(m_angle.Mid);
     public Point3d EndPoint => PointAt(m_angle.T1);
-    public Point3d PointAt(double t) => m_plane.Origin + m_radius * Math.Cos(t) * m_plane.XAxis + m_radius * Math.Sin(t) * m_plane.YAxis;
-    public Vector3d TangentAt(double t) { var v = -Math.Sin(t) * m_plane.XAxis + Math.Cos(t) * m_plane.YAxis; v.Unitize(); return v; }
+    public Point3d PointAt(double t) => new Circle(m_plane, m_radius).PointAt(t);
+    public Vector3d TangentAt(double t) => new Circle(m_plane, m_radius).TangentAt(t);
+    /// <summary>The angle turned by whole turns to lie from StartAngle to StartAngle + 2π.</summary>
+    internal double InSweep(double angle)
+    {
+      while (angle < m_angle.T0) angle += 2 * Math.PI;
+      while (angle > m_angle.T0 + 2 * Math.PI) angle -= 2 * Math.PI;
+      return angle;
+    }
     /// <summary>The angle of the arc point closest to the test point (an end when it lies outside the arc's sweep).</summary>
     public double ClosestParameter(Point3d testPoint)
     {
@@ -361,9 +368,7 @@ namespace Rhino.Geometry
         double a = Math.Atan2(y[k], x[k]);
         for (int s = 0; s < 2; s++)
         {
-          double th = a + s * Math.PI;
-          while (th < m_angle.T0) th += 2 * Math.PI;
-          while (th > m_angle.T0 + 2 * Math.PI) th -= 2 * Math.PI;
+          double th = InSweep(a + s * Math.PI);
           if (th <= m_angle.T1) pts.Add(PointAt(th));
         }
       }

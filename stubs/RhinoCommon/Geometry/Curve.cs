@@ -366,10 +366,7 @@ namespace Rhino.Geometry
             double hx = fx + s * ca, hy = fy + s * sa;
             // angle of the hit in the arc's own frame
             double u = hx * xx + hy * xy, v = hx * yx + hy * yy;
-            double th = Math.Atan2(v, u);
-            while (th < a.StartAngle) th += 2 * Math.PI;
-            while (th > a.StartAngle + 2 * Math.PI) th -= 2 * Math.PI;
-            if (th <= a.EndAngle) crossings++;
+            if (a.InSweep(Math.Atan2(v, u)) <= a.EndAngle) crossings++;
           }
         }
         else

@@ -146,7 +146,7 @@ namespace Rhino.Geometry.Intersect
           double phi = Math.Atan2(B, A), delta = Math.Acos(Math.Max(-1, Math.Min(1, -C / R)));
           foreach (var th in new[] { phi + delta, phi - delta })
           {
-            double t = th; while (t < a.StartAngle) t += 2 * Math.PI; while (t > a.StartAngle + 2 * Math.PI) t -= 2 * Math.PI;
+            double t = a.InSweep(th);
             if (t > a.EndAngle + 1e-12) continue;
             double prm = q.Dom.ParameterAt((t - a.StartAngle) / a.Angle);
             AddPoint(events, a.PointAt(t), prm, tolerance);

@@ -35,7 +35,7 @@ namespace Rhino.Geometry
     public NurbsCurvePointList Points => new NurbsCurvePointList(this);
     public NurbsCurveKnotList Knots => new NurbsCurveKnotList(this);
     public override GeometryBase Duplicate() => new NurbsCurve(this);
-    public override int SpanCount { get { int n = 0; for (int i = m_degree - 1; i + 1 < m_cv.Count; i++) if (m_knots[i + 1] > m_knots[i]) n++; return n; } }
+    public override int SpanCount => Spans().Count();
     public override bool IsValid => m_degree >= 1 && m_cv.Count > m_degree && m_knots.Count == m_cv.Count + m_degree - 1 && Domain.IsIncreasing && m_w.All(w => w > 0);
     public override Interval Domain
     {

@@ -101,16 +101,16 @@ namespace Rhino.Geometry
     public static Transform ChangeBasis(Plane plane0, Plane plane1)
     {
       // P = O0 + a.x X0 + a.y Y0 + a.z Z0 (coordinates a in plane0), then the coordinates of P in plane1
-      var fromPlane0 = Identity;
-      fromPlane0.M00 = plane0.XAxis.X; fromPlane0.M01 = plane0.YAxis.X; fromPlane0.M02 = plane0.ZAxis.X; fromPlane0.M03 = plane0.Origin.X;
-      fromPlane0.M10 = plane0.XAxis.Y; fromPlane0.M11 = plane0.YAxis.Y; fromPlane0.M12 = plane0.ZAxis.Y; fromPlane0.M13 = plane0.Origin.Y;
-      fromPlane0.M20 = plane0.XAxis.Z; fromPlane0.M21 = plane0.YAxis.Z; fromPlane0.M22 = plane0.ZAxis.Z; fromPlane0.M23 = plane0.Origin.Z;
-      var fromPlane1 = Identity;
-      fromPlane1.M00 = plane1.XAxis.X; fromPlane1.M01 = plane1.YAxis.X; fromPlane1.M02 = plane1.ZAxis.X; fromPlane1.M03 = plane1.Origin.X;
-      fromPlane1.M10 = plane1.XAxis.Y; fromPlane1.M11 = plane1.YAxis.Y; fromPlane1.M12 = plane1.ZAxis.Y; fromPlane1.M13 = plane1.Origin.Y;
-      fromPlane1.M20 = plane1.XAxis.Z; fromPlane1.M21 = plane1.YAxis.Z; fromPlane1.M22 = plane1.ZAxis.Z; fromPlane1.M23 = plane1.Origin.Z;
-      fromPlane1.TryGetInverse(out var toPlane1);
-      return toPlane1 * fromPlane0;
+      Transform FromPlane(Plane p)
+      {
+        var m = Identity;
+        m.M00 = p.XAxis.X; m.M01 = p.YAxis.X; m.M02 = p.ZAxis.X; m.M03 = p.Origin.X;
+        m.M10 = p.XAxis.Y; m.M11 = p.YAxis.Y; m.M12 = p.ZAxis.Y; m.M13 = p.Origin.Y;
+        m.M20 = p.XAxis.Z; m.M21 = p.YAxis.Z; m.M22 = p.ZAxis.Z; m.M23 = p.Origin.Z;
+        return m;
+      }
+      FromPlane(plane1).TryGetInverse(out var toPlane1);
+      return toPlane1 * FromPlane(plane0);
     }
     /// <summary>The projection onto a plane along its normal.</summary>
     public static Transform PlanarProjection(Plane plane)
