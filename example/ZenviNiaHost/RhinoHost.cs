@@ -21,10 +21,10 @@ namespace ZenviNiaHost
     public RhinoDoc Document { get; } = new RhinoDoc();
     public Dictionary<string, Command> Commands { get; } = new Dictionary<string, Command>(StringComparer.OrdinalIgnoreCase);
 
-    public static RhinoHost Start(string assemblyName = "ZenviNia")
+    public static RhinoHost Start()
     {
       var host = new RhinoHost();
-      host.Load(Assembly.Load(assemblyName));
+      host.Load(Assembly.Load("ZenviNia"));
       return host;
     }
 
