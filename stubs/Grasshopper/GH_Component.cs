@@ -17,13 +17,7 @@ namespace Grasshopper.Kernel
   public class GH_Document
   {
     public string FilePath { get; set; } = "";
-    public List<GH_Component> Objects { get; } = new List<GH_Component>();
-
-    public void AddObject(GH_Component component)
-    {
-      Objects.Add(component);
-      component.Document = this;
-    }
+    public void AddObject(GH_Component component) => component.Document = this;
   }
 
   /// <summary>One input or output of a component, with the data it holds.</summary>
