@@ -10,16 +10,15 @@ namespace Karamba.Utilities
     static INIReader instance;
     readonly Dictionary<string, string> values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
-    /// <summary>The settings file the host hands Karamba; none means every key has its default.</summary>
-    public static string SettingsPath { get; set; }
-
+    /// <summary>The settings: karamba.ini in Karamba's folder; without one every key has its default.</summary>
     public static INIReader Instance()
     {
       if (instance == null)
       {
         instance = new INIReader();
-        if (!string.IsNullOrEmpty(SettingsPath) && File.Exists(SettingsPath))
-          foreach (var line in File.ReadAllLines(SettingsPath))
+        string path = Path.Combine(Path.GetDirectoryName(typeof(INIReader).Assembly.Location), "karamba.ini");
+        if (File.Exists(path))
+          foreach (var line in File.ReadAllLines(path))
           {
             int eq = line.IndexOf('=');
             if (eq > 0 && !line.TrimStart().StartsWith("#"))
