@@ -150,9 +150,10 @@ namespace Rhino.Geometry
       for (int i = 0; i < c.Length; i++) n += Vector3d.CrossProduct(new Vector3d(m_v[c[i]]), new Vector3d(m_v[c[(i + 1) % c.Length]]));
       return n;
     }
+    static Vector3f UnitF(Vector3d n) { n.Unitize(); return new Vector3f((float)n.X, (float)n.Y, (float)n.Z); }
     internal bool ComputeFaceNormals()
     {
-      m_fn = m_f.Select(f => { var n = FaceNormal(f); n.Unitize(); return new Vector3f((float)n.X, (float)n.Y, (float)n.Z); }).ToList();
+      m_fn = m_f.Select(f => UnitF(FaceNormal(f))).ToList();
       return m_f.Count > 0;
     }
     /// <summary>Vertex normals: the area-weighted normals of the faces around each vertex (face normals too).</summary>
@@ -160,7 +161,7 @@ namespace Rhino.Geometry
     {
       var acc = new Vector3d[m_v.Count];
       foreach (var f in m_f) { if (!f.IsValid(m_v.Count)) continue; var n = FaceNormal(f); foreach (var c in f.Corners) acc[c] += n; }
-      m_n = acc.Select(n => { n.Unitize(); return new Vector3f((float)n.X, (float)n.Y, (float)n.Z); }).ToList();
+      m_n = acc.Select(UnitF).ToList();
       ComputeFaceNormals();
       return m_v.Count > 0;
     }
