@@ -15,9 +15,7 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcPositioningElement : IfcProduct
 	{
 		protected IfcPositioningElement() : base() { }
-		protected IfcPositioningElement(DatabaseIfc db) : base(db) { }
 		protected IfcPositioningElement(DatabaseIfc db, IfcPositioningElement e, DuplicateOptions options) : base(db, e, options) { }
-		protected IfcPositioningElement(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape representation) : base(host, placement, representation) { }
 	}
 
 	/// <summary>IfcLinearElement (IFC4X3): a product laid out along a curve, such as an alignment or one of its parts.</summary>
@@ -27,7 +25,6 @@ namespace ZenviNia.Ifc
 	{
 		internal IfcLinearElement() : base() { }
 		internal IfcLinearElement(DatabaseIfc db, IfcLinearElement e, DuplicateOptions options) : base(db, e, options) { }
-		public IfcLinearElement(DatabaseIfc db) : base(db) { }
 	}
 
 	/// <summary>IfcAlignmentSegment (IFC4X3): one segment of an alignment layout, described by its design parameters.</summary>
@@ -40,15 +37,6 @@ namespace ZenviNia.Ifc
 
 		internal IfcAlignmentSegment() : base() { }
 		internal IfcAlignmentSegment(DatabaseIfc db, IfcAlignmentSegment s, DuplicateOptions options) : base(db, s, options) { mDesignParameters = db.Factory.Duplicate(s.mDesignParameters, options); }
-		/// <summary>A segment nested in a layout (e.g. an IfcAlignmentHorizontal).</summary>
-		public IfcAlignmentSegment(IfcLinearElement layout, IfcAlignmentParameterSegment designParameters) : base(layout.ModelContext)
-		{
-			mDesignParameters = designParameters;
-			if (layout.mIsNestedBy.Count == 0)
-				new IfcRelNests(layout, this);
-			else
-				layout.mIsNestedBy[0].RelatedObjects.Add(this);
-		}
 		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.ObjToLinkString(mDesignParameters); }
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
@@ -74,7 +62,6 @@ namespace ZenviNia.Ifc
 	{
 		internal IfcAlignmentHorizontal() : base() { }
 		internal IfcAlignmentHorizontal(DatabaseIfc db, IfcAlignmentHorizontal a, DuplicateOptions options) : base(db, a, options) { }
-		public IfcAlignmentHorizontal(DatabaseIfc db) : base(db) { }
 
 		/// <summary>The design parameters of the nested segments, in order.</summary>
 		public LIST<IfcAlignmentHorizontalSegment> HorizontalSegments
@@ -96,7 +83,6 @@ namespace ZenviNia.Ifc
 		public string EndTag { get { return mEndTag; } set { mEndTag = value ?? ""; } }
 
 		protected IfcAlignmentParameterSegment() : base() { }
-		protected IfcAlignmentParameterSegment(DatabaseIfc db) : base(db) { }
 		protected IfcAlignmentParameterSegment(DatabaseIfc db, IfcAlignmentParameterSegment s, DuplicateOptions options) : base(db, s) { mStartTag = s.mStartTag; mEndTag = s.mEndTag; }
 
 		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserIfc.TextToString(mStartTag) + "," + ParserIfc.TextToString(mEndTag); }
@@ -145,10 +131,6 @@ namespace ZenviNia.Ifc
 			mStartPoint = db.Factory.Duplicate(s.mStartPoint, options);
 			mStartDirection = s.mStartDirection; mStartRadiusOfCurvature = s.mStartRadiusOfCurvature; mEndRadiusOfCurvature = s.mEndRadiusOfCurvature;
 			mSegmentLength = s.mSegmentLength; mGravityCenterLineHeight = s.mGravityCenterLineHeight; mPredefinedType = s.mPredefinedType;
-		}
-		public IfcAlignmentHorizontalSegment(IfcCartesianPoint startPoint, double startDirection, double startRadius, double endRadius, double length, IfcAlignmentHorizontalSegmentTypeEnum type) : base(startPoint.ModelContext)
-		{
-			mStartPoint = startPoint; mStartDirection = startDirection; mStartRadiusOfCurvature = startRadius; mEndRadiusOfCurvature = endRadius; mSegmentLength = length; mPredefinedType = type;
 		}
 		protected override string BuildStringSTEP(ReleaseVersion release)
 		{

@@ -206,12 +206,6 @@ namespace ZenviNia.Ifc
 		public IfcGridTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = value; } }
 
 		internal IfcGrid() : base() { }
-		/// <summary>A grid in host at the placement, of the U and V axes.</summary>
-		public IfcGrid(IfcObjectDefinition host, IfcObjectPlacement placement, IEnumerable<IfcGridAxis> uAxes, IEnumerable<IfcGridAxis> vAxes) : base(host, placement, null)
-		{
-			mUAxes.AddRange(uAxes);
-			mVAxes.AddRange(vAxes);
-		}
 		internal IfcGrid(DatabaseIfc db, IfcGrid g, DuplicateOptions options) : base(db, g, options)
 		{
 			mUAxes.AddRange(g.mUAxes.Select(x => db.Factory.Duplicate(x, options)));
@@ -261,12 +255,6 @@ namespace ZenviNia.Ifc
 		public bool SameSense { get { return mSameSense; } set { mSameSense = value; } }
 
 		internal IfcGridAxis() : base() { }
-		public IfcGridAxis(string tag, IfcCurve curve, bool sameSense) : base(curve.ModelContext)
-		{
-			AxisTag = tag;
-			mAxisCurve = curve;
-			mSameSense = sameSense;
-		}
 		internal IfcGridAxis(DatabaseIfc db, IfcGridAxis a, DuplicateOptions options) : base(db, a)
 		{
 			mAxisTag = a.mAxisTag;
@@ -449,7 +437,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcBuiltElementType : IfcElementType
 	{
 		protected IfcBuiltElementType() : base() { }
-		protected IfcBuiltElementType(DatabaseIfc db) : base(db) { }
 		/// <summary>A type named name whose elements have the material profile (in a set of it named so).</summary>
 		protected IfcBuiltElementType(string name, IfcMaterialProfile materialProfile) : base(materialProfile.ModelContext)
 		{
@@ -506,7 +493,6 @@ namespace ZenviNia.Ifc
 		internal IfcMemberTypeEnum mPredefinedType = IfcMemberTypeEnum.NOTDEFINED;
 		public IfcMemberTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = validPredefinedType(value, ModelContext == null ? ReleaseVersion.IFC4X3 : ModelContext.Release); } }
 		internal IfcMemberType() : base() { }
-		public IfcMemberType(string name, IfcMaterialProfile materialProfile, IfcMemberTypeEnum type) : base(name, materialProfile) { PredefinedType = type; }
 		internal IfcMemberType(DatabaseIfc db, IfcMemberType t, DuplicateOptions options) : base(db, t, options) { PredefinedType = t.mPredefinedType; }
 		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserIfc.EnumToString(mPredefinedType); }
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
@@ -523,12 +509,6 @@ namespace ZenviNia.Ifc
 		internal IfcSlabTypeEnum mPredefinedType = IfcSlabTypeEnum.NOTDEFINED;
 		public IfcSlabTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = validPredefinedType(value, ModelContext == null ? ReleaseVersion.IFC4X3 : ModelContext.Release); } }
 		internal IfcSlabType() : base() { }
-		public IfcSlabType(string name, IfcMaterialLayerSet layerSet, IfcSlabTypeEnum type) : base(layerSet.ModelContext)
-		{
-			Name = name;
-			PredefinedType = type;
-			IfcRelAssociatesMaterial.Associate(layerSet, this);
-		}
 		internal IfcSlabType(DatabaseIfc db, IfcSlabType t, DuplicateOptions options) : base(db, t, options) { PredefinedType = t.mPredefinedType; }
 		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserIfc.EnumToString(mPredefinedType); }
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
@@ -545,12 +525,6 @@ namespace ZenviNia.Ifc
 		internal IfcWallTypeEnum mPredefinedType = IfcWallTypeEnum.NOTDEFINED;
 		public IfcWallTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = validPredefinedType(value, ModelContext == null ? ReleaseVersion.IFC4X3 : ModelContext.Release); } }
 		internal IfcWallType() : base() { }
-		public IfcWallType(string name, IfcMaterialLayerSet layerSet, IfcWallTypeEnum type) : base(layerSet.ModelContext)
-		{
-			Name = name;
-			PredefinedType = type;
-			IfcRelAssociatesMaterial.Associate(layerSet, this);
-		}
 		internal IfcWallType(DatabaseIfc db, IfcWallType t, DuplicateOptions options) : base(db, t, options) { PredefinedType = t.mPredefinedType; }
 		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserIfc.EnumToString(mPredefinedType); }
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
@@ -574,7 +548,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcElementComponent : IfcElement
 	{
 		protected IfcElementComponent() : base() { }
-		protected IfcElementComponent(DatabaseIfc db) : base(db) { }
 		protected IfcElementComponent(DatabaseIfc db, IfcElementComponent c, DuplicateOptions options) : base(db, c, options) { }
 		protected IfcElementComponent(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape representation) : base(host, placement, representation) { }
 	}
@@ -586,7 +559,6 @@ namespace ZenviNia.Ifc
 		internal IfcDiscreteAccessoryTypeEnum mPredefinedType = IfcDiscreteAccessoryTypeEnum.NOTDEFINED;
 		public IfcDiscreteAccessoryTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = validPredefinedType(value, ModelContext == null ? ReleaseVersion.IFC4X3 : ModelContext.Release); } }
 		internal IfcDiscreteAccessory() : base() { }
-		public IfcDiscreteAccessory(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape representation) : base(host, placement, representation) { }
 		internal IfcDiscreteAccessory(DatabaseIfc db, IfcDiscreteAccessory a, DuplicateOptions options) : base(db, a, options) { PredefinedType = a.mPredefinedType; }
 		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + (release < ReleaseVersion.IFC4 ? "" : "," + OptionalEnum.ToStep(mPredefinedType)); }
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
@@ -604,7 +576,6 @@ namespace ZenviNia.Ifc
 		internal IfcBeamTypeEnum mPredefinedType = IfcBeamTypeEnum.NOTDEFINED;
 		public IfcBeamTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = validPredefinedType(value, ModelContext == null ? ReleaseVersion.IFC4X3 : ModelContext.Release); } }
 		internal IfcBeam() : base() { }
-		public IfcBeam(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape representation) : base(host, placement, representation) { }
 		/// <summary>A beam of the type along the line, its profile's y axis towards orientation, at the cardinal point, clipped by the planes (may be null).</summary>
 		public IfcBeam(IfcSpatialStructureElement host, IfcBeamType type, Line line, Vector3d orientation, IfcCardinalPointReference cardinal, List<Plane> clippings)
 			: base(host, type, line, orientation, cardinal, clippings, new List<int>()) { }
@@ -625,7 +596,6 @@ namespace ZenviNia.Ifc
 		internal IfcColumnTypeEnum mPredefinedType = IfcColumnTypeEnum.NOTDEFINED;
 		public IfcColumnTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = validPredefinedType(value, ModelContext == null ? ReleaseVersion.IFC4X3 : ModelContext.Release); } }
 		internal IfcColumn() : base() { }
-		public IfcColumn(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape representation) : base(host, placement, representation) { }
 		/// <summary>A column of the type along the line, its profile's y axis towards orientation, at the cardinal point, clipped by the planes (may be null).</summary>
 		public IfcColumn(IfcSpatialStructureElement host, IfcColumnType type, Line line, Vector3d orientation, IfcCardinalPointReference cardinal, List<Plane> clippings)
 			: base(host, type, line, orientation, cardinal, clippings, new List<int>()) { }
@@ -646,10 +616,6 @@ namespace ZenviNia.Ifc
 		internal IfcMemberTypeEnum mPredefinedType = IfcMemberTypeEnum.NOTDEFINED;
 		public IfcMemberTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = validPredefinedType(value, ModelContext == null ? ReleaseVersion.IFC4X3 : ModelContext.Release); } }
 		internal IfcMember() : base() { }
-		public IfcMember(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape representation) : base(host, placement, representation) { }
-		/// <summary>A member of the type along the line, its profile's y axis towards orientation, at the cardinal point, clipped by the planes (may be null).</summary>
-		public IfcMember(IfcSpatialStructureElement host, IfcMemberType type, Line line, Vector3d orientation, IfcCardinalPointReference cardinal, List<Plane> clippings)
-			: base(host, type, line, orientation, cardinal, clippings, new List<int>()) { }
 		internal IfcMember(DatabaseIfc db, IfcMember m, DuplicateOptions options) : base(db, m, options) { PredefinedType = m.mPredefinedType; }
 		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + (release < ReleaseVersion.IFC4 ? "" : "," + OptionalEnum.ToStep(mPredefinedType)); }
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
@@ -669,7 +635,6 @@ namespace ZenviNia.Ifc
 		public IfcPileTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = value; } }
 		public IfcPileConstructionEnum ConstructionType { get { return mConstructionType; } set { mConstructionType = value; } }
 		internal IfcPile() : base() { }
-		public IfcPile(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape representation) : base(host, placement, representation) { }
 		internal IfcPile(DatabaseIfc db, IfcPile p, DuplicateOptions options) : base(db, p, options)
 		{
 			mPredefinedType = p.mPredefinedType;
@@ -695,7 +660,6 @@ namespace ZenviNia.Ifc
 		internal IfcSlabTypeEnum mPredefinedType = IfcSlabTypeEnum.NOTDEFINED;
 		public IfcSlabTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = validPredefinedType(value, ModelContext == null ? ReleaseVersion.IFC4X3 : ModelContext.Release); } }
 		internal IfcSlab() : base() { }
-		public IfcSlab(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape representation) : base(host, placement, representation) { }
 		internal IfcSlab(DatabaseIfc db, IfcSlab s, DuplicateOptions options) : base(db, s, options) { PredefinedType = s.mPredefinedType; }
 		/// <summary>
 		/// Adds a shell member over the slab's outline at the base of its extrusion (the corners
@@ -741,7 +705,6 @@ namespace ZenviNia.Ifc
 		internal IfcWallTypeEnum mPredefinedType = IfcWallTypeEnum.NOTDEFINED;
 		public IfcWallTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = validPredefinedType(value, ModelContext == null ? ReleaseVersion.IFC4X3 : ModelContext.Release); } }
 		internal IfcWall() : base() { }
-		public IfcWall(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape representation) : base(host, placement, representation) { }
 		internal IfcWall(DatabaseIfc db, IfcWall w, DuplicateOptions options) : base(db, w, options) { PredefinedType = w.mPredefinedType; }
 		/// <summary>
 		/// The wall's axis at its base in world coordinates: the middle line of the longer side of

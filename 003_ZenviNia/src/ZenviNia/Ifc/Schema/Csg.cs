@@ -22,7 +22,6 @@ namespace ZenviNia.Ifc
 			mTreeRootExpression = db.Factory.Duplicate(s.mTreeRootExpression, options);
 		}
 		public IfcCsgSolid(IfcBooleanResult booleanResult) : base(booleanResult.ModelContext) { mTreeRootExpression = booleanResult; }
-		public IfcCsgSolid(IfcCsgPrimitive3D primitive) : base(primitive.ModelContext) { mTreeRootExpression = primitive; }
 
 		protected override string BuildStringSTEP(ReleaseVersion release)
 		{

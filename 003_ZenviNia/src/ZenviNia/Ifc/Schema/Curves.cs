@@ -342,8 +342,6 @@ namespace ZenviNia.Ifc
 			Point3d from = mPnt == null ? Point3d.Origin : mPnt.Location;
 			return new Line(from, from + (mDir == null ? Vector3d.Zero : mDir.Vector));
 		}
-		/// <summary>The point at a parameter: Pnt + t Dir.</summary>
-		internal Point3d PointAt(double t) { return Line().PointAtLength(t * Line().Length); }
 		internal override Curve ToRhinoCurve(double tol, double curveTol) { return new LineCurve(Line()); }
 		internal override void ScaleAllPoints(double factor)
 		{
@@ -505,7 +503,6 @@ namespace ZenviNia.Ifc
 
 		internal IfcEllipse() : base() { }
 		internal IfcEllipse(DatabaseIfc db, IfcEllipse e, DuplicateOptions options) : base(db, e, options) { mSemiAxis1 = e.mSemiAxis1; mSemiAxis2 = e.mSemiAxis2; }
-		public IfcEllipse(IfcAxis2Placement position, double semiAxis1, double semiAxis2) : base(position) { mSemiAxis1 = semiAxis1; mSemiAxis2 = semiAxis2; }
 
 		/// <summary>The ellipse; against its sense its plane is mirrored about X, so it runs the other way.</summary>
 		public Ellipse Ellipse(bool sameSense)
@@ -575,8 +572,6 @@ namespace ZenviNia.Ifc
 		/// <summary>The parameter (NaN when unset); for a conic an angle in the model's plane angle unit.</summary>
 		public double ParameterValue { get; set; } = double.NaN;
 		public IfcTrimmingSelect() { }
-		public IfcTrimmingSelect(double parameter) { ParameterValue = parameter; }
-		public IfcTrimmingSelect(IfcCartesianPoint point) { CartesianPoint = point; }
 		public IfcTrimmingSelect(double parameter, IfcCartesianPoint point) { ParameterValue = parameter; CartesianPoint = point; }
 		/// <summary>The select as a STEP set: "(#12,IFCPARAMETERVALUE(0.))".</summary>
 		internal string STEPString()
@@ -657,14 +652,6 @@ namespace ZenviNia.Ifc
 			mTrim2 = new IfcTrimmingSelect(c.mTrim2.ParameterValue, db.Factory.Duplicate(c.mTrim2.CartesianPoint, options));
 			mSenseAgreement = c.mSenseAgreement;
 			mMasterRepresentation = c.mMasterRepresentation;
-		}
-		public IfcTrimmedCurve(IfcCurve basis, IfcTrimmingSelect trim1, IfcTrimmingSelect trim2, bool senseAgreement, IfcTrimmingPreference master) : base(basis.ModelContext)
-		{
-			mBasisCurve = basis;
-			mTrim1 = trim1;
-			mTrim2 = trim2;
-			mSenseAgreement = senseAgreement;
-			mMasterRepresentation = master;
 		}
 		/// <summary>The trimmed circle of an arc (trimmed by angle and by end point); in 2D when twoD is set.</summary>
 		public IfcTrimmedCurve(DatabaseIfc db, Arc arc, bool twoD) : this(db, arc, twoD, null) { }
@@ -1121,7 +1108,6 @@ namespace ZenviNia.Ifc
 			mSelfIntersect = c.mSelfIntersect;
 		}
 		public IfcIndexedPolyCurve(IfcCartesianPointList points) : base(points.ModelContext) { mPoints = points; }
-		public IfcIndexedPolyCurve(IfcCartesianPointList points, IEnumerable<IfcSegmentIndexSelect> segments) : this(points) { mSegments.AddRange(segments); }
 
 		internal override Curve ToRhinoCurve(double tol, double curveTol)
 		{

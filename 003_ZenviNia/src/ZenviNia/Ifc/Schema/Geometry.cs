@@ -429,7 +429,6 @@ namespace ZenviNia.Ifc
 			Orientation = db.Factory.Duplicate(v.mOrientation, options);
 			mMagnitude = v.mMagnitude;
 		}
-		public IfcVector(IfcDirection orientation, double magnitude) : base(orientation.ModelContext) { Orientation = orientation; mMagnitude = magnitude; }
 		/// <summary>The vector v: its unit direction and its length.</summary>
 		public IfcVector(DatabaseIfc db, Vector3d v) : this(db, v, null) { }
 		/// <summary>genData gets the direction's StepId, then the vector's.</summary>
@@ -793,7 +792,6 @@ namespace ZenviNia.Ifc
 	{
 		internal IfcCartesianTransformationOperator2D() : base() { }
 		internal IfcCartesianTransformationOperator2D(DatabaseIfc db, IfcCartesianTransformationOperator2D o, DuplicateOptions options) : base(db, o, options) { }
-		public IfcCartesianTransformationOperator2D(IfcCartesianPoint origin) : base(origin) { }
 		/// <summary>An operator about the 2D origin.</summary>
 		public IfcCartesianTransformationOperator2D(DatabaseIfc db) : base(new IfcCartesianPoint(db, 0, 0)) { }
 		/// <summary>

@@ -21,7 +21,6 @@ namespace ZenviNia.Ifc
 
 		internal IfcGeometricSet() : base() { }
 		internal IfcGeometricSet(DatabaseIfc db, IfcGeometricSet s, DuplicateOptions options) : base(db, s, options) { mElements.AddRange(s.mElements.Select(x => db.Factory.Duplicate(x, options))); }
-		public IfcGeometricSet(IEnumerable<IfcGeometricSetSelect> elements) : base(elements.First().ModelContext) { mElements.AddRange(elements); }
 
 		/// <summary>The geometry of every element that has some (null when none has).</summary>
 		internal override List<GeometryBase> CollectGeometry(GeometryGenerateOptions options, ref int idxCrv)
@@ -49,7 +48,6 @@ namespace ZenviNia.Ifc
 	{
 		internal IfcGeometricCurveSet() : base() { }
 		internal IfcGeometricCurveSet(DatabaseIfc db, IfcGeometricCurveSet s, DuplicateOptions options) : base(db, s, options) { }
-		public IfcGeometricCurveSet(IEnumerable<IfcGeometricSetSelect> elements) : base(elements) { }
 	}
 
 	public enum IfcTextPath { LEFT, RIGHT, UP, DOWN }
@@ -73,7 +71,6 @@ namespace ZenviNia.Ifc
 			mPlacement = db.Factory.Duplicate(t.mPlacement, options);
 			mPath = t.mPath;
 		}
-		public IfcTextLiteral(string literal, IfcAxis2Placement placement, IfcTextPath path) : base(placement.ModelContext) { mLiteral = literal ?? ""; mPlacement = placement; mPath = path; }
 
 		/// <summary>The box of the text's insertion point.</summary>
 		public override BoundingBox GetBoundingBox(bool accurate, double tol)
@@ -106,7 +103,6 @@ namespace ZenviNia.Ifc
 
 		internal IfcPlanarExtent() : base() { }
 		internal IfcPlanarExtent(DatabaseIfc db, IfcPlanarExtent e, DuplicateOptions options) : base(db, e, options) { mSizeInX = e.mSizeInX; mSizeInY = e.mSizeInY; }
-		public IfcPlanarExtent(DatabaseIfc db, double x, double y) : base(db) { mSizeInX = x; mSizeInY = y; }
 		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.DoubleToString(mSizeInX) + "," + ParserSTEP.DoubleToString(mSizeInY); }
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
@@ -131,11 +127,6 @@ namespace ZenviNia.Ifc
 		{
 			mExtent = db.Factory.Duplicate(t.mExtent, options);
 			mBoxAlignment = t.mBoxAlignment;
-		}
-		public IfcTextLiteralWithExtent(string literal, IfcAxis2Placement placement, IfcTextPath path, IfcPlanarExtent extent, string boxAlignment) : base(literal, placement, path)
-		{
-			mExtent = extent;
-			mBoxAlignment = boxAlignment ?? "";
 		}
 		/// <summary>The box of the text's extent in its placement (its alignment corner at the placement).</summary>
 		public override BoundingBox GetBoundingBox(bool accurate, double tol)
@@ -176,12 +167,6 @@ namespace ZenviNia.Ifc
 			mOuterBoundary = db.Factory.Duplicate(a.mOuterBoundary, options);
 			mInnerBoundaries.AddRange(a.mInnerBoundaries.Select(x => db.Factory.Duplicate(x, options)));
 		}
-		public IfcAnnotationFillArea(IfcCurve outer, IEnumerable<IfcCurve> inner) : base(outer.ModelContext)
-		{
-			mOuterBoundary = outer;
-			if (inner != null)
-				mInnerBoundaries.AddRange(inner);
-		}
 		/// <summary>The boundary curves (the outer first).</summary>
 		internal override List<GeometryBase> CollectGeometry(GeometryGenerateOptions options, ref int idxCrv)
 		{
@@ -215,7 +200,6 @@ namespace ZenviNia.Ifc
 		internal IfcShellBasedSurfaceModel() : base() { }
 		internal IfcShellBasedSurfaceModel(DatabaseIfc db, IfcShellBasedSurfaceModel m, DuplicateOptions options) : base(db, m, options) { mSbsmBoundary.AddRange(m.mSbsmBoundary.Select(x => db.Factory.Duplicate(x, options))); }
 		public IfcShellBasedSurfaceModel(IfcShell shell) : base(shell.ModelContext) { mSbsmBoundary.Add(shell); }
-		public IfcShellBasedSurfaceModel(IEnumerable<IfcShell> shells) : base(shells.First().ModelContext) { mSbsmBoundary.AddRange(shells); }
 
 		/// <summary>The shells' Breps joined into one (null when none has one).</summary>
 		internal override Brep CreateBrep(GeometryGenerateOptions options)

@@ -78,7 +78,6 @@ namespace ZenviNia.Ifc
 
 		internal IfcGroup() : base() { }
 		protected IfcGroup(DatabaseIfc db) : base(db) { }
-		public IfcGroup(DatabaseIfc db, string name) : base(db) { Name = name; }
 		/// <summary>DuplicateDownstream also copies the assignment of the grouped objects.</summary>
 		internal IfcGroup(DatabaseIfc db, IfcGroup g, DuplicateOptions options) : base(db, g, options)
 		{

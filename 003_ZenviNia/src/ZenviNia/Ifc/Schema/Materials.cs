@@ -317,11 +317,6 @@ namespace ZenviNia.Ifc
 		public double TotalThickness { get { return mMaterialLayers.Sum(x => x.LayerThickness); } }
 
 		internal IfcMaterialLayerSet() : base() { }
-		public IfcMaterialLayerSet(string name, IEnumerable<IfcMaterialLayer> layers) : base(layers.First().ModelContext)
-		{
-			mLayerSetName = name;
-			mMaterialLayers.AddRange(layers);
-		}
 		internal IfcMaterialLayerSet(DatabaseIfc db, IfcMaterialLayerSet s, DuplicateOptions options) : base(db, s, options)
 		{
 			mMaterialLayers.AddRange(s.mMaterialLayers.Select(x => db.Factory.Duplicate(x, options)));

@@ -116,9 +116,7 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcFeatureElement : IfcElement
 	{
 		protected IfcFeatureElement() : base() { }
-		protected IfcFeatureElement(DatabaseIfc db) : base(db) { }
 		protected IfcFeatureElement(DatabaseIfc db, IfcFeatureElement e, DuplicateOptions options) : base(db, e, options) { }
-		protected IfcFeatureElement(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape representation) : base(host, placement, representation) { }
 	}
 
 	/// <summary>IfcFeatureElementSubtraction: a feature that removes material.</summary>
@@ -126,9 +124,7 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcFeatureElementSubtraction : IfcFeatureElement
 	{
 		protected IfcFeatureElementSubtraction() : base() { }
-		protected IfcFeatureElementSubtraction(DatabaseIfc db) : base(db) { }
 		protected IfcFeatureElementSubtraction(DatabaseIfc db, IfcFeatureElementSubtraction e, DuplicateOptions options) : base(db, e, options) { }
-		protected IfcFeatureElementSubtraction(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape representation) : base(host, placement, representation) { }
 	}
 
 	/// <summary>

@@ -450,7 +450,6 @@ namespace ZenviNia.Ifc
 
 		internal IfcRoundedRectangleProfileDef() : base() { }
 		internal IfcRoundedRectangleProfileDef(DatabaseIfc db, IfcRoundedRectangleProfileDef p, DuplicateOptions options) : base(db, p, options) { mRoundingRadius = p.mRoundingRadius; }
-		public IfcRoundedRectangleProfileDef(DatabaseIfc db, string name, double xDim, double yDim, double roundingRadius) : base(db, name, xDim, yDim) { mRoundingRadius = roundingRadius; }
 
 		internal override List<ProfileOutline> Outlines()
 		{
@@ -1118,7 +1117,6 @@ namespace ZenviNia.Ifc
 
 		internal IfcCenterLineProfileDef() : base() { }
 		internal IfcCenterLineProfileDef(DatabaseIfc db, IfcCenterLineProfileDef p, DuplicateOptions options) : base(db, p, options) { mThickness = p.mThickness; }
-		public IfcCenterLineProfileDef(string name, IfcBoundedCurve curve, double thickness) : base(name, curve) { mThickness = thickness; mProfileType = IfcProfileTypeEnum.AREA; }
 
 		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.DoubleToString(mThickness); }
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
@@ -1652,7 +1650,6 @@ namespace ZenviNia.Ifc
 		public string Description { get { return mDescription; } set { mDescription = value ?? ""; } }
 
 		protected IfcResourceLevelRelationship() : base() { }
-		protected IfcResourceLevelRelationship(DatabaseIfc db) : base(db) { }
 		protected IfcResourceLevelRelationship(DatabaseIfc db, IfcResourceLevelRelationship r, DuplicateOptions options) : base(db, r) { mName = r.mName; mDescription = r.mDescription; }
 
 		/// <summary>IFC2x3 has no resource relationships: they are left out of its files.</summary>
@@ -1732,13 +1729,6 @@ namespace ZenviNia.Ifc
 			foreach (IfcResourceObjectSelect related in r.mRelatedResourceObjects)
 				mRelatedResourceObjects.Add(db.Factory.Duplicate(related, options));
 		}
-		public IfcExternalReferenceRelationship(BaseClassIfc reference, IfcResourceObjectSelect related) : base(reference.ModelContext)
-		{
-			mRelatingReference = reference;
-			mRelatedResourceObjects.Add(related);
-			if (related is IfcProfileDef profile)
-				linkProfile(profile, true);
-		}
 		protected override void initialize()
 		{
 			base.initialize();
@@ -1806,13 +1796,6 @@ namespace ZenviNia.Ifc
 			mRelatingConstraint = db.Factory.Duplicate(r.mRelatingConstraint, options);
 			foreach (IfcResourceObjectSelect related in r.mRelatedResourceObjects)
 				mRelatedResourceObjects.Add(db.Factory.Duplicate(related, options));
-		}
-		public IfcResourceConstraintRelationship(BaseClassIfc constraint, IfcResourceObjectSelect related) : base(constraint.ModelContext)
-		{
-			mRelatingConstraint = constraint;
-			mRelatedResourceObjects.Add(related);
-			if (related is IfcProfileDef profile)
-				linkProfile(profile, true);
 		}
 		protected override void initialize()
 		{

@@ -43,7 +43,6 @@ namespace ZenviNia.Ifc
 		public IfcUnit Unit { get { return mUnit; } set { mUnit = value; } }
 
 		protected IfcTimeSeries() : base() { }
-		protected IfcTimeSeries(DatabaseIfc db) : base(db) { }
 		protected IfcTimeSeries(DatabaseIfc db, IfcTimeSeries t, DuplicateOptions options) : base(db, t)
 		{
 			mName = t.mName;

@@ -249,7 +249,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcPropertyTemplateDefinition : IfcPropertyDefinition
 	{
 		protected IfcPropertyTemplateDefinition() : base() { }
-		protected IfcPropertyTemplateDefinition(DatabaseIfc db) : base(db) { }
 		protected IfcPropertyTemplateDefinition(DatabaseIfc db, IfcPropertyTemplateDefinition t, DuplicateOptions options) : base(db, t, options) { }
 	}
 
@@ -258,7 +257,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcPropertyTemplate : IfcPropertyTemplateDefinition
 	{
 		protected IfcPropertyTemplate() : base() { }
-		protected IfcPropertyTemplate(DatabaseIfc db) : base(db) { }
 		protected IfcPropertyTemplate(DatabaseIfc db, IfcPropertyTemplate t, DuplicateOptions options) : base(db, t, options) { }
 	}
 
@@ -277,12 +275,6 @@ namespace ZenviNia.Ifc
 		public SET<IfcPropertyTemplate> HasPropertyTemplates { get { return mHasPropertyTemplates; } }
 
 		internal IfcPropertySetTemplate() : base() { }
-		public IfcPropertySetTemplate(DatabaseIfc db, string name, IfcPropertySetTemplateTypeEnum type, string applicableEntity) : base(db)
-		{
-			Name = name;
-			mTemplateType = type;
-			ApplicableEntity = applicableEntity;
-		}
 		internal IfcPropertySetTemplate(DatabaseIfc db, IfcPropertySetTemplate t, DuplicateOptions options) : base(db, t, options)
 		{
 			mTemplateType = t.mTemplateType;

@@ -127,11 +127,6 @@ namespace ZenviNia.Ifc
 		public LIST<IfcObjectDefinition> RelatedObjects { get { return mRelatedObjects; } }
 
 		internal IfcRelNests() : base() { }
-		internal IfcRelNests(IfcObjectDefinition relatingObject, IfcObjectDefinition relatedObject) : base(relatingObject.ModelContext)
-		{
-			RelatingObject = relatingObject;
-			mRelatedObjects.Add(relatedObject);
-		}
 		internal IfcRelNests(DatabaseIfc db, IfcRelNests r, DuplicateOptions options) : base(db, r, options)
 		{
 			DuplicateOptions parts = new DuplicateOptions(options) { DuplicateHost = false };

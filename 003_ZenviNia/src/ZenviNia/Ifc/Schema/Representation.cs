@@ -199,13 +199,6 @@ namespace ZenviNia.Ifc
 		internal IfcShapeRepresentation(DatabaseIfc db, IfcShapeRepresentation r, DuplicateOptions options) : base(db, r, options) { }
 		/// <summary>The Body representation of an item, its RepresentationType from the item's kind.</summary>
 		public IfcShapeRepresentation(IfcRepresentationItem item) : base(item) { SetRepresentationType(item); }
-		public IfcShapeRepresentation(IfcGeometricRepresentationContext context, IfcRepresentationItem item) : base(context, item) { SetRepresentationType(item); }
-		public IfcShapeRepresentation(IfcGeometricRepresentationContext context, IEnumerable<IfcRepresentationItem> items) : base(context, items)
-		{
-			IfcRepresentationItem first = Items.FirstOrDefault();
-			if (first != null)
-				SetRepresentationType(first);
-		}
 		/// <summary>The Body representation of a geometric item.</summary>
 		internal static IfcShapeRepresentation gaz(IfcGeometricRepresentationItem item) { return new IfcShapeRepresentation(item); }
 	}
@@ -216,7 +209,6 @@ namespace ZenviNia.Ifc
 	{
 		protected IfcStyleModel() : base() { }
 		protected IfcStyleModel(IfcRepresentationContext context, IfcStyledItem item) : base(context, item) { }
-		protected IfcStyleModel(IfcRepresentationContext context, IEnumerable<IfcStyledItem> items) : base(context, items) { }
 		protected IfcStyleModel(DatabaseIfc db, IfcStyleModel m, DuplicateOptions options) : base(db, m, options) { }
 	}
 
@@ -244,15 +236,6 @@ namespace ZenviNia.Ifc
 			mDescription = a.mDescription;
 			mProductDefinitional = a.mProductDefinitional;
 			mPartOfProductDefinitionShape = db.Factory.Duplicate(a.mPartOfProductDefinitionShape, options);
-		}
-		public IfcShapeAspect(IEnumerable<IfcShapeModel> representations, string name) : base(representations.First().ModelContext)
-		{
-			mName = name ?? "";
-			foreach (IfcShapeModel model in representations)
-			{
-				mShapeRepresentations.Add(model);
-				model.OfShapeAspect = this;
-			}
 		}
 		protected override string BuildStringSTEP(ReleaseVersion release)
 		{

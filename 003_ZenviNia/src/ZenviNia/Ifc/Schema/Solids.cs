@@ -236,7 +236,6 @@ namespace ZenviNia.Ifc
 			mStartParam = s.mStartParam;
 			mEndParam = s.mEndParam;
 		}
-		public IfcSweptDiskSolid(IfcCurve directrix, double radius) : base(directrix.ModelContext) { mDirectrix = directrix; mRadius = radius; }
 
 		/// <summary>The directrix's box grown by the radius.</summary>
 		public override BoundingBox GetBoundingBox(bool accurate, double tol)
@@ -284,16 +283,6 @@ namespace ZenviNia.Ifc
 		/// <summary>The half space of a plane; genData gets the StepIds made, the half space's last.</summary>
 		public IfcHalfSpaceSolid(DatabaseIfc db, Plane plane, bool agreementFlag, List<int> genData = null) : this(new IfcPlane(db, plane, genData), agreementFlag) { genData?.Add(StepId); }
 
-		/// <summary>The plane bounding the half space, its normal pointing out of the solid; Plane.Unset when the surface is no plane.</summary>
-		internal Plane BoundingPlane()
-		{
-			if (!(mBaseSurface is IfcPlane plane))
-				return Plane.Unset;
-			Plane p = plane.Plane;
-			if (mAgreementFlag)
-				p.Flip();
-			return p;
-		}
 		protected override string BuildStringSTEP(ReleaseVersion release)
 		{
 			return base.BuildStringSTEP(release) + "," + ParserSTEP.ObjToLinkString(mBaseSurface) + "," + ParserSTEP.BoolToString(mAgreementFlag);

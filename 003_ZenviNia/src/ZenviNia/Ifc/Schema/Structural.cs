@@ -1085,7 +1085,6 @@ namespace ZenviNia.Ifc
 		public IfcModulusOfSubgradeReactionSelect TranslationalStiffnessByAreaZ { get; set; }
 
 		internal IfcBoundaryFaceCondition() : base() { }
-		public IfcBoundaryFaceCondition(DatabaseIfc db, string name) : base(db) { Name = name; }
 		internal IfcBoundaryFaceCondition(DatabaseIfc db, IfcBoundaryFaceCondition c, DuplicateOptions options) : base(db, c, options)
 		{
 			TranslationalStiffnessByAreaX = c.TranslationalStiffnessByAreaX;
@@ -1112,7 +1111,6 @@ namespace ZenviNia.Ifc
 		internal string mName = "";
 		public string Name { get { return mName; } set { mName = value ?? ""; } }
 		protected IfcStructuralConnectionCondition() : base() { }
-		protected IfcStructuralConnectionCondition(DatabaseIfc db) : base(db) { }
 		protected IfcStructuralConnectionCondition(DatabaseIfc db, IfcStructuralConnectionCondition c, DuplicateOptions options) : base(db, c) { mName = c.mName; }
 		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserIfc.TextToString(mName); }
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)

@@ -180,13 +180,6 @@ namespace ZenviNia.Ifc
 		public override string StepClassName { get { return ModelContext != null && ModelContext.Release < ReleaseVersion.IFC4 ? "IFCSTRUCTURALPLANARACTION" : base.StepClassName; } }
 
 		internal IfcStructuralSurfaceAction() : base() { }
-		/// <summary>An area force of the load case over the member.</summary>
-		public IfcStructuralSurfaceAction(IfcStructuralLoadCase loadCase, IfcStructuralSurfaceMember member, IfcStructuralLoadPlanarForce force, bool global, bool projected, IfcStructuralSurfaceActivityTypeEnum type)
-			: base(loadCase, member, force, global)
-		{
-			mProjectedOrTrue = projected ? IfcProjectedOrTrueLengthEnum.PROJECTED_LENGTH : IfcProjectedOrTrueLengthEnum.TRUE_LENGTH;
-			mPredefinedType = type;
-		}
 		internal IfcStructuralSurfaceAction(DatabaseIfc db, IfcStructuralSurfaceAction a, DuplicateOptions options) : base(db, a, options)
 		{
 			mProjectedOrTrue = a.mProjectedOrTrue;
@@ -214,8 +207,6 @@ namespace ZenviNia.Ifc
 	{
 		public override string StepClassName { get { return "IFCSTRUCTURALPLANARACTION"; } }
 		internal IfcStructuralPlanarAction() : base() { }
-		public IfcStructuralPlanarAction(IfcStructuralLoadCase loadCase, IfcStructuralSurfaceMember member, IfcStructuralLoadPlanarForce force, bool global, bool projected)
-			: base(loadCase, member, force, global, projected, IfcStructuralSurfaceActivityTypeEnum.CONST) { }
 		internal IfcStructuralPlanarAction(DatabaseIfc db, IfcStructuralPlanarAction a, DuplicateOptions options) : base(db, a, options) { }
 	}
 
@@ -340,7 +331,6 @@ namespace ZenviNia.Ifc
 		public Vector3d PlanarForce { get { return new Vector3d(PlanarForceX, PlanarForceY, PlanarForceZ); } set { mPlanarForceX = value.X; mPlanarForceY = value.Y; mPlanarForceZ = value.Z; } }
 
 		internal IfcStructuralLoadPlanarForce() : base() { }
-		public IfcStructuralLoadPlanarForce(DatabaseIfc db) : base(db) { }
 		internal IfcStructuralLoadPlanarForce(DatabaseIfc db, IfcStructuralLoadPlanarForce f, DuplicateOptions options) : base(db, f, options)
 		{
 			mPlanarForceX = f.mPlanarForceX; mPlanarForceY = f.mPlanarForceY; mPlanarForceZ = f.mPlanarForceZ;
@@ -526,15 +516,6 @@ namespace ZenviNia.Ifc
 		public IfcStructuralAnalysisModel ResultGroupFor { get { return mResultGroupFor; } }
 
 		internal IfcStructuralResultGroup() : base() { }
-		/// <summary>Results of the model for the load group.</summary>
-		public IfcStructuralResultGroup(IfcStructuralAnalysisModel model, string name, IfcAnalysisTheoryTypeEnum theory, IfcStructuralLoadGroup loadGroup, bool linear) : base(model.ModelContext)
-		{
-			Name = name;
-			mTheoryType = theory;
-			mResultForLoadGroup = loadGroup;
-			mIsLinear = linear;
-			model.AddResultGroup(this);
-		}
 		internal IfcStructuralResultGroup(DatabaseIfc db, IfcStructuralResultGroup g, DuplicateOptions options) : base(db, g, options)
 		{
 			mTheoryType = g.mTheoryType;

@@ -39,7 +39,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcBoundedSurface : IfcSurface
 	{
 		protected IfcBoundedSurface() : base() { }
-		protected IfcBoundedSurface(DatabaseIfc db) : base(db) { }
 		protected IfcBoundedSurface(DatabaseIfc db, IfcBoundedSurface s, DuplicateOptions options) : base(db, s, options) { }
 	}
 
@@ -71,7 +70,6 @@ namespace ZenviNia.Ifc
 
 		internal IfcPlane() : base() { }
 		internal IfcPlane(DatabaseIfc db, IfcPlane p, DuplicateOptions options) : base(db, p, options) { }
-		public IfcPlane(IfcAxis2Placement3D position) : base(position) { }
 		/// <summary>The IFC plane of a Rhino plane; genData gets the StepIds made, the plane's last.</summary>
 		public IfcPlane(DatabaseIfc db, Plane plane, List<int> genData) : base(new IfcAxis2Placement3D(db, plane, genData)) { genData?.Add(StepId); }
 

@@ -57,7 +57,6 @@ namespace ZenviNia.Ifc
 
 		internal IfcExtrudedAreaSolidTapered() : base() { }
 		internal IfcExtrudedAreaSolidTapered(DatabaseIfc db, IfcExtrudedAreaSolidTapered s, DuplicateOptions options) : base(db, s, options) { mEndSweptArea = db.Factory.Duplicate(s.mEndSweptArea, options); }
-		public IfcExtrudedAreaSolidTapered(IfcProfileDef start, IfcAxis2Placement3D position, double depth, IfcProfileDef end) : base(start, position, depth) { mEndSweptArea = end; }
 
 		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.ObjToLinkString(mEndSweptArea); }
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
@@ -156,12 +155,6 @@ namespace ZenviNia.Ifc
 			mSpineCurve = db.Factory.Duplicate(s.mSpineCurve, options);
 			mCrossSections.AddRange(s.mCrossSections.Select(x => db.Factory.Duplicate(x, options)));
 			mCrossSectionPositions.AddRange(s.mCrossSectionPositions.Select(x => db.Factory.Duplicate(x, options)));
-		}
-		public IfcSectionedSpine(IfcCompositeCurve spineCurve, IEnumerable<IfcProfileDef> crossSections, IEnumerable<IfcAxis2Placement3D> positions) : base(spineCurve.ModelContext)
-		{
-			mSpineCurve = spineCurve;
-			mCrossSections.AddRange(crossSections);
-			mCrossSectionPositions.AddRange(positions);
 		}
 
 		protected override string BuildStringSTEP(ReleaseVersion release)

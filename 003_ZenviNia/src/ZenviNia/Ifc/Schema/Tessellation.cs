@@ -359,7 +359,6 @@ namespace ZenviNia.Ifc
 		public LIST<IfcPresentationItem> Maps { get { return mMaps; } }
 
 		protected IfcTextureCoordinate() : base() { }
-		protected IfcTextureCoordinate(DatabaseIfc db) : base(db) { }
 		protected IfcTextureCoordinate(DatabaseIfc db, IfcTextureCoordinate t, DuplicateOptions options) : base(db, t, options)
 		{
 			mMaps.AddRange(t.mMaps.Select(x => db.Factory.Duplicate(x, options)));

@@ -860,7 +860,6 @@ namespace ZenviNia.Ifc
 	{
 		internal IfcOpenShell() : base() { }
 		internal IfcOpenShell(DatabaseIfc db, IfcOpenShell s, DuplicateOptions options) : base(db, s, options) { }
-		public IfcOpenShell(IEnumerable<IfcFace> faces) : base(faces) { }
 		internal IfcOpenShell(DatabaseIfc db, Mesh mesh, GeometryToIfcOptions options) : base(db, mesh, options) { }
 	}
 }
