@@ -11,9 +11,7 @@ namespace ZenviNia.Ifc
 	public partial class IfcPerson : BaseClassIfc
 	{
 		internal string mIdentification = "", mFamilyName = "", mGivenName = "";
-		public string Identification { get { return mIdentification; } set { mIdentification = value ?? ""; } }
 		public string FamilyName { get { return mFamilyName; } set { mFamilyName = value ?? ""; } }
-		public string GivenName { get { return mGivenName; } set { mGivenName = value ?? ""; } }
 
 		internal IfcPerson() : base() { }
 		internal IfcPerson(DatabaseIfc db, string familyName) : base(db) { FamilyName = familyName; }
@@ -55,9 +53,7 @@ namespace ZenviNia.Ifc
 	public partial class IfcOrganization : BaseClassIfc
 	{
 		internal string mIdentification = "", mName = "", mDescription = "";
-		public string Identification { get { return mIdentification; } set { mIdentification = value ?? ""; } }
 		public string Name { get { return mName; } set { mName = value ?? ""; } }
-		public string Description { get { return mDescription; } set { mDescription = value ?? ""; } }
 
 		internal IfcOrganization() : base() { }
 		internal IfcOrganization(DatabaseIfc db, string name) : base(db) { Name = name; }
@@ -100,8 +96,6 @@ namespace ZenviNia.Ifc
 	{
 		internal IfcPerson mThePerson = null;
 		internal IfcOrganization mTheOrganization = null;
-		public IfcPerson ThePerson { get { return mThePerson; } }
-		public IfcOrganization TheOrganization { get { return mTheOrganization; } }
 
 		internal IfcPersonAndOrganization() : base() { }
 		internal IfcPersonAndOrganization(IfcPerson person, IfcOrganization organization) : base(person.ModelContext)
@@ -144,10 +138,6 @@ namespace ZenviNia.Ifc
 	{
 		internal IfcOrganization mApplicationDeveloper = null;
 		internal string mVersion = "", mApplicationFullName = "", mApplicationIdentifier = "";
-		public IfcOrganization ApplicationDeveloper { get { return mApplicationDeveloper; } }
-		public string Version { get { return mVersion; } }
-		public string ApplicationFullName { get { return mApplicationFullName; } }
-		public string ApplicationIdentifier { get { return mApplicationIdentifier; } }
 
 		internal IfcApplication() : base() { }
 		internal IfcApplication(IfcOrganization developer, string version, string fullName, string identifier) : base(developer.ModelContext)

@@ -79,8 +79,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcAlignmentParameterSegment : BaseClassIfc
 	{
 		internal string mStartTag = "", mEndTag = "";
-		public string StartTag { get { return mStartTag; } set { mStartTag = value ?? ""; } }
-		public string EndTag { get { return mEndTag; } set { mEndTag = value ?? ""; } }
 
 		protected IfcAlignmentParameterSegment() : base() { }
 		protected IfcAlignmentParameterSegment(DatabaseIfc db, IfcAlignmentParameterSegment s, DuplicateOptions options) : base(db, s) { mStartTag = s.mStartTag; mEndTag = s.mEndTag; }
@@ -117,12 +115,7 @@ namespace ZenviNia.Ifc
 		internal IfcCartesianPoint mStartPoint;
 		internal double mStartDirection, mStartRadiusOfCurvature, mEndRadiusOfCurvature, mSegmentLength, mGravityCenterLineHeight = double.NaN;
 		internal IfcAlignmentHorizontalSegmentTypeEnum mPredefinedType = IfcAlignmentHorizontalSegmentTypeEnum.LINE;
-		public IfcCartesianPoint StartPoint { get { return mStartPoint; } set { mStartPoint = value; } }
-		public double StartDirection { get { return mStartDirection; } set { mStartDirection = value; } }
-		public double StartRadiusOfCurvature { get { return mStartRadiusOfCurvature; } set { mStartRadiusOfCurvature = value; } }
-		public double EndRadiusOfCurvature { get { return mEndRadiusOfCurvature; } set { mEndRadiusOfCurvature = value; } }
 		public double SegmentLength { get { return mSegmentLength; } set { mSegmentLength = value; } }
-		public double GravityCenterLineHeight { get { return mGravityCenterLineHeight; } set { mGravityCenterLineHeight = value; } }
 		public IfcAlignmentHorizontalSegmentTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = value; } }
 
 		internal IfcAlignmentHorizontalSegment() : base() { }
@@ -185,9 +178,6 @@ namespace ZenviNia.Ifc
 		internal double mSegmentStart, mSegmentLength;
 		internal IfcCurve mParentCurve;
 		public IfcPlacement Placement { get { return mPlacement; } set { mPlacement = value; } }
-		public double SegmentStart { get { return mSegmentStart; } set { mSegmentStart = value; } }
-		public double SegmentLength { get { return mSegmentLength; } set { mSegmentLength = value; } }
-		public IfcCurve ParentCurve { get { return mParentCurve; } set { mParentCurve = value; } }
 
 		internal IfcCurveSegment() : base() { }
 		internal IfcCurveSegment(DatabaseIfc db, IfcCurveSegment s, DuplicateOptions options) : base(db, s, options)

@@ -22,7 +22,6 @@ namespace ZenviNia.Ifc
 		internal IfcBSplineCurveForm mCurveForm = IfcBSplineCurveForm.UNSPECIFIED;
 		internal IfcLogicalEnum mClosedCurve = IfcLogicalEnum.UNKNOWN, mSelfIntersect = IfcLogicalEnum.UNKNOWN;
 
-		public int Degree { get { return mDegree; } }
 		public LIST<IfcCartesianPoint> ControlPointsList { get { return mControlPointsList; } }
 
 		protected IfcBSplineCurve() : base() { }

@@ -170,7 +170,6 @@ namespace ZenviNia.Ifc
 	public partial class IfcBuildingStorey : IfcSpatialStructureElement
 	{
 		internal double mElevation = double.NaN;
-		public double Elevation { get { return mElevation; } set { mElevation = value; } }
 		/// <summary>The storey's plane: its placement's plane, or the world XY plane at its elevation when it has no placement.</summary>
 		internal Plane mPlacementPlane
 		{
@@ -250,9 +249,6 @@ namespace ZenviNia.Ifc
 		internal IfcCurve mAxisCurve = null;
 		internal bool mSameSense = true;
 		internal IfcGrid mPartOfGrid = null;
-		public string AxisTag { get { return mAxisTag; } set { mAxisTag = value ?? ""; } }
-		public IfcCurve AxisCurve { get { return mAxisCurve; } set { mAxisCurve = value; } }
-		public bool SameSense { get { return mSameSense; } set { mSameSense = value; } }
 
 		internal IfcGridAxis() : base() { }
 		internal IfcGridAxis(DatabaseIfc db, IfcGridAxis a, DuplicateOptions options) : base(db, a)
@@ -302,8 +298,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcContext
 	{
 		internal SET<IfcRelDeclares> mDeclares = new SET<IfcRelDeclares>();
-		/// <summary>The relationships declaring the context's types and property definitions; kept by them.</summary>
-		public SET<IfcRelDeclares> Declares { get { return mDeclares; } }
 	}
 
 	/// <summary>IfcRelDeclares (IFC4): the definitions (types, property templates) a context declares. Left out of IFC2x3 files.</summary>
@@ -361,10 +355,7 @@ namespace ZenviNia.Ifc
 		internal string mApplicableOccurrence = "";
 		internal SET<IfcPropertySetDefinition> mHasPropertySets = new SET<IfcPropertySetDefinition>();
 		internal IfcRelDefinesByType mTypes = null;
-		public string ApplicableOccurrence { get { return mApplicableOccurrence; } set { mApplicableOccurrence = value ?? ""; } }
 		public SET<IfcPropertySetDefinition> HasPropertySets { get { return mHasPropertySets; } }
-		/// <summary>The relationship typing objects by this type; kept by the relationship.</summary>
-		public IfcRelDefinesByType Types { get { return mTypes; } }
 
 		protected IfcTypeObject() : base() { }
 		protected IfcTypeObject(DatabaseIfc db) : base(db) { }
@@ -393,8 +384,6 @@ namespace ZenviNia.Ifc
 	{
 		internal LIST<IfcRepresentationMap> mRepresentationMaps = new LIST<IfcRepresentationMap>();
 		internal string mTag = "";
-		public LIST<IfcRepresentationMap> RepresentationMaps { get { return mRepresentationMaps; } }
-		public string Tag { get { return mTag; } set { mTag = value ?? ""; } }
 
 		protected IfcTypeProduct() : base() { }
 		protected IfcTypeProduct(DatabaseIfc db) : base(db) { }
@@ -420,7 +409,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcElementType : IfcTypeProduct
 	{
 		internal string mElementType = "";
-		public string ElementType { get { return mElementType; } set { mElementType = value ?? ""; } }
 		protected IfcElementType() : base() { }
 		protected IfcElementType(DatabaseIfc db) : base(db) { }
 		protected IfcElementType(DatabaseIfc db, IfcElementType t, DuplicateOptions options) : base(db, t, options) { mElementType = t.mElementType; }
@@ -633,7 +621,6 @@ namespace ZenviNia.Ifc
 		internal IfcPileTypeEnum mPredefinedType = IfcPileTypeEnum.NOTDEFINED;
 		internal IfcPileConstructionEnum mConstructionType = IfcPileConstructionEnum.NOTDEFINED;
 		public IfcPileTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = value; } }
-		public IfcPileConstructionEnum ConstructionType { get { return mConstructionType; } set { mConstructionType = value; } }
 		internal IfcPile() : base() { }
 		internal IfcPile(DatabaseIfc db, IfcPile p, DuplicateOptions options) : base(db, p, options)
 		{
@@ -746,8 +733,6 @@ namespace ZenviNia.Ifc
 	{
 		internal SET<IfcRelConnectsStructuralElement> mHasStructuralMember = new SET<IfcRelConnectsStructuralElement>();
 		BoundingBox mBoundingBox = BoundingBox.Unset;
-		/// <summary>The structural members representing this element; kept by the relationships.</summary>
-		public SET<IfcRelConnectsStructuralElement> HasStructuralMember { get { return mHasStructuralMember; } }
 		/// <summary>The structural members representing this element.</summary>
 		public List<IfcStructuralMember> AnalyticalMembers { get { return mHasStructuralMember.Select(x => x.RelatedStructuralMember).Where(x => x != null).ToList(); } }
 		/// <summary>Whether the element's body is described by faces (a brep, a face based or tessellated model) rather than a sweep.</summary>

@@ -14,7 +14,6 @@ namespace ZenviNia.Ifc
 	{
 		/// <summary>IfcCsgSelect: an IfcBooleanResult or an IfcCsgPrimitive3D.</summary>
 		internal IfcGeometricRepresentationItem mTreeRootExpression = null;
-		public IfcGeometricRepresentationItem TreeRootExpression { get { return mTreeRootExpression; } }
 
 		internal IfcCsgSolid() : base() { }
 		internal IfcCsgSolid(DatabaseIfc db, IfcCsgSolid s, DuplicateOptions options) : base(db, s, options)
@@ -59,7 +58,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcCsgPrimitive3D : IfcGeometricRepresentationItem, IfcBooleanOperand
 	{
 		internal IfcAxis2Placement3D mPosition = null;
-		public IfcAxis2Placement3D Position { get { return mPosition; } set { mPosition = value; } }
 
 		protected IfcCsgPrimitive3D() : base() { }
 		protected IfcCsgPrimitive3D(DatabaseIfc db, IfcCsgPrimitive3D p, DuplicateOptions options) : base(db, p, options)
@@ -96,8 +94,6 @@ namespace ZenviNia.Ifc
 	public partial class IfcRightCircularCylinder : IfcCsgPrimitive3D
 	{
 		internal double mHeight = 0, mRadius = 0;
-		public double Height { get { return mHeight; } set { mHeight = value; } }
-		public double Radius { get { return mRadius; } set { mRadius = value; } }
 
 		internal IfcRightCircularCylinder() : base() { }
 		internal IfcRightCircularCylinder(DatabaseIfc db, IfcRightCircularCylinder c, DuplicateOptions options) : base(db, c, options)

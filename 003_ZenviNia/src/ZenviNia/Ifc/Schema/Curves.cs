@@ -326,7 +326,6 @@ namespace ZenviNia.Ifc
 		internal IfcVector mDir = null;
 
 		public IfcCartesianPoint Pnt { get { return mPnt; } set { mPnt = value; } }
-		public IfcVector Dir { get { return mDir; } set { mDir = value; } }
 
 		internal IfcLine() : base() { }
 		internal IfcLine(DatabaseIfc db, IfcLine l, DuplicateOptions options) : base(db, l, options)
@@ -440,7 +439,6 @@ namespace ZenviNia.Ifc
 	public partial class IfcCircle : IfcConic
 	{
 		internal double mRadius = 0;
-		public double Radius { get { return mRadius; } set { mRadius = value; } }
 		/// <summary>The circle in model coordinates.</summary>
 		public Circle Circle { get { return new Circle(Plane(), mRadius); } }
 
@@ -642,7 +640,6 @@ namespace ZenviNia.Ifc
 		public IfcTrimmingSelect Trim1 { get { return mTrim1; } set { mTrim1 = value; } }
 		public IfcTrimmingSelect Trim2 { get { return mTrim2; } set { mTrim2 = value; } }
 		public bool SenseAgreement { get { return mSenseAgreement; } set { mSenseAgreement = value; } }
-		public IfcTrimmingPreference MasterRepresentation { get { return mMasterRepresentation; } set { mMasterRepresentation = value; } }
 
 		internal IfcTrimmedCurve() : base() { }
 		internal IfcTrimmedCurve(DatabaseIfc db, IfcTrimmedCurve c, DuplicateOptions options) : base(db, c, options)
@@ -892,7 +889,6 @@ namespace ZenviNia.Ifc
 		internal bool mSameSense = true;
 		internal IfcCurve mParentCurve = null;
 
-		public bool SameSense { get { return mSameSense; } set { mSameSense = value; } }
 		public IfcCurve ParentCurve { get { return mParentCurve; } set { mParentCurve = value; } }
 
 		internal IfcCompositeCurveSegment() : base() { }
@@ -961,7 +957,6 @@ namespace ZenviNia.Ifc
 		internal IfcLogicalEnum mSelfIntersect = IfcLogicalEnum.UNKNOWN;
 
 		public LIST<IfcSegment> Segments { get { return mSegments; } }
-		public IfcLogicalEnum SelfIntersect { get { return mSelfIntersect; } set { mSelfIntersect = value; } }
 
 		internal IfcCompositeCurve() : base() { }
 		internal IfcCompositeCurve(DatabaseIfc db) : base(db) { }
@@ -1098,7 +1093,6 @@ namespace ZenviNia.Ifc
 		internal IfcLogicalEnum mSelfIntersect = IfcLogicalEnum.UNKNOWN;
 
 		public IfcCartesianPointList Points { get { return mPoints; } set { mPoints = value; } }
-		public List<IfcSegmentIndexSelect> Segments { get { return mSegments; } }
 
 		internal IfcIndexedPolyCurve() : base() { }
 		internal IfcIndexedPolyCurve(DatabaseIfc db, IfcIndexedPolyCurve c, DuplicateOptions options) : base(db, c, options)

@@ -298,7 +298,6 @@ namespace ZenviNia.Ifc
 		public HashSet<IfcGeometricRepresentationItem> ReferencedBy { get { return mReferencedBy; } }
 		/// <summary>The direction ratios (Z 0 for a 2D direction).</summary>
 		public Vector3d Vector3d { get { return new Vector3d(mX, mY, Is2D ? 0 : mZ); } }
-		public Vector2d Vector2d { get { return new Vector2d(mX, mY); } }
 		public List<double> DirectionRatios { get { return Is2D ? new List<double>() { mX, mY } : new List<double>() { mX, mY, mZ }; } }
 
 		internal IfcDirection() : base() { }
@@ -411,7 +410,6 @@ namespace ZenviNia.Ifc
 				value?.mReferencedBy.Add(this);
 			}
 		}
-		public double Magnitude { get { return mMagnitude; } set { mMagnitude = value; } }
 		/// <summary>The vector: the unit orientation times the magnitude.</summary>
 		public Vector3d Vector
 		{
@@ -492,7 +490,6 @@ namespace ZenviNia.Ifc
 	{
 		internal IfcCartesianPoint mLocationPoint = null;
 
-		public IfcCartesianPoint Location { get { return mLocationPoint; } set { mLocationPoint = value; } }
 		/// <summary>The location as a point (the origin when there is none).</summary>
 		internal Point3d mLocation { get { return mLocationPoint == null ? Point3d.Origin : mLocationPoint.Location; } }
 
@@ -738,7 +735,6 @@ namespace ZenviNia.Ifc
 
 		public IfcDirection Axis1 { get { return mAxis1; } set { mAxis1 = value; } }
 		public IfcDirection Axis2 { get { return mAxis2; } set { mAxis2 = value; } }
-		public IfcCartesianPoint LocalOrigin { get { return mLocalOrigin; } set { mLocalOrigin = value; } }
 		/// <summary>The scale (1 when unset).</summary>
 		public double Scale { get { return double.IsNaN(mScale) ? 1 : mScale; } set { mScale = value; } }
 
@@ -888,9 +884,6 @@ namespace ZenviNia.Ifc
 		internal double mXDim = 0, mYDim = 0, mZDim = 0;
 
 		public IfcCartesianPoint Corner { get { return mCorner; } set { mCorner = value; } }
-		public double XDim { get { return mXDim; } set { mXDim = value; } }
-		public double YDim { get { return mYDim; } set { mYDim = value; } }
-		public double ZDim { get { return mZDim; } set { mZDim = value; } }
 
 		internal IfcBoundingBox() : base() { }
 		internal IfcBoundingBox(DatabaseIfc db, IfcBoundingBox b, DuplicateOptions options) : base(db, b, options)

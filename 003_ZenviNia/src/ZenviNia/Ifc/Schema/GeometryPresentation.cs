@@ -60,9 +60,7 @@ namespace ZenviNia.Ifc
 		internal IfcAxis2Placement mPlacement = null;
 		internal IfcTextPath mPath = IfcTextPath.RIGHT;
 
-		public string Literal { get { return mLiteral; } set { mLiteral = value ?? ""; } }
 		public IfcAxis2Placement Placement { get { return mPlacement; } set { mPlacement = value; } }
-		public IfcTextPath Path { get { return mPath; } set { mPath = value; } }
 
 		internal IfcTextLiteral() : base() { }
 		internal IfcTextLiteral(DatabaseIfc db, IfcTextLiteral t, DuplicateOptions options) : base(db, t, options)
@@ -119,9 +117,6 @@ namespace ZenviNia.Ifc
 		internal IfcPlanarExtent mExtent = null;
 		internal string mBoxAlignment = "bottom-left";
 
-		public IfcPlanarExtent Extent { get { return mExtent; } set { mExtent = value; } }
-		public string BoxAlignment { get { return mBoxAlignment; } set { mBoxAlignment = value ?? ""; } }
-
 		internal IfcTextLiteralWithExtent() : base() { }
 		internal IfcTextLiteralWithExtent(DatabaseIfc db, IfcTextLiteralWithExtent t, DuplicateOptions options) : base(db, t, options)
 		{
@@ -159,7 +154,6 @@ namespace ZenviNia.Ifc
 		internal SET<IfcCurve> mInnerBoundaries = new SET<IfcCurve>();
 
 		public IfcCurve OuterBoundary { get { return mOuterBoundary; } set { mOuterBoundary = value; } }
-		public SET<IfcCurve> InnerBoundaries { get { return mInnerBoundaries; } }
 
 		internal IfcAnnotationFillArea() : base() { }
 		internal IfcAnnotationFillArea(DatabaseIfc db, IfcAnnotationFillArea a, DuplicateOptions options) : base(db, a, options)
@@ -237,7 +231,6 @@ namespace ZenviNia.Ifc
 	public partial class IfcFaceBasedSurfaceModel : IfcGeometricRepresentationItem
 	{
 		internal SET<IfcConnectedFaceSet> mFbsmFaces = new SET<IfcConnectedFaceSet>();
-		public SET<IfcConnectedFaceSet> FbsmFaces { get { return mFbsmFaces; } }
 
 		internal IfcFaceBasedSurfaceModel() : base() { }
 		internal IfcFaceBasedSurfaceModel(DatabaseIfc db, IfcFaceBasedSurfaceModel m, DuplicateOptions options) : base(db, m, options) { mFbsmFaces.AddRange(m.mFbsmFaces.Select(x => db.Factory.Duplicate(x, options))); }
@@ -470,8 +463,6 @@ namespace ZenviNia.Ifc
 		internal string mName = "", mDescription = "", mIdentifier = "";
 		internal SET<IfcLayeredItem> mAssignedItems = new SET<IfcLayeredItem>();
 
-		public string Name { get { return mName; } set { mName = value ?? ""; } }
-		public string Description { get { return mDescription; } set { mDescription = value ?? ""; } }
 		public string Identifier { get { return mIdentifier; } set { mIdentifier = value ?? ""; } }
 		public SET<IfcLayeredItem> AssignedItems { get { return mAssignedItems; } }
 

@@ -37,17 +37,11 @@ namespace ZenviNia.Ifc
 	{
 		internal SET<IfcRelAssociates> mHasAssociations = new SET<IfcRelAssociates>();
 		internal SET<IfcRelAssigns> mHasAssignments = new SET<IfcRelAssigns>();
-		/// <summary>The associations (materials, classifications …) of this object; kept by the relationships.</summary>
-		public SET<IfcRelAssociates> HasAssociations { get { return mHasAssociations; } }
-		/// <summary>The assignments (to groups …) of this object; kept by the relationships.</summary>
-		public SET<IfcRelAssigns> HasAssignments { get { return mHasAssignments; } }
 	}
 
 	public abstract partial class IfcSpatialElement
 	{
 		internal SET<IfcRelServicesBuildings> mServicedBySystems = new SET<IfcRelServicesBuildings>();
-		/// <summary>The systems that serve this spatial element; kept by the relationships.</summary>
-		public SET<IfcRelServicesBuildings> ServicedBySystems { get { return mServicedBySystems; } }
 
 		/// <summary>
 		/// The structural analysis model that serves this spatial element, null when there is
@@ -93,8 +87,6 @@ namespace ZenviNia.Ifc
 			else
 				mIsGroupedBy[0].RelatedObjects.Add(related);
 		}
-		/// <summary>The objects assigned to this group.</summary>
-		internal IEnumerable<IfcObjectDefinition> Related { get { return mIsGroupedBy.SelectMany(x => x.RelatedObjects); } }
 	}
 
 	/// <summary>IfcSystem: a group of objects that serve a purpose together, serving buildings (ServicesBuildings).</summary>
@@ -103,7 +95,6 @@ namespace ZenviNia.Ifc
 	{
 		internal const string JSON_PREDEFINEDTYPE = "PredefinedType";
 		internal SET<IfcRelServicesBuildings> mServicesBuildings = new SET<IfcRelServicesBuildings>();
-		public SET<IfcRelServicesBuildings> ServicesBuildings { get { return mServicesBuildings; } }
 
 		internal IfcSystem() : base() { }
 		/// <summary>A system named name that serves the facility.</summary>
@@ -137,7 +128,6 @@ namespace ZenviNia.Ifc
 				value?.mServicesBuildings.Add(this);
 			}
 		}
-		public SET<IfcSpatialElement> RelatedBuildings { get { return mRelatedBuildings; } }
 
 		internal IfcRelServicesBuildings() : base() { }
 		internal IfcRelServicesBuildings(IfcSystem system, IfcSpatialElement building) : base(system.ModelContext)
@@ -191,7 +181,6 @@ namespace ZenviNia.Ifc
 		internal IfcObjectTypeEnum? mRelatedObjectsType = null;
 
 		public SET<IfcObjectDefinition> RelatedObjects { get { return mRelatedObjects; } }
-		public IfcObjectTypeEnum? RelatedObjectsType { get { return mRelatedObjectsType; } set { mRelatedObjectsType = value; } }
 
 		protected IfcRelAssigns() : base() { }
 		protected IfcRelAssigns(DatabaseIfc db) : base(db) { }
@@ -495,8 +484,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcObject
 	{
 		internal IfcRelDefinesByType mIsTypedBy = null;
-		/// <summary>The relationship that gives this object its type; kept by the relationship.</summary>
-		public IfcRelDefinesByType IsTypedBy { get { return mIsTypedBy; } }
 		/// <summary>The type object of this object, null when it has none.</summary>
 		public IfcTypeObject RelatingType() { return mIsTypedBy?.RelatingType; }
 	}
@@ -504,14 +491,10 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcObjectDefinition
 	{
 		internal SET<IfcRelDefinesByProperties> mIsDefinedBy = new SET<IfcRelDefinesByProperties>();
-		/// <summary>The property sets of this object (through the relationships).</summary>
-		public SET<IfcRelDefinesByProperties> IsDefinedBy { get { return mIsDefinedBy; } }
 	}
 
 	public abstract partial class IfcPropertySetDefinition
 	{
 		internal SET<IfcRelDefinesByProperties> mDefinesOccurrence = new SET<IfcRelDefinesByProperties>();
-		/// <summary>The relationships applying this property set to objects.</summary>
-		public SET<IfcRelDefinesByProperties> DefinesOccurrence { get { return mDefinesOccurrence; } }
 	}
 }

@@ -96,9 +96,7 @@ namespace ZenviNia.Ifc
 		internal IfcRelNests mNests = null;
 
 		public SET<IfcRelAggregates> IsDecomposedBy { get { return mIsDecomposedBy; } }
-		public IfcRelAggregates Decomposes { get { return mDecomposes; } }
 		public SET<IfcRelNests> IsNestedBy { get { return mIsNestedBy; } }
-		public IfcRelNests Nests { get { return mNests; } }
 
 		protected IfcObjectDefinition() : base() { }
 		protected IfcObjectDefinition(DatabaseIfc db) : base(db) { }
@@ -192,9 +190,6 @@ namespace ZenviNia.Ifc
 		internal SET<BaseClassIfc> mRepresentationContexts = new SET<BaseClassIfc>();
 		internal IfcUnitAssignment mUnitsInContext = null;
 
-		public string ObjectType { get { return mObjectType; } set { mObjectType = value ?? ""; } }
-		public string LongName { get { return mLongName; } set { mLongName = value ?? ""; } }
-		public string Phase { get { return mPhase; } set { mPhase = value ?? ""; } }
 		public SET<BaseClassIfc> RepresentationContexts { get { return mRepresentationContexts; } }
 		/// <summary>The model's units; setting those of the model's context sets its ScaleSI.</summary>
 		public IfcUnitAssignment UnitsInContext
@@ -289,8 +284,6 @@ namespace ZenviNia.Ifc
 		/// <summary>Seconds since 1970-01-01 UTC (IfcTimeStamp); int.MinValue when unset.</summary>
 		internal int mLastModifiedDate = int.MinValue, mCreationDate = 0;
 
-		public IfcPersonAndOrganization OwningUser { get { return mOwningUser; } }
-		public IfcApplication OwningApplication { get { return mOwningApplication; } }
 		public IfcChangeActionEnum ChangeAction { get { return mChangeAction; } set { mChangeAction = value; } }
 		public DateTime CreationDate
 		{

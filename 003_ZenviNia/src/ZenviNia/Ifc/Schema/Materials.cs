@@ -43,9 +43,6 @@ namespace ZenviNia.Ifc
 	{
 		internal SET<IfcRelAssociatesMaterial> mAssociatedTo = new SET<IfcRelAssociatesMaterial>();
 		internal SET<IfcMaterialProperties> mHasProperties = new SET<IfcMaterialProperties>();
-		/// <summary>The relationships associating it with objects; kept by the relationships.</summary>
-		public SET<IfcRelAssociatesMaterial> AssociatedTo { get { return mAssociatedTo; } }
-		public SET<IfcMaterialProperties> HasProperties { get { return mHasProperties; } }
 
 		protected IfcMaterialDefinition() : base() { }
 		protected IfcMaterialDefinition(DatabaseIfc db) : base(db) { }
@@ -263,8 +260,6 @@ namespace ZenviNia.Ifc
 		public IfcMaterial Material { get { return mMaterial; } set { mMaterial = value; } }
 		public double LayerThickness { get { return mLayerThickness; } set { mLayerThickness = value; } }
 		public string Name { get { return mName; } set { mName = value ?? ""; } }
-		/// <summary>The layer set this layer is in; kept by the set.</summary>
-		public IfcMaterialLayerSet ToMaterialLayerSet { get { return mToMaterialLayerSet; } }
 
 		internal IfcMaterialLayer() : base() { }
 		/// <summary>A layer of the material, thickness thick, named name.</summary>
@@ -313,7 +308,6 @@ namespace ZenviNia.Ifc
 		internal string mLayerSetName = "", mDescription = "";
 
 		public LIST<IfcMaterialLayer> MaterialLayers { get { return mMaterialLayers; } }
-		public string LayerSetName { get { return mLayerSetName; } set { mLayerSetName = value ?? ""; } }
 		public double TotalThickness { get { return mMaterialLayers.Sum(x => x.LayerThickness); } }
 
 		internal IfcMaterialLayerSet() : base() { }
@@ -352,8 +346,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcMaterialUsageDefinition : BaseClassIfc, IfcMaterialSelect
 	{
 		internal SET<IfcRelAssociatesMaterial> mAssociatedTo = new SET<IfcRelAssociatesMaterial>();
-		/// <summary>The relationships associating it with objects; kept by the relationships.</summary>
-		public SET<IfcRelAssociatesMaterial> AssociatedTo { get { return mAssociatedTo; } }
 		protected IfcMaterialUsageDefinition() : base() { }
 		protected IfcMaterialUsageDefinition(DatabaseIfc db) : base(db) { }
 		protected IfcMaterialUsageDefinition(DatabaseIfc db, IfcMaterialUsageDefinition u, DuplicateOptions options) : base(db, u) { }
@@ -372,9 +364,6 @@ namespace ZenviNia.Ifc
 		internal double mOffsetFromReferenceLine = 0, mReferenceExtent = double.NaN;
 
 		public IfcMaterialLayerSet ForLayerSet { get { return mForLayerSet; } set { mForLayerSet = value; } }
-		public IfcLayerSetDirectionEnum LayerSetDirection { get { return mLayerSetDirection; } set { mLayerSetDirection = value; } }
-		public IfcDirectionSenseEnum DirectionSense { get { return mDirectionSense; } set { mDirectionSense = value; } }
-		public double OffsetFromReferenceLine { get { return mOffsetFromReferenceLine; } set { mOffsetFromReferenceLine = value; } }
 
 		internal IfcMaterialLayerSetUsage() : base() { }
 		public IfcMaterialLayerSetUsage(IfcMaterialLayerSet layerSet, IfcLayerSetDirectionEnum direction, IfcDirectionSenseEnum sense, double offset) : base(layerSet.ModelContext)
@@ -432,8 +421,6 @@ namespace ZenviNia.Ifc
 		public string Name { get { return mName; } set { mName = value ?? ""; } }
 		public IfcMaterial Material { get { return mMaterial; } set { mMaterial = value; } }
 		public IfcProfileDef Profile { get { return mProfile; } set { mProfile = value; } }
-		/// <summary>The profile set this profile is in; kept by the set.</summary>
-		public IfcMaterialProfileSet ToMaterialProfileSet { get { return mToMaterialProfileSet; } }
 
 		internal IfcMaterialProfile() : base() { }
 		/// <summary>The profile, of the material (may be null), named name.</summary>

@@ -77,9 +77,6 @@ namespace ZenviNia.Ifc
 	public partial class IfcColourRgb : IfcColourSpecification
 	{
 		internal double mRed = 0, mGreen = 0, mBlue = 0;
-		public double Red { get { return mRed; } set { mRed = value; } }
-		public double Green { get { return mGreen; } set { mGreen = value; } }
-		public double Blue { get { return mBlue; } set { mBlue = value; } }
 		/// <summary>The colour, each ratio scaled to 0–255.</summary>
 		public Color Colour { get { return Color.FromArgb(channel(mRed), channel(mGreen), channel(mBlue)); } }
 		static int channel(double ratio) { return Math.Max(0, Math.Min(255, (int)Math.Round(ratio * 255))); }
@@ -120,7 +117,6 @@ namespace ZenviNia.Ifc
 		internal IfcColourRgb mSurfaceColour = null;
 		internal double mTransparency = double.NaN;
 		public IfcColourRgb SurfaceColour { get { return mSurfaceColour; } set { mSurfaceColour = value; } }
-		public double Transparency { get { return mTransparency; } set { mTransparency = value; } }
 
 		internal IfcSurfaceStyleShading() : base() { }
 		public IfcSurfaceStyleShading(IfcColourRgb colour) : base(colour.ModelContext) { mSurfaceColour = colour; }
@@ -148,7 +144,6 @@ namespace ZenviNia.Ifc
 	{
 		internal IfcSurfaceSide mSide = IfcSurfaceSide.BOTH;
 		internal SET<IfcSurfaceStyleElementSelect> mStyles = new SET<IfcSurfaceStyleElementSelect>();
-		public IfcSurfaceSide Side { get { return mSide; } set { mSide = value; } }
 		public SET<IfcSurfaceStyleElementSelect> Styles { get { return mStyles; } }
 
 		internal IfcSurfaceStyle() : base() { }

@@ -26,8 +26,6 @@ namespace ZenviNia.Ifc
 			}
 		}
 		public IfcProductDefinitionShape Representation { get { return mRepresentation; } set { mRepresentation = value; } }
-		/// <summary>The spatial element's relationship that contains this product, null when none does.</summary>
-		public IfcRelContainedInSpatialStructure ContainedInStructure { get { return mContainedInStructure; } }
 
 		protected IfcProduct() : base() { }
 		protected IfcProduct(DatabaseIfc db) : base(db) { }
@@ -137,7 +135,6 @@ namespace ZenviNia.Ifc
 		internal string mLongName = "";
 		internal SET<IfcRelContainedInSpatialStructure> mContainsElements = new SET<IfcRelContainedInSpatialStructure>();
 
-		public string LongName { get { return mLongName; } set { mLongName = value ?? ""; } }
 		public SET<IfcRelContainedInSpatialStructure> ContainsElements { get { return mContainsElements; } }
 
 		protected IfcSpatialElement() : base() { }
@@ -199,7 +196,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcSpatialStructureElement : IfcSpatialElement
 	{
 		internal IfcElementCompositionEnum mCompositionType = IfcElementCompositionEnum.ELEMENT;
-		public IfcElementCompositionEnum CompositionType { get { return mCompositionType; } set { mCompositionType = value; } }
 
 		protected IfcSpatialStructureElement() : base() { }
 		protected IfcSpatialStructureElement(DatabaseIfc db) : base(db) { }
@@ -231,7 +227,6 @@ namespace ZenviNia.Ifc
 		internal BaseClassIfc mBuildingAddress = null;
 
 		public double ElevationOfRefHeight { get { return mElevationOfRefHeight; } set { mElevationOfRefHeight = value; } }
-		public double ElevationOfTerrain { get { return mElevationOfTerrain; } set { mElevationOfTerrain = value; } }
 
 		internal IfcBuilding() : base() { }
 		public IfcBuilding(DatabaseIfc db, string name) : base(db) { Name = name; }

@@ -26,7 +26,6 @@ namespace ZenviNia.Ifc
 	/// <summary>An entity known by a name.</summary>
 	public interface NamedObjectIfc
 	{
-		string Name { get; }
 	}
 	/// <summary>IfcResourceObjectSelect: a resource (a profile, a material …) that external references and constraints relate to.</summary>
 	public interface IfcResourceObjectSelect : IBaseClassIfc { }
@@ -446,7 +445,6 @@ namespace ZenviNia.Ifc
 	public partial class IfcRoundedRectangleProfileDef : IfcRectangleProfileDef
 	{
 		internal double mRoundingRadius;
-		public double RoundingRadius { get { return mRoundingRadius; } set { mRoundingRadius = value; } }
 
 		internal IfcRoundedRectangleProfileDef() : base() { }
 		internal IfcRoundedRectangleProfileDef(DatabaseIfc db, IfcRoundedRectangleProfileDef p, DuplicateOptions options) : base(db, p, options) { mRoundingRadius = p.mRoundingRadius; }
@@ -575,8 +573,6 @@ namespace ZenviNia.Ifc
 	public partial class IfcEllipseProfileDef : IfcParameterizedProfileDef
 	{
 		internal double mSemiAxis1, mSemiAxis2;
-		public double SemiAxis1 { get { return mSemiAxis1; } set { mSemiAxis1 = value; } }
-		public double SemiAxis2 { get { return mSemiAxis2; } set { mSemiAxis2 = value; } }
 
 		internal IfcEllipseProfileDef() : base() { }
 		internal IfcEllipseProfileDef(DatabaseIfc db, IfcEllipseProfileDef p, DuplicateOptions options) : base(db, p, options) { mSemiAxis1 = p.mSemiAxis1; mSemiAxis2 = p.mSemiAxis2; }
@@ -631,7 +627,6 @@ namespace ZenviNia.Ifc
 		public double FlangeThickness { get { return mFlangeThickness; } set { mFlangeThickness = value; } }
 		public double FilletRadius { get { return mFilletRadius; } set { mFilletRadius = value; } }
 		public double FlangeEdgeRadius { get { return mFlangeEdgeRadius; } set { mFlangeEdgeRadius = value; } }
-		public double FlangeSlope { get { return mFlangeSlope; } set { mFlangeSlope = value; } }
 
 		internal IfcIShapeProfileDef() : base() { }
 		internal IfcIShapeProfileDef(DatabaseIfc db, IfcIShapeProfileDef p, DuplicateOptions options) : base(db, p, options)
@@ -742,9 +737,7 @@ namespace ZenviNia.Ifc
 		public double TopFlangeThickness { get { return mTopFlangeThickness; } set { mTopFlangeThickness = value; } }
 		public double TopFlangeFilletRadius { get { return mTopFlangeFilletRadius; } set { mTopFlangeFilletRadius = value; } }
 		public double BottomFlangeEdgeRadius { get { return mBottomFlangeEdgeRadius; } set { mBottomFlangeEdgeRadius = value; } }
-		public double BottomFlangeSlope { get { return mBottomFlangeSlope; } set { mBottomFlangeSlope = value; } }
 		public double TopFlangeEdgeRadius { get { return mTopFlangeEdgeRadius; } set { mTopFlangeEdgeRadius = value; } }
-		public double TopFlangeSlope { get { return mTopFlangeSlope; } set { mTopFlangeSlope = value; } }
 
 		internal IfcAsymmetricIShapeProfileDef() : base() { }
 		internal IfcAsymmetricIShapeProfileDef(DatabaseIfc db, IfcAsymmetricIShapeProfileDef p, DuplicateOptions options) : base(db, p, options)
@@ -845,7 +838,6 @@ namespace ZenviNia.Ifc
 		public double Thickness { get { return mThickness; } set { mThickness = value; } }
 		public double FilletRadius { get { return mFilletRadius; } set { mFilletRadius = value; } }
 		public double EdgeRadius { get { return mEdgeRadius; } set { mEdgeRadius = value; } }
-		public double LegSlope { get { return mLegSlope; } set { mLegSlope = value; } }
 
 		internal IfcLShapeProfileDef() : base() { }
 		internal IfcLShapeProfileDef(DatabaseIfc db, IfcLShapeProfileDef p, DuplicateOptions options) : base(db, p, options) { Dimensions = p.Dimensions; }
@@ -873,15 +865,6 @@ namespace ZenviNia.Ifc
 	public partial class IfcTShapeProfileDef : IfcParameterizedProfileDef
 	{
 		internal double mDepth, mFlangeWidth, mWebThickness, mFlangeThickness, mFilletRadius = double.NaN, mFlangeEdgeRadius = double.NaN, mWebEdgeRadius = double.NaN, mWebSlope = double.NaN, mFlangeSlope = double.NaN;
-		public double Depth { get { return mDepth; } set { mDepth = value; } }
-		public double FlangeWidth { get { return mFlangeWidth; } set { mFlangeWidth = value; } }
-		public double WebThickness { get { return mWebThickness; } set { mWebThickness = value; } }
-		public double FlangeThickness { get { return mFlangeThickness; } set { mFlangeThickness = value; } }
-		public double FilletRadius { get { return mFilletRadius; } set { mFilletRadius = value; } }
-		public double FlangeEdgeRadius { get { return mFlangeEdgeRadius; } set { mFlangeEdgeRadius = value; } }
-		public double WebEdgeRadius { get { return mWebEdgeRadius; } set { mWebEdgeRadius = value; } }
-		public double WebSlope { get { return mWebSlope; } set { mWebSlope = value; } }
-		public double FlangeSlope { get { return mFlangeSlope; } set { mFlangeSlope = value; } }
 
 		internal IfcTShapeProfileDef() : base() { }
 		internal IfcTShapeProfileDef(DatabaseIfc db, IfcTShapeProfileDef p, DuplicateOptions options) : base(db, p, options) { Dimensions = p.Dimensions; }
@@ -911,13 +894,8 @@ namespace ZenviNia.Ifc
 	public partial class IfcUShapeProfileDef : IfcParameterizedProfileDef
 	{
 		internal double mDepth, mFlangeWidth, mWebThickness, mFlangeThickness, mFilletRadius = double.NaN, mEdgeRadius = double.NaN, mFlangeSlope = double.NaN;
-		public double Depth { get { return mDepth; } set { mDepth = value; } }
-		public double FlangeWidth { get { return mFlangeWidth; } set { mFlangeWidth = value; } }
-		public double WebThickness { get { return mWebThickness; } set { mWebThickness = value; } }
-		public double FlangeThickness { get { return mFlangeThickness; } set { mFlangeThickness = value; } }
 		public double FilletRadius { get { return mFilletRadius; } set { mFilletRadius = value; } }
 		public double EdgeRadius { get { return mEdgeRadius; } set { mEdgeRadius = value; } }
-		public double FlangeSlope { get { return mFlangeSlope; } set { mFlangeSlope = value; } }
 
 		internal IfcUShapeProfileDef() : base() { }
 		internal IfcUShapeProfileDef(DatabaseIfc db, IfcUShapeProfileDef p, DuplicateOptions options) : base(db, p, options) { Dimensions = p.Dimensions; }
@@ -998,12 +976,6 @@ namespace ZenviNia.Ifc
 	public partial class IfcZShapeProfileDef : IfcParameterizedProfileDef
 	{
 		internal double mDepth, mFlangeWidth, mWebThickness, mFlangeThickness, mFilletRadius = double.NaN, mEdgeRadius = double.NaN;
-		public double Depth { get { return mDepth; } set { mDepth = value; } }
-		public double FlangeWidth { get { return mFlangeWidth; } set { mFlangeWidth = value; } }
-		public double WebThickness { get { return mWebThickness; } set { mWebThickness = value; } }
-		public double FlangeThickness { get { return mFlangeThickness; } set { mFlangeThickness = value; } }
-		public double FilletRadius { get { return mFilletRadius; } set { mFilletRadius = value; } }
-		public double EdgeRadius { get { return mEdgeRadius; } set { mEdgeRadius = value; } }
 
 		internal IfcZShapeProfileDef() : base() { }
 		internal IfcZShapeProfileDef(DatabaseIfc db, IfcZShapeProfileDef p, DuplicateOptions options) : base(db, p, options) { Dimensions = p.Dimensions; }
@@ -1035,10 +1007,6 @@ namespace ZenviNia.Ifc
 	public partial class IfcTrapeziumProfileDef : IfcParameterizedProfileDef
 	{
 		internal double mBottomXDim, mTopXDim, mYDim, mTopXOffset;
-		public double BottomXDim { get { return mBottomXDim; } set { mBottomXDim = value; } }
-		public double TopXDim { get { return mTopXDim; } set { mTopXDim = value; } }
-		public double YDim { get { return mYDim; } set { mYDim = value; } }
-		public double TopXOffset { get { return mTopXOffset; } set { mTopXOffset = value; } }
 
 		internal IfcTrapeziumProfileDef() : base() { }
 		internal IfcTrapeziumProfileDef(DatabaseIfc db, IfcTrapeziumProfileDef p, DuplicateOptions options) : base(db, p, options) { Dimensions = p.Dimensions; }
@@ -1223,7 +1191,6 @@ namespace ZenviNia.Ifc
 		internal SET<IfcProfileDef> mProfiles = new SET<IfcProfileDef>();
 		internal string mLabel = "";
 		public SET<IfcProfileDef> Profiles { get { return mProfiles; } }
-		public string Label { get { return mLabel; } set { mLabel = value ?? ""; } }
 
 		internal IfcCompositeProfileDef() : base() { }
 		internal IfcCompositeProfileDef(DatabaseIfc db, IfcCompositeProfileDef p, DuplicateOptions options) : base(db, p, options)
@@ -1326,7 +1293,6 @@ namespace ZenviNia.Ifc
 		internal string mLabel = "";
 		public IfcProfileDef ParentProfile { get { return mParentProfile; } set { mParentProfile = value; } }
 		public IfcCartesianTransformationOperator2D Operator { get { return mOperator; } set { mOperator = value; } }
-		public string Label { get { return mLabel; } set { mLabel = value ?? ""; } }
 
 		internal IfcDerivedProfileDef() : base() { }
 		internal IfcDerivedProfileDef(DatabaseIfc db, IfcDerivedProfileDef p, DuplicateOptions options) : base(db, p, options)
@@ -1515,10 +1481,6 @@ namespace ZenviNia.Ifc
 	public partial class IfcGeneralProfileProperties : IfcProfileProperties
 	{
 		internal double mPhysicalWeight = double.NaN, mPerimeter = double.NaN, mMinimumPlateThickness = double.NaN, mMaximumPlateThickness = double.NaN, mCrossSectionArea = double.NaN;
-		public double PhysicalWeight { get { return mPhysicalWeight; } set { mPhysicalWeight = value; } }
-		public double Perimeter { get { return mPerimeter; } set { mPerimeter = value; } }
-		public double MinimumPlateThickness { get { return mMinimumPlateThickness; } set { mMinimumPlateThickness = value; } }
-		public double MaximumPlateThickness { get { return mMaximumPlateThickness; } set { mMaximumPlateThickness = value; } }
 		public double CrossSectionArea { get { return mCrossSectionArea; } set { mCrossSectionArea = value; } }
 
 		internal IfcGeneralProfileProperties() : base() { }
@@ -1554,21 +1516,10 @@ namespace ZenviNia.Ifc
 		/// <summary>The values in schema order (TorsionalConstantX … CentreOfGravityInY); NaN is unset.</summary>
 		internal double[] mValues = Enumerable.Repeat(double.NaN, 16).ToArray();
 		public double TorsionalConstantX { get { return mValues[0]; } set { mValues[0] = value; } }
-		public double MomentOfInertiaYZ { get { return mValues[1]; } set { mValues[1] = value; } }
 		public double MomentOfInertiaY { get { return mValues[2]; } set { mValues[2] = value; } }
 		public double MomentOfInertiaZ { get { return mValues[3]; } set { mValues[3] = value; } }
-		public double WarpingConstant { get { return mValues[4]; } set { mValues[4] = value; } }
-		public double ShearCentreZ { get { return mValues[5]; } set { mValues[5] = value; } }
-		public double ShearCentreY { get { return mValues[6]; } set { mValues[6] = value; } }
 		public double ShearDeformationAreaZ { get { return mValues[7]; } set { mValues[7] = value; } }
 		public double ShearDeformationAreaY { get { return mValues[8]; } set { mValues[8] = value; } }
-		public double MaximumSectionModulusY { get { return mValues[9]; } set { mValues[9] = value; } }
-		public double MinimumSectionModulusY { get { return mValues[10]; } set { mValues[10] = value; } }
-		public double MaximumSectionModulusZ { get { return mValues[11]; } set { mValues[11] = value; } }
-		public double MinimumSectionModulusZ { get { return mValues[12]; } set { mValues[12] = value; } }
-		public double TorsionalSectionModulus { get { return mValues[13]; } set { mValues[13] = value; } }
-		public double CentreOfGravityInX { get { return mValues[14]; } set { mValues[14] = value; } }
-		public double CentreOfGravityInY { get { return mValues[15]; } set { mValues[15] = value; } }
 
 		internal IfcStructuralProfileProperties() : base() { }
 		internal IfcStructuralProfileProperties(DatabaseIfc db, IfcStructuralProfileProperties p, DuplicateOptions options) : base(db, p, options) { mValues = (double[])p.mValues.Clone(); }
@@ -1602,13 +1553,7 @@ namespace ZenviNia.Ifc
 
 		public override string StepClassName { get { return ModelContext != null && ModelContext.Release < ReleaseVersion.IFC4 ? "IFCSTRUCTURALPROFILEPROPERTIES" : "IFCPROFILEPROPERTIES"; } }
 
-		public double MassPerLength { get { return value("MassPerLength"); } set { setValue("MassPerLength", new IfcMassPerLengthMeasure(value)); } }
 		public double CrossSectionArea { get { return value("CrossSectionArea"); } set { setValue("CrossSectionArea", new IfcAreaMeasure(value)); } }
-		public double Perimeter { get { return value("Perimeter"); } set { setValue("Perimeter", new IfcLengthMeasure(value)); } }
-		public double CentreOfGravityInX { get { return value("CentreOfGravityInX"); } set { setValue("CentreOfGravityInX", new IfcLengthMeasure(value)); } }
-		public double CentreOfGravityInY { get { return value("CentreOfGravityInY"); } set { setValue("CentreOfGravityInY", new IfcLengthMeasure(value)); } }
-		public double ShearCentreY { get { return value("ShearCentreY"); } set { setValue("ShearCentreY", new IfcLengthMeasure(value)); } }
-		public double ShearCentreZ { get { return value("ShearCentreZ"); } set { setValue("ShearCentreZ", new IfcLengthMeasure(value)); } }
 		public double MomentOfInertiaY { get { return value("MomentOfInertiaY"); } set { setValue("MomentOfInertiaY", new IfcMomentOfInertiaMeasure(value)); } }
 		public double MomentOfInertiaZ { get { return value("MomentOfInertiaZ"); } set { setValue("MomentOfInertiaZ", new IfcMomentOfInertiaMeasure(value)); } }
 		public double MomentOfInertiaYZ { get { return value("MomentOfInertiaYZ"); } set { setValue("MomentOfInertiaYZ", new IfcMomentOfInertiaMeasure(value)); } }
@@ -1646,8 +1591,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcResourceLevelRelationship : BaseClassIfc
 	{
 		internal string mName = "", mDescription = "";
-		public string Name { get { return mName; } set { mName = value ?? ""; } }
-		public string Description { get { return mDescription; } set { mDescription = value ?? ""; } }
 
 		protected IfcResourceLevelRelationship() : base() { }
 		protected IfcResourceLevelRelationship(DatabaseIfc db, IfcResourceLevelRelationship r, DuplicateOptions options) : base(db, r) { mName = r.mName; mDescription = r.mDescription; }
@@ -1717,8 +1660,6 @@ namespace ZenviNia.Ifc
 	{
 		internal BaseClassIfc mRelatingReference;
 		internal SET<IfcResourceObjectSelect> mRelatedResourceObjects = new SET<IfcResourceObjectSelect>();
-		/// <summary>The IfcExternalReference (library, classification or document reference).</summary>
-		public BaseClassIfc RelatingReference { get { return mRelatingReference; } set { mRelatingReference = value; } }
 		public SET<IfcResourceObjectSelect> RelatedResourceObjects { get { return mRelatedResourceObjects; } }
 		internal override SET<IfcResourceObjectSelect> Related { get { return mRelatedResourceObjects; } }
 
@@ -1785,9 +1726,6 @@ namespace ZenviNia.Ifc
 	{
 		internal BaseClassIfc mRelatingConstraint;
 		internal SET<IfcResourceObjectSelect> mRelatedResourceObjects = new SET<IfcResourceObjectSelect>();
-		/// <summary>The IfcConstraint.</summary>
-		public BaseClassIfc RelatingConstraint { get { return mRelatingConstraint; } set { mRelatingConstraint = value; } }
-		public SET<IfcResourceObjectSelect> RelatedResourceObjects { get { return mRelatedResourceObjects; } }
 		internal override SET<IfcResourceObjectSelect> Related { get { return mRelatedResourceObjects; } }
 
 		internal IfcResourceConstraintRelationship() : base() { }

@@ -36,12 +36,6 @@ namespace ZenviNia.Ifc
 		internal IfcDataOriginEnum mDataOrigin = IfcDataOriginEnum.NOTDEFINED;
 		internal IfcUnit mUnit = null;
 
-		public string Name { get { return mName; } set { mName = value ?? ""; } }
-		public string Description { get { return mDescription; } set { mDescription = value ?? ""; } }
-		public IfcTimeSeriesDataTypeEnum TimeSeriesDataType { get { return mTimeSeriesDataType; } set { mTimeSeriesDataType = value; } }
-		public IfcDataOriginEnum DataOrigin { get { return mDataOrigin; } set { mDataOrigin = value; } }
-		public IfcUnit Unit { get { return mUnit; } set { mUnit = value; } }
-
 		protected IfcTimeSeries() : base() { }
 		protected IfcTimeSeries(DatabaseIfc db, IfcTimeSeries t, DuplicateOptions options) : base(db, t)
 		{

@@ -25,9 +25,6 @@ namespace ZenviNia.Ifc
 		internal string mName = "", mDescription = "";
 		internal SET<IfcPropertySet> mPartOfPset = new SET<IfcPropertySet>();
 		public string Name { get { return mName; } set { mName = value ?? ""; } }
-		public string Description { get { return mDescription; } set { mDescription = value ?? ""; } }
-		/// <summary>The property sets holding this property; kept by the sets.</summary>
-		public SET<IfcPropertySet> PartOfPset { get { return mPartOfPset; } }
 
 		protected IfcProperty() : base() { }
 		protected IfcProperty(DatabaseIfc db, string name) : base(db) { Name = name; }
@@ -61,7 +58,6 @@ namespace ZenviNia.Ifc
 		internal IfcValue mNominalValue = null;
 		internal IfcUnit mUnit = null;
 		public IfcValue NominalValue { get { return mNominalValue; } set { mNominalValue = value; } }
-		public IfcUnit Unit { get { return mUnit; } set { mUnit = value; } }
 
 		internal IfcPropertySingleValue() : base() { }
 		/// <summary>A property named name of the value.</summary>
@@ -95,7 +91,6 @@ namespace ZenviNia.Ifc
 		/// <summary>Properties read from a file, keyed once they are read too (a file may hold them after this).</summary>
 		List<IfcProperty> mPending = new List<IfcProperty>();
 		public string Name { get { return mName; } set { mName = value ?? ""; } }
-		public string Description { get { return mDescription; } set { mDescription = value ?? ""; } }
 		/// <summary>The properties by name.</summary>
 		public Dictionary<string, IfcProperty> Properties
 		{
@@ -234,8 +229,6 @@ namespace ZenviNia.Ifc
 			else
 				rel.RelatedObjects.Add(related);
 		}
-		/// <summary>The property of the name, null when the set has none.</summary>
-		internal IfcProperty this[string name] { get { return mHasProperties.FirstOrDefault(x => x.Name == name); } }
 		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserIfc.ListToString(mHasProperties); }
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
@@ -270,9 +263,6 @@ namespace ZenviNia.Ifc
 		internal IfcPropertySetTemplateTypeEnum? mTemplateType = null;
 		internal string mApplicableEntity = "";
 		internal SET<IfcPropertyTemplate> mHasPropertyTemplates = new SET<IfcPropertyTemplate>();
-		public IfcPropertySetTemplateTypeEnum? TemplateType { get { return mTemplateType; } set { mTemplateType = value; } }
-		public string ApplicableEntity { get { return mApplicableEntity; } set { mApplicableEntity = value ?? ""; } }
-		public SET<IfcPropertyTemplate> HasPropertyTemplates { get { return mHasPropertyTemplates; } }
 
 		internal IfcPropertySetTemplate() : base() { }
 		internal IfcPropertySetTemplate(DatabaseIfc db, IfcPropertySetTemplate t, DuplicateOptions options) : base(db, t, options)

@@ -12,7 +12,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcObjectPlacement : BaseClassIfc
 	{
 		internal HashSet<IfcProduct> mPlacesObject = new HashSet<IfcProduct>();
-		public HashSet<IfcProduct> PlacesObject { get { return mPlacesObject; } }
 
 		protected IfcObjectPlacement() : base() { }
 		protected IfcObjectPlacement(DatabaseIfc db) : base(db) { }
@@ -27,7 +26,6 @@ namespace ZenviNia.Ifc
 		internal LIST<BaseClassIfc> mRepresentations = new LIST<BaseClassIfc>();
 
 		public string Name { get { return mName; } set { mName = value ?? ""; } }
-		public string Description { get { return mDescription; } set { mDescription = value ?? ""; } }
 		public LIST<BaseClassIfc> Representations { get { return mRepresentations; } }
 
 		protected IfcProductRepresentation() : base() { }
@@ -221,13 +219,6 @@ namespace ZenviNia.Ifc
 		internal IfcLogicalEnum mProductDefinitional = IfcLogicalEnum.UNKNOWN;
 		internal BaseClassIfc mPartOfProductDefinitionShape = null;
 
-		public LIST<IfcShapeModel> ShapeRepresentations { get { return mShapeRepresentations; } }
-		public string Name { get { return mName; } set { mName = value ?? ""; } }
-		public string Description { get { return mDescription; } set { mDescription = value ?? ""; } }
-		public IfcLogicalEnum ProductDefinitional { get { return mProductDefinitional; } set { mProductDefinitional = value; } }
-		/// <summary>The product shape or representation map this is an aspect of.</summary>
-		public BaseClassIfc PartOfProductDefinitionShape { get { return mPartOfProductDefinitionShape; } set { mPartOfProductDefinitionShape = value; } }
-
 		internal IfcShapeAspect() : base() { }
 		internal IfcShapeAspect(DatabaseIfc db, IfcShapeAspect a, DuplicateOptions options) : base(db, a)
 		{
@@ -313,12 +304,6 @@ namespace ZenviNia.Ifc
 		internal IfcAxis2Placement mWorldCoordinateSystem = null;
 		internal IfcDirection mTrueNorth = null;
 
-		public int CoordinateSpaceDimension { get { return mCoordinateSpaceDimension; } set { mCoordinateSpaceDimension = value; } }
-		/// <summary>The precision (NaN when unset).</summary>
-		public double Precision { get { return mPrecision; } set { mPrecision = value; } }
-		public IfcAxis2Placement WorldCoordinateSystem { get { return mWorldCoordinateSystem; } set { mWorldCoordinateSystem = value; } }
-		public IfcDirection TrueNorth { get { return mTrueNorth; } set { mTrueNorth = value; } }
-
 		internal IfcGeometricRepresentationContext() : base() { }
 		internal IfcGeometricRepresentationContext(DatabaseIfc db, IfcGeometricRepresentationContext c, DuplicateOptions options) : base(db, c, options)
 		{
@@ -377,11 +362,6 @@ namespace ZenviNia.Ifc
 		internal double mTargetScale = double.NaN;
 		internal IfcGeometricProjectionEnum mTargetView = IfcGeometricProjectionEnum.MODEL_VIEW;
 		internal string mUserDefinedTargetView = "";
-
-		public IfcGeometricRepresentationContext ParentContext { get { return mParentContext; } set { mParentContext = value; } }
-		public double TargetScale { get { return mTargetScale; } set { mTargetScale = value; } }
-		public IfcGeometricProjectionEnum TargetView { get { return mTargetView; } set { mTargetView = value; } }
-		public string UserDefinedTargetView { get { return mUserDefinedTargetView; } set { mUserDefinedTargetView = value ?? ""; } }
 
 		internal IfcGeometricRepresentationSubContext() : base() { }
 		internal IfcGeometricRepresentationSubContext(DatabaseIfc db, IfcGeometricRepresentationSubContext c, DuplicateOptions options) : base(db, c, options)

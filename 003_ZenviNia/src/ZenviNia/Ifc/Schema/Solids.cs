@@ -110,11 +110,6 @@ namespace ZenviNia.Ifc
 		internal IfcCurve mDirectrix = null;
 		internal double mStartParam = double.NaN, mEndParam = double.NaN;
 
-		public IfcCurve Directrix { get { return mDirectrix; } set { mDirectrix = value; } }
-		/// <summary>Where the sweep starts and ends on the directrix (NaN when unset: its ends).</summary>
-		public double StartParam { get { return mStartParam; } set { mStartParam = value; } }
-		public double EndParam { get { return mEndParam; } set { mEndParam = value; } }
-
 		protected IfcDirectrixDistanceSweptAreaSolid(IfcProfileDef profile, IfcAxis2Placement3D position, IfcCurve directrix) : base(profile, position) { mDirectrix = directrix; }
 		protected IfcDirectrixDistanceSweptAreaSolid(DatabaseIfc db, IfcDirectrixDistanceSweptAreaSolid s, DuplicateOptions options) : base(db, s, options)
 		{
@@ -222,10 +217,6 @@ namespace ZenviNia.Ifc
 		internal double mRadius = 0, mInnerRadius = double.NaN, mStartParam = double.NaN, mEndParam = double.NaN;
 
 		public IfcCurve Directrix { get { return mDirectrix; } set { mDirectrix = value; } }
-		public double Radius { get { return mRadius; } set { mRadius = value; } }
-		public double InnerRadius { get { return mInnerRadius; } set { mInnerRadius = value; } }
-		public double StartParam { get { return mStartParam; } set { mStartParam = value; } }
-		public double EndParam { get { return mEndParam; } set { mEndParam = value; } }
 
 		internal IfcSweptDiskSolid() : base() { }
 		internal IfcSweptDiskSolid(DatabaseIfc db, IfcSweptDiskSolid s, DuplicateOptions options) : base(db, s, options)
@@ -271,7 +262,6 @@ namespace ZenviNia.Ifc
 		internal bool mAgreementFlag = false;
 
 		public IfcSurface BaseSurface { get { return mBaseSurface; } set { mBaseSurface = value; } }
-		public bool AgreementFlag { get { return mAgreementFlag; } set { mAgreementFlag = value; } }
 
 		internal IfcHalfSpaceSolid() : base() { }
 		internal IfcHalfSpaceSolid(DatabaseIfc db, IfcHalfSpaceSolid h, DuplicateOptions options) : base(db, h, options)
@@ -302,7 +292,6 @@ namespace ZenviNia.Ifc
 		internal IfcBooleanOperator mOperator = IfcBooleanOperator.DIFFERENCE;
 		internal IfcBooleanOperand mFirstOperand = null, mSecondOperand = null;
 
-		public IfcBooleanOperator Operator { get { return mOperator; } set { mOperator = value; } }
 		public IfcBooleanOperand FirstOperand { get { return mFirstOperand; } set { mFirstOperand = value; } }
 		public IfcBooleanOperand SecondOperand { get { return mSecondOperand; } set { mSecondOperand = value; } }
 

@@ -168,8 +168,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcStructuralItem : IfcProduct, IfcStructuralActivityAssignmentSelect
 	{
 		internal SET<IfcRelConnectsStructuralActivity> mAssignedStructuralActivity = new SET<IfcRelConnectsStructuralActivity>();
-		/// <summary>The activities (loads) acting on this item; kept by the relationships.</summary>
-		public SET<IfcRelConnectsStructuralActivity> AssignedStructuralActivity { get { return mAssignedStructuralActivity; } }
 		internal int mID = 0;
 		/// <summary>The item's number in its model (the Name when that is a number, after reading a file).</summary>
 		public int ID { get { return mID; } set { mID = value; } }
@@ -231,8 +229,6 @@ namespace ZenviNia.Ifc
 		internal SET<IfcRelConnectsStructuralElement> mReferencesElement = new SET<IfcRelConnectsStructuralElement>();
 		/// <summary>The connections of the member (start first for a curve member); kept by the relationships.</summary>
 		public SET<IfcRelConnectsStructuralMember> ConnectedBy { get { return mConnectedBy; } }
-		/// <summary>The physical elements this member represents; kept by the relationships.</summary>
-		public SET<IfcRelConnectsStructuralElement> ReferencesElement { get { return mReferencesElement; } }
 
 		/// <summary>The axis line of a built element, found from its shape.</summary>
 		public class MemberAxis
@@ -585,7 +581,6 @@ namespace ZenviNia.Ifc
 	{
 		internal IfcBoundaryCondition mAppliedCondition = null;
 		internal SET<IfcRelConnectsStructuralMember> mConnectsStructuralMembers = new SET<IfcRelConnectsStructuralMember>();
-		public IfcBoundaryCondition AppliedCondition { get { return mAppliedCondition; } set { mAppliedCondition = value; } }
 		/// <summary>The members this connection connects; kept by the relationships.</summary>
 		public SET<IfcRelConnectsStructuralMember> ConnectsStructuralMembers { get { return mConnectsStructuralMembers; } }
 
@@ -697,9 +692,6 @@ namespace ZenviNia.Ifc
 			}
 		}
 		public IfcBoundaryCondition AppliedCondition { get { return mAppliedCondition; } set { mAppliedCondition = value; } }
-		public IfcStructuralConnectionCondition AdditionalConditions { get { return mAdditionalConditions; } set { mAdditionalConditions = value; } }
-		public double SupportedLength { get { return mSupportedLength; } set { mSupportedLength = value; } }
-		public IfcAxis2Placement3D ConditionCoordinateSystem { get { return mConditionCoordinateSystem; } set { mConditionCoordinateSystem = value; } }
 
 		internal IfcRelConnectsStructuralMember() : base() { }
 		public IfcRelConnectsStructuralMember(IfcStructuralMember member, IfcStructuralConnection connection) : base(member.ModelContext)
@@ -746,7 +738,6 @@ namespace ZenviNia.Ifc
 	public partial class IfcRelConnectsWithEccentricity : IfcRelConnectsStructuralMember
 	{
 		internal IfcConnectionGeometry mConnectionConstraint = null;
-		public IfcConnectionGeometry ConnectionConstraint { get { return mConnectionConstraint; } set { mConnectionConstraint = value; } }
 
 		internal IfcRelConnectsWithEccentricity() : base() { }
 		public IfcRelConnectsWithEccentricity(IfcStructuralMember member, IfcStructuralConnection connection, IfcConnectionGeometry constraint) : base(member, connection) { mConnectionConstraint = constraint; }
@@ -776,8 +767,6 @@ namespace ZenviNia.Ifc
 	public partial class IfcConnectionPointGeometry : IfcConnectionGeometry
 	{
 		internal BaseClassIfc mPointOnRelatingElement = null, mPointOnRelatedElement = null;
-		public BaseClassIfc PointOnRelatingElement { get { return mPointOnRelatingElement; } set { mPointOnRelatingElement = value; } }
-		public BaseClassIfc PointOnRelatedElement { get { return mPointOnRelatedElement; } set { mPointOnRelatedElement = value; } }
 
 		internal IfcConnectionPointGeometry() : base() { }
 		internal IfcConnectionPointGeometry(BaseClassIfc pointOnRelating) : base(pointOnRelating.ModelContext) { mPointOnRelatingElement = pointOnRelating; }
@@ -803,9 +792,6 @@ namespace ZenviNia.Ifc
 	public partial class IfcConnectionPointEccentricity : IfcConnectionPointGeometry
 	{
 		internal double mEccentricityInX = double.NaN, mEccentricityInY = double.NaN, mEccentricityInZ = double.NaN;
-		public double EccentricityInX { get { return mEccentricityInX; } set { mEccentricityInX = value; } }
-		public double EccentricityInY { get { return mEccentricityInY; } set { mEccentricityInY = value; } }
-		public double EccentricityInZ { get { return mEccentricityInZ; } set { mEccentricityInZ = value; } }
 
 		internal IfcConnectionPointEccentricity() : base() { }
 		internal IfcConnectionPointEccentricity(BaseClassIfc pointOnRelating, Tuple<double, double, double> eccentricity) : base(pointOnRelating)
@@ -1014,7 +1000,6 @@ namespace ZenviNia.Ifc
 	[Serializable]
 	public class IfcModulusOfSubgradeReactionSelect : IfcStiffness
 	{
-		public IfcModulusOfSubgradeReactionMeasure Stiffness { get { return mStiffness as IfcModulusOfSubgradeReactionMeasure; } }
 		public IfcModulusOfSubgradeReactionSelect(bool rigid) : base(rigid) { }
 		public IfcModulusOfSubgradeReactionSelect(double stiffness) : base(new IfcModulusOfSubgradeReactionMeasure(stiffness)) { }
 		internal static IfcModulusOfSubgradeReactionSelect Parse(string field) { return Parse(field, x => new IfcModulusOfSubgradeReactionSelect(x), x => new IfcModulusOfSubgradeReactionSelect(x)); }
@@ -1025,7 +1010,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcBoundaryCondition : BaseClassIfc
 	{
 		internal string mName = "";
-		public string Name { get { return mName; } set { mName = value ?? ""; } }
 		protected IfcBoundaryCondition() : base() { }
 		protected IfcBoundaryCondition(DatabaseIfc db) : base(db) { }
 		protected IfcBoundaryCondition(DatabaseIfc db, IfcBoundaryCondition c, DuplicateOptions options) : base(db, c) { mName = c.mName; }
@@ -1109,7 +1093,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcStructuralConnectionCondition : BaseClassIfc
 	{
 		internal string mName = "";
-		public string Name { get { return mName; } set { mName = value ?? ""; } }
 		protected IfcStructuralConnectionCondition() : base() { }
 		protected IfcStructuralConnectionCondition(DatabaseIfc db, IfcStructuralConnectionCondition c, DuplicateOptions options) : base(db, c) { mName = c.mName; }
 		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserIfc.TextToString(mName); }

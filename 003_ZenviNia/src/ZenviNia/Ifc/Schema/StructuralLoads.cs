@@ -72,7 +72,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcStructuralAction : IfcStructuralActivity
 	{
 		internal bool? mDestabilizingLoad = null;
-		public bool? DestabilizingLoad { get { return mDestabilizingLoad; } set { mDestabilizingLoad = value; } }
 
 		protected IfcStructuralAction() : base() { }
 		protected IfcStructuralAction(IfcStructuralLoadGroup group, IfcStructuralActivityAssignmentSelect item, IfcStructuralLoad load, bool global) : base(group, item, load, global) { }
@@ -114,7 +113,6 @@ namespace ZenviNia.Ifc
 	{
 		internal IfcProjectedOrTrueLengthEnum? mProjectedOrTrue = null;
 		internal IfcStructuralCurveActivityTypeEnum mPredefinedType = IfcStructuralCurveActivityTypeEnum.NOTDEFINED;
-		public IfcProjectedOrTrueLengthEnum? ProjectedOrTrue { get { return mProjectedOrTrue; } set { mProjectedOrTrue = value; } }
 		public IfcStructuralCurveActivityTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = value; } }
 		public override string StepClassName { get { return ModelContext != null && ModelContext.Release < ReleaseVersion.IFC4 ? "IFCSTRUCTURALLINEARACTION" : base.StepClassName; } }
 
@@ -175,7 +173,6 @@ namespace ZenviNia.Ifc
 	{
 		internal IfcProjectedOrTrueLengthEnum? mProjectedOrTrue = null;
 		internal IfcStructuralSurfaceActivityTypeEnum mPredefinedType = IfcStructuralSurfaceActivityTypeEnum.NOTDEFINED;
-		public IfcProjectedOrTrueLengthEnum? ProjectedOrTrue { get { return mProjectedOrTrue; } set { mProjectedOrTrue = value; } }
 		public IfcStructuralSurfaceActivityTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = value; } }
 		public override string StepClassName { get { return ModelContext != null && ModelContext.Release < ReleaseVersion.IFC4 ? "IFCSTRUCTURALPLANARACTION" : base.StepClassName; } }
 
@@ -215,7 +212,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcStructuralLoad : BaseClassIfc
 	{
 		internal string mName = "";
-		public string Name { get { return mName; } set { mName = value ?? ""; } }
 		protected IfcStructuralLoad() : base() { }
 		protected IfcStructuralLoad(DatabaseIfc db) : base(db) { }
 		protected IfcStructuralLoad(DatabaseIfc db, IfcStructuralLoad l, DuplicateOptions options) : base(db, l) { mName = l.mName; }
@@ -261,7 +257,6 @@ namespace ZenviNia.Ifc
 		public double MomentY { get { return Component(mMomentY); } set { mMomentY = value; } }
 		public double MomentZ { get { return Component(mMomentZ); } set { mMomentZ = value; } }
 		public Vector3d Force { get { return new Vector3d(ForceX, ForceY, ForceZ); } set { mForceX = value.X; mForceY = value.Y; mForceZ = value.Z; } }
-		public Vector3d Moment { get { return new Vector3d(MomentX, MomentY, MomentZ); } set { mMomentX = value.X; mMomentY = value.Y; mMomentZ = value.Z; } }
 
 		internal IfcStructuralLoadSingleForce() : base() { }
 		public IfcStructuralLoadSingleForce(DatabaseIfc db) : base(db) { }
@@ -295,7 +290,6 @@ namespace ZenviNia.Ifc
 		public double LinearMomentY { get { return Component(mLinearMomentY); } set { mLinearMomentY = value; } }
 		public double LinearMomentZ { get { return Component(mLinearMomentZ); } set { mLinearMomentZ = value; } }
 		public Vector3d LinearForce { get { return new Vector3d(LinearForceX, LinearForceY, LinearForceZ); } set { mLinearForceX = value.X; mLinearForceY = value.Y; mLinearForceZ = value.Z; } }
-		public Vector3d LinearMoment { get { return new Vector3d(LinearMomentX, LinearMomentY, LinearMomentZ); } set { mLinearMomentX = value.X; mLinearMomentY = value.Y; mLinearMomentZ = value.Z; } }
 
 		internal IfcStructuralLoadLinearForce() : base() { }
 		public IfcStructuralLoadLinearForce(DatabaseIfc db) : base(db) { }
@@ -354,8 +348,6 @@ namespace ZenviNia.Ifc
 	{
 		internal LIST<IfcStructuralLoadOrResult> mValues = new LIST<IfcStructuralLoadOrResult>();
 		internal List<List<double>> mLocations = new List<List<double>>();
-		public LIST<IfcStructuralLoadOrResult> Values { get { return mValues; } }
-		public List<List<double>> Locations { get { return mLocations; } }
 
 		internal IfcStructuralLoadConfiguration() : base() { }
 		/// <summary>One force at a distance along the member.</summary>
@@ -416,10 +408,6 @@ namespace ZenviNia.Ifc
 		public IfcLoadGroupTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = value; } }
 		public IfcActionTypeEnum ActionType { get { return mActionType; } set { mActionType = value; } }
 		public IfcActionSourceTypeEnum ActionSource { get { return mActionSource; } set { mActionSource = value; } }
-		public double Coefficient { get { return mCoefficient; } set { mCoefficient = value; } }
-		public string Purpose { get { return mPurpose; } set { mPurpose = value ?? ""; } }
-		/// <summary>The analysis models this group loads; kept by the models.</summary>
-		public SET<IfcStructuralAnalysisModel> LoadGroupFor { get { return mLoadGroupFor; } }
 
 		internal IfcStructuralLoadGroup() : base() { }
 		/// <summary>A group of the kind, named name, loading the model.</summary>
@@ -508,12 +496,6 @@ namespace ZenviNia.Ifc
 		internal IfcStructuralLoadGroup mResultForLoadGroup = null;
 		internal bool mIsLinear = true;
 		internal IfcStructuralAnalysisModel mResultGroupFor = null;
-
-		public IfcAnalysisTheoryTypeEnum TheoryType { get { return mTheoryType; } set { mTheoryType = value; } }
-		public IfcStructuralLoadGroup ResultForLoadGroup { get { return mResultForLoadGroup; } set { mResultForLoadGroup = value; } }
-		public bool IsLinear { get { return mIsLinear; } set { mIsLinear = value; } }
-		/// <summary>The analysis model holding these results; kept by the model.</summary>
-		public IfcStructuralAnalysisModel ResultGroupFor { get { return mResultGroupFor; } }
 
 		internal IfcStructuralResultGroup() : base() { }
 		internal IfcStructuralResultGroup(DatabaseIfc db, IfcStructuralResultGroup g, DuplicateOptions options) : base(db, g, options)

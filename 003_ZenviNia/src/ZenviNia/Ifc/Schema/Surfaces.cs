@@ -89,7 +89,6 @@ namespace ZenviNia.Ifc
 		internal IfcProfileDef mSweptCurve = null;
 		internal IfcAxis2Placement3D mPosition = null;
 
-		public IfcProfileDef SweptCurve { get { return mSweptCurve; } set { mSweptCurve = value; } }
 		public IfcAxis2Placement3D Position { get { return mPosition; } set { mPosition = value; } }
 
 		protected IfcSweptSurface() : base() { }
@@ -119,9 +118,6 @@ namespace ZenviNia.Ifc
 	{
 		internal IfcDirection mExtrudedDirection = null;
 		internal double mDepth = 0;
-
-		public IfcDirection ExtrudedDirection { get { return mExtrudedDirection; } set { mExtrudedDirection = value; } }
-		public double Depth { get { return mDepth; } set { mDepth = value; } }
 
 		internal IfcSurfaceOfLinearExtrusion() : base() { }
 		internal IfcSurfaceOfLinearExtrusion(DatabaseIfc db, IfcSurfaceOfLinearExtrusion s, DuplicateOptions options) : base(db, s, options)

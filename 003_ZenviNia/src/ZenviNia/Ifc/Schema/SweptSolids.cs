@@ -53,7 +53,6 @@ namespace ZenviNia.Ifc
 	public partial class IfcExtrudedAreaSolidTapered : IfcExtrudedAreaSolid
 	{
 		internal IfcProfileDef mEndSweptArea;
-		public IfcProfileDef EndSweptArea { get { return mEndSweptArea; } set { mEndSweptArea = value; } }
 
 		internal IfcExtrudedAreaSolidTapered() : base() { }
 		internal IfcExtrudedAreaSolidTapered(DatabaseIfc db, IfcExtrudedAreaSolidTapered s, DuplicateOptions options) : base(db, s, options) { mEndSweptArea = db.Factory.Duplicate(s.mEndSweptArea, options); }
@@ -96,7 +95,6 @@ namespace ZenviNia.Ifc
 	public partial class IfcFixedReferenceSweptAreaSolid : IfcDirectrixDistanceSweptAreaSolid
 	{
 		internal IfcDirection mFixedReference;
-		public IfcDirection FixedReference { get { return mFixedReference; } set { mFixedReference = value; } }
 
 		internal IfcFixedReferenceSweptAreaSolid() : base() { }
 		internal IfcFixedReferenceSweptAreaSolid(DatabaseIfc db, IfcFixedReferenceSweptAreaSolid s, DuplicateOptions options) : base(db, s, options) { mFixedReference = db.Factory.Duplicate(s.mFixedReference, options); }
@@ -145,9 +143,6 @@ namespace ZenviNia.Ifc
 		internal IfcCompositeCurve mSpineCurve;
 		internal LIST<IfcProfileDef> mCrossSections = new LIST<IfcProfileDef>();
 		internal LIST<IfcAxis2Placement3D> mCrossSectionPositions = new LIST<IfcAxis2Placement3D>();
-		public IfcCompositeCurve SpineCurve { get { return mSpineCurve; } set { mSpineCurve = value; } }
-		public LIST<IfcProfileDef> CrossSections { get { return mCrossSections; } }
-		public LIST<IfcAxis2Placement3D> CrossSectionPositions { get { return mCrossSectionPositions; } }
 
 		internal IfcSectionedSpine() : base() { }
 		internal IfcSectionedSpine(DatabaseIfc db, IfcSectionedSpine s, DuplicateOptions options) : base(db, s, options)

@@ -356,7 +356,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcTextureCoordinate : IfcPresentationItem
 	{
 		internal LIST<IfcPresentationItem> mMaps = new LIST<IfcPresentationItem>();
-		public LIST<IfcPresentationItem> Maps { get { return mMaps; } }
 
 		protected IfcTextureCoordinate() : base() { }
 		protected IfcTextureCoordinate(DatabaseIfc db, IfcTextureCoordinate t, DuplicateOptions options) : base(db, t, options)

@@ -87,7 +87,6 @@ namespace ZenviNia.Ifc
 		internal IfcDimensionalExponents mDimensions = null;
 		internal IfcUnitEnum mUnitType = IfcUnitEnum.USERDEFINED;
 		public IfcUnitEnum UnitType { get { return mUnitType; } }
-		public IfcDimensionalExponents Dimensions { get { return mDimensions; } }
 		/// <summary>The value in SI units of one of this unit (e.g. 0.3048 for a foot).</summary>
 		internal abstract double SIFactor { get; }
 
@@ -129,8 +128,6 @@ namespace ZenviNia.Ifc
 	{
 		internal IfcSIPrefix mPrefix = IfcSIPrefix.NONE;
 		internal IfcSIUnitName mName = IfcSIUnitName.METRE;
-		public IfcSIPrefix Prefix { get { return mPrefix; } }
-		public IfcSIUnitName Name { get { return mName; } }
 		/// <summary>The prefix's power of ten (per dimension of square and cubic metres); a gram is a thousandth of the SI kilogram.</summary>
 		internal override double SIFactor
 		{
@@ -209,8 +206,6 @@ namespace ZenviNia.Ifc
 
 		internal string mName = "";
 		internal IfcMeasureWithUnit mConversionFactor = null;
-		public string Name { get { return mName; } }
-		public IfcMeasureWithUnit ConversionFactor { get { return mConversionFactor; } }
 		internal override double SIFactor { get { return mConversionFactor == null ? 1 : mConversionFactor.SIFactor; } }
 
 		internal IfcConversionBasedUnit() : base() { }
@@ -288,9 +283,6 @@ namespace ZenviNia.Ifc
 	{
 		internal int[] mExponents = new int[7];
 		static readonly string[] mNames = { "LengthExponent", "MassExponent", "TimeExponent", "ElectricCurrentExponent", "ThermodynamicTemperatureExponent", "AmountOfSubstanceExponent", "LuminousIntensityExponent" };
-		public int LengthExponent { get { return mExponents[0]; } }
-		public int MassExponent { get { return mExponents[1]; } }
-		public int TimeExponent { get { return mExponents[2]; } }
 
 		internal IfcDimensionalExponents() : base() { }
 		internal IfcDimensionalExponents(DatabaseIfc db, params int[] exponents) : base(db) { Array.Copy(exponents, mExponents, Math.Min(7, exponents.Length)); }
@@ -345,7 +337,6 @@ namespace ZenviNia.Ifc
 		internal SET<IfcDerivedUnitElement> mElements = new SET<IfcDerivedUnitElement>();
 		internal IfcDerivedUnitEnum mUnitType = IfcDerivedUnitEnum.USERDEFINED;
 		internal string mUserDefinedType = "", mName = "";
-		public SET<IfcDerivedUnitElement> Elements { get { return mElements; } }
 		public IfcDerivedUnitEnum UnitType { get { return mUnitType; } }
 
 		internal IfcDerivedUnit() : base() { }
@@ -401,8 +392,6 @@ namespace ZenviNia.Ifc
 	{
 		internal IfcNamedUnit mUnit = null;
 		internal int mExponent = 1;
-		public IfcNamedUnit Unit { get { return mUnit; } }
-		public int Exponent { get { return mExponent; } }
 
 		internal IfcDerivedUnitElement() : base() { }
 		public IfcDerivedUnitElement(IfcNamedUnit unit, int exponent) : base(unit.ModelContext)
@@ -442,8 +431,6 @@ namespace ZenviNia.Ifc
 	{
 		internal IfcValue mValueComponent = null;
 		internal IfcUnit mUnitComponent = null;
-		public IfcValue ValueComponent { get { return mValueComponent; } }
-		public IfcUnit UnitComponent { get { return mUnitComponent; } }
 		/// <summary>The value in SI units (the measure times its unit's SI factor).</summary>
 		internal double SIFactor
 		{
