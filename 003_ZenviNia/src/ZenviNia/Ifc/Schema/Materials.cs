@@ -255,7 +255,6 @@ namespace ZenviNia.Ifc
 		internal IfcLogicalEnum mIsVentilated = IfcLogicalEnum.UNKNOWN;
 		internal string mName = "", mDescription = "", mCategory = "";
 		internal int mPriority = int.MinValue;
-		internal IfcMaterialLayerSet mToMaterialLayerSet = null;
 
 		public IfcMaterial Material { get { return mMaterial; } set { mMaterial = value; } }
 		public double LayerThickness { get { return mLayerThickness; } set { mLayerThickness = value; } }
@@ -316,16 +315,6 @@ namespace ZenviNia.Ifc
 			mMaterialLayers.AddRange(s.mMaterialLayers.Select(x => db.Factory.Duplicate(x, options)));
 			mLayerSetName = s.mLayerSetName;
 			mDescription = s.mDescription;
-		}
-		protected override void initialize()
-		{
-			base.initialize();
-			mMaterialLayers.CollectionChanged += (sender, e) =>
-			{
-				if (e.NewItems != null)
-					foreach (IfcMaterialLayer layer in e.NewItems.OfType<IfcMaterialLayer>())
-						layer.mToMaterialLayerSet = this;
-			};
 		}
 		protected override string BuildStringSTEP(ReleaseVersion release)
 		{
@@ -416,7 +405,6 @@ namespace ZenviNia.Ifc
 		internal IfcMaterial mMaterial = null;
 		internal IfcProfileDef mProfile = null;
 		internal int mPriority = int.MinValue;
-		internal IfcMaterialProfileSet mToMaterialProfileSet = null;
 
 		public string Name { get { return mName; } set { mName = value ?? ""; } }
 		public IfcMaterial Material { get { return mMaterial; } set { mMaterial = value; } }
@@ -480,16 +468,6 @@ namespace ZenviNia.Ifc
 			mDescription = s.mDescription;
 			mMaterialProfiles.AddRange(s.mMaterialProfiles.Select(x => db.Factory.Duplicate(x, options)));
 			mCompositeProfile = db.Factory.Duplicate(s.mCompositeProfile, options);
-		}
-		protected override void initialize()
-		{
-			base.initialize();
-			mMaterialProfiles.CollectionChanged += (sender, e) =>
-			{
-				if (e.NewItems != null)
-					foreach (IfcMaterialProfile profile in e.NewItems.OfType<IfcMaterialProfile>())
-						profile.mToMaterialProfileSet = this;
-			};
 		}
 		protected override string BuildStringSTEP(ReleaseVersion release)
 		{
