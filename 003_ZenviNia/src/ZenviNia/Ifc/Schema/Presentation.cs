@@ -79,7 +79,7 @@ namespace ZenviNia.Ifc
 		internal double mRed = 0, mGreen = 0, mBlue = 0;
 		/// <summary>The colour, each ratio scaled to 0–255.</summary>
 		public Color Colour { get { return Color.FromArgb(channel(mRed), channel(mGreen), channel(mBlue)); } }
-		static int channel(double ratio) { return Math.Max(0, Math.Min(255, (int)Math.Round(ratio * 255))); }
+		internal static int channel(double ratio) { return Math.Max(0, Math.Min(255, (int)Math.Round(ratio * 255))); }
 
 		internal IfcColourRgb() : base() { }
 		/// <summary>The colour (its name, when it is a known colour, is the colour's name).</summary>

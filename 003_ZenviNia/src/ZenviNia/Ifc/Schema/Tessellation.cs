@@ -284,9 +284,8 @@ namespace ZenviNia.Ifc
 		/// <summary>The colours, each ratio scaled to 0–255.</summary>
 		internal List<Color> dcf()
 		{
-			return mColourList.Select(x => Color.FromArgb(Channel(x.Item1), Channel(x.Item2), Channel(x.Item3))).ToList();
+			return mColourList.Select(x => Color.FromArgb(IfcColourRgb.channel(x.Item1), IfcColourRgb.channel(x.Item2), IfcColourRgb.channel(x.Item3))).ToList();
 		}
-		static int Channel(double ratio) { return Math.Max(0, Math.Min(255, (int)Math.Round(ratio * 255))); }
 
 		protected override string BuildStringSTEP(ReleaseVersion release)
 		{
