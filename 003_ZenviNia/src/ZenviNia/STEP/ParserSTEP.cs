@@ -230,7 +230,7 @@ namespace ZenviNia.STEP
 			return double.NaN;
 		}
 		/// <summary>The items of a list field "(a,b)"; none for $ or ().</summary>
-		static List<string> ListItems(string field)
+		internal static List<string> ListItems(string field)
 		{
 			field = field.Trim();
 			if (field.Length < 2 || field[0] != '(')

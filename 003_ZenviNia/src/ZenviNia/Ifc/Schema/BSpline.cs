@@ -177,7 +177,7 @@ namespace ZenviNia.Ifc
 			base.parse(str, ref pos, release, len, dictionary);
 			mUDegree = ParserSTEP.StripInt(str, ref pos, len);
 			mVDegree = ParserSTEP.StripInt(str, ref pos, len);
-			foreach (string row in IndexLists.Items(ParserSTEP.StripField(str, ref pos, len)))
+			foreach (string row in ParserSTEP.ListItems(ParserSTEP.StripField(str, ref pos, len)))
 				mControlPointsList.Add(new LIST<IfcCartesianPoint>(ParserSTEP.SplitListLinks(row).Select(x => dictionary.TryGetValue(x, out BaseClassIfc e) ? e as IfcCartesianPoint : null).Where(x => x != null)));
 			mSurfaceForm = ParserIfc.StripEnum(str, ref pos, len, IfcBSplineSurfaceForm.UNSPECIFIED);
 			mUClosed = ParserIfc.StripLogical(str, ref pos, len);

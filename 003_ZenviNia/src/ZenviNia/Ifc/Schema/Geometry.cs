@@ -169,10 +169,6 @@ namespace ZenviNia.Ifc
 		{
 			return (token as JArray)?.OfType<JArray>().Select(x => x.Select(d => d.Value<double>()).ToList()).ToList() ?? new List<List<double>>();
 		}
-		protected static string CoordinatesToString(IEnumerable<IEnumerable<double>> coordinates)
-		{
-			return "(" + string.Join(",", coordinates.Select(x => "(" + string.Join(",", x.Select(d => ParserSTEP.DoubleToString(d))) + ")")) + ")";
-		}
 		protected static List<List<double>> StripCoordinates(string str, ref int pos, int len)
 		{
 			string field = ParserSTEP.StripField(str, ref pos, len);
@@ -196,7 +192,7 @@ namespace ZenviNia.Ifc
 		public override List<Point3d> Points() { return mCoordList.Select(x => new Point3d(x.Item1, x.Item2, 0)).ToList(); }
 		protected override string BuildStringSTEP(ReleaseVersion release)
 		{
-			return base.BuildStringSTEP(release) + "," + CoordinatesToString(mCoordList.Select(x => new double[] { x.Item1, x.Item2 })) + TagListString(release);
+			return base.BuildStringSTEP(release) + "," + IndexLists.ToString(mCoordList.Select(x => new double[] { x.Item1, x.Item2 })) + TagListString(release);
 		}
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
@@ -249,7 +245,7 @@ namespace ZenviNia.Ifc
 		public override List<Point3d> Points() { return mCoordList.Select(x => new Point3d(x.Item1, x.Item2, x.Item3)).ToList(); }
 		protected override string BuildStringSTEP(ReleaseVersion release)
 		{
-			return base.BuildStringSTEP(release) + "," + CoordinatesToString(mCoordList.Select(x => new double[] { x.Item1, x.Item2, x.Item3 })) + TagListString(release);
+			return base.BuildStringSTEP(release) + "," + IndexLists.ToString(mCoordList.Select(x => new double[] { x.Item1, x.Item2, x.Item3 })) + TagListString(release);
 		}
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{

@@ -15,21 +15,14 @@ namespace ZenviNia.Ifc
 		internal static string ToString(IEnumerable<int> list) { return "(" + string.Join(",", list.Select(x => x.ToString(CultureInfo.InvariantCulture))) + ")"; }
 		internal static string ToString(IEnumerable<IEnumerable<int>> lists) { return "(" + string.Join(",", lists.Select(x => ToString(x))) + ")"; }
 		internal static string ToString(IEnumerable<double> list) { return "(" + string.Join(",", list.Select(x => ParserSTEP.DoubleToString(x))) + ")"; }
+		internal static string ToString(IEnumerable<IEnumerable<double>> lists) { return "(" + string.Join(",", lists.Select(x => ToString(x))) + ")"; }
 		/// <summary>An optional list: "$" when empty.</summary>
 		internal static string OptionalToString(List<int> list) { return list.Count == 0 ? "$" : ToString(list); }
-		internal static string OptionalToString(List<List<double>> lists) { return lists.Count == 0 ? "$" : "(" + string.Join(",", lists.Select(x => ToString(x))) + ")"; }
-		/// <summary>The items of a list field; none for $.</summary>
-		internal static List<string> Items(string field)
-		{
-			field = field.Trim();
-			if (field.Length < 2 || field[0] != '(')
-				return new List<string>();
-			return ParserSTEP.SplitLineFields(field.Substring(1, field.Length - 2)).Where(x => x.Length > 0).ToList();
-		}
-		internal static List<int> Integers(string field) { return Items(field).Select(x => int.Parse(x, NumberStyles.Integer, CultureInfo.InvariantCulture)).ToList(); }
-		internal static List<List<int>> IntegerLists(string field) { return Items(field).Select(x => Integers(x)).ToList(); }
-		internal static List<double> Doubles(string field) { return Items(field).Select(x => double.Parse(x, NumberStyles.Float, CultureInfo.InvariantCulture)).ToList(); }
-		internal static List<List<double>> DoubleLists(string field) { return Items(field).Select(x => Doubles(x)).ToList(); }
+		internal static string OptionalToString(List<List<double>> lists) { return lists.Count == 0 ? "$" : ToString(lists); }
+		internal static List<int> Integers(string field) { return ParserSTEP.ListItems(field).Select(x => int.Parse(x, NumberStyles.Integer, CultureInfo.InvariantCulture)).ToList(); }
+		internal static List<List<int>> IntegerLists(string field) { return ParserSTEP.ListItems(field).Select(x => Integers(x)).ToList(); }
+		internal static List<double> Doubles(string field) { return ParserSTEP.ListItems(field).Select(x => double.Parse(x, NumberStyles.Float, CultureInfo.InvariantCulture)).ToList(); }
+		internal static List<List<double>> DoubleLists(string field) { return ParserSTEP.ListItems(field).Select(x => Doubles(x)).ToList(); }
 		/// <summary>An ifcXML list of integers: space separated.</summary>
 		internal static string XmlString(IEnumerable<int> list) { return string.Join(" ", list.Select(x => x.ToString(CultureInfo.InvariantCulture))); }
 		internal static List<int> XmlIntegers(string text) { return text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(x => int.Parse(x, CultureInfo.InvariantCulture)).ToList(); }
@@ -291,7 +284,7 @@ namespace ZenviNia.Ifc
 		{
 			if (release < ReleaseVersion.IFC4)
 				return "";
-			return base.BuildStringSTEP(release) + ",(" + string.Join(",", mColourList.Select(x => IndexLists.ToString(new[] { x.Item1, x.Item2, x.Item3 }))) + ")";
+			return base.BuildStringSTEP(release) + "," + IndexLists.ToString(mColourList.Select(x => new[] { x.Item1, x.Item2, x.Item3 }));
 		}
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
