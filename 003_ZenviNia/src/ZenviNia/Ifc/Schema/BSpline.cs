@@ -102,14 +102,14 @@ namespace ZenviNia.Ifc
 		{
 			base.WriteXml(xml, host, processed);
 			xml.SetAttribute("KnotMultiplicities", IndexLists.XmlString(mKnotMultiplicities));
-			xml.SetAttribute("Knots", string.Join(" ", mKnots.Select(x => XmlDouble(x))));
+			xml.SetAttribute("Knots", IndexLists.XmlString(mKnots));
 			xml.SetAttribute("KnotSpec", mKnotSpec.ToString().ToLower());
 		}
 		internal override void ReadXml(XmlElement xml)
 		{
 			base.ReadXml(xml);
 			mKnotMultiplicities.AddRange(IndexLists.XmlIntegers(xml.GetAttribute("KnotMultiplicities")));
-			mKnots.AddRange(xml.GetAttribute("Knots").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(x => double.Parse(x, System.Globalization.CultureInfo.InvariantCulture)));
+			mKnots.AddRange(IndexLists.XmlDoubles(xml.GetAttribute("Knots")));
 			mKnotSpec = ReadXmlEnum(xml, "KnotSpec", IfcKnotType.UNSPECIFIED);
 		}
 

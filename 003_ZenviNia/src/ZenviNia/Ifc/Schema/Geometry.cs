@@ -78,12 +78,12 @@ namespace ZenviNia.Ifc
 		internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> processed)
 		{
 			base.WriteXml(xml, host, processed);
-			xml.SetAttribute("Coordinates", string.Join(" ", (Is2D ? new double[] { mX, mY } : new double[] { mX, mY, mZ }).Select(x => XmlDouble(x))));
+			xml.SetAttribute("Coordinates", IndexLists.XmlString(Is2D ? new double[] { mX, mY } : new double[] { mX, mY, mZ }));
 		}
 		internal override void ReadXml(XmlElement xml)
 		{
 			base.ReadXml(xml);
-			List<double> coordinates = xml.GetAttribute("Coordinates").Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToList();
+			List<double> coordinates = IndexLists.XmlDoubles(xml.GetAttribute("Coordinates"));
 			mX = coordinates.Count > 0 ? coordinates[0] : 0;
 			mY = coordinates.Count > 1 ? coordinates[1] : 0;
 			mZ = coordinates.Count > 2 ? coordinates[2] : double.NaN;
@@ -160,11 +160,6 @@ namespace ZenviNia.Ifc
 				mTagList.AddRange(ParserSTEP.SplitLineFields(field.Substring(1, field.Length - 2)).Select(x => ParserSTEP.Decode(x.Trim('\''))));
 		}
 		protected static JArray CoordinatesToJson(IEnumerable<IEnumerable<double>> coordinates) { return new JArray(coordinates.Select(x => new JArray(x))); }
-		/// <summary>The numbers of an XML attribute written as a list separated by spaces.</summary>
-		protected static List<double> XmlNumbers(XmlElement xml, string name)
-		{
-			return xml.GetAttribute(name).Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToList();
-		}
 		protected static List<List<double>> CoordinatesFromJson(JToken token)
 		{
 			return (token as JArray)?.OfType<JArray>().Select(x => x.Select(d => d.Value<double>()).ToList()).ToList() ?? new List<List<double>>();
@@ -213,12 +208,12 @@ namespace ZenviNia.Ifc
 		internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> processed)
 		{
 			base.WriteXml(xml, host, processed);
-			xml.SetAttribute("CoordList", string.Join(" ", mCoordList.Select(x => XmlDouble(x.Item1) + " " + XmlDouble(x.Item2))));
+			xml.SetAttribute("CoordList", IndexLists.XmlString(mCoordList.SelectMany(x => new[] { x.Item1, x.Item2 })));
 		}
 		internal override void ReadXml(XmlElement xml)
 		{
 			base.ReadXml(xml);
-			List<double> values = XmlNumbers(xml, "CoordList");
+			List<double> values = IndexLists.XmlDoubles(xml.GetAttribute("CoordList"));
 			for (int i = 0; i + 1 < values.Count; i += 2)
 				mCoordList.Add(Tuple.Create(values[i], values[i + 1]));
 		}
@@ -266,12 +261,12 @@ namespace ZenviNia.Ifc
 		internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> processed)
 		{
 			base.WriteXml(xml, host, processed);
-			xml.SetAttribute("CoordList", string.Join(" ", mCoordList.Select(x => XmlDouble(x.Item1) + " " + XmlDouble(x.Item2) + " " + XmlDouble(x.Item3))));
+			xml.SetAttribute("CoordList", IndexLists.XmlString(mCoordList.SelectMany(x => new[] { x.Item1, x.Item2, x.Item3 })));
 		}
 		internal override void ReadXml(XmlElement xml)
 		{
 			base.ReadXml(xml);
-			List<double> values = XmlNumbers(xml, "CoordList");
+			List<double> values = IndexLists.XmlDoubles(xml.GetAttribute("CoordList"));
 			for (int i = 0; i + 2 < values.Count; i += 3)
 				mCoordList.Add(Tuple.Create(values[i], values[i + 1], values[i + 2]));
 		}
@@ -334,12 +329,12 @@ namespace ZenviNia.Ifc
 		internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> processed)
 		{
 			base.WriteXml(xml, host, processed);
-			xml.SetAttribute("DirectionRatios", string.Join(" ", DirectionRatios.Select(x => XmlDouble(x))));
+			xml.SetAttribute("DirectionRatios", IndexLists.XmlString(DirectionRatios));
 		}
 		internal override void ReadXml(XmlElement xml)
 		{
 			base.ReadXml(xml);
-			List<double> ratios = xml.GetAttribute("DirectionRatios").Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToList();
+			List<double> ratios = IndexLists.XmlDoubles(xml.GetAttribute("DirectionRatios"));
 			mX = ratios.Count > 0 ? ratios[0] : 0;
 			mY = ratios.Count > 1 ? ratios[1] : 0;
 			mZ = ratios.Count > 2 ? ratios[2] : double.NaN;

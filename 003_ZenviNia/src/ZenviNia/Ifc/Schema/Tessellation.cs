@@ -25,6 +25,8 @@ namespace ZenviNia.Ifc
 		internal static List<List<double>> DoubleLists(string field) { return ParserSTEP.ListItems(field).Select(x => Doubles(x)).ToList(); }
 		/// <summary>An ifcXML list of integers: space separated.</summary>
 		internal static string XmlString(IEnumerable<int> list) { return string.Join(" ", list.Select(x => x.ToString(CultureInfo.InvariantCulture))); }
+		internal static string XmlString(IEnumerable<double> list) { return string.Join(" ", list.Select(x => BaseClassIfc.XmlDouble(x))); }
+		internal static List<double> XmlDoubles(string text) { return text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToList(); }
 		internal static List<int> XmlIntegers(string text) { return text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(x => int.Parse(x, CultureInfo.InvariantCulture)).ToList(); }
 	}
 
