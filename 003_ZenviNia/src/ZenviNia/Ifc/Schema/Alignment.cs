@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
-using Newtonsoft.Json.Linq;
 using Rhino.Geometry;
 using ZenviNia.STEP;
 

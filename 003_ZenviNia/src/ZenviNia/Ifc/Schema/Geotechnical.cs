@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Xml;
-using ZenviNia.STEP;
 
 namespace ZenviNia.Ifc
 {
