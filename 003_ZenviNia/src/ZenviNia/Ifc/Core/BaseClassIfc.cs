@@ -175,6 +175,8 @@ namespace ZenviNia.Ifc
 		protected virtual void setJSON(JObject obj, BaseClassIfc host, SetJsonOptions options) { }
 		/// <summary>Reads what setJSON wrote.</summary>
 		internal virtual void SetFromJson(JObject obj) { }
+		/// <summary>A number read from JSON; NaN when it is absent.</summary>
+		protected static double extractDouble(JToken token) { return token == null || token.Type == JTokenType.Null ? double.NaN : token.Value<double>(); }
 		internal void setAttribute(JObject obj, string name, string value)
 		{
 			if (!string.IsNullOrEmpty(value))

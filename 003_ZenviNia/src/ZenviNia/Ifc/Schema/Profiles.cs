@@ -293,11 +293,7 @@ namespace ZenviNia.Ifc
 				obj[name] = value;
 		}
 		/// <summary>A dimension from JSON; NaN when it is absent.</summary>
-		protected static double jsonDimension(JObject obj, string name)
-		{
-			JToken token = obj[name];
-			return token == null || token.Type == JTokenType.Null ? double.NaN : token.Value<double>();
-		}
+		protected static double jsonDimension(JObject obj, string name) { return extractDouble(obj[name]); }
 		protected static string required(double value) { return ParserSTEP.DoubleToString(value); }
 		protected static string optional(double value) { return ParserSTEP.DoubleOptionalToString(value); }
 		/// <summary>An optional dimension scaled; an unset one stays unset.</summary>

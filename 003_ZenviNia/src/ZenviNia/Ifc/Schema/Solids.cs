@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using Newtonsoft.Json.Linq;
 using Rhino.Geometry;
 using ZenviNia.STEP;
 
@@ -76,8 +75,6 @@ namespace ZenviNia.Ifc
 		}
 		/// <summary>A length as STEP writes it.</summary>
 		protected static string formatDouble(double value) { return ParserSTEP.DoubleToString(value); }
-		/// <summary>A number read from JSON; NaN when it is absent.</summary>
-		protected static double extractDouble(JToken token) { return token == null || token.Type == JTokenType.Null ? double.NaN : token.Value<double>(); }
 
 		protected override string BuildStringSTEP(ReleaseVersion release)
 		{
