@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
@@ -187,6 +188,35 @@ namespace ZenviNia.Ifc
 			JArray array = new JArray(items.Where(x => x != null).Select(x => x.getJson(host, options)));
 			if (array.Count > 0)
 				obj[name] = array;
+		}
+		#endregion
+
+		#region Inverse attributes
+		/// <summary>Keeps an inverse set: each T added to the collection gets self in inverse(item), each one removed loses it.</summary>
+		internal static void keepInverse<T, R>(INotifyCollectionChanged collection, R self, Func<T, ICollection<R>> inverse)
+		{
+			collection.CollectionChanged += (sender, e) =>
+			{
+				if (e.NewItems != null)
+					foreach (T item in e.NewItems.OfType<T>())
+						inverse(item).Add(self);
+				if (e.OldItems != null)
+					foreach (T item in e.OldItems.OfType<T>())
+						inverse(item).Remove(self);
+			};
+		}
+		/// <summary>Keeps a single inverse: each T added to the collection gets self (set), each one removed that still has it (get) gets null.</summary>
+		internal static void keepInverse<T, R>(INotifyCollectionChanged collection, R self, Func<T, R> get, Action<T, R> set) where R : class
+		{
+			collection.CollectionChanged += (sender, e) =>
+			{
+				if (e.NewItems != null)
+					foreach (T item in e.NewItems.OfType<T>())
+						set(item, self);
+				if (e.OldItems != null)
+					foreach (T item in e.OldItems.OfType<T>().Where(x => get(x) == self))
+						set(item, null);
+			};
 		}
 		#endregion
 

@@ -143,16 +143,7 @@ namespace ZenviNia.Ifc
 		protected override void initialize()
 		{
 			base.initialize();
-			mRelatedBuildings.CollectionChanged += relatedBuildingsChanged;
-		}
-		void relatedBuildingsChanged(object sender, NotifyCollectionChangedEventArgs e)
-		{
-			if (e.NewItems != null)
-				foreach (IfcSpatialElement s in e.NewItems.OfType<IfcSpatialElement>())
-					s.mServicedBySystems.Add(this);
-			if (e.OldItems != null)
-				foreach (IfcSpatialElement s in e.OldItems.OfType<IfcSpatialElement>())
-					s.mServicedBySystems.Remove(this);
+			keepInverse(mRelatedBuildings, this, (IfcSpatialElement s) => s.mServicedBySystems);
 		}
 		protected override bool DisposeWorker(bool children)
 		{
@@ -192,16 +183,7 @@ namespace ZenviNia.Ifc
 		protected override void initialize()
 		{
 			base.initialize();
-			mRelatedObjects.CollectionChanged += relatedObjectsChanged;
-		}
-		void relatedObjectsChanged(object sender, NotifyCollectionChangedEventArgs e)
-		{
-			if (e.NewItems != null)
-				foreach (IfcObjectDefinition o in e.NewItems.OfType<IfcObjectDefinition>())
-					o.mHasAssignments.Add(this);
-			if (e.OldItems != null)
-				foreach (IfcObjectDefinition o in e.OldItems.OfType<IfcObjectDefinition>())
-					o.mHasAssignments.Remove(this);
+			keepInverse(mRelatedObjects, this, (IfcObjectDefinition o) => o.mHasAssignments);
 		}
 		protected override bool DisposeWorker(bool children)
 		{
@@ -278,16 +260,7 @@ namespace ZenviNia.Ifc
 		protected override void initialize()
 		{
 			base.initialize();
-			mRelatedObjects.CollectionChanged += relatedObjectsChanged;
-		}
-		void relatedObjectsChanged(object sender, NotifyCollectionChangedEventArgs e)
-		{
-			if (e.NewItems != null)
-				foreach (IfcObjectDefinition o in e.NewItems.OfType<IfcObjectDefinition>())
-					o.mHasAssociations.Add(this);
-			if (e.OldItems != null)
-				foreach (IfcObjectDefinition o in e.OldItems.OfType<IfcObjectDefinition>())
-					o.mHasAssociations.Remove(this);
+			keepInverse(mRelatedObjects, this, (IfcObjectDefinition o) => o.mHasAssociations);
 		}
 		protected override bool DisposeWorker(bool children)
 		{
@@ -442,16 +415,7 @@ namespace ZenviNia.Ifc
 		protected override void initialize()
 		{
 			base.initialize();
-			mRelatedObjects.CollectionChanged += relatedObjectsChanged;
-		}
-		void relatedObjectsChanged(object sender, NotifyCollectionChangedEventArgs e)
-		{
-			if (e.NewItems != null)
-				foreach (IfcObjectDefinition o in e.NewItems.OfType<IfcObjectDefinition>())
-					o.mIsDefinedBy.Add(this);
-			if (e.OldItems != null)
-				foreach (IfcObjectDefinition o in e.OldItems.OfType<IfcObjectDefinition>())
-					o.mIsDefinedBy.Remove(this);
+			keepInverse(mRelatedObjects, this, (IfcObjectDefinition o) => o.mIsDefinedBy);
 		}
 		protected override bool DisposeWorker(bool children)
 		{

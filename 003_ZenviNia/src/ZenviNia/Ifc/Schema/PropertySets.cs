@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.Linq;
 using ZenviNia.STEP;
 
@@ -209,16 +208,7 @@ namespace ZenviNia.Ifc
 		protected override void initialize()
 		{
 			base.initialize();
-			mHasProperties.CollectionChanged += propertiesChanged;
-		}
-		void propertiesChanged(object sender, NotifyCollectionChangedEventArgs e)
-		{
-			if (e.NewItems != null)
-				foreach (IfcProperty p in e.NewItems.OfType<IfcProperty>())
-					p.mPartOfPset.Add(this);
-			if (e.OldItems != null)
-				foreach (IfcProperty p in e.OldItems.OfType<IfcProperty>())
-					p.mPartOfPset.Remove(this);
+			keepInverse(mHasProperties, this, (IfcProperty p) => p.mPartOfPset);
 		}
 		/// <summary>Relates the set to the object (in the set's first relationship, or a new one).</summary>
 		public void RelateObjectDefinition(IfcObjectDefinition related)

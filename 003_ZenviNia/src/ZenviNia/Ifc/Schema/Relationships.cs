@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.Linq;
 using System.Xml;
 using ZenviNia.STEP;
@@ -63,16 +62,7 @@ namespace ZenviNia.Ifc
 		protected override void initialize()
 		{
 			base.initialize();
-			mRelatedObjects.CollectionChanged += relatedObjectsChanged;
-		}
-		void relatedObjectsChanged(object sender, NotifyCollectionChangedEventArgs e)
-		{
-			if (e.NewItems != null)
-				foreach (IfcObjectDefinition o in e.NewItems.OfType<IfcObjectDefinition>())
-					o.mDecomposes = this;
-			if (e.OldItems != null)
-				foreach (IfcObjectDefinition o in e.OldItems.OfType<IfcObjectDefinition>().Where(x => x.mDecomposes == this))
-					o.mDecomposes = null;
+			keepInverse(mRelatedObjects, this, (IfcObjectDefinition o) => o.mDecomposes, (o, r) => o.mDecomposes = r);
 		}
 		/// <summary>Also takes the relationship off its relating object.</summary>
 		protected override bool DisposeWorker(bool children)
@@ -136,16 +126,7 @@ namespace ZenviNia.Ifc
 		protected override void initialize()
 		{
 			base.initialize();
-			mRelatedObjects.CollectionChanged += relatedObjectsChanged;
-		}
-		void relatedObjectsChanged(object sender, NotifyCollectionChangedEventArgs e)
-		{
-			if (e.NewItems != null)
-				foreach (IfcObjectDefinition o in e.NewItems.OfType<IfcObjectDefinition>())
-					o.mNests = this;
-			if (e.OldItems != null)
-				foreach (IfcObjectDefinition o in e.OldItems.OfType<IfcObjectDefinition>().Where(x => x.mNests == this))
-					o.mNests = null;
+			keepInverse(mRelatedObjects, this, (IfcObjectDefinition o) => o.mNests, (o, r) => o.mNests = r);
 		}
 		/// <summary>Also takes the relationship off its relating object.</summary>
 		protected override bool DisposeWorker(bool children)
@@ -223,16 +204,7 @@ namespace ZenviNia.Ifc
 		protected override void initialize()
 		{
 			base.initialize();
-			mRelatedElements.CollectionChanged += relatedElementsChanged;
-		}
-		void relatedElementsChanged(object sender, NotifyCollectionChangedEventArgs e)
-		{
-			if (e.NewItems != null)
-				foreach (IfcProduct p in e.NewItems.OfType<IfcProduct>())
-					p.mContainedInStructure = this;
-			if (e.OldItems != null)
-				foreach (IfcProduct p in e.OldItems.OfType<IfcProduct>().Where(x => x.mContainedInStructure == this))
-					p.mContainedInStructure = null;
+			keepInverse(mRelatedElements, this, (IfcProduct p) => p.mContainedInStructure, (p, r) => p.mContainedInStructure = r);
 		}
 		/// <summary>Also takes the relationship off its relating object.</summary>
 		protected override bool DisposeWorker(bool children)

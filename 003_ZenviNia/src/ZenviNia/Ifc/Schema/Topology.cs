@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.Linq;
 using System.Xml;
 using Newtonsoft.Json.Linq;
@@ -462,16 +461,7 @@ namespace ZenviNia.Ifc
 		protected override void initialize()
 		{
 			base.initialize();
-			mEdgeList.CollectionChanged += edgeListChanged;
-		}
-		void edgeListChanged(object sender, NotifyCollectionChangedEventArgs e)
-		{
-			if (e.NewItems != null)
-				foreach (IfcOrientedEdge edge in e.NewItems.OfType<IfcOrientedEdge>())
-					edge.mOfLoop = this;
-			if (e.OldItems != null)
-				foreach (IfcOrientedEdge edge in e.OldItems.OfType<IfcOrientedEdge>().Where(x => x.mOfLoop == this))
-					edge.mOfLoop = null;
+			keepInverse(mEdgeList, this, (IfcOrientedEdge edge) => edge.mOfLoop, (edge, r) => edge.mOfLoop = r);
 		}
 
 		protected override string BuildStringSTEP(ReleaseVersion release)
