@@ -69,10 +69,7 @@ namespace ZenviNia.Ifc
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
 			base.parse(str, ref pos, release, len, dictionary);
-			List<double> coordinates = ParserSTEP.StripListDouble(str, ref pos, len);
-			mX = coordinates.Count > 0 ? coordinates[0] : 0;
-			mY = coordinates.Count > 1 ? coordinates[1] : 0;
-			mZ = coordinates.Count > 2 ? coordinates[2] : double.NaN;
+			IndexLists.XYZ(ParserSTEP.StripListDouble(str, ref pos, len), out mX, out mY, out mZ);
 		}
 		internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> processed)
 		{
@@ -82,10 +79,7 @@ namespace ZenviNia.Ifc
 		internal override void ReadXml(XmlElement xml)
 		{
 			base.ReadXml(xml);
-			List<double> coordinates = IndexLists.XmlDoubles(xml.GetAttribute("Coordinates"));
-			mX = coordinates.Count > 0 ? coordinates[0] : 0;
-			mY = coordinates.Count > 1 ? coordinates[1] : 0;
-			mZ = coordinates.Count > 2 ? coordinates[2] : double.NaN;
+			IndexLists.XYZ(IndexLists.XmlDoubles(xml.GetAttribute("Coordinates")), out mX, out mY, out mZ);
 		}
 		protected override void setJSON(JObject obj, BaseClassIfc host, SetJsonOptions options)
 		{
@@ -95,10 +89,7 @@ namespace ZenviNia.Ifc
 		internal override void SetFromJson(JObject obj)
 		{
 			base.SetFromJson(obj);
-			List<double> coordinates = (obj["Coordinates"] as JArray)?.Select(x => x.Value<double>()).ToList() ?? new List<double>();
-			mX = coordinates.Count > 0 ? coordinates[0] : 0;
-			mY = coordinates.Count > 1 ? coordinates[1] : 0;
-			mZ = coordinates.Count > 2 ? coordinates[2] : double.NaN;
+			IndexLists.XYZ((obj["Coordinates"] as JArray)?.Select(x => x.Value<double>()).ToList() ?? new List<double>(), out mX, out mY, out mZ);
 		}
 		public override void roundDimensions(int digits)
 		{
@@ -320,10 +311,7 @@ namespace ZenviNia.Ifc
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
 			base.parse(str, ref pos, release, len, dictionary);
-			List<double> ratios = ParserSTEP.StripListDouble(str, ref pos, len);
-			mX = ratios.Count > 0 ? ratios[0] : 0;
-			mY = ratios.Count > 1 ? ratios[1] : 0;
-			mZ = ratios.Count > 2 ? ratios[2] : double.NaN;
+			IndexLists.XYZ(ParserSTEP.StripListDouble(str, ref pos, len), out mX, out mY, out mZ);
 		}
 		internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> processed)
 		{
@@ -333,10 +321,7 @@ namespace ZenviNia.Ifc
 		internal override void ReadXml(XmlElement xml)
 		{
 			base.ReadXml(xml);
-			List<double> ratios = IndexLists.XmlDoubles(xml.GetAttribute("DirectionRatios"));
-			mX = ratios.Count > 0 ? ratios[0] : 0;
-			mY = ratios.Count > 1 ? ratios[1] : 0;
-			mZ = ratios.Count > 2 ? ratios[2] : double.NaN;
+			IndexLists.XYZ(IndexLists.XmlDoubles(xml.GetAttribute("DirectionRatios")), out mX, out mY, out mZ);
 		}
 		protected override void setJSON(JObject obj, BaseClassIfc host, SetJsonOptions options)
 		{
@@ -346,10 +331,7 @@ namespace ZenviNia.Ifc
 		internal override void SetFromJson(JObject obj)
 		{
 			base.SetFromJson(obj);
-			List<double> ratios = (obj["DirectionRatios"] as JArray)?.Select(x => x.Value<double>()).ToList() ?? new List<double>();
-			mX = ratios.Count > 0 ? ratios[0] : 0;
-			mY = ratios.Count > 1 ? ratios[1] : 0;
-			mZ = ratios.Count > 2 ? ratios[2] : double.NaN;
+			IndexLists.XYZ((obj["DirectionRatios"] as JArray)?.Select(x => x.Value<double>()).ToList() ?? new List<double>(), out mX, out mY, out mZ);
 		}
 		/// <summary>Directions are equivalent when their unit vectors are within tol.</summary>
 		internal override bool IsGeometricallyEqual(BaseClassIfc e, double tol)

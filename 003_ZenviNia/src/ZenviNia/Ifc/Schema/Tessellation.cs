@@ -9,7 +9,7 @@ using ZenviNia.STEP;
 
 namespace ZenviNia.Ifc
 {
-	/// <summary>Reads and writes the nested lists of numbers tessellated items hold, e.g. ((1,2,3),(3,4,1)).</summary>
+	/// <summary>Reads and writes lists of numbers: nested in STEP, e.g. ((1,2,3),(3,4,1)), and space separated in ifcXML.</summary>
 	internal static class IndexLists
 	{
 		internal static string ToString(IEnumerable<int> list) { return "(" + string.Join(",", list.Select(x => x.ToString(CultureInfo.InvariantCulture))) + ")"; }
@@ -27,6 +27,8 @@ namespace ZenviNia.Ifc
 		internal static string XmlString(IEnumerable<int> list) { return string.Join(" ", list.Select(x => x.ToString(CultureInfo.InvariantCulture))); }
 		internal static string XmlString(IEnumerable<double> list) { return string.Join(" ", list.Select(x => BaseClassIfc.XmlDouble(x))); }
 		internal static List<double> XmlDoubles(string text) { return text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToList(); }
+		/// <summary>The first three numbers as X, Y and Z of a point or direction: 0, 0 and NaN (an unset Z) where the list ends.</summary>
+		internal static void XYZ(List<double> list, out double x, out double y, out double z) { x = list.Count > 0 ? list[0] : 0; y = list.Count > 1 ? list[1] : 0; z = list.Count > 2 ? list[2] : double.NaN; }
 		internal static List<int> XmlIntegers(string text) { return text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(x => int.Parse(x, CultureInfo.InvariantCulture)).ToList(); }
 	}
 
