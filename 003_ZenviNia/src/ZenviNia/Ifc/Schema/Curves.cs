@@ -1062,7 +1062,7 @@ namespace ZenviNia.Ifc
 		internal List<int> mIndices = new List<int>();
 		public List<int> Indices { get { return mIndices; } }
 		protected IfcSegmentIndexSelect(IEnumerable<int> indices) { mIndices.AddRange(indices); }
-		internal string STEPString() { return GetType().Name.ToUpperInvariant() + "((" + string.Join(",", mIndices.Select(x => x.ToString(CultureInfo.InvariantCulture))) + "))"; }
+		internal string STEPString() { return GetType().Name.ToUpperInvariant() + "(" + IndexLists.ToString(mIndices) + ")"; }
 		internal static IfcSegmentIndexSelect Parse(string field)
 		{
 			int open = field.IndexOf('(');
