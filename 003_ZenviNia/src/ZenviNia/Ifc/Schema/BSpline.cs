@@ -22,7 +22,6 @@ namespace ZenviNia.Ifc
 		internal IfcBSplineCurveForm mCurveForm = IfcBSplineCurveForm.UNSPECIFIED;
 		internal IfcLogicalEnum mClosedCurve = IfcLogicalEnum.UNKNOWN, mSelfIntersect = IfcLogicalEnum.UNKNOWN;
 
-		public int Degree { get { return mDegree; } }
 		public LIST<IfcCartesianPoint> ControlPointsList { get { return mControlPointsList; } }
 
 		protected IfcBSplineCurve() : base() { }
@@ -103,14 +102,14 @@ namespace ZenviNia.Ifc
 		{
 			base.WriteXml(xml, host, processed);
 			xml.SetAttribute("KnotMultiplicities", IndexLists.XmlString(mKnotMultiplicities));
-			xml.SetAttribute("Knots", string.Join(" ", mKnots.Select(x => XmlDouble(x))));
+			xml.SetAttribute("Knots", IndexLists.XmlString(mKnots));
 			xml.SetAttribute("KnotSpec", mKnotSpec.ToString().ToLower());
 		}
 		internal override void ReadXml(XmlElement xml)
 		{
 			base.ReadXml(xml);
 			mKnotMultiplicities.AddRange(IndexLists.XmlIntegers(xml.GetAttribute("KnotMultiplicities")));
-			mKnots.AddRange(xml.GetAttribute("Knots").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(x => double.Parse(x, System.Globalization.CultureInfo.InvariantCulture)));
+			mKnots.AddRange(IndexLists.XmlDoubles(xml.GetAttribute("Knots")));
 			mKnotSpec = ReadXmlEnum(xml, "KnotSpec", IfcKnotType.UNSPECIFIED);
 		}
 
@@ -178,7 +177,7 @@ namespace ZenviNia.Ifc
 			base.parse(str, ref pos, release, len, dictionary);
 			mUDegree = ParserSTEP.StripInt(str, ref pos, len);
 			mVDegree = ParserSTEP.StripInt(str, ref pos, len);
-			foreach (string row in IndexLists.Items(ParserSTEP.StripField(str, ref pos, len)))
+			foreach (string row in ParserSTEP.ListItems(ParserSTEP.StripField(str, ref pos, len)))
 				mControlPointsList.Add(new LIST<IfcCartesianPoint>(ParserSTEP.SplitListLinks(row).Select(x => dictionary.TryGetValue(x, out BaseClassIfc e) ? e as IfcCartesianPoint : null).Where(x => x != null)));
 			mSurfaceForm = ParserIfc.StripEnum(str, ref pos, len, IfcBSplineSurfaceForm.UNSPECIFIED);
 			mUClosed = ParserIfc.StripLogical(str, ref pos, len);

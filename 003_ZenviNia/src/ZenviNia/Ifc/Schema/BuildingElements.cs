@@ -170,7 +170,6 @@ namespace ZenviNia.Ifc
 	public partial class IfcBuildingStorey : IfcSpatialStructureElement
 	{
 		internal double mElevation = double.NaN;
-		public double Elevation { get { return mElevation; } set { mElevation = value; } }
 		/// <summary>The storey's plane: its placement's plane, or the world XY plane at its elevation when it has no placement.</summary>
 		internal Plane mPlacementPlane
 		{
@@ -206,12 +205,6 @@ namespace ZenviNia.Ifc
 		public IfcGridTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = value; } }
 
 		internal IfcGrid() : base() { }
-		/// <summary>A grid in host at the placement, of the U and V axes.</summary>
-		public IfcGrid(IfcObjectDefinition host, IfcObjectPlacement placement, IEnumerable<IfcGridAxis> uAxes, IEnumerable<IfcGridAxis> vAxes) : base(host, placement, null)
-		{
-			mUAxes.AddRange(uAxes);
-			mVAxes.AddRange(vAxes);
-		}
 		internal IfcGrid(DatabaseIfc db, IfcGrid g, DuplicateOptions options) : base(db, g, options)
 		{
 			mUAxes.AddRange(g.mUAxes.Select(x => db.Factory.Duplicate(x, options)));
@@ -256,17 +249,8 @@ namespace ZenviNia.Ifc
 		internal IfcCurve mAxisCurve = null;
 		internal bool mSameSense = true;
 		internal IfcGrid mPartOfGrid = null;
-		public string AxisTag { get { return mAxisTag; } set { mAxisTag = value ?? ""; } }
-		public IfcCurve AxisCurve { get { return mAxisCurve; } set { mAxisCurve = value; } }
-		public bool SameSense { get { return mSameSense; } set { mSameSense = value; } }
 
 		internal IfcGridAxis() : base() { }
-		public IfcGridAxis(string tag, IfcCurve curve, bool sameSense) : base(curve.ModelContext)
-		{
-			AxisTag = tag;
-			mAxisCurve = curve;
-			mSameSense = sameSense;
-		}
 		internal IfcGridAxis(DatabaseIfc db, IfcGridAxis a, DuplicateOptions options) : base(db, a)
 		{
 			mAxisTag = a.mAxisTag;
@@ -314,8 +298,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcContext
 	{
 		internal SET<IfcRelDeclares> mDeclares = new SET<IfcRelDeclares>();
-		/// <summary>The relationships declaring the context's types and property definitions; kept by them.</summary>
-		public SET<IfcRelDeclares> Declares { get { return mDeclares; } }
 	}
 
 	/// <summary>IfcRelDeclares (IFC4): the definitions (types, property templates) a context declares. Left out of IFC2x3 files.</summary>
@@ -373,10 +355,7 @@ namespace ZenviNia.Ifc
 		internal string mApplicableOccurrence = "";
 		internal SET<IfcPropertySetDefinition> mHasPropertySets = new SET<IfcPropertySetDefinition>();
 		internal IfcRelDefinesByType mTypes = null;
-		public string ApplicableOccurrence { get { return mApplicableOccurrence; } set { mApplicableOccurrence = value ?? ""; } }
 		public SET<IfcPropertySetDefinition> HasPropertySets { get { return mHasPropertySets; } }
-		/// <summary>The relationship typing objects by this type; kept by the relationship.</summary>
-		public IfcRelDefinesByType Types { get { return mTypes; } }
 
 		protected IfcTypeObject() : base() { }
 		protected IfcTypeObject(DatabaseIfc db) : base(db) { }
@@ -405,8 +384,6 @@ namespace ZenviNia.Ifc
 	{
 		internal LIST<IfcRepresentationMap> mRepresentationMaps = new LIST<IfcRepresentationMap>();
 		internal string mTag = "";
-		public LIST<IfcRepresentationMap> RepresentationMaps { get { return mRepresentationMaps; } }
-		public string Tag { get { return mTag; } set { mTag = value ?? ""; } }
 
 		protected IfcTypeProduct() : base() { }
 		protected IfcTypeProduct(DatabaseIfc db) : base(db) { }
@@ -432,7 +409,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcElementType : IfcTypeProduct
 	{
 		internal string mElementType = "";
-		public string ElementType { get { return mElementType; } set { mElementType = value ?? ""; } }
 		protected IfcElementType() : base() { }
 		protected IfcElementType(DatabaseIfc db) : base(db) { }
 		protected IfcElementType(DatabaseIfc db, IfcElementType t, DuplicateOptions options) : base(db, t, options) { mElementType = t.mElementType; }
@@ -449,7 +425,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcBuiltElementType : IfcElementType
 	{
 		protected IfcBuiltElementType() : base() { }
-		protected IfcBuiltElementType(DatabaseIfc db) : base(db) { }
 		/// <summary>A type named name whose elements have the material profile (in a set of it named so).</summary>
 		protected IfcBuiltElementType(string name, IfcMaterialProfile materialProfile) : base(materialProfile.ModelContext)
 		{
@@ -506,7 +481,6 @@ namespace ZenviNia.Ifc
 		internal IfcMemberTypeEnum mPredefinedType = IfcMemberTypeEnum.NOTDEFINED;
 		public IfcMemberTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = validPredefinedType(value, ModelContext == null ? ReleaseVersion.IFC4X3 : ModelContext.Release); } }
 		internal IfcMemberType() : base() { }
-		public IfcMemberType(string name, IfcMaterialProfile materialProfile, IfcMemberTypeEnum type) : base(name, materialProfile) { PredefinedType = type; }
 		internal IfcMemberType(DatabaseIfc db, IfcMemberType t, DuplicateOptions options) : base(db, t, options) { PredefinedType = t.mPredefinedType; }
 		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserIfc.EnumToString(mPredefinedType); }
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
@@ -523,12 +497,6 @@ namespace ZenviNia.Ifc
 		internal IfcSlabTypeEnum mPredefinedType = IfcSlabTypeEnum.NOTDEFINED;
 		public IfcSlabTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = validPredefinedType(value, ModelContext == null ? ReleaseVersion.IFC4X3 : ModelContext.Release); } }
 		internal IfcSlabType() : base() { }
-		public IfcSlabType(string name, IfcMaterialLayerSet layerSet, IfcSlabTypeEnum type) : base(layerSet.ModelContext)
-		{
-			Name = name;
-			PredefinedType = type;
-			IfcRelAssociatesMaterial.Associate(layerSet, this);
-		}
 		internal IfcSlabType(DatabaseIfc db, IfcSlabType t, DuplicateOptions options) : base(db, t, options) { PredefinedType = t.mPredefinedType; }
 		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserIfc.EnumToString(mPredefinedType); }
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
@@ -545,12 +513,6 @@ namespace ZenviNia.Ifc
 		internal IfcWallTypeEnum mPredefinedType = IfcWallTypeEnum.NOTDEFINED;
 		public IfcWallTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = validPredefinedType(value, ModelContext == null ? ReleaseVersion.IFC4X3 : ModelContext.Release); } }
 		internal IfcWallType() : base() { }
-		public IfcWallType(string name, IfcMaterialLayerSet layerSet, IfcWallTypeEnum type) : base(layerSet.ModelContext)
-		{
-			Name = name;
-			PredefinedType = type;
-			IfcRelAssociatesMaterial.Associate(layerSet, this);
-		}
 		internal IfcWallType(DatabaseIfc db, IfcWallType t, DuplicateOptions options) : base(db, t, options) { PredefinedType = t.mPredefinedType; }
 		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserIfc.EnumToString(mPredefinedType); }
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
@@ -574,7 +536,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcElementComponent : IfcElement
 	{
 		protected IfcElementComponent() : base() { }
-		protected IfcElementComponent(DatabaseIfc db) : base(db) { }
 		protected IfcElementComponent(DatabaseIfc db, IfcElementComponent c, DuplicateOptions options) : base(db, c, options) { }
 		protected IfcElementComponent(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape representation) : base(host, placement, representation) { }
 	}
@@ -586,7 +547,6 @@ namespace ZenviNia.Ifc
 		internal IfcDiscreteAccessoryTypeEnum mPredefinedType = IfcDiscreteAccessoryTypeEnum.NOTDEFINED;
 		public IfcDiscreteAccessoryTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = validPredefinedType(value, ModelContext == null ? ReleaseVersion.IFC4X3 : ModelContext.Release); } }
 		internal IfcDiscreteAccessory() : base() { }
-		public IfcDiscreteAccessory(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape representation) : base(host, placement, representation) { }
 		internal IfcDiscreteAccessory(DatabaseIfc db, IfcDiscreteAccessory a, DuplicateOptions options) : base(db, a, options) { PredefinedType = a.mPredefinedType; }
 		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + (release < ReleaseVersion.IFC4 ? "" : "," + OptionalEnum.ToStep(mPredefinedType)); }
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
@@ -604,7 +564,6 @@ namespace ZenviNia.Ifc
 		internal IfcBeamTypeEnum mPredefinedType = IfcBeamTypeEnum.NOTDEFINED;
 		public IfcBeamTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = validPredefinedType(value, ModelContext == null ? ReleaseVersion.IFC4X3 : ModelContext.Release); } }
 		internal IfcBeam() : base() { }
-		public IfcBeam(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape representation) : base(host, placement, representation) { }
 		/// <summary>A beam of the type along the line, its profile's y axis towards orientation, at the cardinal point, clipped by the planes (may be null).</summary>
 		public IfcBeam(IfcSpatialStructureElement host, IfcBeamType type, Line line, Vector3d orientation, IfcCardinalPointReference cardinal, List<Plane> clippings)
 			: base(host, type, line, orientation, cardinal, clippings, new List<int>()) { }
@@ -625,7 +584,6 @@ namespace ZenviNia.Ifc
 		internal IfcColumnTypeEnum mPredefinedType = IfcColumnTypeEnum.NOTDEFINED;
 		public IfcColumnTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = validPredefinedType(value, ModelContext == null ? ReleaseVersion.IFC4X3 : ModelContext.Release); } }
 		internal IfcColumn() : base() { }
-		public IfcColumn(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape representation) : base(host, placement, representation) { }
 		/// <summary>A column of the type along the line, its profile's y axis towards orientation, at the cardinal point, clipped by the planes (may be null).</summary>
 		public IfcColumn(IfcSpatialStructureElement host, IfcColumnType type, Line line, Vector3d orientation, IfcCardinalPointReference cardinal, List<Plane> clippings)
 			: base(host, type, line, orientation, cardinal, clippings, new List<int>()) { }
@@ -646,10 +604,6 @@ namespace ZenviNia.Ifc
 		internal IfcMemberTypeEnum mPredefinedType = IfcMemberTypeEnum.NOTDEFINED;
 		public IfcMemberTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = validPredefinedType(value, ModelContext == null ? ReleaseVersion.IFC4X3 : ModelContext.Release); } }
 		internal IfcMember() : base() { }
-		public IfcMember(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape representation) : base(host, placement, representation) { }
-		/// <summary>A member of the type along the line, its profile's y axis towards orientation, at the cardinal point, clipped by the planes (may be null).</summary>
-		public IfcMember(IfcSpatialStructureElement host, IfcMemberType type, Line line, Vector3d orientation, IfcCardinalPointReference cardinal, List<Plane> clippings)
-			: base(host, type, line, orientation, cardinal, clippings, new List<int>()) { }
 		internal IfcMember(DatabaseIfc db, IfcMember m, DuplicateOptions options) : base(db, m, options) { PredefinedType = m.mPredefinedType; }
 		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + (release < ReleaseVersion.IFC4 ? "" : "," + OptionalEnum.ToStep(mPredefinedType)); }
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
@@ -667,9 +621,7 @@ namespace ZenviNia.Ifc
 		internal IfcPileTypeEnum mPredefinedType = IfcPileTypeEnum.NOTDEFINED;
 		internal IfcPileConstructionEnum mConstructionType = IfcPileConstructionEnum.NOTDEFINED;
 		public IfcPileTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = value; } }
-		public IfcPileConstructionEnum ConstructionType { get { return mConstructionType; } set { mConstructionType = value; } }
 		internal IfcPile() : base() { }
-		public IfcPile(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape representation) : base(host, placement, representation) { }
 		internal IfcPile(DatabaseIfc db, IfcPile p, DuplicateOptions options) : base(db, p, options)
 		{
 			mPredefinedType = p.mPredefinedType;
@@ -695,7 +647,6 @@ namespace ZenviNia.Ifc
 		internal IfcSlabTypeEnum mPredefinedType = IfcSlabTypeEnum.NOTDEFINED;
 		public IfcSlabTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = validPredefinedType(value, ModelContext == null ? ReleaseVersion.IFC4X3 : ModelContext.Release); } }
 		internal IfcSlab() : base() { }
-		public IfcSlab(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape representation) : base(host, placement, representation) { }
 		internal IfcSlab(DatabaseIfc db, IfcSlab s, DuplicateOptions options) : base(db, s, options) { PredefinedType = s.mPredefinedType; }
 		/// <summary>
 		/// Adds a shell member over the slab's outline at the base of its extrusion (the corners
@@ -741,7 +692,6 @@ namespace ZenviNia.Ifc
 		internal IfcWallTypeEnum mPredefinedType = IfcWallTypeEnum.NOTDEFINED;
 		public IfcWallTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = validPredefinedType(value, ModelContext == null ? ReleaseVersion.IFC4X3 : ModelContext.Release); } }
 		internal IfcWall() : base() { }
-		public IfcWall(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape representation) : base(host, placement, representation) { }
 		internal IfcWall(DatabaseIfc db, IfcWall w, DuplicateOptions options) : base(db, w, options) { PredefinedType = w.mPredefinedType; }
 		/// <summary>
 		/// The wall's axis at its base in world coordinates: the middle line of the longer side of
@@ -783,8 +733,6 @@ namespace ZenviNia.Ifc
 	{
 		internal SET<IfcRelConnectsStructuralElement> mHasStructuralMember = new SET<IfcRelConnectsStructuralElement>();
 		BoundingBox mBoundingBox = BoundingBox.Unset;
-		/// <summary>The structural members representing this element; kept by the relationships.</summary>
-		public SET<IfcRelConnectsStructuralElement> HasStructuralMember { get { return mHasStructuralMember; } }
 		/// <summary>The structural members representing this element.</summary>
 		public List<IfcStructuralMember> AnalyticalMembers { get { return mHasStructuralMember.Select(x => x.RelatedStructuralMember).Where(x => x != null).ToList(); } }
 		/// <summary>Whether the element's body is described by faces (a brep, a face based or tessellated model) rather than a sweep.</summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Linq;
 using System.Xml;
 using Rhino.Geometry;
 using ZenviNia.STEP;
@@ -14,7 +13,6 @@ namespace ZenviNia.Ifc
 	{
 		/// <summary>IfcCsgSelect: an IfcBooleanResult or an IfcCsgPrimitive3D.</summary>
 		internal IfcGeometricRepresentationItem mTreeRootExpression = null;
-		public IfcGeometricRepresentationItem TreeRootExpression { get { return mTreeRootExpression; } }
 
 		internal IfcCsgSolid() : base() { }
 		internal IfcCsgSolid(DatabaseIfc db, IfcCsgSolid s, DuplicateOptions options) : base(db, s, options)
@@ -22,7 +20,6 @@ namespace ZenviNia.Ifc
 			mTreeRootExpression = db.Factory.Duplicate(s.mTreeRootExpression, options);
 		}
 		public IfcCsgSolid(IfcBooleanResult booleanResult) : base(booleanResult.ModelContext) { mTreeRootExpression = booleanResult; }
-		public IfcCsgSolid(IfcCsgPrimitive3D primitive) : base(primitive.ModelContext) { mTreeRootExpression = primitive; }
 
 		protected override string BuildStringSTEP(ReleaseVersion release)
 		{
@@ -60,7 +57,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcCsgPrimitive3D : IfcGeometricRepresentationItem, IfcBooleanOperand
 	{
 		internal IfcAxis2Placement3D mPosition = null;
-		public IfcAxis2Placement3D Position { get { return mPosition; } set { mPosition = value; } }
 
 		protected IfcCsgPrimitive3D() : base() { }
 		protected IfcCsgPrimitive3D(DatabaseIfc db, IfcCsgPrimitive3D p, DuplicateOptions options) : base(db, p, options)
@@ -97,8 +93,6 @@ namespace ZenviNia.Ifc
 	public partial class IfcRightCircularCylinder : IfcCsgPrimitive3D
 	{
 		internal double mHeight = 0, mRadius = 0;
-		public double Height { get { return mHeight; } set { mHeight = value; } }
-		public double Radius { get { return mRadius; } set { mRadius = value; } }
 
 		internal IfcRightCircularCylinder() : base() { }
 		internal IfcRightCircularCylinder(DatabaseIfc db, IfcRightCircularCylinder c, DuplicateOptions options) : base(db, c, options)

@@ -326,7 +326,6 @@ namespace ZenviNia.Ifc
 		internal IfcVector mDir = null;
 
 		public IfcCartesianPoint Pnt { get { return mPnt; } set { mPnt = value; } }
-		public IfcVector Dir { get { return mDir; } set { mDir = value; } }
 
 		internal IfcLine() : base() { }
 		internal IfcLine(DatabaseIfc db, IfcLine l, DuplicateOptions options) : base(db, l, options)
@@ -342,8 +341,6 @@ namespace ZenviNia.Ifc
 			Point3d from = mPnt == null ? Point3d.Origin : mPnt.Location;
 			return new Line(from, from + (mDir == null ? Vector3d.Zero : mDir.Vector));
 		}
-		/// <summary>The point at a parameter: Pnt + t Dir.</summary>
-		internal Point3d PointAt(double t) { return Line().PointAtLength(t * Line().Length); }
 		internal override Curve ToRhinoCurve(double tol, double curveTol) { return new LineCurve(Line()); }
 		internal override void ScaleAllPoints(double factor)
 		{
@@ -442,7 +439,6 @@ namespace ZenviNia.Ifc
 	public partial class IfcCircle : IfcConic
 	{
 		internal double mRadius = 0;
-		public double Radius { get { return mRadius; } set { mRadius = value; } }
 		/// <summary>The circle in model coordinates.</summary>
 		public Circle Circle { get { return new Circle(Plane(), mRadius); } }
 
@@ -505,7 +501,6 @@ namespace ZenviNia.Ifc
 
 		internal IfcEllipse() : base() { }
 		internal IfcEllipse(DatabaseIfc db, IfcEllipse e, DuplicateOptions options) : base(db, e, options) { mSemiAxis1 = e.mSemiAxis1; mSemiAxis2 = e.mSemiAxis2; }
-		public IfcEllipse(IfcAxis2Placement position, double semiAxis1, double semiAxis2) : base(position) { mSemiAxis1 = semiAxis1; mSemiAxis2 = semiAxis2; }
 
 		/// <summary>The ellipse; against its sense its plane is mirrored about X, so it runs the other way.</summary>
 		public Ellipse Ellipse(bool sameSense)
@@ -575,8 +570,6 @@ namespace ZenviNia.Ifc
 		/// <summary>The parameter (NaN when unset); for a conic an angle in the model's plane angle unit.</summary>
 		public double ParameterValue { get; set; } = double.NaN;
 		public IfcTrimmingSelect() { }
-		public IfcTrimmingSelect(double parameter) { ParameterValue = parameter; }
-		public IfcTrimmingSelect(IfcCartesianPoint point) { CartesianPoint = point; }
 		public IfcTrimmingSelect(double parameter, IfcCartesianPoint point) { ParameterValue = parameter; CartesianPoint = point; }
 		/// <summary>The select as a STEP set: "(#12,IFCPARAMETERVALUE(0.))".</summary>
 		internal string STEPString()
@@ -647,7 +640,6 @@ namespace ZenviNia.Ifc
 		public IfcTrimmingSelect Trim1 { get { return mTrim1; } set { mTrim1 = value; } }
 		public IfcTrimmingSelect Trim2 { get { return mTrim2; } set { mTrim2 = value; } }
 		public bool SenseAgreement { get { return mSenseAgreement; } set { mSenseAgreement = value; } }
-		public IfcTrimmingPreference MasterRepresentation { get { return mMasterRepresentation; } set { mMasterRepresentation = value; } }
 
 		internal IfcTrimmedCurve() : base() { }
 		internal IfcTrimmedCurve(DatabaseIfc db, IfcTrimmedCurve c, DuplicateOptions options) : base(db, c, options)
@@ -657,14 +649,6 @@ namespace ZenviNia.Ifc
 			mTrim2 = new IfcTrimmingSelect(c.mTrim2.ParameterValue, db.Factory.Duplicate(c.mTrim2.CartesianPoint, options));
 			mSenseAgreement = c.mSenseAgreement;
 			mMasterRepresentation = c.mMasterRepresentation;
-		}
-		public IfcTrimmedCurve(IfcCurve basis, IfcTrimmingSelect trim1, IfcTrimmingSelect trim2, bool senseAgreement, IfcTrimmingPreference master) : base(basis.ModelContext)
-		{
-			mBasisCurve = basis;
-			mTrim1 = trim1;
-			mTrim2 = trim2;
-			mSenseAgreement = senseAgreement;
-			mMasterRepresentation = master;
 		}
 		/// <summary>The trimmed circle of an arc (trimmed by angle and by end point); in 2D when twoD is set.</summary>
 		public IfcTrimmedCurve(DatabaseIfc db, Arc arc, bool twoD) : this(db, arc, twoD, null) { }
@@ -905,7 +889,6 @@ namespace ZenviNia.Ifc
 		internal bool mSameSense = true;
 		internal IfcCurve mParentCurve = null;
 
-		public bool SameSense { get { return mSameSense; } set { mSameSense = value; } }
 		public IfcCurve ParentCurve { get { return mParentCurve; } set { mParentCurve = value; } }
 
 		internal IfcCompositeCurveSegment() : base() { }
@@ -974,7 +957,6 @@ namespace ZenviNia.Ifc
 		internal IfcLogicalEnum mSelfIntersect = IfcLogicalEnum.UNKNOWN;
 
 		public LIST<IfcSegment> Segments { get { return mSegments; } }
-		public IfcLogicalEnum SelfIntersect { get { return mSelfIntersect; } set { mSelfIntersect = value; } }
 
 		internal IfcCompositeCurve() : base() { }
 		internal IfcCompositeCurve(DatabaseIfc db) : base(db) { }
@@ -1080,7 +1062,7 @@ namespace ZenviNia.Ifc
 		internal List<int> mIndices = new List<int>();
 		public List<int> Indices { get { return mIndices; } }
 		protected IfcSegmentIndexSelect(IEnumerable<int> indices) { mIndices.AddRange(indices); }
-		internal string STEPString() { return GetType().Name.ToUpperInvariant() + "((" + string.Join(",", mIndices.Select(x => x.ToString(CultureInfo.InvariantCulture))) + "))"; }
+		internal string STEPString() { return GetType().Name.ToUpperInvariant() + "(" + IndexLists.ToString(mIndices) + ")"; }
 		internal static IfcSegmentIndexSelect Parse(string field)
 		{
 			int open = field.IndexOf('(');
@@ -1111,7 +1093,6 @@ namespace ZenviNia.Ifc
 		internal IfcLogicalEnum mSelfIntersect = IfcLogicalEnum.UNKNOWN;
 
 		public IfcCartesianPointList Points { get { return mPoints; } set { mPoints = value; } }
-		public List<IfcSegmentIndexSelect> Segments { get { return mSegments; } }
 
 		internal IfcIndexedPolyCurve() : base() { }
 		internal IfcIndexedPolyCurve(DatabaseIfc db, IfcIndexedPolyCurve c, DuplicateOptions options) : base(db, c, options)
@@ -1121,7 +1102,6 @@ namespace ZenviNia.Ifc
 			mSelfIntersect = c.mSelfIntersect;
 		}
 		public IfcIndexedPolyCurve(IfcCartesianPointList points) : base(points.ModelContext) { mPoints = points; }
-		public IfcIndexedPolyCurve(IfcCartesianPointList points, IEnumerable<IfcSegmentIndexSelect> segments) : this(points) { mSegments.AddRange(segments); }
 
 		internal override Curve ToRhinoCurve(double tol, double curveTol)
 		{

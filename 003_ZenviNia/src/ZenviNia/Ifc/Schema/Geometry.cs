@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Xml;
 using Newtonsoft.Json.Linq;
@@ -70,23 +69,17 @@ namespace ZenviNia.Ifc
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
 			base.parse(str, ref pos, release, len, dictionary);
-			List<double> coordinates = ParserSTEP.StripListDouble(str, ref pos, len);
-			mX = coordinates.Count > 0 ? coordinates[0] : 0;
-			mY = coordinates.Count > 1 ? coordinates[1] : 0;
-			mZ = coordinates.Count > 2 ? coordinates[2] : double.NaN;
+			IndexLists.XYZ(ParserSTEP.StripListDouble(str, ref pos, len), out mX, out mY, out mZ);
 		}
 		internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> processed)
 		{
 			base.WriteXml(xml, host, processed);
-			xml.SetAttribute("Coordinates", string.Join(" ", (Is2D ? new double[] { mX, mY } : new double[] { mX, mY, mZ }).Select(x => XmlDouble(x))));
+			xml.SetAttribute("Coordinates", IndexLists.XmlString(Is2D ? new double[] { mX, mY } : new double[] { mX, mY, mZ }));
 		}
 		internal override void ReadXml(XmlElement xml)
 		{
 			base.ReadXml(xml);
-			List<double> coordinates = xml.GetAttribute("Coordinates").Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToList();
-			mX = coordinates.Count > 0 ? coordinates[0] : 0;
-			mY = coordinates.Count > 1 ? coordinates[1] : 0;
-			mZ = coordinates.Count > 2 ? coordinates[2] : double.NaN;
+			IndexLists.XYZ(IndexLists.XmlDoubles(xml.GetAttribute("Coordinates")), out mX, out mY, out mZ);
 		}
 		protected override void setJSON(JObject obj, BaseClassIfc host, SetJsonOptions options)
 		{
@@ -96,10 +89,7 @@ namespace ZenviNia.Ifc
 		internal override void SetFromJson(JObject obj)
 		{
 			base.SetFromJson(obj);
-			List<double> coordinates = (obj["Coordinates"] as JArray)?.Select(x => x.Value<double>()).ToList() ?? new List<double>();
-			mX = coordinates.Count > 0 ? coordinates[0] : 0;
-			mY = coordinates.Count > 1 ? coordinates[1] : 0;
-			mZ = coordinates.Count > 2 ? coordinates[2] : double.NaN;
+			IndexLists.XYZ((obj["Coordinates"] as JArray)?.Select(x => x.Value<double>()).ToList() ?? new List<double>(), out mX, out mY, out mZ);
 		}
 		public override void roundDimensions(int digits)
 		{
@@ -160,18 +150,9 @@ namespace ZenviNia.Ifc
 				mTagList.AddRange(ParserSTEP.SplitLineFields(field.Substring(1, field.Length - 2)).Select(x => ParserSTEP.Decode(x.Trim('\''))));
 		}
 		protected static JArray CoordinatesToJson(IEnumerable<IEnumerable<double>> coordinates) { return new JArray(coordinates.Select(x => new JArray(x))); }
-		/// <summary>The numbers of an XML attribute written as a list separated by spaces.</summary>
-		protected static List<double> XmlNumbers(XmlElement xml, string name)
-		{
-			return xml.GetAttribute(name).Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToList();
-		}
 		protected static List<List<double>> CoordinatesFromJson(JToken token)
 		{
 			return (token as JArray)?.OfType<JArray>().Select(x => x.Select(d => d.Value<double>()).ToList()).ToList() ?? new List<List<double>>();
-		}
-		protected static string CoordinatesToString(IEnumerable<IEnumerable<double>> coordinates)
-		{
-			return "(" + string.Join(",", coordinates.Select(x => "(" + string.Join(",", x.Select(d => ParserSTEP.DoubleToString(d))) + ")")) + ")";
 		}
 		protected static List<List<double>> StripCoordinates(string str, ref int pos, int len)
 		{
@@ -196,7 +177,7 @@ namespace ZenviNia.Ifc
 		public override List<Point3d> Points() { return mCoordList.Select(x => new Point3d(x.Item1, x.Item2, 0)).ToList(); }
 		protected override string BuildStringSTEP(ReleaseVersion release)
 		{
-			return base.BuildStringSTEP(release) + "," + CoordinatesToString(mCoordList.Select(x => new double[] { x.Item1, x.Item2 })) + TagListString(release);
+			return base.BuildStringSTEP(release) + "," + IndexLists.ToString(mCoordList.Select(x => new double[] { x.Item1, x.Item2 })) + TagListString(release);
 		}
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
@@ -217,12 +198,12 @@ namespace ZenviNia.Ifc
 		internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> processed)
 		{
 			base.WriteXml(xml, host, processed);
-			xml.SetAttribute("CoordList", string.Join(" ", mCoordList.Select(x => XmlDouble(x.Item1) + " " + XmlDouble(x.Item2))));
+			xml.SetAttribute("CoordList", IndexLists.XmlString(mCoordList.SelectMany(x => new[] { x.Item1, x.Item2 })));
 		}
 		internal override void ReadXml(XmlElement xml)
 		{
 			base.ReadXml(xml);
-			List<double> values = XmlNumbers(xml, "CoordList");
+			List<double> values = IndexLists.XmlDoubles(xml.GetAttribute("CoordList"));
 			for (int i = 0; i + 1 < values.Count; i += 2)
 				mCoordList.Add(Tuple.Create(values[i], values[i + 1]));
 		}
@@ -249,7 +230,7 @@ namespace ZenviNia.Ifc
 		public override List<Point3d> Points() { return mCoordList.Select(x => new Point3d(x.Item1, x.Item2, x.Item3)).ToList(); }
 		protected override string BuildStringSTEP(ReleaseVersion release)
 		{
-			return base.BuildStringSTEP(release) + "," + CoordinatesToString(mCoordList.Select(x => new double[] { x.Item1, x.Item2, x.Item3 })) + TagListString(release);
+			return base.BuildStringSTEP(release) + "," + IndexLists.ToString(mCoordList.Select(x => new double[] { x.Item1, x.Item2, x.Item3 })) + TagListString(release);
 		}
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
@@ -270,12 +251,12 @@ namespace ZenviNia.Ifc
 		internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> processed)
 		{
 			base.WriteXml(xml, host, processed);
-			xml.SetAttribute("CoordList", string.Join(" ", mCoordList.Select(x => XmlDouble(x.Item1) + " " + XmlDouble(x.Item2) + " " + XmlDouble(x.Item3))));
+			xml.SetAttribute("CoordList", IndexLists.XmlString(mCoordList.SelectMany(x => new[] { x.Item1, x.Item2, x.Item3 })));
 		}
 		internal override void ReadXml(XmlElement xml)
 		{
 			base.ReadXml(xml);
-			List<double> values = XmlNumbers(xml, "CoordList");
+			List<double> values = IndexLists.XmlDoubles(xml.GetAttribute("CoordList"));
 			for (int i = 0; i + 2 < values.Count; i += 3)
 				mCoordList.Add(Tuple.Create(values[i], values[i + 1], values[i + 2]));
 		}
@@ -298,7 +279,6 @@ namespace ZenviNia.Ifc
 		public HashSet<IfcGeometricRepresentationItem> ReferencedBy { get { return mReferencedBy; } }
 		/// <summary>The direction ratios (Z 0 for a 2D direction).</summary>
 		public Vector3d Vector3d { get { return new Vector3d(mX, mY, Is2D ? 0 : mZ); } }
-		public Vector2d Vector2d { get { return new Vector2d(mX, mY); } }
 		public List<double> DirectionRatios { get { return Is2D ? new List<double>() { mX, mY } : new List<double>() { mX, mY, mZ }; } }
 
 		internal IfcDirection() : base() { }
@@ -331,23 +311,17 @@ namespace ZenviNia.Ifc
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
 			base.parse(str, ref pos, release, len, dictionary);
-			List<double> ratios = ParserSTEP.StripListDouble(str, ref pos, len);
-			mX = ratios.Count > 0 ? ratios[0] : 0;
-			mY = ratios.Count > 1 ? ratios[1] : 0;
-			mZ = ratios.Count > 2 ? ratios[2] : double.NaN;
+			IndexLists.XYZ(ParserSTEP.StripListDouble(str, ref pos, len), out mX, out mY, out mZ);
 		}
 		internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> processed)
 		{
 			base.WriteXml(xml, host, processed);
-			xml.SetAttribute("DirectionRatios", string.Join(" ", DirectionRatios.Select(x => XmlDouble(x))));
+			xml.SetAttribute("DirectionRatios", IndexLists.XmlString(DirectionRatios));
 		}
 		internal override void ReadXml(XmlElement xml)
 		{
 			base.ReadXml(xml);
-			List<double> ratios = xml.GetAttribute("DirectionRatios").Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToList();
-			mX = ratios.Count > 0 ? ratios[0] : 0;
-			mY = ratios.Count > 1 ? ratios[1] : 0;
-			mZ = ratios.Count > 2 ? ratios[2] : double.NaN;
+			IndexLists.XYZ(IndexLists.XmlDoubles(xml.GetAttribute("DirectionRatios")), out mX, out mY, out mZ);
 		}
 		protected override void setJSON(JObject obj, BaseClassIfc host, SetJsonOptions options)
 		{
@@ -357,10 +331,7 @@ namespace ZenviNia.Ifc
 		internal override void SetFromJson(JObject obj)
 		{
 			base.SetFromJson(obj);
-			List<double> ratios = (obj["DirectionRatios"] as JArray)?.Select(x => x.Value<double>()).ToList() ?? new List<double>();
-			mX = ratios.Count > 0 ? ratios[0] : 0;
-			mY = ratios.Count > 1 ? ratios[1] : 0;
-			mZ = ratios.Count > 2 ? ratios[2] : double.NaN;
+			IndexLists.XYZ((obj["DirectionRatios"] as JArray)?.Select(x => x.Value<double>()).ToList() ?? new List<double>(), out mX, out mY, out mZ);
 		}
 		/// <summary>Directions are equivalent when their unit vectors are within tol.</summary>
 		internal override bool IsGeometricallyEqual(BaseClassIfc e, double tol)
@@ -411,7 +382,6 @@ namespace ZenviNia.Ifc
 				value?.mReferencedBy.Add(this);
 			}
 		}
-		public double Magnitude { get { return mMagnitude; } set { mMagnitude = value; } }
 		/// <summary>The vector: the unit orientation times the magnitude.</summary>
 		public Vector3d Vector
 		{
@@ -429,7 +399,6 @@ namespace ZenviNia.Ifc
 			Orientation = db.Factory.Duplicate(v.mOrientation, options);
 			mMagnitude = v.mMagnitude;
 		}
-		public IfcVector(IfcDirection orientation, double magnitude) : base(orientation.ModelContext) { Orientation = orientation; mMagnitude = magnitude; }
 		/// <summary>The vector v: its unit direction and its length.</summary>
 		public IfcVector(DatabaseIfc db, Vector3d v) : this(db, v, null) { }
 		/// <summary>genData gets the direction's StepId, then the vector's.</summary>
@@ -493,7 +462,6 @@ namespace ZenviNia.Ifc
 	{
 		internal IfcCartesianPoint mLocationPoint = null;
 
-		public IfcCartesianPoint Location { get { return mLocationPoint; } set { mLocationPoint = value; } }
 		/// <summary>The location as a point (the origin when there is none).</summary>
 		internal Point3d mLocation { get { return mLocationPoint == null ? Point3d.Origin : mLocationPoint.Location; } }
 
@@ -739,7 +707,6 @@ namespace ZenviNia.Ifc
 
 		public IfcDirection Axis1 { get { return mAxis1; } set { mAxis1 = value; } }
 		public IfcDirection Axis2 { get { return mAxis2; } set { mAxis2 = value; } }
-		public IfcCartesianPoint LocalOrigin { get { return mLocalOrigin; } set { mLocalOrigin = value; } }
 		/// <summary>The scale (1 when unset).</summary>
 		public double Scale { get { return double.IsNaN(mScale) ? 1 : mScale; } set { mScale = value; } }
 
@@ -793,7 +760,6 @@ namespace ZenviNia.Ifc
 	{
 		internal IfcCartesianTransformationOperator2D() : base() { }
 		internal IfcCartesianTransformationOperator2D(DatabaseIfc db, IfcCartesianTransformationOperator2D o, DuplicateOptions options) : base(db, o, options) { }
-		public IfcCartesianTransformationOperator2D(IfcCartesianPoint origin) : base(origin) { }
 		/// <summary>An operator about the 2D origin.</summary>
 		public IfcCartesianTransformationOperator2D(DatabaseIfc db) : base(new IfcCartesianPoint(db, 0, 0)) { }
 		/// <summary>
@@ -890,9 +856,6 @@ namespace ZenviNia.Ifc
 		internal double mXDim = 0, mYDim = 0, mZDim = 0;
 
 		public IfcCartesianPoint Corner { get { return mCorner; } set { mCorner = value; } }
-		public double XDim { get { return mXDim; } set { mXDim = value; } }
-		public double YDim { get { return mYDim; } set { mYDim = value; } }
-		public double ZDim { get { return mZDim; } set { mZDim = value; } }
 
 		internal IfcBoundingBox() : base() { }
 		internal IfcBoundingBox(DatabaseIfc db, IfcBoundingBox b, DuplicateOptions options) : base(db, b, options)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Reflection;
@@ -37,17 +36,11 @@ namespace ZenviNia.Ifc
 	{
 		internal SET<IfcRelAssociates> mHasAssociations = new SET<IfcRelAssociates>();
 		internal SET<IfcRelAssigns> mHasAssignments = new SET<IfcRelAssigns>();
-		/// <summary>The associations (materials, classifications …) of this object; kept by the relationships.</summary>
-		public SET<IfcRelAssociates> HasAssociations { get { return mHasAssociations; } }
-		/// <summary>The assignments (to groups …) of this object; kept by the relationships.</summary>
-		public SET<IfcRelAssigns> HasAssignments { get { return mHasAssignments; } }
 	}
 
 	public abstract partial class IfcSpatialElement
 	{
 		internal SET<IfcRelServicesBuildings> mServicedBySystems = new SET<IfcRelServicesBuildings>();
-		/// <summary>The systems that serve this spatial element; kept by the relationships.</summary>
-		public SET<IfcRelServicesBuildings> ServicedBySystems { get { return mServicedBySystems; } }
 
 		/// <summary>
 		/// The structural analysis model that serves this spatial element, null when there is
@@ -78,7 +71,6 @@ namespace ZenviNia.Ifc
 
 		internal IfcGroup() : base() { }
 		protected IfcGroup(DatabaseIfc db) : base(db) { }
-		public IfcGroup(DatabaseIfc db, string name) : base(db) { Name = name; }
 		/// <summary>DuplicateDownstream also copies the assignment of the grouped objects.</summary>
 		internal IfcGroup(DatabaseIfc db, IfcGroup g, DuplicateOptions options) : base(db, g, options)
 		{
@@ -94,8 +86,6 @@ namespace ZenviNia.Ifc
 			else
 				mIsGroupedBy[0].RelatedObjects.Add(related);
 		}
-		/// <summary>The objects assigned to this group.</summary>
-		internal IEnumerable<IfcObjectDefinition> Related { get { return mIsGroupedBy.SelectMany(x => x.RelatedObjects); } }
 	}
 
 	/// <summary>IfcSystem: a group of objects that serve a purpose together, serving buildings (ServicesBuildings).</summary>
@@ -104,7 +94,6 @@ namespace ZenviNia.Ifc
 	{
 		internal const string JSON_PREDEFINEDTYPE = "PredefinedType";
 		internal SET<IfcRelServicesBuildings> mServicesBuildings = new SET<IfcRelServicesBuildings>();
-		public SET<IfcRelServicesBuildings> ServicesBuildings { get { return mServicesBuildings; } }
 
 		internal IfcSystem() : base() { }
 		/// <summary>A system named name that serves the facility.</summary>
@@ -138,7 +127,6 @@ namespace ZenviNia.Ifc
 				value?.mServicesBuildings.Add(this);
 			}
 		}
-		public SET<IfcSpatialElement> RelatedBuildings { get { return mRelatedBuildings; } }
 
 		internal IfcRelServicesBuildings() : base() { }
 		internal IfcRelServicesBuildings(IfcSystem system, IfcSpatialElement building) : base(system.ModelContext)
@@ -155,16 +143,7 @@ namespace ZenviNia.Ifc
 		protected override void initialize()
 		{
 			base.initialize();
-			mRelatedBuildings.CollectionChanged += relatedBuildingsChanged;
-		}
-		void relatedBuildingsChanged(object sender, NotifyCollectionChangedEventArgs e)
-		{
-			if (e.NewItems != null)
-				foreach (IfcSpatialElement s in e.NewItems.OfType<IfcSpatialElement>())
-					s.mServicedBySystems.Add(this);
-			if (e.OldItems != null)
-				foreach (IfcSpatialElement s in e.OldItems.OfType<IfcSpatialElement>())
-					s.mServicedBySystems.Remove(this);
+			keepInverse(mRelatedBuildings, this, (IfcSpatialElement s) => s.mServicedBySystems);
 		}
 		protected override bool DisposeWorker(bool children)
 		{
@@ -192,7 +171,6 @@ namespace ZenviNia.Ifc
 		internal IfcObjectTypeEnum? mRelatedObjectsType = null;
 
 		public SET<IfcObjectDefinition> RelatedObjects { get { return mRelatedObjects; } }
-		public IfcObjectTypeEnum? RelatedObjectsType { get { return mRelatedObjectsType; } set { mRelatedObjectsType = value; } }
 
 		protected IfcRelAssigns() : base() { }
 		protected IfcRelAssigns(DatabaseIfc db) : base(db) { }
@@ -205,16 +183,7 @@ namespace ZenviNia.Ifc
 		protected override void initialize()
 		{
 			base.initialize();
-			mRelatedObjects.CollectionChanged += relatedObjectsChanged;
-		}
-		void relatedObjectsChanged(object sender, NotifyCollectionChangedEventArgs e)
-		{
-			if (e.NewItems != null)
-				foreach (IfcObjectDefinition o in e.NewItems.OfType<IfcObjectDefinition>())
-					o.mHasAssignments.Add(this);
-			if (e.OldItems != null)
-				foreach (IfcObjectDefinition o in e.OldItems.OfType<IfcObjectDefinition>())
-					o.mHasAssignments.Remove(this);
+			keepInverse(mRelatedObjects, this, (IfcObjectDefinition o) => o.mHasAssignments);
 		}
 		protected override bool DisposeWorker(bool children)
 		{
@@ -291,16 +260,7 @@ namespace ZenviNia.Ifc
 		protected override void initialize()
 		{
 			base.initialize();
-			mRelatedObjects.CollectionChanged += relatedObjectsChanged;
-		}
-		void relatedObjectsChanged(object sender, NotifyCollectionChangedEventArgs e)
-		{
-			if (e.NewItems != null)
-				foreach (IfcObjectDefinition o in e.NewItems.OfType<IfcObjectDefinition>())
-					o.mHasAssociations.Add(this);
-			if (e.OldItems != null)
-				foreach (IfcObjectDefinition o in e.OldItems.OfType<IfcObjectDefinition>())
-					o.mHasAssociations.Remove(this);
+			keepInverse(mRelatedObjects, this, (IfcObjectDefinition o) => o.mHasAssociations);
 		}
 		protected override bool DisposeWorker(bool children)
 		{
@@ -455,16 +415,7 @@ namespace ZenviNia.Ifc
 		protected override void initialize()
 		{
 			base.initialize();
-			mRelatedObjects.CollectionChanged += relatedObjectsChanged;
-		}
-		void relatedObjectsChanged(object sender, NotifyCollectionChangedEventArgs e)
-		{
-			if (e.NewItems != null)
-				foreach (IfcObjectDefinition o in e.NewItems.OfType<IfcObjectDefinition>())
-					o.mIsDefinedBy.Add(this);
-			if (e.OldItems != null)
-				foreach (IfcObjectDefinition o in e.OldItems.OfType<IfcObjectDefinition>())
-					o.mIsDefinedBy.Remove(this);
+			keepInverse(mRelatedObjects, this, (IfcObjectDefinition o) => o.mIsDefinedBy);
 		}
 		protected override bool DisposeWorker(bool children)
 		{
@@ -496,8 +447,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcObject
 	{
 		internal IfcRelDefinesByType mIsTypedBy = null;
-		/// <summary>The relationship that gives this object its type; kept by the relationship.</summary>
-		public IfcRelDefinesByType IsTypedBy { get { return mIsTypedBy; } }
 		/// <summary>The type object of this object, null when it has none.</summary>
 		public IfcTypeObject RelatingType() { return mIsTypedBy?.RelatingType; }
 	}
@@ -505,14 +454,10 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcObjectDefinition
 	{
 		internal SET<IfcRelDefinesByProperties> mIsDefinedBy = new SET<IfcRelDefinesByProperties>();
-		/// <summary>The property sets of this object (through the relationships).</summary>
-		public SET<IfcRelDefinesByProperties> IsDefinedBy { get { return mIsDefinedBy; } }
 	}
 
 	public abstract partial class IfcPropertySetDefinition
 	{
 		internal SET<IfcRelDefinesByProperties> mDefinesOccurrence = new SET<IfcRelDefinesByProperties>();
-		/// <summary>The relationships applying this property set to objects.</summary>
-		public SET<IfcRelDefinesByProperties> DefinesOccurrence { get { return mDefinesOccurrence; } }
 	}
 }

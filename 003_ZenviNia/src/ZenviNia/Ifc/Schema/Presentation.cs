@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using ZenviNia.STEP;
@@ -77,12 +76,9 @@ namespace ZenviNia.Ifc
 	public partial class IfcColourRgb : IfcColourSpecification
 	{
 		internal double mRed = 0, mGreen = 0, mBlue = 0;
-		public double Red { get { return mRed; } set { mRed = value; } }
-		public double Green { get { return mGreen; } set { mGreen = value; } }
-		public double Blue { get { return mBlue; } set { mBlue = value; } }
 		/// <summary>The colour, each ratio scaled to 0–255.</summary>
 		public Color Colour { get { return Color.FromArgb(channel(mRed), channel(mGreen), channel(mBlue)); } }
-		static int channel(double ratio) { return Math.Max(0, Math.Min(255, (int)Math.Round(ratio * 255))); }
+		internal static int channel(double ratio) { return Math.Max(0, Math.Min(255, (int)Math.Round(ratio * 255))); }
 
 		internal IfcColourRgb() : base() { }
 		/// <summary>The colour (its name, when it is a known colour, is the colour's name).</summary>
@@ -120,7 +116,6 @@ namespace ZenviNia.Ifc
 		internal IfcColourRgb mSurfaceColour = null;
 		internal double mTransparency = double.NaN;
 		public IfcColourRgb SurfaceColour { get { return mSurfaceColour; } set { mSurfaceColour = value; } }
-		public double Transparency { get { return mTransparency; } set { mTransparency = value; } }
 
 		internal IfcSurfaceStyleShading() : base() { }
 		public IfcSurfaceStyleShading(IfcColourRgb colour) : base(colour.ModelContext) { mSurfaceColour = colour; }
@@ -148,7 +143,6 @@ namespace ZenviNia.Ifc
 	{
 		internal IfcSurfaceSide mSide = IfcSurfaceSide.BOTH;
 		internal SET<IfcSurfaceStyleElementSelect> mStyles = new SET<IfcSurfaceStyleElementSelect>();
-		public IfcSurfaceSide Side { get { return mSide; } set { mSide = value; } }
 		public SET<IfcSurfaceStyleElementSelect> Styles { get { return mStyles; } }
 
 		internal IfcSurfaceStyle() : base() { }

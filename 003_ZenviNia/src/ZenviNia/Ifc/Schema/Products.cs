@@ -26,8 +26,6 @@ namespace ZenviNia.Ifc
 			}
 		}
 		public IfcProductDefinitionShape Representation { get { return mRepresentation; } set { mRepresentation = value; } }
-		/// <summary>The spatial element's relationship that contains this product, null when none does.</summary>
-		public IfcRelContainedInSpatialStructure ContainedInStructure { get { return mContainedInStructure; } }
 
 		protected IfcProduct() : base() { }
 		protected IfcProduct(DatabaseIfc db) : base(db) { }
@@ -116,9 +114,7 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcFeatureElement : IfcElement
 	{
 		protected IfcFeatureElement() : base() { }
-		protected IfcFeatureElement(DatabaseIfc db) : base(db) { }
 		protected IfcFeatureElement(DatabaseIfc db, IfcFeatureElement e, DuplicateOptions options) : base(db, e, options) { }
-		protected IfcFeatureElement(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape representation) : base(host, placement, representation) { }
 	}
 
 	/// <summary>IfcFeatureElementSubtraction: a feature that removes material.</summary>
@@ -126,9 +122,7 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcFeatureElementSubtraction : IfcFeatureElement
 	{
 		protected IfcFeatureElementSubtraction() : base() { }
-		protected IfcFeatureElementSubtraction(DatabaseIfc db) : base(db) { }
 		protected IfcFeatureElementSubtraction(DatabaseIfc db, IfcFeatureElementSubtraction e, DuplicateOptions options) : base(db, e, options) { }
-		protected IfcFeatureElementSubtraction(IfcObjectDefinition host, IfcObjectPlacement placement, IfcProductDefinitionShape representation) : base(host, placement, representation) { }
 	}
 
 	/// <summary>
@@ -141,7 +135,6 @@ namespace ZenviNia.Ifc
 		internal string mLongName = "";
 		internal SET<IfcRelContainedInSpatialStructure> mContainsElements = new SET<IfcRelContainedInSpatialStructure>();
 
-		public string LongName { get { return mLongName; } set { mLongName = value ?? ""; } }
 		public SET<IfcRelContainedInSpatialStructure> ContainsElements { get { return mContainsElements; } }
 
 		protected IfcSpatialElement() : base() { }
@@ -203,7 +196,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcSpatialStructureElement : IfcSpatialElement
 	{
 		internal IfcElementCompositionEnum mCompositionType = IfcElementCompositionEnum.ELEMENT;
-		public IfcElementCompositionEnum CompositionType { get { return mCompositionType; } set { mCompositionType = value; } }
 
 		protected IfcSpatialStructureElement() : base() { }
 		protected IfcSpatialStructureElement(DatabaseIfc db) : base(db) { }
@@ -235,7 +227,6 @@ namespace ZenviNia.Ifc
 		internal BaseClassIfc mBuildingAddress = null;
 
 		public double ElevationOfRefHeight { get { return mElevationOfRefHeight; } set { mElevationOfRefHeight = value; } }
-		public double ElevationOfTerrain { get { return mElevationOfTerrain; } set { mElevationOfTerrain = value; } }
 
 		internal IfcBuilding() : base() { }
 		public IfcBuilding(DatabaseIfc db, string name) : base(db) { Name = name; }

@@ -26,7 +26,6 @@ namespace ZenviNia.Ifc
 	/// <summary>An entity known by a name.</summary>
 	public interface NamedObjectIfc
 	{
-		string Name { get; }
 	}
 	/// <summary>IfcResourceObjectSelect: a resource (a profile, a material …) that external references and constraints relate to.</summary>
 	public interface IfcResourceObjectSelect : IBaseClassIfc { }
@@ -294,11 +293,7 @@ namespace ZenviNia.Ifc
 				obj[name] = value;
 		}
 		/// <summary>A dimension from JSON; NaN when it is absent.</summary>
-		protected static double jsonDimension(JObject obj, string name)
-		{
-			JToken token = obj[name];
-			return token == null || token.Type == JTokenType.Null ? double.NaN : token.Value<double>();
-		}
+		protected static double jsonDimension(JObject obj, string name) { return extractDouble(obj[name]); }
 		protected static string required(double value) { return ParserSTEP.DoubleToString(value); }
 		protected static string optional(double value) { return ParserSTEP.DoubleOptionalToString(value); }
 		/// <summary>An optional dimension scaled; an unset one stays unset.</summary>
@@ -446,11 +441,9 @@ namespace ZenviNia.Ifc
 	public partial class IfcRoundedRectangleProfileDef : IfcRectangleProfileDef
 	{
 		internal double mRoundingRadius;
-		public double RoundingRadius { get { return mRoundingRadius; } set { mRoundingRadius = value; } }
 
 		internal IfcRoundedRectangleProfileDef() : base() { }
 		internal IfcRoundedRectangleProfileDef(DatabaseIfc db, IfcRoundedRectangleProfileDef p, DuplicateOptions options) : base(db, p, options) { mRoundingRadius = p.mRoundingRadius; }
-		public IfcRoundedRectangleProfileDef(DatabaseIfc db, string name, double xDim, double yDim, double roundingRadius) : base(db, name, xDim, yDim) { mRoundingRadius = roundingRadius; }
 
 		internal override List<ProfileOutline> Outlines()
 		{
@@ -576,8 +569,6 @@ namespace ZenviNia.Ifc
 	public partial class IfcEllipseProfileDef : IfcParameterizedProfileDef
 	{
 		internal double mSemiAxis1, mSemiAxis2;
-		public double SemiAxis1 { get { return mSemiAxis1; } set { mSemiAxis1 = value; } }
-		public double SemiAxis2 { get { return mSemiAxis2; } set { mSemiAxis2 = value; } }
 
 		internal IfcEllipseProfileDef() : base() { }
 		internal IfcEllipseProfileDef(DatabaseIfc db, IfcEllipseProfileDef p, DuplicateOptions options) : base(db, p, options) { mSemiAxis1 = p.mSemiAxis1; mSemiAxis2 = p.mSemiAxis2; }
@@ -632,7 +623,6 @@ namespace ZenviNia.Ifc
 		public double FlangeThickness { get { return mFlangeThickness; } set { mFlangeThickness = value; } }
 		public double FilletRadius { get { return mFilletRadius; } set { mFilletRadius = value; } }
 		public double FlangeEdgeRadius { get { return mFlangeEdgeRadius; } set { mFlangeEdgeRadius = value; } }
-		public double FlangeSlope { get { return mFlangeSlope; } set { mFlangeSlope = value; } }
 
 		internal IfcIShapeProfileDef() : base() { }
 		internal IfcIShapeProfileDef(DatabaseIfc db, IfcIShapeProfileDef p, DuplicateOptions options) : base(db, p, options)
@@ -743,9 +733,7 @@ namespace ZenviNia.Ifc
 		public double TopFlangeThickness { get { return mTopFlangeThickness; } set { mTopFlangeThickness = value; } }
 		public double TopFlangeFilletRadius { get { return mTopFlangeFilletRadius; } set { mTopFlangeFilletRadius = value; } }
 		public double BottomFlangeEdgeRadius { get { return mBottomFlangeEdgeRadius; } set { mBottomFlangeEdgeRadius = value; } }
-		public double BottomFlangeSlope { get { return mBottomFlangeSlope; } set { mBottomFlangeSlope = value; } }
 		public double TopFlangeEdgeRadius { get { return mTopFlangeEdgeRadius; } set { mTopFlangeEdgeRadius = value; } }
-		public double TopFlangeSlope { get { return mTopFlangeSlope; } set { mTopFlangeSlope = value; } }
 
 		internal IfcAsymmetricIShapeProfileDef() : base() { }
 		internal IfcAsymmetricIShapeProfileDef(DatabaseIfc db, IfcAsymmetricIShapeProfileDef p, DuplicateOptions options) : base(db, p, options)
@@ -846,7 +834,6 @@ namespace ZenviNia.Ifc
 		public double Thickness { get { return mThickness; } set { mThickness = value; } }
 		public double FilletRadius { get { return mFilletRadius; } set { mFilletRadius = value; } }
 		public double EdgeRadius { get { return mEdgeRadius; } set { mEdgeRadius = value; } }
-		public double LegSlope { get { return mLegSlope; } set { mLegSlope = value; } }
 
 		internal IfcLShapeProfileDef() : base() { }
 		internal IfcLShapeProfileDef(DatabaseIfc db, IfcLShapeProfileDef p, DuplicateOptions options) : base(db, p, options) { Dimensions = p.Dimensions; }
@@ -874,15 +861,6 @@ namespace ZenviNia.Ifc
 	public partial class IfcTShapeProfileDef : IfcParameterizedProfileDef
 	{
 		internal double mDepth, mFlangeWidth, mWebThickness, mFlangeThickness, mFilletRadius = double.NaN, mFlangeEdgeRadius = double.NaN, mWebEdgeRadius = double.NaN, mWebSlope = double.NaN, mFlangeSlope = double.NaN;
-		public double Depth { get { return mDepth; } set { mDepth = value; } }
-		public double FlangeWidth { get { return mFlangeWidth; } set { mFlangeWidth = value; } }
-		public double WebThickness { get { return mWebThickness; } set { mWebThickness = value; } }
-		public double FlangeThickness { get { return mFlangeThickness; } set { mFlangeThickness = value; } }
-		public double FilletRadius { get { return mFilletRadius; } set { mFilletRadius = value; } }
-		public double FlangeEdgeRadius { get { return mFlangeEdgeRadius; } set { mFlangeEdgeRadius = value; } }
-		public double WebEdgeRadius { get { return mWebEdgeRadius; } set { mWebEdgeRadius = value; } }
-		public double WebSlope { get { return mWebSlope; } set { mWebSlope = value; } }
-		public double FlangeSlope { get { return mFlangeSlope; } set { mFlangeSlope = value; } }
 
 		internal IfcTShapeProfileDef() : base() { }
 		internal IfcTShapeProfileDef(DatabaseIfc db, IfcTShapeProfileDef p, DuplicateOptions options) : base(db, p, options) { Dimensions = p.Dimensions; }
@@ -912,13 +890,8 @@ namespace ZenviNia.Ifc
 	public partial class IfcUShapeProfileDef : IfcParameterizedProfileDef
 	{
 		internal double mDepth, mFlangeWidth, mWebThickness, mFlangeThickness, mFilletRadius = double.NaN, mEdgeRadius = double.NaN, mFlangeSlope = double.NaN;
-		public double Depth { get { return mDepth; } set { mDepth = value; } }
-		public double FlangeWidth { get { return mFlangeWidth; } set { mFlangeWidth = value; } }
-		public double WebThickness { get { return mWebThickness; } set { mWebThickness = value; } }
-		public double FlangeThickness { get { return mFlangeThickness; } set { mFlangeThickness = value; } }
 		public double FilletRadius { get { return mFilletRadius; } set { mFilletRadius = value; } }
 		public double EdgeRadius { get { return mEdgeRadius; } set { mEdgeRadius = value; } }
-		public double FlangeSlope { get { return mFlangeSlope; } set { mFlangeSlope = value; } }
 
 		internal IfcUShapeProfileDef() : base() { }
 		internal IfcUShapeProfileDef(DatabaseIfc db, IfcUShapeProfileDef p, DuplicateOptions options) : base(db, p, options) { Dimensions = p.Dimensions; }
@@ -999,12 +972,6 @@ namespace ZenviNia.Ifc
 	public partial class IfcZShapeProfileDef : IfcParameterizedProfileDef
 	{
 		internal double mDepth, mFlangeWidth, mWebThickness, mFlangeThickness, mFilletRadius = double.NaN, mEdgeRadius = double.NaN;
-		public double Depth { get { return mDepth; } set { mDepth = value; } }
-		public double FlangeWidth { get { return mFlangeWidth; } set { mFlangeWidth = value; } }
-		public double WebThickness { get { return mWebThickness; } set { mWebThickness = value; } }
-		public double FlangeThickness { get { return mFlangeThickness; } set { mFlangeThickness = value; } }
-		public double FilletRadius { get { return mFilletRadius; } set { mFilletRadius = value; } }
-		public double EdgeRadius { get { return mEdgeRadius; } set { mEdgeRadius = value; } }
 
 		internal IfcZShapeProfileDef() : base() { }
 		internal IfcZShapeProfileDef(DatabaseIfc db, IfcZShapeProfileDef p, DuplicateOptions options) : base(db, p, options) { Dimensions = p.Dimensions; }
@@ -1036,10 +1003,6 @@ namespace ZenviNia.Ifc
 	public partial class IfcTrapeziumProfileDef : IfcParameterizedProfileDef
 	{
 		internal double mBottomXDim, mTopXDim, mYDim, mTopXOffset;
-		public double BottomXDim { get { return mBottomXDim; } set { mBottomXDim = value; } }
-		public double TopXDim { get { return mTopXDim; } set { mTopXDim = value; } }
-		public double YDim { get { return mYDim; } set { mYDim = value; } }
-		public double TopXOffset { get { return mTopXOffset; } set { mTopXOffset = value; } }
 
 		internal IfcTrapeziumProfileDef() : base() { }
 		internal IfcTrapeziumProfileDef(DatabaseIfc db, IfcTrapeziumProfileDef p, DuplicateOptions options) : base(db, p, options) { Dimensions = p.Dimensions; }
@@ -1118,7 +1081,6 @@ namespace ZenviNia.Ifc
 
 		internal IfcCenterLineProfileDef() : base() { }
 		internal IfcCenterLineProfileDef(DatabaseIfc db, IfcCenterLineProfileDef p, DuplicateOptions options) : base(db, p, options) { mThickness = p.mThickness; }
-		public IfcCenterLineProfileDef(string name, IfcBoundedCurve curve, double thickness) : base(name, curve) { mThickness = thickness; mProfileType = IfcProfileTypeEnum.AREA; }
 
 		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.DoubleToString(mThickness); }
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
@@ -1225,7 +1187,6 @@ namespace ZenviNia.Ifc
 		internal SET<IfcProfileDef> mProfiles = new SET<IfcProfileDef>();
 		internal string mLabel = "";
 		public SET<IfcProfileDef> Profiles { get { return mProfiles; } }
-		public string Label { get { return mLabel; } set { mLabel = value ?? ""; } }
 
 		internal IfcCompositeProfileDef() : base() { }
 		internal IfcCompositeProfileDef(DatabaseIfc db, IfcCompositeProfileDef p, DuplicateOptions options) : base(db, p, options)
@@ -1328,7 +1289,6 @@ namespace ZenviNia.Ifc
 		internal string mLabel = "";
 		public IfcProfileDef ParentProfile { get { return mParentProfile; } set { mParentProfile = value; } }
 		public IfcCartesianTransformationOperator2D Operator { get { return mOperator; } set { mOperator = value; } }
-		public string Label { get { return mLabel; } set { mLabel = value ?? ""; } }
 
 		internal IfcDerivedProfileDef() : base() { }
 		internal IfcDerivedProfileDef(DatabaseIfc db, IfcDerivedProfileDef p, DuplicateOptions options) : base(db, p, options)
@@ -1517,10 +1477,6 @@ namespace ZenviNia.Ifc
 	public partial class IfcGeneralProfileProperties : IfcProfileProperties
 	{
 		internal double mPhysicalWeight = double.NaN, mPerimeter = double.NaN, mMinimumPlateThickness = double.NaN, mMaximumPlateThickness = double.NaN, mCrossSectionArea = double.NaN;
-		public double PhysicalWeight { get { return mPhysicalWeight; } set { mPhysicalWeight = value; } }
-		public double Perimeter { get { return mPerimeter; } set { mPerimeter = value; } }
-		public double MinimumPlateThickness { get { return mMinimumPlateThickness; } set { mMinimumPlateThickness = value; } }
-		public double MaximumPlateThickness { get { return mMaximumPlateThickness; } set { mMaximumPlateThickness = value; } }
 		public double CrossSectionArea { get { return mCrossSectionArea; } set { mCrossSectionArea = value; } }
 
 		internal IfcGeneralProfileProperties() : base() { }
@@ -1556,21 +1512,10 @@ namespace ZenviNia.Ifc
 		/// <summary>The values in schema order (TorsionalConstantX … CentreOfGravityInY); NaN is unset.</summary>
 		internal double[] mValues = Enumerable.Repeat(double.NaN, 16).ToArray();
 		public double TorsionalConstantX { get { return mValues[0]; } set { mValues[0] = value; } }
-		public double MomentOfInertiaYZ { get { return mValues[1]; } set { mValues[1] = value; } }
 		public double MomentOfInertiaY { get { return mValues[2]; } set { mValues[2] = value; } }
 		public double MomentOfInertiaZ { get { return mValues[3]; } set { mValues[3] = value; } }
-		public double WarpingConstant { get { return mValues[4]; } set { mValues[4] = value; } }
-		public double ShearCentreZ { get { return mValues[5]; } set { mValues[5] = value; } }
-		public double ShearCentreY { get { return mValues[6]; } set { mValues[6] = value; } }
 		public double ShearDeformationAreaZ { get { return mValues[7]; } set { mValues[7] = value; } }
 		public double ShearDeformationAreaY { get { return mValues[8]; } set { mValues[8] = value; } }
-		public double MaximumSectionModulusY { get { return mValues[9]; } set { mValues[9] = value; } }
-		public double MinimumSectionModulusY { get { return mValues[10]; } set { mValues[10] = value; } }
-		public double MaximumSectionModulusZ { get { return mValues[11]; } set { mValues[11] = value; } }
-		public double MinimumSectionModulusZ { get { return mValues[12]; } set { mValues[12] = value; } }
-		public double TorsionalSectionModulus { get { return mValues[13]; } set { mValues[13] = value; } }
-		public double CentreOfGravityInX { get { return mValues[14]; } set { mValues[14] = value; } }
-		public double CentreOfGravityInY { get { return mValues[15]; } set { mValues[15] = value; } }
 
 		internal IfcStructuralProfileProperties() : base() { }
 		internal IfcStructuralProfileProperties(DatabaseIfc db, IfcStructuralProfileProperties p, DuplicateOptions options) : base(db, p, options) { mValues = (double[])p.mValues.Clone(); }
@@ -1604,13 +1549,7 @@ namespace ZenviNia.Ifc
 
 		public override string StepClassName { get { return ModelContext != null && ModelContext.Release < ReleaseVersion.IFC4 ? "IFCSTRUCTURALPROFILEPROPERTIES" : "IFCPROFILEPROPERTIES"; } }
 
-		public double MassPerLength { get { return value("MassPerLength"); } set { setValue("MassPerLength", new IfcMassPerLengthMeasure(value)); } }
 		public double CrossSectionArea { get { return value("CrossSectionArea"); } set { setValue("CrossSectionArea", new IfcAreaMeasure(value)); } }
-		public double Perimeter { get { return value("Perimeter"); } set { setValue("Perimeter", new IfcLengthMeasure(value)); } }
-		public double CentreOfGravityInX { get { return value("CentreOfGravityInX"); } set { setValue("CentreOfGravityInX", new IfcLengthMeasure(value)); } }
-		public double CentreOfGravityInY { get { return value("CentreOfGravityInY"); } set { setValue("CentreOfGravityInY", new IfcLengthMeasure(value)); } }
-		public double ShearCentreY { get { return value("ShearCentreY"); } set { setValue("ShearCentreY", new IfcLengthMeasure(value)); } }
-		public double ShearCentreZ { get { return value("ShearCentreZ"); } set { setValue("ShearCentreZ", new IfcLengthMeasure(value)); } }
 		public double MomentOfInertiaY { get { return value("MomentOfInertiaY"); } set { setValue("MomentOfInertiaY", new IfcMomentOfInertiaMeasure(value)); } }
 		public double MomentOfInertiaZ { get { return value("MomentOfInertiaZ"); } set { setValue("MomentOfInertiaZ", new IfcMomentOfInertiaMeasure(value)); } }
 		public double MomentOfInertiaYZ { get { return value("MomentOfInertiaYZ"); } set { setValue("MomentOfInertiaYZ", new IfcMomentOfInertiaMeasure(value)); } }
@@ -1648,11 +1587,8 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcResourceLevelRelationship : BaseClassIfc
 	{
 		internal string mName = "", mDescription = "";
-		public string Name { get { return mName; } set { mName = value ?? ""; } }
-		public string Description { get { return mDescription; } set { mDescription = value ?? ""; } }
 
 		protected IfcResourceLevelRelationship() : base() { }
-		protected IfcResourceLevelRelationship(DatabaseIfc db) : base(db) { }
 		protected IfcResourceLevelRelationship(DatabaseIfc db, IfcResourceLevelRelationship r, DuplicateOptions options) : base(db, r) { mName = r.mName; mDescription = r.mDescription; }
 
 		/// <summary>IFC2x3 has no resource relationships: they are left out of its files.</summary>
@@ -1720,8 +1656,6 @@ namespace ZenviNia.Ifc
 	{
 		internal BaseClassIfc mRelatingReference;
 		internal SET<IfcResourceObjectSelect> mRelatedResourceObjects = new SET<IfcResourceObjectSelect>();
-		/// <summary>The IfcExternalReference (library, classification or document reference).</summary>
-		public BaseClassIfc RelatingReference { get { return mRelatingReference; } set { mRelatingReference = value; } }
 		public SET<IfcResourceObjectSelect> RelatedResourceObjects { get { return mRelatedResourceObjects; } }
 		internal override SET<IfcResourceObjectSelect> Related { get { return mRelatedResourceObjects; } }
 
@@ -1731,13 +1665,6 @@ namespace ZenviNia.Ifc
 			mRelatingReference = db.Factory.Duplicate(r.mRelatingReference, options);
 			foreach (IfcResourceObjectSelect related in r.mRelatedResourceObjects)
 				mRelatedResourceObjects.Add(db.Factory.Duplicate(related, options));
-		}
-		public IfcExternalReferenceRelationship(BaseClassIfc reference, IfcResourceObjectSelect related) : base(reference.ModelContext)
-		{
-			mRelatingReference = reference;
-			mRelatedResourceObjects.Add(related);
-			if (related is IfcProfileDef profile)
-				linkProfile(profile, true);
 		}
 		protected override void initialize()
 		{
@@ -1795,9 +1722,6 @@ namespace ZenviNia.Ifc
 	{
 		internal BaseClassIfc mRelatingConstraint;
 		internal SET<IfcResourceObjectSelect> mRelatedResourceObjects = new SET<IfcResourceObjectSelect>();
-		/// <summary>The IfcConstraint.</summary>
-		public BaseClassIfc RelatingConstraint { get { return mRelatingConstraint; } set { mRelatingConstraint = value; } }
-		public SET<IfcResourceObjectSelect> RelatedResourceObjects { get { return mRelatedResourceObjects; } }
 		internal override SET<IfcResourceObjectSelect> Related { get { return mRelatedResourceObjects; } }
 
 		internal IfcResourceConstraintRelationship() : base() { }
@@ -1806,13 +1730,6 @@ namespace ZenviNia.Ifc
 			mRelatingConstraint = db.Factory.Duplicate(r.mRelatingConstraint, options);
 			foreach (IfcResourceObjectSelect related in r.mRelatedResourceObjects)
 				mRelatedResourceObjects.Add(db.Factory.Duplicate(related, options));
-		}
-		public IfcResourceConstraintRelationship(BaseClassIfc constraint, IfcResourceObjectSelect related) : base(constraint.ModelContext)
-		{
-			mRelatingConstraint = constraint;
-			mRelatedResourceObjects.Add(related);
-			if (related is IfcProfileDef profile)
-				linkProfile(profile, true);
 		}
 		protected override void initialize()
 		{

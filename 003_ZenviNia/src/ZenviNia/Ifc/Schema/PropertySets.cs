@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.Linq;
 using ZenviNia.STEP;
 
@@ -25,9 +24,6 @@ namespace ZenviNia.Ifc
 		internal string mName = "", mDescription = "";
 		internal SET<IfcPropertySet> mPartOfPset = new SET<IfcPropertySet>();
 		public string Name { get { return mName; } set { mName = value ?? ""; } }
-		public string Description { get { return mDescription; } set { mDescription = value ?? ""; } }
-		/// <summary>The property sets holding this property; kept by the sets.</summary>
-		public SET<IfcPropertySet> PartOfPset { get { return mPartOfPset; } }
 
 		protected IfcProperty() : base() { }
 		protected IfcProperty(DatabaseIfc db, string name) : base(db) { Name = name; }
@@ -61,7 +57,6 @@ namespace ZenviNia.Ifc
 		internal IfcValue mNominalValue = null;
 		internal IfcUnit mUnit = null;
 		public IfcValue NominalValue { get { return mNominalValue; } set { mNominalValue = value; } }
-		public IfcUnit Unit { get { return mUnit; } set { mUnit = value; } }
 
 		internal IfcPropertySingleValue() : base() { }
 		/// <summary>A property named name of the value.</summary>
@@ -95,7 +90,6 @@ namespace ZenviNia.Ifc
 		/// <summary>Properties read from a file, keyed once they are read too (a file may hold them after this).</summary>
 		List<IfcProperty> mPending = new List<IfcProperty>();
 		public string Name { get { return mName; } set { mName = value ?? ""; } }
-		public string Description { get { return mDescription; } set { mDescription = value ?? ""; } }
 		/// <summary>The properties by name.</summary>
 		public Dictionary<string, IfcProperty> Properties
 		{
@@ -214,16 +208,7 @@ namespace ZenviNia.Ifc
 		protected override void initialize()
 		{
 			base.initialize();
-			mHasProperties.CollectionChanged += propertiesChanged;
-		}
-		void propertiesChanged(object sender, NotifyCollectionChangedEventArgs e)
-		{
-			if (e.NewItems != null)
-				foreach (IfcProperty p in e.NewItems.OfType<IfcProperty>())
-					p.mPartOfPset.Add(this);
-			if (e.OldItems != null)
-				foreach (IfcProperty p in e.OldItems.OfType<IfcProperty>())
-					p.mPartOfPset.Remove(this);
+			keepInverse(mHasProperties, this, (IfcProperty p) => p.mPartOfPset);
 		}
 		/// <summary>Relates the set to the object (in the set's first relationship, or a new one).</summary>
 		public void RelateObjectDefinition(IfcObjectDefinition related)
@@ -234,8 +219,6 @@ namespace ZenviNia.Ifc
 			else
 				rel.RelatedObjects.Add(related);
 		}
-		/// <summary>The property of the name, null when the set has none.</summary>
-		internal IfcProperty this[string name] { get { return mHasProperties.FirstOrDefault(x => x.Name == name); } }
 		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserIfc.ListToString(mHasProperties); }
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
@@ -249,7 +232,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcPropertyTemplateDefinition : IfcPropertyDefinition
 	{
 		protected IfcPropertyTemplateDefinition() : base() { }
-		protected IfcPropertyTemplateDefinition(DatabaseIfc db) : base(db) { }
 		protected IfcPropertyTemplateDefinition(DatabaseIfc db, IfcPropertyTemplateDefinition t, DuplicateOptions options) : base(db, t, options) { }
 	}
 
@@ -258,7 +240,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcPropertyTemplate : IfcPropertyTemplateDefinition
 	{
 		protected IfcPropertyTemplate() : base() { }
-		protected IfcPropertyTemplate(DatabaseIfc db) : base(db) { }
 		protected IfcPropertyTemplate(DatabaseIfc db, IfcPropertyTemplate t, DuplicateOptions options) : base(db, t, options) { }
 	}
 
@@ -272,17 +253,8 @@ namespace ZenviNia.Ifc
 		internal IfcPropertySetTemplateTypeEnum? mTemplateType = null;
 		internal string mApplicableEntity = "";
 		internal SET<IfcPropertyTemplate> mHasPropertyTemplates = new SET<IfcPropertyTemplate>();
-		public IfcPropertySetTemplateTypeEnum? TemplateType { get { return mTemplateType; } set { mTemplateType = value; } }
-		public string ApplicableEntity { get { return mApplicableEntity; } set { mApplicableEntity = value ?? ""; } }
-		public SET<IfcPropertyTemplate> HasPropertyTemplates { get { return mHasPropertyTemplates; } }
 
 		internal IfcPropertySetTemplate() : base() { }
-		public IfcPropertySetTemplate(DatabaseIfc db, string name, IfcPropertySetTemplateTypeEnum type, string applicableEntity) : base(db)
-		{
-			Name = name;
-			mTemplateType = type;
-			ApplicableEntity = applicableEntity;
-		}
 		internal IfcPropertySetTemplate(DatabaseIfc db, IfcPropertySetTemplate t, DuplicateOptions options) : base(db, t, options)
 		{
 			mTemplateType = t.mTemplateType;

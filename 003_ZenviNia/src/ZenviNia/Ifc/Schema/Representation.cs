@@ -12,7 +12,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcObjectPlacement : BaseClassIfc
 	{
 		internal HashSet<IfcProduct> mPlacesObject = new HashSet<IfcProduct>();
-		public HashSet<IfcProduct> PlacesObject { get { return mPlacesObject; } }
 
 		protected IfcObjectPlacement() : base() { }
 		protected IfcObjectPlacement(DatabaseIfc db) : base(db) { }
@@ -27,7 +26,6 @@ namespace ZenviNia.Ifc
 		internal LIST<BaseClassIfc> mRepresentations = new LIST<BaseClassIfc>();
 
 		public string Name { get { return mName; } set { mName = value ?? ""; } }
-		public string Description { get { return mDescription; } set { mDescription = value ?? ""; } }
 		public LIST<BaseClassIfc> Representations { get { return mRepresentations; } }
 
 		protected IfcProductRepresentation() : base() { }
@@ -199,13 +197,6 @@ namespace ZenviNia.Ifc
 		internal IfcShapeRepresentation(DatabaseIfc db, IfcShapeRepresentation r, DuplicateOptions options) : base(db, r, options) { }
 		/// <summary>The Body representation of an item, its RepresentationType from the item's kind.</summary>
 		public IfcShapeRepresentation(IfcRepresentationItem item) : base(item) { SetRepresentationType(item); }
-		public IfcShapeRepresentation(IfcGeometricRepresentationContext context, IfcRepresentationItem item) : base(context, item) { SetRepresentationType(item); }
-		public IfcShapeRepresentation(IfcGeometricRepresentationContext context, IEnumerable<IfcRepresentationItem> items) : base(context, items)
-		{
-			IfcRepresentationItem first = Items.FirstOrDefault();
-			if (first != null)
-				SetRepresentationType(first);
-		}
 		/// <summary>The Body representation of a geometric item.</summary>
 		internal static IfcShapeRepresentation gaz(IfcGeometricRepresentationItem item) { return new IfcShapeRepresentation(item); }
 	}
@@ -216,7 +207,6 @@ namespace ZenviNia.Ifc
 	{
 		protected IfcStyleModel() : base() { }
 		protected IfcStyleModel(IfcRepresentationContext context, IfcStyledItem item) : base(context, item) { }
-		protected IfcStyleModel(IfcRepresentationContext context, IEnumerable<IfcStyledItem> items) : base(context, items) { }
 		protected IfcStyleModel(DatabaseIfc db, IfcStyleModel m, DuplicateOptions options) : base(db, m, options) { }
 	}
 
@@ -229,13 +219,6 @@ namespace ZenviNia.Ifc
 		internal IfcLogicalEnum mProductDefinitional = IfcLogicalEnum.UNKNOWN;
 		internal BaseClassIfc mPartOfProductDefinitionShape = null;
 
-		public LIST<IfcShapeModel> ShapeRepresentations { get { return mShapeRepresentations; } }
-		public string Name { get { return mName; } set { mName = value ?? ""; } }
-		public string Description { get { return mDescription; } set { mDescription = value ?? ""; } }
-		public IfcLogicalEnum ProductDefinitional { get { return mProductDefinitional; } set { mProductDefinitional = value; } }
-		/// <summary>The product shape or representation map this is an aspect of.</summary>
-		public BaseClassIfc PartOfProductDefinitionShape { get { return mPartOfProductDefinitionShape; } set { mPartOfProductDefinitionShape = value; } }
-
 		internal IfcShapeAspect() : base() { }
 		internal IfcShapeAspect(DatabaseIfc db, IfcShapeAspect a, DuplicateOptions options) : base(db, a)
 		{
@@ -244,15 +227,6 @@ namespace ZenviNia.Ifc
 			mDescription = a.mDescription;
 			mProductDefinitional = a.mProductDefinitional;
 			mPartOfProductDefinitionShape = db.Factory.Duplicate(a.mPartOfProductDefinitionShape, options);
-		}
-		public IfcShapeAspect(IEnumerable<IfcShapeModel> representations, string name) : base(representations.First().ModelContext)
-		{
-			mName = name ?? "";
-			foreach (IfcShapeModel model in representations)
-			{
-				mShapeRepresentations.Add(model);
-				model.OfShapeAspect = this;
-			}
 		}
 		protected override string BuildStringSTEP(ReleaseVersion release)
 		{
@@ -330,12 +304,6 @@ namespace ZenviNia.Ifc
 		internal IfcAxis2Placement mWorldCoordinateSystem = null;
 		internal IfcDirection mTrueNorth = null;
 
-		public int CoordinateSpaceDimension { get { return mCoordinateSpaceDimension; } set { mCoordinateSpaceDimension = value; } }
-		/// <summary>The precision (NaN when unset).</summary>
-		public double Precision { get { return mPrecision; } set { mPrecision = value; } }
-		public IfcAxis2Placement WorldCoordinateSystem { get { return mWorldCoordinateSystem; } set { mWorldCoordinateSystem = value; } }
-		public IfcDirection TrueNorth { get { return mTrueNorth; } set { mTrueNorth = value; } }
-
 		internal IfcGeometricRepresentationContext() : base() { }
 		internal IfcGeometricRepresentationContext(DatabaseIfc db, IfcGeometricRepresentationContext c, DuplicateOptions options) : base(db, c, options)
 		{
@@ -394,11 +362,6 @@ namespace ZenviNia.Ifc
 		internal double mTargetScale = double.NaN;
 		internal IfcGeometricProjectionEnum mTargetView = IfcGeometricProjectionEnum.MODEL_VIEW;
 		internal string mUserDefinedTargetView = "";
-
-		public IfcGeometricRepresentationContext ParentContext { get { return mParentContext; } set { mParentContext = value; } }
-		public double TargetScale { get { return mTargetScale; } set { mTargetScale = value; } }
-		public IfcGeometricProjectionEnum TargetView { get { return mTargetView; } set { mTargetView = value; } }
-		public string UserDefinedTargetView { get { return mUserDefinedTargetView; } set { mUserDefinedTargetView = value ?? ""; } }
 
 		internal IfcGeometricRepresentationSubContext() : base() { }
 		internal IfcGeometricRepresentationSubContext(DatabaseIfc db, IfcGeometricRepresentationSubContext c, DuplicateOptions options) : base(db, c, options)

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Linq;
-using Newtonsoft.Json.Linq;
 using Rhino.Geometry;
 using ZenviNia.STEP;
 
@@ -77,8 +75,6 @@ namespace ZenviNia.Ifc
 		}
 		/// <summary>A length as STEP writes it.</summary>
 		protected static string formatDouble(double value) { return ParserSTEP.DoubleToString(value); }
-		/// <summary>A number read from JSON; NaN when it is absent.</summary>
-		protected static double extractDouble(JToken token) { return token == null || token.Type == JTokenType.Null ? double.NaN : token.Value<double>(); }
 
 		protected override string BuildStringSTEP(ReleaseVersion release)
 		{
@@ -109,11 +105,6 @@ namespace ZenviNia.Ifc
 	{
 		internal IfcCurve mDirectrix = null;
 		internal double mStartParam = double.NaN, mEndParam = double.NaN;
-
-		public IfcCurve Directrix { get { return mDirectrix; } set { mDirectrix = value; } }
-		/// <summary>Where the sweep starts and ends on the directrix (NaN when unset: its ends).</summary>
-		public double StartParam { get { return mStartParam; } set { mStartParam = value; } }
-		public double EndParam { get { return mEndParam; } set { mEndParam = value; } }
 
 		protected IfcDirectrixDistanceSweptAreaSolid(IfcProfileDef profile, IfcAxis2Placement3D position, IfcCurve directrix) : base(profile, position) { mDirectrix = directrix; }
 		protected IfcDirectrixDistanceSweptAreaSolid(DatabaseIfc db, IfcDirectrixDistanceSweptAreaSolid s, DuplicateOptions options) : base(db, s, options)
@@ -222,10 +213,6 @@ namespace ZenviNia.Ifc
 		internal double mRadius = 0, mInnerRadius = double.NaN, mStartParam = double.NaN, mEndParam = double.NaN;
 
 		public IfcCurve Directrix { get { return mDirectrix; } set { mDirectrix = value; } }
-		public double Radius { get { return mRadius; } set { mRadius = value; } }
-		public double InnerRadius { get { return mInnerRadius; } set { mInnerRadius = value; } }
-		public double StartParam { get { return mStartParam; } set { mStartParam = value; } }
-		public double EndParam { get { return mEndParam; } set { mEndParam = value; } }
 
 		internal IfcSweptDiskSolid() : base() { }
 		internal IfcSweptDiskSolid(DatabaseIfc db, IfcSweptDiskSolid s, DuplicateOptions options) : base(db, s, options)
@@ -236,7 +223,6 @@ namespace ZenviNia.Ifc
 			mStartParam = s.mStartParam;
 			mEndParam = s.mEndParam;
 		}
-		public IfcSweptDiskSolid(IfcCurve directrix, double radius) : base(directrix.ModelContext) { mDirectrix = directrix; mRadius = radius; }
 
 		/// <summary>The directrix's box grown by the radius.</summary>
 		public override BoundingBox GetBoundingBox(bool accurate, double tol)
@@ -272,7 +258,6 @@ namespace ZenviNia.Ifc
 		internal bool mAgreementFlag = false;
 
 		public IfcSurface BaseSurface { get { return mBaseSurface; } set { mBaseSurface = value; } }
-		public bool AgreementFlag { get { return mAgreementFlag; } set { mAgreementFlag = value; } }
 
 		internal IfcHalfSpaceSolid() : base() { }
 		internal IfcHalfSpaceSolid(DatabaseIfc db, IfcHalfSpaceSolid h, DuplicateOptions options) : base(db, h, options)
@@ -284,16 +269,6 @@ namespace ZenviNia.Ifc
 		/// <summary>The half space of a plane; genData gets the StepIds made, the half space's last.</summary>
 		public IfcHalfSpaceSolid(DatabaseIfc db, Plane plane, bool agreementFlag, List<int> genData = null) : this(new IfcPlane(db, plane, genData), agreementFlag) { genData?.Add(StepId); }
 
-		/// <summary>The plane bounding the half space, its normal pointing out of the solid; Plane.Unset when the surface is no plane.</summary>
-		internal Plane BoundingPlane()
-		{
-			if (!(mBaseSurface is IfcPlane plane))
-				return Plane.Unset;
-			Plane p = plane.Plane;
-			if (mAgreementFlag)
-				p.Flip();
-			return p;
-		}
 		protected override string BuildStringSTEP(ReleaseVersion release)
 		{
 			return base.BuildStringSTEP(release) + "," + ParserSTEP.ObjToLinkString(mBaseSurface) + "," + ParserSTEP.BoolToString(mAgreementFlag);
@@ -313,7 +288,6 @@ namespace ZenviNia.Ifc
 		internal IfcBooleanOperator mOperator = IfcBooleanOperator.DIFFERENCE;
 		internal IfcBooleanOperand mFirstOperand = null, mSecondOperand = null;
 
-		public IfcBooleanOperator Operator { get { return mOperator; } set { mOperator = value; } }
 		public IfcBooleanOperand FirstOperand { get { return mFirstOperand; } set { mFirstOperand = value; } }
 		public IfcBooleanOperand SecondOperand { get { return mSecondOperand; } set { mSecondOperand = value; } }
 

@@ -72,7 +72,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcStructuralAction : IfcStructuralActivity
 	{
 		internal bool? mDestabilizingLoad = null;
-		public bool? DestabilizingLoad { get { return mDestabilizingLoad; } set { mDestabilizingLoad = value; } }
 
 		protected IfcStructuralAction() : base() { }
 		protected IfcStructuralAction(IfcStructuralLoadGroup group, IfcStructuralActivityAssignmentSelect item, IfcStructuralLoad load, bool global) : base(group, item, load, global) { }
@@ -114,7 +113,6 @@ namespace ZenviNia.Ifc
 	{
 		internal IfcProjectedOrTrueLengthEnum? mProjectedOrTrue = null;
 		internal IfcStructuralCurveActivityTypeEnum mPredefinedType = IfcStructuralCurveActivityTypeEnum.NOTDEFINED;
-		public IfcProjectedOrTrueLengthEnum? ProjectedOrTrue { get { return mProjectedOrTrue; } set { mProjectedOrTrue = value; } }
 		public IfcStructuralCurveActivityTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = value; } }
 		public override string StepClassName { get { return ModelContext != null && ModelContext.Release < ReleaseVersion.IFC4 ? "IFCSTRUCTURALLINEARACTION" : base.StepClassName; } }
 
@@ -175,18 +173,10 @@ namespace ZenviNia.Ifc
 	{
 		internal IfcProjectedOrTrueLengthEnum? mProjectedOrTrue = null;
 		internal IfcStructuralSurfaceActivityTypeEnum mPredefinedType = IfcStructuralSurfaceActivityTypeEnum.NOTDEFINED;
-		public IfcProjectedOrTrueLengthEnum? ProjectedOrTrue { get { return mProjectedOrTrue; } set { mProjectedOrTrue = value; } }
 		public IfcStructuralSurfaceActivityTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = value; } }
 		public override string StepClassName { get { return ModelContext != null && ModelContext.Release < ReleaseVersion.IFC4 ? "IFCSTRUCTURALPLANARACTION" : base.StepClassName; } }
 
 		internal IfcStructuralSurfaceAction() : base() { }
-		/// <summary>An area force of the load case over the member.</summary>
-		public IfcStructuralSurfaceAction(IfcStructuralLoadCase loadCase, IfcStructuralSurfaceMember member, IfcStructuralLoadPlanarForce force, bool global, bool projected, IfcStructuralSurfaceActivityTypeEnum type)
-			: base(loadCase, member, force, global)
-		{
-			mProjectedOrTrue = projected ? IfcProjectedOrTrueLengthEnum.PROJECTED_LENGTH : IfcProjectedOrTrueLengthEnum.TRUE_LENGTH;
-			mPredefinedType = type;
-		}
 		internal IfcStructuralSurfaceAction(DatabaseIfc db, IfcStructuralSurfaceAction a, DuplicateOptions options) : base(db, a, options)
 		{
 			mProjectedOrTrue = a.mProjectedOrTrue;
@@ -214,8 +204,6 @@ namespace ZenviNia.Ifc
 	{
 		public override string StepClassName { get { return "IFCSTRUCTURALPLANARACTION"; } }
 		internal IfcStructuralPlanarAction() : base() { }
-		public IfcStructuralPlanarAction(IfcStructuralLoadCase loadCase, IfcStructuralSurfaceMember member, IfcStructuralLoadPlanarForce force, bool global, bool projected)
-			: base(loadCase, member, force, global, projected, IfcStructuralSurfaceActivityTypeEnum.CONST) { }
 		internal IfcStructuralPlanarAction(DatabaseIfc db, IfcStructuralPlanarAction a, DuplicateOptions options) : base(db, a, options) { }
 	}
 
@@ -224,7 +212,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcStructuralLoad : BaseClassIfc
 	{
 		internal string mName = "";
-		public string Name { get { return mName; } set { mName = value ?? ""; } }
 		protected IfcStructuralLoad() : base() { }
 		protected IfcStructuralLoad(DatabaseIfc db) : base(db) { }
 		protected IfcStructuralLoad(DatabaseIfc db, IfcStructuralLoad l, DuplicateOptions options) : base(db, l) { mName = l.mName; }
@@ -270,7 +257,6 @@ namespace ZenviNia.Ifc
 		public double MomentY { get { return Component(mMomentY); } set { mMomentY = value; } }
 		public double MomentZ { get { return Component(mMomentZ); } set { mMomentZ = value; } }
 		public Vector3d Force { get { return new Vector3d(ForceX, ForceY, ForceZ); } set { mForceX = value.X; mForceY = value.Y; mForceZ = value.Z; } }
-		public Vector3d Moment { get { return new Vector3d(MomentX, MomentY, MomentZ); } set { mMomentX = value.X; mMomentY = value.Y; mMomentZ = value.Z; } }
 
 		internal IfcStructuralLoadSingleForce() : base() { }
 		public IfcStructuralLoadSingleForce(DatabaseIfc db) : base(db) { }
@@ -304,7 +290,6 @@ namespace ZenviNia.Ifc
 		public double LinearMomentY { get { return Component(mLinearMomentY); } set { mLinearMomentY = value; } }
 		public double LinearMomentZ { get { return Component(mLinearMomentZ); } set { mLinearMomentZ = value; } }
 		public Vector3d LinearForce { get { return new Vector3d(LinearForceX, LinearForceY, LinearForceZ); } set { mLinearForceX = value.X; mLinearForceY = value.Y; mLinearForceZ = value.Z; } }
-		public Vector3d LinearMoment { get { return new Vector3d(LinearMomentX, LinearMomentY, LinearMomentZ); } set { mLinearMomentX = value.X; mLinearMomentY = value.Y; mLinearMomentZ = value.Z; } }
 
 		internal IfcStructuralLoadLinearForce() : base() { }
 		public IfcStructuralLoadLinearForce(DatabaseIfc db) : base(db) { }
@@ -340,7 +325,6 @@ namespace ZenviNia.Ifc
 		public Vector3d PlanarForce { get { return new Vector3d(PlanarForceX, PlanarForceY, PlanarForceZ); } set { mPlanarForceX = value.X; mPlanarForceY = value.Y; mPlanarForceZ = value.Z; } }
 
 		internal IfcStructuralLoadPlanarForce() : base() { }
-		public IfcStructuralLoadPlanarForce(DatabaseIfc db) : base(db) { }
 		internal IfcStructuralLoadPlanarForce(DatabaseIfc db, IfcStructuralLoadPlanarForce f, DuplicateOptions options) : base(db, f, options)
 		{
 			mPlanarForceX = f.mPlanarForceX; mPlanarForceY = f.mPlanarForceY; mPlanarForceZ = f.mPlanarForceZ;
@@ -364,8 +348,6 @@ namespace ZenviNia.Ifc
 	{
 		internal LIST<IfcStructuralLoadOrResult> mValues = new LIST<IfcStructuralLoadOrResult>();
 		internal List<List<double>> mLocations = new List<List<double>>();
-		public LIST<IfcStructuralLoadOrResult> Values { get { return mValues; } }
-		public List<List<double>> Locations { get { return mLocations; } }
 
 		internal IfcStructuralLoadConfiguration() : base() { }
 		/// <summary>One force at a distance along the member.</summary>
@@ -426,10 +408,6 @@ namespace ZenviNia.Ifc
 		public IfcLoadGroupTypeEnum PredefinedType { get { return mPredefinedType; } set { mPredefinedType = value; } }
 		public IfcActionTypeEnum ActionType { get { return mActionType; } set { mActionType = value; } }
 		public IfcActionSourceTypeEnum ActionSource { get { return mActionSource; } set { mActionSource = value; } }
-		public double Coefficient { get { return mCoefficient; } set { mCoefficient = value; } }
-		public string Purpose { get { return mPurpose; } set { mPurpose = value ?? ""; } }
-		/// <summary>The analysis models this group loads; kept by the models.</summary>
-		public SET<IfcStructuralAnalysisModel> LoadGroupFor { get { return mLoadGroupFor; } }
 
 		internal IfcStructuralLoadGroup() : base() { }
 		/// <summary>A group of the kind, named name, loading the model.</summary>
@@ -519,22 +497,7 @@ namespace ZenviNia.Ifc
 		internal bool mIsLinear = true;
 		internal IfcStructuralAnalysisModel mResultGroupFor = null;
 
-		public IfcAnalysisTheoryTypeEnum TheoryType { get { return mTheoryType; } set { mTheoryType = value; } }
-		public IfcStructuralLoadGroup ResultForLoadGroup { get { return mResultForLoadGroup; } set { mResultForLoadGroup = value; } }
-		public bool IsLinear { get { return mIsLinear; } set { mIsLinear = value; } }
-		/// <summary>The analysis model holding these results; kept by the model.</summary>
-		public IfcStructuralAnalysisModel ResultGroupFor { get { return mResultGroupFor; } }
-
 		internal IfcStructuralResultGroup() : base() { }
-		/// <summary>Results of the model for the load group.</summary>
-		public IfcStructuralResultGroup(IfcStructuralAnalysisModel model, string name, IfcAnalysisTheoryTypeEnum theory, IfcStructuralLoadGroup loadGroup, bool linear) : base(model.ModelContext)
-		{
-			Name = name;
-			mTheoryType = theory;
-			mResultForLoadGroup = loadGroup;
-			mIsLinear = linear;
-			model.AddResultGroup(this);
-		}
 		internal IfcStructuralResultGroup(DatabaseIfc db, IfcStructuralResultGroup g, DuplicateOptions options) : base(db, g, options)
 		{
 			mTheoryType = g.mTheoryType;

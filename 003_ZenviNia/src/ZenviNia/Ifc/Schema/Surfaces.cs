@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Linq;
 using Rhino.Geometry;
 using ZenviNia.STEP;
 
@@ -39,7 +38,6 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcBoundedSurface : IfcSurface
 	{
 		protected IfcBoundedSurface() : base() { }
-		protected IfcBoundedSurface(DatabaseIfc db) : base(db) { }
 		protected IfcBoundedSurface(DatabaseIfc db, IfcBoundedSurface s, DuplicateOptions options) : base(db, s, options) { }
 	}
 
@@ -71,7 +69,6 @@ namespace ZenviNia.Ifc
 
 		internal IfcPlane() : base() { }
 		internal IfcPlane(DatabaseIfc db, IfcPlane p, DuplicateOptions options) : base(db, p, options) { }
-		public IfcPlane(IfcAxis2Placement3D position) : base(position) { }
 		/// <summary>The IFC plane of a Rhino plane; genData gets the StepIds made, the plane's last.</summary>
 		public IfcPlane(DatabaseIfc db, Plane plane, List<int> genData) : base(new IfcAxis2Placement3D(db, plane, genData)) { genData?.Add(StepId); }
 
@@ -91,7 +88,6 @@ namespace ZenviNia.Ifc
 		internal IfcProfileDef mSweptCurve = null;
 		internal IfcAxis2Placement3D mPosition = null;
 
-		public IfcProfileDef SweptCurve { get { return mSweptCurve; } set { mSweptCurve = value; } }
 		public IfcAxis2Placement3D Position { get { return mPosition; } set { mPosition = value; } }
 
 		protected IfcSweptSurface() : base() { }
@@ -121,9 +117,6 @@ namespace ZenviNia.Ifc
 	{
 		internal IfcDirection mExtrudedDirection = null;
 		internal double mDepth = 0;
-
-		public IfcDirection ExtrudedDirection { get { return mExtrudedDirection; } set { mExtrudedDirection = value; } }
-		public double Depth { get { return mDepth; } set { mDepth = value; } }
 
 		internal IfcSurfaceOfLinearExtrusion() : base() { }
 		internal IfcSurfaceOfLinearExtrusion(DatabaseIfc db, IfcSurfaceOfLinearExtrusion s, DuplicateOptions options) : base(db, s, options)

@@ -53,11 +53,9 @@ namespace ZenviNia.Ifc
 	public partial class IfcExtrudedAreaSolidTapered : IfcExtrudedAreaSolid
 	{
 		internal IfcProfileDef mEndSweptArea;
-		public IfcProfileDef EndSweptArea { get { return mEndSweptArea; } set { mEndSweptArea = value; } }
 
 		internal IfcExtrudedAreaSolidTapered() : base() { }
 		internal IfcExtrudedAreaSolidTapered(DatabaseIfc db, IfcExtrudedAreaSolidTapered s, DuplicateOptions options) : base(db, s, options) { mEndSweptArea = db.Factory.Duplicate(s.mEndSweptArea, options); }
-		public IfcExtrudedAreaSolidTapered(IfcProfileDef start, IfcAxis2Placement3D position, double depth, IfcProfileDef end) : base(start, position, depth) { mEndSweptArea = end; }
 
 		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserSTEP.ObjToLinkString(mEndSweptArea); }
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
@@ -97,7 +95,6 @@ namespace ZenviNia.Ifc
 	public partial class IfcFixedReferenceSweptAreaSolid : IfcDirectrixDistanceSweptAreaSolid
 	{
 		internal IfcDirection mFixedReference;
-		public IfcDirection FixedReference { get { return mFixedReference; } set { mFixedReference = value; } }
 
 		internal IfcFixedReferenceSweptAreaSolid() : base() { }
 		internal IfcFixedReferenceSweptAreaSolid(DatabaseIfc db, IfcFixedReferenceSweptAreaSolid s, DuplicateOptions options) : base(db, s, options) { mFixedReference = db.Factory.Duplicate(s.mFixedReference, options); }
@@ -146,9 +143,6 @@ namespace ZenviNia.Ifc
 		internal IfcCompositeCurve mSpineCurve;
 		internal LIST<IfcProfileDef> mCrossSections = new LIST<IfcProfileDef>();
 		internal LIST<IfcAxis2Placement3D> mCrossSectionPositions = new LIST<IfcAxis2Placement3D>();
-		public IfcCompositeCurve SpineCurve { get { return mSpineCurve; } set { mSpineCurve = value; } }
-		public LIST<IfcProfileDef> CrossSections { get { return mCrossSections; } }
-		public LIST<IfcAxis2Placement3D> CrossSectionPositions { get { return mCrossSectionPositions; } }
 
 		internal IfcSectionedSpine() : base() { }
 		internal IfcSectionedSpine(DatabaseIfc db, IfcSectionedSpine s, DuplicateOptions options) : base(db, s, options)
@@ -156,12 +150,6 @@ namespace ZenviNia.Ifc
 			mSpineCurve = db.Factory.Duplicate(s.mSpineCurve, options);
 			mCrossSections.AddRange(s.mCrossSections.Select(x => db.Factory.Duplicate(x, options)));
 			mCrossSectionPositions.AddRange(s.mCrossSectionPositions.Select(x => db.Factory.Duplicate(x, options)));
-		}
-		public IfcSectionedSpine(IfcCompositeCurve spineCurve, IEnumerable<IfcProfileDef> crossSections, IEnumerable<IfcAxis2Placement3D> positions) : base(spineCurve.ModelContext)
-		{
-			mSpineCurve = spineCurve;
-			mCrossSections.AddRange(crossSections);
-			mCrossSectionPositions.AddRange(positions);
 		}
 
 		protected override string BuildStringSTEP(ReleaseVersion release)

@@ -9,29 +9,26 @@ using ZenviNia.STEP;
 
 namespace ZenviNia.Ifc
 {
-	/// <summary>Reads and writes the nested lists of numbers tessellated items hold, e.g. ((1,2,3),(3,4,1)).</summary>
+	/// <summary>Reads and writes lists of numbers: nested in STEP, e.g. ((1,2,3),(3,4,1)), and space separated in ifcXML.</summary>
 	internal static class IndexLists
 	{
 		internal static string ToString(IEnumerable<int> list) { return "(" + string.Join(",", list.Select(x => x.ToString(CultureInfo.InvariantCulture))) + ")"; }
 		internal static string ToString(IEnumerable<IEnumerable<int>> lists) { return "(" + string.Join(",", lists.Select(x => ToString(x))) + ")"; }
 		internal static string ToString(IEnumerable<double> list) { return "(" + string.Join(",", list.Select(x => ParserSTEP.DoubleToString(x))) + ")"; }
+		internal static string ToString(IEnumerable<IEnumerable<double>> lists) { return "(" + string.Join(",", lists.Select(x => ToString(x))) + ")"; }
 		/// <summary>An optional list: "$" when empty.</summary>
 		internal static string OptionalToString(List<int> list) { return list.Count == 0 ? "$" : ToString(list); }
-		internal static string OptionalToString(List<List<double>> lists) { return lists.Count == 0 ? "$" : "(" + string.Join(",", lists.Select(x => ToString(x))) + ")"; }
-		/// <summary>The items of a list field; none for $.</summary>
-		internal static List<string> Items(string field)
-		{
-			field = field.Trim();
-			if (field.Length < 2 || field[0] != '(')
-				return new List<string>();
-			return ParserSTEP.SplitLineFields(field.Substring(1, field.Length - 2)).Where(x => x.Length > 0).ToList();
-		}
-		internal static List<int> Integers(string field) { return Items(field).Select(x => int.Parse(x, NumberStyles.Integer, CultureInfo.InvariantCulture)).ToList(); }
-		internal static List<List<int>> IntegerLists(string field) { return Items(field).Select(x => Integers(x)).ToList(); }
-		internal static List<double> Doubles(string field) { return Items(field).Select(x => double.Parse(x, NumberStyles.Float, CultureInfo.InvariantCulture)).ToList(); }
-		internal static List<List<double>> DoubleLists(string field) { return Items(field).Select(x => Doubles(x)).ToList(); }
+		internal static string OptionalToString(List<List<double>> lists) { return lists.Count == 0 ? "$" : ToString(lists); }
+		internal static List<int> Integers(string field) { return ParserSTEP.ListItems(field).Select(x => int.Parse(x, NumberStyles.Integer, CultureInfo.InvariantCulture)).ToList(); }
+		internal static List<List<int>> IntegerLists(string field) { return ParserSTEP.ListItems(field).Select(x => Integers(x)).ToList(); }
+		internal static List<double> Doubles(string field) { return ParserSTEP.ListItems(field).Select(x => double.Parse(x, NumberStyles.Float, CultureInfo.InvariantCulture)).ToList(); }
+		internal static List<List<double>> DoubleLists(string field) { return ParserSTEP.ListItems(field).Select(x => Doubles(x)).ToList(); }
 		/// <summary>An ifcXML list of integers: space separated.</summary>
 		internal static string XmlString(IEnumerable<int> list) { return string.Join(" ", list.Select(x => x.ToString(CultureInfo.InvariantCulture))); }
+		internal static string XmlString(IEnumerable<double> list) { return string.Join(" ", list.Select(x => BaseClassIfc.XmlDouble(x))); }
+		internal static List<double> XmlDoubles(string text) { return text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToList(); }
+		/// <summary>The first three numbers as X, Y and Z of a point or direction: 0, 0 and NaN (an unset Z) where the list ends.</summary>
+		internal static void XYZ(List<double> list, out double x, out double y, out double z) { x = list.Count > 0 ? list[0] : 0; y = list.Count > 1 ? list[1] : 0; z = list.Count > 2 ? list[2] : double.NaN; }
 		internal static List<int> XmlIntegers(string text) { return text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(x => int.Parse(x, CultureInfo.InvariantCulture)).ToList(); }
 	}
 
@@ -284,15 +281,14 @@ namespace ZenviNia.Ifc
 		/// <summary>The colours, each ratio scaled to 0–255.</summary>
 		internal List<Color> dcf()
 		{
-			return mColourList.Select(x => Color.FromArgb(Channel(x.Item1), Channel(x.Item2), Channel(x.Item3))).ToList();
+			return mColourList.Select(x => Color.FromArgb(IfcColourRgb.channel(x.Item1), IfcColourRgb.channel(x.Item2), IfcColourRgb.channel(x.Item3))).ToList();
 		}
-		static int Channel(double ratio) { return Math.Max(0, Math.Min(255, (int)Math.Round(ratio * 255))); }
 
 		protected override string BuildStringSTEP(ReleaseVersion release)
 		{
 			if (release < ReleaseVersion.IFC4)
 				return "";
-			return base.BuildStringSTEP(release) + ",(" + string.Join(",", mColourList.Select(x => IndexLists.ToString(new[] { x.Item1, x.Item2, x.Item3 }))) + ")";
+			return base.BuildStringSTEP(release) + "," + IndexLists.ToString(mColourList.Select(x => new[] { x.Item1, x.Item2, x.Item3 }));
 		}
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
@@ -356,10 +352,8 @@ namespace ZenviNia.Ifc
 	public abstract partial class IfcTextureCoordinate : IfcPresentationItem
 	{
 		internal LIST<IfcPresentationItem> mMaps = new LIST<IfcPresentationItem>();
-		public LIST<IfcPresentationItem> Maps { get { return mMaps; } }
 
 		protected IfcTextureCoordinate() : base() { }
-		protected IfcTextureCoordinate(DatabaseIfc db) : base(db) { }
 		protected IfcTextureCoordinate(DatabaseIfc db, IfcTextureCoordinate t, DuplicateOptions options) : base(db, t, options)
 		{
 			mMaps.AddRange(t.mMaps.Select(x => db.Factory.Duplicate(x, options)));
