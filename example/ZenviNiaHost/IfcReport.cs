@@ -19,7 +19,7 @@ namespace ZenviNiaHost
     {
       DatabaseIfc db;
       try { db = new DatabaseIfc(path); }
-      catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is System.Xml.XmlException)
+      catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is System.Xml.XmlException || e is InvalidDataException)
       {
         Console.WriteLine("Cannot read " + path + ": " + e.Message);
         return false;

@@ -43,6 +43,10 @@ namespace ZenviNia.Tests
       var made = IfcCartesianTransformationOperator3D.create(db, t, ids);
       Assert.Equal(made.StepId, ids.Last());
       Near(t * new Point3d(4, -5, 6), made.Transform() * new Point3d(4, -5, 6));
+      // read back from ifcXML with its origin, axes and scale
+      string path = Path.Combine(Path.GetTempPath(), "zenvinia-" + Guid.NewGuid().ToString("N") + ".ifcxml");
+      Assert.True(db.WriteFile(path));
+      Near(t * new Point3d(4, -5, 6), ((IfcCartesianTransformationOperator3D)new DatabaseIfc(path)[made.StepId]).Transform() * new Point3d(4, -5, 6));
     }
 
     [Fact]

@@ -90,6 +90,15 @@ END-ISO-10303-21;
         Assert.True(double.IsNaN(sound.SoundValues[1].mSoundLevelSingleValue));
       }
       Assert.False(db.WriteFile(Path.Combine(TempFile(""), "missing", "model.ifc")));
+
+      // a text with quotes at its ends keeps them: reading removes only the enclosing pair
+      var quoted = new DatabaseIfc(false, ReleaseVersion.IFC4X3);
+      new IfcPropertySingleValue(quoted, "Zitat", new IfcLabel("'Nord'"));
+      new IfcCartesianPointList3D(quoted, new[] { Rhino.Geometry.Point3d.Origin }).mTagList.Add("'A'");
+      string quotedPath = TempFile(".ifc");
+      quoted.WriteFile(quotedPath);
+      Assert.Contains("IFCLABEL('''Nord''')", File.ReadAllText(quotedPath));
+      Assert.Equal(Lines(quoted, false), Lines(new DatabaseIfc(quotedPath), false));
     }
 
     [Fact]
@@ -162,6 +171,11 @@ END-ISO-10303-21;
       Assert.Contains("  IfcSolidStratum 2" + Environment.NewLine, output);
       Assert.Contains("  IfcSoundValue 2" + Environment.NewLine, output);
       Assert.Equal(1, ZenviNiaHost.Program.Main(new[] { TempFile(".ifc") }));
+      string broken = TempFile(".ifczip");
+      File.WriteAllText(broken, "no zip");
+      output = Host.Capture(() => code = ZenviNiaHost.Program.Main(new[] { broken }));
+      Assert.Equal(1, code);
+      Assert.Contains("Cannot read " + broken, output);
     }
   }
 }

@@ -234,6 +234,10 @@ namespace ZenviNia.Tests
       // a direction oblique to the profile makes no extrusion
       solid.ExtrudedDirection = new IfcDirection(db, 0, 1, 1);
       Assert.Null(solid.CreateExtrusion(0.01));
+      // direction ratios are no length: (0, 0, 2) extrudes by the depth, in memory and read back from .ifc and .ifcxml
+      solid.ExtrudedDirection = new IfcDirection(solid.ModelContext, 0, 0, 2);
+      foreach (IfcExtrudedAreaSolid s in new[] { ".ifc", ".ifcxml" }.Select(x => WriteAndRead(solid.ModelContext, x).OfType<IfcExtrudedAreaSolid>().Single()).Prepend(solid))
+        Assert.True(new Point3d(4000, 100, 50).DistanceTo(s.GetBoundingBox(true, 0.01).Max) < Tol && new Point3d(4000, 0, 0).DistanceTo(s.ExtrusionLine.To) < Tol);
     }
 
     static IfcCurveSegment Straight(DatabaseIfc db, double x, double y, double dx, double dy, double length)

@@ -122,6 +122,13 @@ namespace ZenviNia.Tests
       beamMember.MaterialProfile(out IfcMaterial material, out IfcProfileDef memberProfile);
       Assert.Same(steel, material);
       Assert.Same(profile, memberProfile);
+
+      // read back from ifcXML the elements keep their placements, chained through the storey's and the building's
+      string path = TempFile(".ifcxml");
+      Assert.True(db.WriteFile(path));
+      var read = new DatabaseIfc(path);
+      foreach (IfcBuiltElement element in new IfcBuiltElement[] { left, right, beam })
+        Assert.True(element.ObjectPlacement.GetPlane().EpsilonEquals(((IfcProduct)read[element.StepId]).ObjectPlacement.GetPlane(), 1e-9));
     }
 
     [Fact]
@@ -196,7 +203,10 @@ namespace ZenviNia.Tests
       var profile = new IfcMaterialProfile("I", null, new IfcRectangleProfileDef(db, "R", 0.1, 0.2));
       Assert.Equal(IfcBeamTypeEnum.NOTDEFINED, new IfcBeamType("Girder", profile, IfcBeamTypeEnum.GIRDER_SEGMENT).PredefinedType);
       Assert.Equal(IfcBeamTypeEnum.JOIST, new IfcBeamType("Joist", profile, IfcBeamTypeEnum.JOIST).PredefinedType);
-      Assert.Equal(IfcAnalysisModelTypeEnum.LOADING_3D, new IfcBuilding(db, "B").CreateOrFindStructAnalysisModel().PredefinedType);
+      var building = new IfcBuilding(db, "B");
+      Assert.Equal(IfcAnalysisModelTypeEnum.LOADING_3D, building.CreateOrFindStructAnalysisModel().PredefinedType);
+      // a part made without a type is not defined, written $
+      Assert.EndsWith(",$);", new IfcBuildingElementPart(building, null, null).StringSTEP());
     }
   }
 }

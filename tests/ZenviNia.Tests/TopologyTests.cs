@@ -116,6 +116,10 @@ namespace ZenviNia.Tests
         Assert.Equal(6, mesh.Faces.Count(f => f.IsQuad));
         Assert.Equal(Sorted(Corners), Sorted(mesh.Vertices.ToPoint3dArray()));
       }
+      // IFC2x3 has no face sets: neither the set nor its point list is written
+      var ifc2x3 = new DatabaseIfc(false, ReleaseVersion.IFC2x3);
+      new IfcTriangulatedFaceSet(new IfcCartesianPointList3D(ifc2x3, Corners), new[] { Tuple.Create(1, 2, 3) });
+      Assert.Empty(ifc2x3.Select(x => x.StringSTEP()).Where(x => x != ""));
     }
 
     /// <summary>A tetrahedron as an advanced Brep: four plane faces bounded by edge loops of six edge curves (written by another program).</summary>
@@ -197,7 +201,7 @@ END-ISO-10303-21;
       var db = new DatabaseIfc(path);
       Assert.Empty(db.mErrors);
       // written again and read back, the Brep keeps its topology
-      foreach (DatabaseIfc model in new[] { db, WriteAndRead(db, false) })
+      foreach (DatabaseIfc model in new[] { db, WriteAndRead(db) })
       {
         IfcAdvancedBrep brep = model.OfType<IfcAdvancedBrep>().Single();
         Assert.Equal(6, brep.GetUniqueEdges().Count());

@@ -449,7 +449,7 @@ namespace ZenviNia.Ifc
    [Serializable]
    public class IfcBuildingElementPart : IfcElementComponent
    {
-      private IfcBuildingElementPartTypeEnum mPredefinedType;
+      private IfcBuildingElementPartTypeEnum mPredefinedType = IfcBuildingElementPartTypeEnum.NOTDEFINED;
 
       /// <summary>
       /// Values are checked against the model's release, or IFC4X3 when there is no database.

@@ -399,7 +399,7 @@ namespace ZenviNia.Ifc
         /// <summary>
         /// Example: direction (0,0,1) and depth 3 give (0,0,3).
         /// </summary>
-        internal Vector3d ExtrusionVector { get { return ExtrudedDirection.Vector3d * mDepth; } }
+        internal Vector3d ExtrusionVector { get { Vector3d v = ExtrudedDirection.Vector3d; v.Unitize(); return v * mDepth; } }
         override internal Plane GetTransformedPlane(Transform xform, double tol)
         {
             Plane pln = Plane.WorldXY;
@@ -414,7 +414,7 @@ namespace ZenviNia.Ifc
             BoundingBox bb = SweptArea.GetBoundingBox(accurate, transformTo, tol);
             if (!bb.IsValid)
                 return BoundingBox.Empty;
-            Line l = new Line(Point3d.Origin, Point3d.Origin + ExtrudedDirection.Vector3d * mDepth);
+            Line l = new Line(Point3d.Origin, Point3d.Origin + ExtrusionVector);
             l.Transform(transformTo);
             Vector3d tt = l.To - l.From;
             Point3d[] pts = bb.GetCorners();
@@ -432,7 +432,7 @@ namespace ZenviNia.Ifc
             Transform transformTo = getRelativeTransform();
             BoundingBox bb = SweptArea.GetBoundingBox(plane, transformTo, tol);
             // Only the extrusion tip from the local origin is added to the swept-area box.
-            Point3d p = Point3d.Origin + ExtrudedDirection.Vector3d * mDepth;
+            Point3d p = Point3d.Origin + ExtrusionVector;
             p.Transform(transformTo);
             Point3d pp = Point3d.Unset;
             if (plane.RemapToPlaneSpace(p, out pp))
@@ -444,7 +444,7 @@ namespace ZenviNia.Ifc
             Transform transformTo = getRelativeTransform();
             // Uses the fast swept-area box plus the extrusion tip, then applies xform.
             BoundingBox bb = SweptArea.GetBoundingBox(false, transformTo, tol);
-            Point3d p = Point3d.Origin + mDepth * ExtrudedDirection.Vector3d;
+            Point3d p = Point3d.Origin + ExtrusionVector;
             p.Transform(transformTo);
             bb.Union(p);
             bb.Transform(xform);

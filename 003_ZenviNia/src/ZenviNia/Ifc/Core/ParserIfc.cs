@@ -126,7 +126,7 @@ namespace ZenviNia.Ifc
 				return constructor.Invoke(new object[] { double.Parse(inner, NumberStyles.Float, CultureInfo.InvariantCulture) }) as IfcValue;
 			constructor = type.GetConstructor(new Type[] { typeof(string) });
 			if (constructor != null)
-				return constructor.Invoke(new object[] { ParserSTEP.Decode(inner.Trim('\'')) }) as IfcValue;
+				return constructor.Invoke(new object[] { ParserSTEP.Decode(inner.Substring(1, inner.Length - 2)) }) as IfcValue;
 			return null;
 		}
 		internal static string ValueToString(IfcValue value)

@@ -134,6 +134,18 @@ namespace ZenviNia.Ifc
 			PlacementRelTo = ParserIfc.StripLink<IfcObjectPlacement>(str, ref pos, len, dictionary);
 			mRelativePlacement = ParserIfc.StripLink<IfcAxis2Placement>(str, ref pos, len, dictionary);
 		}
+		internal override void WriteXml(System.Xml.XmlElement xml, BaseClassIfc host, Dictionary<string, System.Xml.XmlElement> processed)
+		{
+			base.WriteXml(xml, host, processed);
+			AppendXml(xml, "PlacementRelTo", mPlacementRelTo, processed);
+			AppendXml(xml, "RelativePlacement", mRelativePlacement as BaseClassIfc, processed);
+		}
+		internal override void ReadXml(System.Xml.XmlElement xml)
+		{
+			base.ReadXml(xml);
+			PlacementRelTo = ReadXmlEntity<IfcObjectPlacement>(xml, "PlacementRelTo");
+			mRelativePlacement = ReadXmlEntity<IfcPlacement>(xml, "RelativePlacement") as IfcAxis2Placement;
+		}
 	}
 
 	public abstract partial class IfcProduct

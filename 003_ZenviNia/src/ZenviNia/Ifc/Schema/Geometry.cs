@@ -147,7 +147,7 @@ namespace ZenviNia.Ifc
 				return;
 			string field = ParserSTEP.StripField(str, ref pos, len);
 			if (field.StartsWith("("))
-				mTagList.AddRange(ParserSTEP.SplitLineFields(field.Substring(1, field.Length - 2)).Select(x => ParserSTEP.Decode(x.Trim('\''))));
+				mTagList.AddRange(ParserSTEP.SplitLineFields(field.Substring(1, field.Length - 2)).Select(x => ParserSTEP.Decode(x.Substring(1, x.Length - 2))));
 		}
 		protected static JArray CoordinatesToJson(IEnumerable<IEnumerable<double>> coordinates) { return new JArray(coordinates.Select(x => new JArray(x))); }
 		protected static List<List<double>> CoordinatesFromJson(JToken token)
@@ -177,7 +177,7 @@ namespace ZenviNia.Ifc
 		public override List<Point3d> Points() { return mCoordList.Select(x => new Point3d(x.Item1, x.Item2, 0)).ToList(); }
 		protected override string BuildStringSTEP(ReleaseVersion release)
 		{
-			return base.BuildStringSTEP(release) + "," + IndexLists.ToString(mCoordList.Select(x => new double[] { x.Item1, x.Item2 })) + TagListString(release);
+			return release < ReleaseVersion.IFC4 ? "" : base.BuildStringSTEP(release) + "," + IndexLists.ToString(mCoordList.Select(x => new double[] { x.Item1, x.Item2 })) + TagListString(release);
 		}
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
@@ -230,7 +230,7 @@ namespace ZenviNia.Ifc
 		public override List<Point3d> Points() { return mCoordList.Select(x => new Point3d(x.Item1, x.Item2, x.Item3)).ToList(); }
 		protected override string BuildStringSTEP(ReleaseVersion release)
 		{
-			return base.BuildStringSTEP(release) + "," + IndexLists.ToString(mCoordList.Select(x => new double[] { x.Item1, x.Item2, x.Item3 })) + TagListString(release);
+			return release < ReleaseVersion.IFC4 ? "" : base.BuildStringSTEP(release) + "," + IndexLists.ToString(mCoordList.Select(x => new double[] { x.Item1, x.Item2, x.Item3 })) + TagListString(release);
 		}
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
@@ -752,6 +752,22 @@ namespace ZenviNia.Ifc
 			mLocalOrigin = ParserIfc.StripLink<IfcCartesianPoint>(str, ref pos, len, dictionary);
 			mScale = ParserSTEP.StripDouble(str, ref pos, len);
 		}
+		internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> processed)
+		{
+			base.WriteXml(xml, host, processed);
+			AppendXml(xml, "Axis1", mAxis1, processed);
+			AppendXml(xml, "Axis2", mAxis2, processed);
+			AppendXml(xml, "LocalOrigin", mLocalOrigin, processed);
+			setAttribute(xml, "Scale", XmlDouble(mScale));
+		}
+		internal override void ReadXml(XmlElement xml)
+		{
+			base.ReadXml(xml);
+			mAxis1 = ReadXmlEntity<IfcDirection>(xml, "Axis1");
+			mAxis2 = ReadXmlEntity<IfcDirection>(xml, "Axis2");
+			mLocalOrigin = ReadXmlEntity<IfcCartesianPoint>(xml, "LocalOrigin");
+			mScale = ReadXmlDouble(xml, "Scale");
+		}
 	}
 
 	/// <summary>IfcCartesianTransformationOperator2D: a transformation in the plane.</summary>
@@ -845,6 +861,16 @@ namespace ZenviNia.Ifc
 		{
 			base.parse(str, ref pos, release, len, dictionary);
 			mAxis3 = ParserIfc.StripLink<IfcDirection>(str, ref pos, len, dictionary);
+		}
+		internal override void WriteXml(XmlElement xml, BaseClassIfc host, Dictionary<string, XmlElement> processed)
+		{
+			base.WriteXml(xml, host, processed);
+			AppendXml(xml, "Axis3", mAxis3, processed);
+		}
+		internal override void ReadXml(XmlElement xml)
+		{
+			base.ReadXml(xml);
+			mAxis3 = ReadXmlEntity<IfcDirection>(xml, "Axis3");
 		}
 	}
 

@@ -58,6 +58,16 @@ namespace ZenviNia.Ifc
 			base.parse(str, ref pos, release, len, dictionary);
 			mPosition = ParserIfc.StripLink<IfcAxis2Placement3D>(str, ref pos, len, dictionary);
 		}
+		internal override void WriteXml(System.Xml.XmlElement xml, BaseClassIfc host, Dictionary<string, System.Xml.XmlElement> processed)
+		{
+			base.WriteXml(xml, host, processed);
+			AppendXml(xml, "Position", mPosition, processed);
+		}
+		internal override void ReadXml(System.Xml.XmlElement xml)
+		{
+			base.ReadXml(xml);
+			mPosition = ReadXmlEntity<IfcAxis2Placement3D>(xml, "Position");
+		}
 	}
 
 	/// <summary>IfcPlane: the XY plane of its position.</summary>
