@@ -89,6 +89,9 @@ DATA;
       Assert.Equal(new[] { "ISO-10303-21;", "HEADER;" }, lines.Take(2));
       Assert.EndsWith("'');", lines[2]);
       Assert.Equal("#1= VERTEX(1,0.,0.,0.,$);", lines[Array.IndexOf(lines, "DATA;") + 1]);
+      // element and section types are enumerations, written with their dots as the reader takes them
+      Assert.Contains("#12= ELEMENT('Stütze',1,'02.05.2024',.BEAM.,(#7,#8),#2,$,$,#10,#10,#11);", lines);
+      Assert.Contains(lines, x => x.StartsWith("#10= CROSS_SECTION(1,.I.,$,'HEA 200',"));
       // Boundary conditions are written with hidden separators and are left out of the comparison.
       Func<DatabaseDSTV, string[]> entities = x => x.Where(e => !(e is Boundary_Condition)).Select(e => e.StringSTEP()).ToArray();
       Assert.Equal(entities(db), entities(new DatabaseDSTV(path)));

@@ -137,9 +137,9 @@ namespace ZenviNia.Tests
     }
 
     /// <summary>A portal frame in millimetres as the IFC structural classes write it: fixed column foot, HEA200 members, a shell, loads.</summary>
-    static string StructuralFileInMillimetres()
+    static string StructuralFileInMillimetres(ReleaseVersion release = ReleaseVersion.IFC4)
     {
-      var db = new DatabaseIfc(true, ReleaseVersion.IFC4);
+      var db = new DatabaseIfc(true, release);
       var building = new IfcBuilding(db, "Hall");
       new IfcProject(building, "Frame", IfcUnitAssignment.Length.Millimetre);
       var sam = building.CreateOrFindStructAnalysisModel();
@@ -169,7 +169,7 @@ namespace ZenviNia.Tests
       telviRaModel model = telviRa.importKarambaIFC(sam);
       string Lines(List<object> items) => string.Join("\n", items.Select(KarambaReport.Describe));
       Assert.Equal("0,0,0\n0,0,3\n5,0,3", Lines(model.mPoints));
-      Assert.Equal("beam gg_1 nodes 0 1\nbeam gg_2 nodes 1 2\nshell  1 faces, vertices 0,0,3; 5,0,3; 5,4,3", Lines(model.mElements));
+      Assert.Equal("beam gg_1 nodes 0 1\nbeam gg_2 nodes 1 2\nshell gg_3 1 faces, vertices 0,0,3; 5,0,3; 5,4,3", Lines(model.mElements));
       Assert.Equal("support node 0 111111", Lines(model.mSupports));
       Assert.Equal("gravity LC1 0,0,-1\npointload LC1 node 2 force 2,0,0 moment 0,0,0\nlineload LC1 gg_2 0,0,-5 global", Lines(model.mLoads));
       // sections in cm; the shell's section is its thickness with the member's material
@@ -178,6 +178,9 @@ namespace ZenviNia.Tests
       Assert.EndsWith(" material S235", KarambaReport.Describe(model.mSections[1]));
       Assert.Equal("material S235 E 210000000 G 81000000 gamma 76.9771 alphaT 0.000012", Lines(model.mMaterials));
       Assert.Empty(model.mJoints);
+      // IFC2x3 holds the load case as a load group of that kind: the same loads but the self weight, which it cannot hold
+      sam = new DatabaseIfc(StructuralFileInMillimetres(ReleaseVersion.IFC2x3)).Project.RootElement().FindStructAnalysisModel(true);
+      Assert.Equal("pointload LC1 node 2 force 2,0,0 moment 0,0,0\nlineload LC1 gg_2 0,0,-5 global", Lines(telviRa.importKarambaIFC(sam).mLoads));
     }
 
     [Fact]

@@ -79,7 +79,7 @@ namespace ZenviNia.Tests
       var group = sam.LoadedBy.Single();
       Assert.Equal(IfcLoadGroupTypeEnum.LOAD_CASE, group.PredefinedType);
       Assert.Equal("Live", group.Name);
-      Assert.Equal(release < ReleaseVersion.IFC4 ? Vector3d.Zero : new Vector3d(0, 0, -1), (group as IfcStructuralLoadCase)?.SelfWeightVector ?? Vector3d.Zero);
+      Assert.Equal(release < ReleaseVersion.IFC4 ? Vector3d.Zero : new Vector3d(0, 0, -1), ((IfcStructuralLoadCase)group).SelfWeightVector);
       var actions = group.IsGroupedBy.SelectMany(x => x.RelatedObjects).OfType<IfcStructuralAction>().ToList();
       var pointAction = actions.OfType<IfcStructuralPointAction>().Single();
       Assert.Same(points[1], pointAction.AssignedToStructuralItem.RelatingElement);

@@ -110,6 +110,9 @@ namespace ZenviNia.Tests
       Near(new[] { 0.2, 0.075, 0.008, 0.011 }, channel.Depth, channel.Width, channel.WebThickness, channel.FlangeThickness);
       var asym = Assert.IsType<StructAsymmetricIProperties>(Back(new StructTapIProperties("", 0.4, 0.2, 0.3, 0.01, 0.01, 0.016, 0.02)));
       Near(new[] { 0.4, 0.2, 0.3, 0.01, 0.016, 0.02 }, asym.Depth, asym.FlangeWidthTop, asym.FlangeWidthBottom, asym.WebThickness, asym.FlangeThickTop, asym.FlangeThickBottom);
+      // at a scale (metres to millimetres) the top flange's thickness is scaled with the rest
+      var mm = (IfcAsymmetricIShapeProfileDef)new StructAsymmetricIProperties("", 0.45, 0.2, 0.3, 0.01, 0.014, 0.02).GetIFC(db, 1000);
+      Near(new[] { 450, 14.0, 20 }, mm.OverallDepth, mm.TopFlangeThickness, mm.BottomFlangeThickness);
     }
 
     [Fact]

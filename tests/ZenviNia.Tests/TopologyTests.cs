@@ -80,6 +80,15 @@ namespace ZenviNia.Tests
       Assert.Equal(Sorted(Corners), Sorted(mesh.Vertices.ToPoint3dArray()));
       Assert.Equal(8, mesh.Vertices.Count);
       Assert.True(mesh.IsClosed);
+
+      // clean-up splits faces only along edges: a quad touching the square at two corners it joins by no edge leaves it whole
+      IfcFace Face(params Point3d[] corners) => new IfcFace(new IfcFaceOuterBound(new IfcPolyLoop(corners.Select(p => new IfcCartesianPoint(db, p))), true));
+      var square = Face(new Point3d(0, 0, 0), new Point3d(4, 0, 0), new Point3d(4, 4, 0), new Point3d(0, 4, 0));
+      var cleaned = new IfcFacetedBrep(new IfcClosedShell(new[] { square, Face(new Point3d(1, 4, -3), new Point3d(1, 0, 0), new Point3d(3, 0, -3), new Point3d(3, 4, 0)) }));
+      cleaned.RemoveDegenerate(1e-3);
+      Assert.Equal(2, cleaned.Outer.CfsFaces.Count());
+      // the touching corners become points of the square's boundary
+      Assert.Equal(new[] { new Point3d(0, 0, 0), new Point3d(1, 0, 0), new Point3d(4, 0, 0), new Point3d(4, 4, 0), new Point3d(3, 4, 0), new Point3d(0, 4, 0) }, ((IfcPolyLoop)square.Bounds.Single().Bound).Polygon.Select(p => p.Location));
     }
 
     [Fact]

@@ -314,7 +314,7 @@ namespace ZenviNia
                 if (crosec != null)
                     crosec.AddElemId(idstr);
             }
-            Karamba.Elements.BuilderShell builder = new Karamba.Elements.BuilderShell(mesh);
+            Karamba.Elements.BuilderShell builder = new Karamba.Elements.BuilderShell(mesh) { id = idstr };
             karambaElements.Add(member.StepId, builder);
             return builder;
         }

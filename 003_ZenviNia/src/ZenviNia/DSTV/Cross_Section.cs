@@ -207,7 +207,7 @@ namespace ZenviNia.DSTV
         {
             // A null designation is written as $ and any other as a quoted string; the series is
             // written as $ only when it is empty, and otherwise without quotes.
-            return ParserSTEP.IntOptionalToString(nr) + "," + type.ToString() + "," + ParserSTEP.LinkToString(userDef) + "," + (bez == null ? "$" : "'" + bez + "'") + "," + (reihe == "" ? "$" : "'" + reihe + "'") + "," +
+            return ParserSTEP.IntOptionalToString(nr) + ",." + type.ToString() + ".," + ParserSTEP.LinkToString(userDef) + "," + (bez == null ? "$" : "'" + bez + "'") + "," + (reihe == "" ? "$" : "'" + reihe + "'") + "," +
                 ParserSTEP.DoubleOptionalToString(h) + "," + ParserSTEP.DoubleOptionalToString(b) + "," + ParserSTEP.DoubleOptionalToString(tw) + "," + ParserSTEP.DoubleOptionalToString(tf) + "," + 
                 ParserSTEP.DoubleOptionalToString(r1) + "," + ParserSTEP.DoubleOptionalToString(r2) + "," +
                 ParserSTEP.DoubleOptionalToString(dim1) + "," + ParserSTEP.DoubleOptionalToString(dim2) + "," + ParserSTEP.DoubleOptionalToString(dim3) + "," + ParserSTEP.DoubleOptionalToString(dim4) + "," + ParserSTEP.DoubleOptionalToString(dim5) + "," +

@@ -80,7 +80,7 @@ namespace ZenviNia.DSTV
 
             // The node ids are written as a bracketed list, and the field order here must match
             // Parse.
-            return "'" + label + "'," + ParserSTEP.IntOptionalToString(nr) + ",'" + date + "'," + element_type.ToString() + "," + ParserSTEP.ListLinksToString(nodes) + "," +
+            return "'" + label + "'," + ParserSTEP.IntOptionalToString(nr) + ",'" + date + "',." + element_type.ToString() + ".," + ParserSTEP.ListLinksToString(nodes) + "," +
                 ParserSTEP.LinkToString(kid) + "," + ParserSTEP.DoubleOptionalToString(dx)+ "," + ParserSTEP.LinkToString(link) + "," + ParserSTEP.LinkToString(cs1) + 
                 "," +ParserSTEP.LinkToString(cs2) + "," + ParserSTEP.LinkToString(mat);
         }

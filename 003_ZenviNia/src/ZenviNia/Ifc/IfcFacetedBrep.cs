@@ -897,6 +897,7 @@ namespace ZenviNia.Ifc
                     }
                     if (newline.IsValid)
                         lines.Add(newline);
+                    lastVertex = cp.Location;
                 }
                 loops.Add(loop);
                 faces.Add(face);

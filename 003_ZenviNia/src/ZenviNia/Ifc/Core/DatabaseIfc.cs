@@ -284,6 +284,8 @@ namespace ZenviNia.Ifc
 					}
 					ParserSTEP.cal(record, out int id, out string keyword, out string attributeText);
 					BaseClassIfc entity = ParserIfc.Create(keyword);
+					if (entity?.GetType() == typeof(IfcStructuralLoadGroup) && mRelease < ReleaseVersion.IFC4 && ParserSTEP.SplitLineFields(attributeText).ElementAtOrDefault(5) == ".LOAD_CASE.")
+						entity = new IfcStructuralLoadCase();
 					dictionary[id] = entity;
 					if (entity == null)
 					{

@@ -239,7 +239,7 @@ namespace ZenviNia.Structure.Props
         {
             GG.IfcAsymmetricIShapeProfileDef sect = new GG.IfcAsymmetricIShapeProfileDef(m, prop, FlangeWidthBottom * scale, Depth * scale, WebThickness * scale, FlangeThickBottom * scale, FlangeWidthTop * scale);
             if (Math.Abs(FlangeThickTop - FlangeThickBottom) > (m == null ? 0.00001 : m.Tolerance))
-                sect.TopFlangeThickness = FlangeThickTop;
+                sect.TopFlangeThickness = FlangeThickTop * scale;
             return sect;
         }
     }
