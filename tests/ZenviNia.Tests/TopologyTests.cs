@@ -37,11 +37,11 @@ namespace ZenviNia.Tests
 
     static string[] Sorted(IEnumerable<Point3d> points) => points.Select(p => $"{p.X:0.###} {p.Y:0.###} {p.Z:0.###}").Distinct().OrderBy(x => x).ToArray();
 
-    /// <summary>The model written (as ifcXML and STEP, or STEP alone) and read back to the same entities; the STEP one is returned.</summary>
-    static DatabaseIfc WriteAndRead(DatabaseIfc db, bool xml = true)
+    /// <summary>The model written as ifcXML and as STEP and read back to the same entities; the STEP one is returned.</summary>
+    static DatabaseIfc WriteAndRead(DatabaseIfc db)
     {
       DatabaseIfc read = null;
-      foreach (string extension in xml ? new[] { ".ifcxml", ".ifc" } : new[] { ".ifc" })
+      foreach (string extension in new[] { ".ifcxml", ".ifc" })
       {
         string path = Path.Combine(Path.GetTempPath(), "zenvinia-" + Guid.NewGuid().ToString("N") + extension);
         Assert.True(db.WriteFile(path));
