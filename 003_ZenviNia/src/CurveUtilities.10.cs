@@ -30,6 +30,7 @@ internal static partial class CurveUtilities
 		{
 			int count = curves.Count;
 			List<Curve> offsetCurves = new List<Curve>();
+			List<Point3d> offsetReferencePoints = new List<Point3d>(referencePoints);
 			// With a zero or negative offset the input curves are used unchanged, and the final
 			// end extension is skipped as well.
 			if (offset <= 0)
@@ -40,9 +41,8 @@ internal static partial class CurveUtilities
 			{
 				for (int i = 0; i < count; i++)
 				{
-					// A curve that yields no offset is dropped, so offsetCurves can be shorter
-					// than curves while referencePoints is still indexed by the original
-					// positions.
+					// A curve that yields no offset is dropped together with its reference
+					// point, so offsetCurves and offsetReferencePoints stay aligned.
 					Curve[] offsets = curves[i].Offset(offsetPoint, normal, offset, tolerance, CurveOffsetCornerStyle.None);
 					if (offsets != null && offsets.GetUpperBound(0) >= 0)
 					{
@@ -67,6 +67,8 @@ internal static partial class CurveUtilities
 								offsetCurves.Add(offsetCurve);
 						}
 					}
+					else if (offsetCurves.Count < offsetReferencePoints.Count)
+						offsetReferencePoints.RemoveAt(offsetCurves.Count);
 				}
 			}
 
@@ -97,8 +99,8 @@ internal static partial class CurveUtilities
 			bool joined = false;
 			int next = 0;
 			count = offsetCurves.Count;
-			// The inner loop stops before the last curve, so that curve is never tried as the
-			// first partner; with fewer than three curves no pair is tried.
+			// The inner loop runs up to the last curve, so every later curve can be tried as
+			// the partner.
 			for (int i = 0; i < count - 1; i++)
 			{
 				result = offsetCurves[i];
@@ -107,13 +109,13 @@ internal static partial class CurveUtilities
 				result = result.Extend(CurveEnd.End, offset, CurveExtensionStyle.Smooth);
 				if (result.IsLinear())
 					result = new LineCurve(result.PointAtStart, result.PointAtEnd);
-				for (next = i + 1; next < count - 1; next++)
+				for (next = i + 1; next < count; next++)
 				{
 					Curve other = offsetCurves[next];
 					other = other.Extend(CurveEnd.Both, offset, CurveExtensionStyle.Smooth);
 					if (other.IsLinear())
 						other = new LineCurve(other.PointAtStart, other.PointAtEnd);
-					if (TrimAndFillet(ref result, other, force, referencePoints[next], tolerance))
+					if (TrimAndFillet(ref result, other, force, offsetReferencePoints[next], tolerance))
 					{
 						joined = true;
 						break;
@@ -131,7 +133,7 @@ internal static partial class CurveUtilities
 				other = other.Extend(CurveEnd.Both, offset, CurveExtensionStyle.Smooth);
 				if (other.IsLinear())
 					other = new LineCurve(other.PointAtStart, other.PointAtEnd);
-				TrimAndFillet(ref result, other, force, referencePoints[i], tolerance);
+				TrimAndFillet(ref result, other, force, offsetReferencePoints[i], tolerance);
 
 				// Joining stops at the first self-intersection, and any curves left after that
 				// point are not added.
@@ -506,6 +508,8 @@ internal static partial class CurveUtilities
 			{
 				start = curve.Domain.Min;
 				end = curve.Domain.Max;
+				if (radius == 0)
+					return true;
 			}
 
 			double filletStart = 0;
@@ -529,9 +533,9 @@ internal static partial class CurveUtilities
 
 			double mid = curve.Domain.Mid;
 
-			// When both fillet points fall on the same side of the domain middle, the curve is cut
-			// down to the candidate span and the fillet is recomputed.
-			if (filletStart > mid && filletEnd > mid || filletStart < mid && filletEnd < mid)
+			// When both fillet points fall on the same side of the domain middle and the candidates
+			// differ, the curve is cut down to the candidate span and the fillet is recomputed.
+			if (firstCandidate != secondCandidate && (filletStart > mid && filletEnd > mid || filletStart < mid && filletEnd < mid))
 			{
 				curve = curve.Trim(firstCandidate, secondCandidate);
 				//reapply the above
