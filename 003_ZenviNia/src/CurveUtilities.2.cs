@@ -82,15 +82,16 @@ internal static partial class CurveUtilities
 
 		// Zigzag: even points of the first curve link to odd points of the second and back to the
 		// next even point. Both curves are divided with the same count, since minus equals iR
-		// before the second pick changes it.
+		// before the second pick changes it. A closed curve's division has no end point, so its
+		// last index wraps to its start.
 		for (int i = 0; i < Math.Min(iR, minus); i += 2)
 		{
-			doc.Objects.AddLine(paramSpan1[i], paramSpan2[i + 1]);
+			doc.Objects.AddLine(paramSpan1[i], paramSpan2[(i + 1) % paramSpan2.Length]);
 			// The return leg needs point i + 2 on the first curve, so it is skipped once that
 			// point would pass the last division.
 			if (i + 2 <= minus && i + 1 < iR)
 			{
-				doc.Objects.AddLine(paramSpan2[i + 1], paramSpan1[i + 2]);
+				doc.Objects.AddLine(paramSpan2[i + 1], paramSpan1[(i + 2) % paramSpan1.Length]);
 			}
 		}
 
@@ -397,8 +398,13 @@ internal static partial class CurveUtilities
 				{
 					arc = new Arc(clonk1, iCrv.PointAt(iCrv.Domain.Mid), iCrv.PointAtEnd);
 					if (!double.IsNaN(maxRadius) && arc.Radius > maxRadius)
-						return SplitIntoArcs(iCrv, tol, maxRadius);
-					segments.Add(new ArcCurve(arc));
+					{
+						PolyCurve pcs = SplitIntoArcs(iCrv, tol, maxRadius);
+						for (int k = 0; k < pcs.SegmentCount; k++)
+							segments.Add(pcs.SegmentCurve(k));
+					}
+					else
+						segments.Add(new ArcCurve(arc));
 					clonk1 = iCrv.PointAtEnd;
 				}
 				else
