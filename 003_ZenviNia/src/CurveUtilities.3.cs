@@ -196,9 +196,9 @@ internal static partial class CurveUtilities
         // Normalization runs first so the exploded pieces have consistent tolerances before arcs
         // are fitted.
         Rhino.Geometry.Curve[] res = NormalizePolyCurveTolerances(spc, false, false, tolerance, angleTolerance).Explode();
-        // The running start point begins at the curve's end point, not its start, so each appended
+        // The running start point begins at the curve's start point, and each appended
         // piece is pulled to meet the previous one.
-        Rhino.Geometry.Point3d pt = spc.PointAtEnd;
+        Rhino.Geometry.Point3d pt = spc.PointAtStart;
         int i;
         // The last segment is left out here and appended after the loop.
         for (i = 0; i < res.Length - 1; ++i)
