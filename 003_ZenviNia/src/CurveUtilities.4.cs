@@ -341,7 +341,7 @@ static partial class CurveUtilities
       }
       if (!found)
       {
-        pl.Add(cvCrv.PointAtEnd);
+        pl.Add(vtx2);
         return;
       }
     }
