@@ -61,9 +61,9 @@ internal static partial class CurveUtilities
         if (p.DistanceTo(_circle.ClosestPoint(p)) > _lineTol)
         {
           // When a point is off the circle, the arc is rebuilt through the first point, the
-          // midpoint between that point and its projection, and the last point, and then it is
-          // checked again.
-          _arc = new Arc(_points[0], (p + _circle.ClosestPoint(p)) / 2, _points[_points.Count - 1]);
+          // midpoint between that point and its projection, and the point at two thirds of the
+          // list, and then it is checked again.
+          _arc = new Arc(_points[0], (p + _circle.ClosestPoint(p)) / 2, _points[_points.Count * 2 / 3]);
           _circle = new Circle(_arc);
           _circular = true;
           for (int j = 1; j < _points.Count - 1; j++)
@@ -78,7 +78,7 @@ internal static partial class CurveUtilities
         }
       }
       // Passing the per-point test alone is not enough; AllPointsNearCircle also checks the
-      // midpoints of chords from the first point.
+      // midpoints of the segments.
       if (_circular && AllPointsNearCircle(_points, _circle, _tol))
       {
         result = new PolyCurve();
@@ -247,9 +247,9 @@ internal static partial class CurveUtilities
   }
 
   /// <summary>
-  /// Tests the midpoint of the chord from the first point to each point against the circle. For
-  /// points on a true circle these midpoints lie inside it, so this rejects a circle fitted across
-  /// a flat run of points.
+  /// Tests the midpoint of each segment against the circle. For points on a true circle these
+  /// midpoints lie within the segment's sagitta of it, so this rejects a circle fitted across a
+  /// long straight segment.
   /// </summary>
   private static bool AllPointsNearCircle(Polyline _points, Circle circle, double tol)
   {
@@ -260,6 +260,7 @@ internal static partial class CurveUtilities
       Point3d closestPoint = circle.ClosestPoint(pCenter);
       if (pCenter.DistanceTo(closestPoint) > tol)
         return false;
+      p0 = p;
     }
     return true;
   }
@@ -434,6 +435,7 @@ internal static partial class CurveUtilities
         Vector3d v = pcur - plast;
         if (BasicOpenNurbs.calcAngleBetweenVectors(vN, v0, v) > maxa)
           return null;
+        v0 = v;
         // Each plane sits at a segment midpoint, with its normal perpendicular to both the segment
         // and the fitted plane normal.
         Vector3d y = Vector3d.CrossProduct(v, vN);

@@ -111,6 +111,20 @@ namespace ZenviNia.Tests
     }
 
     [Fact]
+    public void CurveUtilities_ApproximateCurve_TakesAClosedRoundOutlineAsOneCircle_AHalfRoundNot()
+    {
+      // 24 segments of radius 10 stray 0.086 from the circle at their midpoints: within 0.1.
+      var round = new Polyline(Enumerable.Range(0, 25).Select(i => new Point3d(10 * Math.Cos(i * Math.PI / 12), 10 * Math.Sin(i * Math.PI / 12), 0)));
+      PolyCurve circle = CurveUtilities.ApproximateCurve(round, Math.PI / 6, 0.1, 6);
+      Assert.Equal(1, circle.SegmentCount);
+      Assert.True(circle.SegmentCurve(0).TryGetCircle(out Circle c, 1e-6));
+      Assert.Equal(10, c.Radius, 6);
+      // Its vertices lie on a circle too, but the straight side runs through the centre.
+      var halfRound = new Polyline(round.Take(13)) { round[0] };
+      Assert.NotEqual(1, CurveUtilities.ApproximateCurve(halfRound, Math.PI / 6, 0.1, 6).SegmentCount);
+    }
+
+    [Fact]
     public void NodeOctree_MergesCoincidentPoints_KeepsDistinctOnes()
     {
       var tree = new NodeOctree(0.01);
