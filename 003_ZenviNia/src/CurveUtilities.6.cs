@@ -105,13 +105,15 @@ internal static partial class CurveUtilities
 
             double a;
 
-            // If a segment starts on the plane, that start point was already reported as the
-            // previous segment's end, so only a crossing strictly away from the start is added
-            // here.
+            // If a segment starts on the plane and the previous segment started off it, that start
+            // point was already reported as the previous segment's end, so only a crossing
+            // strictly away from the start is added here.
             Point3d pointProjectedToPanel = panelPlane.ClosestPoint(line.From);
 
             if (pointProjectedToPanel.DistanceTo(line.From) < tol)
             {
+                bool startReported = i > 1 && panelPlane.ClosestPoint(poly[i - 2]).DistanceTo(poly[i - 2]) >= tol;
+
                 pointProjectedToPanel = panelPlane.ClosestPoint(line.To);
 
                 // A segment lying in the plane (both ends within tol) adds nothing rather than an
@@ -122,11 +124,11 @@ internal static partial class CurveUtilities
 
                     // Parameters strictly inside (0, 1) are proper crossings; outside that range a
                     // point is kept only if it sits within tol of an end.
-                    if (a > 0 && a < 1)
+                    if (a > 0 && a < 1 && (!startReported || pointOnLine.DistanceTo(line.From) >= tol))
                     {
                         intersectionPoints.Add(pointOnLine);
                     }
-                    else if (pointOnLine.DistanceTo(line.From) < tol || pointOnLine.DistanceTo(line.To) < tol)
+                    else if ((!startReported && pointOnLine.DistanceTo(line.From) < tol) || pointOnLine.DistanceTo(line.To) < tol)
                     {
                         intersectionPoints.Add(pointOnLine);
                     }

@@ -125,6 +125,16 @@ namespace ZenviNia.Tests
     }
 
     [Fact]
+    public void CurveUtilities_IntersectPolylineWithPlane_ReportsAVertexOnThePlaneOnce()
+    {
+      var poly = new Polyline(new[] { new Point3d(0, 0, -1), new Point3d(0, 0, 0), new Point3d(0, 0, 1) });
+      Assert.Single(CurveUtilities.IntersectPolylineWithPlane(poly, Plane.WorldXY, 0.001));
+      // a segment lying in the plane reports nothing, so the vertex where the polyline leaves it is reported
+      poly = new Polyline(new[] { new Point3d(0, 0, -1), new Point3d(0, 0, 0), new Point3d(1, 0, 0), new Point3d(1, 0, 1) });
+      Assert.Equal(new[] { new Point3d(0, 0, 0), new Point3d(1, 0, 0) }, CurveUtilities.IntersectPolylineWithPlane(poly, Plane.WorldXY, 0.001));
+    }
+
+    [Fact]
     public void NodeOctree_MergesCoincidentPoints_KeepsDistinctOnes()
     {
       var tree = new NodeOctree(0.01);
