@@ -102,11 +102,11 @@ internal static partial class CurveUtilities
         double minParameter = 1, maxParameter = 0;
         // minParameter starts at 1 and maxParameter at 0, so any parameter seen widens the range.
         // The baseline runs from parameter 0 at the first point to 1 at the farthest point. For
-        // points 0, 5 and 10 along x, the parameters are 0.5 and 1, so the result spans x = 0 to x
+        // points 0, 5 and 10 along x, the parameters are 0, 0.5 and 1, so the result spans x = 0 to x
         // = 10 by way of PointAt.
         var withinTolerance = true;
 
-        for (var index = 1; index < source.Count; index++)
+        for (var index = 0; index < source.Count; index++)
         {
             var parameter = baseline.ClosestParameter(source[index]);
 
@@ -663,7 +663,7 @@ internal static partial class CurveUtilities
             int lastIndex = curve.Knots.Count - curve.Degree - 1;
             double allowance = span / 100;
 
-            for (int index = curve.Degree + 1; index < lastIndex; ++index)
+            for (int index = curve.Degree + 1; index <= lastIndex + 1; ++index)
             {
                 if (curve.Knots[index] - curve.Knots[index - 1] - span > allowance) return false;
             }

@@ -135,6 +135,13 @@ namespace ZenviNia.Tests
     }
 
     [Fact]
+    public void CurveUtilities_SimplifyPolyline_StraightChainKeepsItsStart()
+    {
+      var points = new[] { new Point3d(0, 0, 0), new Point3d(5, 0, 0), new Point3d(10, 0, 0), new Point3d(15, 0, 0) };
+      Assert.Equal(new[] { new Point3d(0, 0, 0), new Point3d(15, 0, 0) }, CurveUtilities.SimplifyPolyline(points, 0.01));
+    }
+
+    [Fact]
     public void NodeOctree_MergesCoincidentPoints_KeepsDistinctOnes()
     {
       var tree = new NodeOctree(0.01);
