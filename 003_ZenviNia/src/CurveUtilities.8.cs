@@ -31,9 +31,9 @@ static partial class CurveUtilities
             for (int i=0; i<polyCurve.SegmentCount-1; i++)
             {
                 Curve segment = polyCurve.SegmentCurve(i).DuplicateCurve(), reversed = previous.DuplicateCurve();
-                // Both parameter arrays are taken from the reversed previous segment; the same
-                // first parameter is then also used on the current segment.
-                double[] t0 = reversed.DivideByLength(halfLength, false), t1 = reversed.DivideByLength(halfLength, false);
+                // One parameter array is taken from the current segment and one from the reversed
+                // previous segment, each measured from the shared corner.
+                double[] t0 = segment.DivideByLength(halfLength, false), t1 = reversed.DivideByLength(halfLength, false);
                 if (t0 != null && t1 != null && t0.Length != 0 && t1.Length != 0)
                 {
                     // The test point is the midpoint of a chord across the corner, one half of the

@@ -142,6 +142,19 @@ namespace ZenviNia.Tests
     }
 
     [Fact]
+    public void CurveUtilities_GetOrientedPlane_FollowsTheWinding()
+    {
+      var corners = new[] { new Point3d(0, 0, 0), new Point3d(4, 0, 0), new Point3d(4, 1, 0), new Point3d(0, 1, 0) };
+      foreach (bool reversed in new[] { false, true })
+      {
+        var polyCurve = new PolyCurve();
+        for (int i = 0; i < 4; i++)
+          polyCurve.Append(reversed ? new Line(corners[(4 - i) % 4], corners[3 - i]) : new Line(corners[i], corners[(i + 1) % 4]));
+        Assert.Equal(reversed ? -1 : 1, Math.Sign(CurveUtilities.GetOrientedPlane(polyCurve, 0.001, 0.01).ZAxis.Z));
+      }
+    }
+
+    [Fact]
     public void NodeOctree_MergesCoincidentPoints_KeepsDistinctOnes()
     {
       var tree = new NodeOctree(0.01);
