@@ -42,7 +42,7 @@ internal static partial class CurveUtilities
                 Brep resultSurface = breps1[0];
                 
                 // Получаем полилинию, описывающую внешнюю границу поверхности
-                Curve[] boundaryCurves = resultSurface.DuplicateEdgeCurves();
+                Curve[] boundaryCurves = resultSurface.DuplicateNakedEdgeCurves(true, false);
                 Curve[] joinedBoundary = Curve.JoinCurves(boundaryCurves, tolerance);
                 
                 // Берём границу, если она собралась в одну кривую
@@ -548,13 +548,16 @@ internal static partial class CurveUtilities
                 }
                 
                 // Orients the first kept segment so its end faces the next input segment: if its
-                // start is nearer that segment, it is reversed. formationPred[index + 1] is read
-                // unguarded, so the first kept segment must not be the last input segment.
-                Point3d startNK1 = nukedProcessedCurves[0].PointAtStart, endNK1 = nukedProcessedCurves[0].PointAtEnd;
-                Point3d startNK2 = formationPred[index + 1].PointAtStart, endNK2 = formationPred[index + 1].PointAtEnd;
-                if( System.Math.Min(startNK1.DistanceTo(startNK2), startNK1.DistanceTo(endNK2)) < System.Math.Min(endNK1.DistanceTo(startNK2), endNK1.DistanceTo(endNK2)))
+                // start is nearer that segment, it is reversed. This is skipped when the first
+                // kept segment is the last input segment.
+                if (index + 1 < formationPred.Count)
                 {
-                    nukedProcessedCurves[0].Reverse();
+                    Point3d startNK1 = nukedProcessedCurves[0].PointAtStart, endNK1 = nukedProcessedCurves[0].PointAtEnd;
+                    Point3d startNK2 = formationPred[index + 1].PointAtStart, endNK2 = formationPred[index + 1].PointAtEnd;
+                    if( System.Math.Min(startNK1.DistanceTo(startNK2), startNK1.DistanceTo(endNK2)) < System.Math.Min(endNK1.DistanceTo(startNK2), endNK1.DistanceTo(endNK2)))
+                    {
+                        nukedProcessedCurves[0].Reverse();
+                    }
                 }
                 break;
             }
@@ -639,7 +642,7 @@ internal static partial class CurveUtilities
             if (inWidth <= 0 && outWidth == 0)
             {
                 Curve[] tmp = Curve.JoinCurves(nukedProcessedCurves, ToleranceHeightWidth);
-                if (tmp[0].IsClosed)
+                if (tmp != null && tmp.Length > 0 && tmp[0].IsClosed)
                     return tmp[0];
                 return null;
             }
@@ -720,10 +723,12 @@ internal static partial class CurveUtilities
                     if (resArray.Length != 0)
                     {
                         nukedProcessedCurves.RemoveAt(saveCount);
+                        points.RemoveAt(saveCount);
                         
                         if (nukedProcessedCurves.Count == 0)
                         {
                             nukedProcessedCurves.Add(resArray[0]);
+                            points.Add(resArray[0].PointAtStart);
                         }
                         else
                         {
@@ -799,7 +804,7 @@ internal static partial class CurveUtilities
                         if (test < 2 * buffer)
                         {
                             curveOut = BuildOffsetCurve(nukedProcessedCurves, points, inWidth, 0, _originSurfaceTemp, _surfaceTemp, ToleranceHeightWidth, plane, minDistanceThreshold, tolerAngle);
-                            if (!curveOut.IsClosed)
+                            if (curveOut == null || !curveOut.IsClosed)
                                 return null;
 
                             test = Math.Abs(AreaMassProperties.Compute(curveOut).Area);

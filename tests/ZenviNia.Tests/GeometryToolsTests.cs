@@ -155,6 +155,16 @@ namespace ZenviNia.Tests
     }
 
     [Fact]
+    public void CurveUtilities_BuildPlanarCurve_SegmentsUnderTheMinimumLength_GiveNoCurve()
+    {
+      Curve L(double x0, double y0, double x1, double y1) => new LineCurve(new Point3d(x0, y0, 0), new Point3d(x1, y1, 0));
+      // only the last segment is longer than the minimum length 0.5
+      Assert.Null(CurveUtilities.FilletBuilder.BuildPlanarCurve(new List<Curve> { L(0, 0, 0.1, 0), L(0.1, 0, 0.1, 0.1), L(0.1, 0.1, 5, 5) }, 0, 0, 0.001, 0.5, 0.01));
+      // no segment is longer than it
+      Assert.Null(CurveUtilities.FilletBuilder.BuildPlanarCurve(new List<Curve> { L(0, 0, 0.1, 0), L(0.1, 0, 0.1, 0.1), L(0.1, 0.1, 0, 0) }, 0, 0, 0.001, 0.5, 0.01));
+    }
+
+    [Fact]
     public void NodeOctree_MergesCoincidentPoints_KeepsDistinctOnes()
     {
       var tree = new NodeOctree(0.01);

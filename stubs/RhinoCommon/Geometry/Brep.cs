@@ -192,6 +192,7 @@ namespace Rhino.Geometry
     }
     public override GeometryBase Duplicate() => new Brep();
     public Curve[] DuplicateEdgeCurves() => new Curve[0];
+    public Curve[] DuplicateNakedEdgeCurves(bool nakedOuter, bool nakedInner) => new Curve[0];
     public bool Compact() => true;
     public void Flip() { }
     public double GetArea() => 0;
