@@ -318,9 +318,9 @@ internal static partial class CurveUtilities
 
                         bool check = false;
 
-                        // Index 0 is also skipped here, because the front of the list is where
-                        // points are being added.
-                        for (int j = 1; j < newLine.Count - 3; j++)
+                        // The first three points are skipped here, because the front of the list
+                        // is where points are being added.
+                        for (int j = 3; j < newLine.Count; j++)
                         {
                             if (newLine[j].DistanceTo(pointStart) < tolerance)
                             {
@@ -785,7 +785,7 @@ internal static partial class CurveUtilities
                     list.Insert(0, curves);
                 }
             }
-            else if (!Intersection.BrepPlane(bbox_brep, pln, intersectTolerance, out cc, out pp))
+            else if (!Intersection.BrepPlane(bbox_brep, pln, intersectTolerance, out cc, out pp) && IsBoxBehind(bbox, pointplace1, moverplace1))
             {
                 break;
             }
@@ -821,7 +821,7 @@ internal static partial class CurveUtilities
                     list.Add(curves);
                 }
             }
-            else if (!Intersection.BrepPlane(bbox_brep, pln, intersectTolerance, out cc, out pp))
+            else if (!Intersection.BrepPlane(bbox_brep, pln, intersectTolerance, out cc, out pp) && IsBoxBehind(bbox, pointplace1, moverplace1))
             {
                 break;
             }
@@ -861,7 +861,7 @@ internal static partial class CurveUtilities
                     list.Insert(0, curves);
                 }
             }
-            else if (!Intersection.BrepPlane(bbox_brep, pln, intersectTolerance, out cc, out pp))
+            else if (!Intersection.BrepPlane(bbox_brep, pln, intersectTolerance, out cc, out pp) && IsBoxBehind(bbox, pointplace1, moverplace1))
             {
                 break;
             }
@@ -894,7 +894,7 @@ internal static partial class CurveUtilities
                     list.Add(curves);
                 }
             }
-            else if (!Intersection.BrepPlane(bbox_brep, pln, intersectTolerance, out cc, out pp))
+            else if (!Intersection.BrepPlane(bbox_brep, pln, intersectTolerance, out cc, out pp) && IsBoxBehind(bbox, pointplace1, moverplace1))
             {
                 break;
             }
@@ -1243,5 +1243,16 @@ internal static partial class CurveUtilities
         }
 
         return collection;
+    }
+
+    private static bool IsBoxBehind(BoundingBox box, Point3d origin, Vector3d step)
+    {
+        foreach (Point3d corner in box.GetCorners())
+        {
+            if ((corner - origin) * step >= 0)
+                return false;
+        }
+
+        return true;
     }
 }

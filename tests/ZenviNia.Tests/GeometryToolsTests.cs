@@ -165,6 +165,17 @@ namespace ZenviNia.Tests
     }
 
     [Fact]
+    public void CurveUtilities_ChainLinesToCurves_GrowsBothWaysAlongShortEdges()
+    {
+      // unit edges along x from 0 to 21 and one edge ten long, far off: each step is then 0.31 of the tolerance
+      var edges = Enumerable.Range(0, 21).Select(i => new Line(i, 0, 0, i + 1, 0, 0)).ToList();
+      edges.Add(new Line(10, 50, 0, 20, 50, 0));
+      Curve curve = Assert.Single(CurveUtilities.ChainLinesToCurves(edges, null, 1 / 0.31));
+      Assert.Equal(new Point3d(0, 0, 0), curve.PointAtStart);
+      Assert.Equal(new Point3d(20, 0, 0), curve.PointAtEnd);
+    }
+
+    [Fact]
     public void NodeOctree_MergesCoincidentPoints_KeepsDistinctOnes()
     {
       var tree = new NodeOctree(0.01);
