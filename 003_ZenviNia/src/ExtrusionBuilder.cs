@@ -137,6 +137,7 @@ internal static class ExtrusionBuilder
 							}
 							if (null == bc)
 								return null;
+							brepFace = bc;
 						}
 						else
 						{
@@ -356,7 +357,7 @@ internal static class ExtrusionBuilder
 				// for a right cylinder.
 				if (li4.Count == 1)
 				{
-					BrepFace bf = source.Faces[li4[0]];
+					BrepFace bf = brep.Faces[li4[0]];
 					int degU = bf.Degree(0);
 					int degV = bf.Degree(1);
 					if (degU == 1 || degV == 1)
@@ -821,12 +822,12 @@ internal static class ExtrusionBuilder
 					continue;
 				List<int> li4 = li2.ToList();
 				li4.AddRange(bf1.AdjacentEdges());
-				for (int k = 0; k < source.Edges.Count; k++)
+				for (int k = 0; k < brep.Edges.Count; k++)
 				{
 					if (li4.Contains(k))
 						continue;
 
-					BrepEdge be = source.Edges[k];
+					BrepEdge be = brep.Edges[k];
 					if (be.IsLinear(tolerance))
 					{
 						Line l3 = new Line(be.PointAtStart, be.PointAtEnd);
@@ -854,8 +855,8 @@ internal static class ExtrusionBuilder
 								lc1[l] = c;
 							}
 						}
-						bool b = true;
-						for (int l = 0; l < lc1.Count; l++)
+						bool b = lc.Count == lc1.Count;
+						for (int l = 0; l < lc.Count; l++)
 						{
 							Curve c = lc[l];
 							c.Transform(trx);
@@ -901,17 +902,17 @@ internal static class ExtrusionBuilder
 								Curve c3 = null;
 								if (li4.Contains(edgesIndex[0]))
 								{
-									c2 = source.Edges[edgesIndex[1]].DuplicateCurve();
-									c3 = source.Edges[edgesIndex[3]].DuplicateCurve();
-									c = source.Edges[edgesIndex[0]].DuplicateCurve();
-									c1 = source.Edges[edgesIndex[2]].DuplicateCurve();
+									c2 = brep.Edges[edgesIndex[1]].DuplicateCurve();
+									c3 = brep.Edges[edgesIndex[3]].DuplicateCurve();
+									c = brep.Edges[edgesIndex[0]].DuplicateCurve();
+									c1 = brep.Edges[edgesIndex[2]].DuplicateCurve();
 								}
 								else
 								{
-									c2 = source.Edges[edgesIndex[0]].DuplicateCurve();
-									c3 = source.Edges[edgesIndex[2]].DuplicateCurve();
-									c = source.Edges[edgesIndex[1]].DuplicateCurve();
-									c1 = source.Edges[edgesIndex[3]].DuplicateCurve();
+									c2 = brep.Edges[edgesIndex[0]].DuplicateCurve();
+									c3 = brep.Edges[edgesIndex[2]].DuplicateCurve();
+									c = brep.Edges[edgesIndex[1]].DuplicateCurve();
+									c1 = brep.Edges[edgesIndex[3]].DuplicateCurve();
 								}
 
 								if (!CurveUtilities.IsNearlyLinear(c2, tolerance) || !CurveUtilities.IsNearlyLinear(c3, tolerance))
@@ -1285,7 +1286,8 @@ internal static class ExtrusionBuilder
 							if (vmp.Centroid.DistanceTo(vmp1.Centroid) >= adTOL || Math.Abs(vmp.Volume - vmp1.Volume) >= maxVolDeviation)
 								continue;
 							Extrusion extr = new Extrusion();
-							Transform transform = Transform.ChangeBasis(Plane.WorldXY, planes[i1]);
+							Plane profilePlane = new Plane(planes[i1].Origin, planes[i1].XAxis, (v * v2 < 0 ? -planes[i1].YAxis : planes[i1].YAxis));
+							Transform transform = Transform.ChangeBasis(Plane.WorldXY, profilePlane);
 							Curve c1;
 							// With several joined loops the longest one becomes the outer profile
 							// and the rest become holes.
@@ -1307,7 +1309,7 @@ internal static class ExtrusionBuilder
 								c1.Transform(transform);
 								extr.SetOuterProfile(c1, true);
 
-								for (int i4 = 1; i4 < cs.Length; i4++)
+								for (int i4 = 0; i4 < cs.Length; i4++)
 								{
 									if (i4 != di)
 									{
@@ -1324,10 +1326,10 @@ internal static class ExtrusionBuilder
 								extr.SetOuterProfile(c1, true);
 							}
 
-							// The path starts at the projection of the opposite plane origin onto
-							// the first face plane, so its length is the perpendicular distance
+							// The path starts at the origin of the profile plane on the first face
+							// plane, so its length is the perpendicular distance
 							// between the two parallel planes.
-							extr.SetPathAndUp(pt, pt + v2, planes[i1].YAxis);
+							extr.SetPathAndUp(profilePlane.Origin, profilePlane.Origin + v2, profilePlane.YAxis);
 							++i;
 							if (null != doc)
 							{
