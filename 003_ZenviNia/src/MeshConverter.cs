@@ -903,6 +903,13 @@ internal class MeshConverter
                 rows.Add(BuildRow(firstIndices[firstEnd], firstPoints[firstEnd], thirdPoints[thirdEnd], thirdIndices[thirdEnd]));
             }
         }
+        else
+        {
+            for (; firstStart <= firstEnd; firstStart++)
+            {
+                rows.Add(BuildRow(firstIndices[firstStart], firstPoints[firstStart], corner3, 3));
+            }
+        }
 
         // Close the rows at the second edge
         row = new List<int>();
@@ -1506,11 +1513,11 @@ internal class MeshConverter
             last = outline.Count - 1;
 
         // Split the outline at its corners
-        Vector3d previous = outline[0] - outline[last];
+        Vector3d previous = outline[0] - outline[last - 1];
         Polyline segment = new Polyline();
-        for (int index = 1; index < last; index++)
+        for (int index = 1; index <= last; index++)
         {
-            Vector3d direction = outline[index] - outline[index - 1];
+            Vector3d direction = outline[index % last] - outline[index - 1];
             if (BasicOpenNurbs.calcAngleBetweenVectors(direction, previous) > angleLimit && segment.Count > 0)
             {
                 segment.Add(outline[index - 1]);
@@ -1540,7 +1547,7 @@ internal class MeshConverter
             if (BasicOpenNurbs.calcAngleBetweenVectors(direction, previous) > angleLimit)
                 corners.Add(hole[0]);
             previous = direction;
-            for (int index = 2; index < lastIndex; index++)
+            for (int index = 2; index <= lastIndex; index++)
             {
                 direction = hole[index] - hole[index - 1];
                 if (BasicOpenNurbs.calcAngleBetweenVectors(direction, previous) > angleLimit)
