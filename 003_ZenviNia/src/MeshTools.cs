@@ -105,7 +105,8 @@ internal static class MeshTools
         {
             points.Add((Point3d)mesh.Vertices[index]);
         }
-        Point3d[] results = Intersection.ProjectPointsToBreps(breps, points, direction, tolerance);
+        int[] pointIndices;
+        Point3d[] results = Intersection.ProjectPointsToBrepsEx(breps, points, direction, tolerance, out pointIndices);
         if (results != null)
         {
             if (results.Length > 0)
@@ -114,7 +115,7 @@ internal static class MeshTools
                 {
                     if (results[index].IsValid)
                     {
-                        mesh.Vertices.SetVertex(index, results[index]);
+                        mesh.Vertices.SetVertex(pointIndices[index], results[index]);
                     }
                 }
             }

@@ -291,5 +291,9 @@ namespace Rhino.Geometry.Intersect
     }
     /// <summary>The Breps here have no faces, so no point lands on one.</summary>
     public static Point3d[] ProjectPointsToBreps(IEnumerable<Brep> breps, IEnumerable<Point3d> points, Vector3d direction, double tolerance) => new Point3d[0];
+    public static Point3d[] ProjectPointsToBrepsEx(IEnumerable<Brep> breps, IEnumerable<Point3d> points, Vector3d direction, double tolerance, out int[] indices)
+    {
+      indices = new int[0]; return new Point3d[0];
+    }
   }
 }
