@@ -27,9 +27,11 @@ internal class PlaneCommands {
 				return Plane.Unset;
 		}
 		if (res == GetResult.Point) {
-			// The construction plane comes from the last mouse move; it stays Unset if the point
-			// was typed without a move.
+			// The construction plane comes from the last mouse move; if the point was typed
+			// without a move, the construction plane of the picking view is used.
 			plane = go.ConstructionPlane;
+			if (!plane.IsValid && go.View() != null)
+				plane = go.View().ActiveViewport.ConstructionPlane();
 			plane.Origin = go.Point();
 		}
 		else

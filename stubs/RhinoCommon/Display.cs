@@ -15,6 +15,13 @@ namespace Rhino.Display
     public void DrawPolygon(System.Collections.Generic.IEnumerable<Point3d> polygon, Color color, bool filled) { }
   }
 
+  /// <summary>A view of the document: its one viewport.</summary>
+  public class RhinoView
+  {
+    internal RhinoView() { }
+    public RhinoViewport ActiveViewport { get; } = new RhinoViewport();
+  }
+
   /// <summary>A viewport with the world XY construction plane and no screen.</summary>
   public class RhinoViewport
   {

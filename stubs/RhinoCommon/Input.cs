@@ -46,6 +46,8 @@ namespace Rhino.Input.Custom
     /// <summary>The option picked by the last answer; none here.</summary>
     public CommandLineOption Option() => null;
     public Point3d Point() => Point3d.Unset;
+    /// <summary>The view the answer was picked in; none here.</summary>
+    public RhinoView View() => null;
     public Commands.Result CommandResult() => Commands.Result.Cancel;
     public void Dispose() { }
   }
