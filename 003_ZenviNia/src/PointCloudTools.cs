@@ -65,8 +65,8 @@ static class PointCloudTools
     internal static List<Box> BuildOctreeBoxes(List<Point3d> a, int b, Plane c, Point3d d, bool e, double f, ref List<int> g)
     {
         List<Point3d> h = new List<Point3d>(a.Count);
-        // The octree minimum stays at the local origin unless the invalid-plane branch finds no
-        // valid d, so local coordinates below zero fall outside the range starting at 0.
+        // The octree minimum stays at the local origin when a valid d is given; otherwise it is
+        // taken from the bounding box of the points.
         Point3d i = new Point3d(0, 0, 0);
         Point3d l = d;
 
@@ -88,6 +88,7 @@ static class PointCloudTools
             else
             {
                 BoundingBox n = new BoundingBox(h);
+                i = n.Min;
                 l = n.Max;
             }
         }
