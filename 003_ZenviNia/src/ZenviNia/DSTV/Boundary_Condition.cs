@@ -219,37 +219,58 @@ namespace ZenviNia.DSTV
             if (val.ToUpper().StartsWith(StringTable.hdl(15635)))
                 double.TryParse(val.Substring(10, val.Length - 11), out mStiffnessUX);
             else
+            {
+                mKeyUX = ConditionKeyword.LAGER_TYP;
                 mConstrainedUX = val == StringTable.hdl(15671);
+            }
             val = ZenviNia.STEP.ParserSTEP.StripField(str, ref pos, len);
             if (val.ToUpper().StartsWith(StringTable.hdl(15635)))
                 double.TryParse(val.Substring(10, val.Length - 11), out mStiffnessUY);
             else
+            {
+                mKeyUY = ConditionKeyword.LAGER_TYP;
                 mConstrainedUY = val == StringTable.hdl(15671);
+            }
             val = ZenviNia.STEP.ParserSTEP.StripField(str, ref pos, len);
             if (val.ToUpper().StartsWith(StringTable.hdl(15635)))
                 double.TryParse(val.Substring(10, val.Length - 11), out mStiffnessUZ);
             else
+            {
+                mKeyUZ = ConditionKeyword.LAGER_TYP;
                 mConstrainedUZ = val == StringTable.hdl(15671);
+            }
             val = ZenviNia.STEP.ParserSTEP.StripField(str, ref pos, len);
             if (val.ToUpper().StartsWith(StringTable.hdl(15635)))
                 double.TryParse(val.Substring(10, val.Length - 11), out mStiffnessMX);
             else
+            {
+                mKeyMX = ConditionKeyword.LAGER_TYP;
                 mConstrainedMX = val == StringTable.hdl(15671);
+            }
             val = ZenviNia.STEP.ParserSTEP.StripField(str, ref pos, len);
             if (val.ToUpper().StartsWith(StringTable.hdl(15635)))
                 double.TryParse(val.Substring(10, val.Length - 11), out mStiffnessMY);
             else
+            {
+                mKeyMY = ConditionKeyword.LAGER_TYP;
                 mConstrainedMY = val == StringTable.hdl(15671);
+            }
             val = ZenviNia.STEP.ParserSTEP.StripField(str, ref pos, len);
             if (val.ToUpper().StartsWith(StringTable.hdl(15635)))
                 double.TryParse(val.Substring(10, val.Length - 11), out mStiffnessMZ);
             else
+            {
+                mKeyMZ = ConditionKeyword.LAGER_TYP;
                 mConstrainedMZ = val == StringTable.hdl(15671);
+            }
             val = ZenviNia.STEP.ParserSTEP.StripField(str, ref pos, len);
             if (val.ToUpper().StartsWith(StringTable.hdl(15635)))
                 double.TryParse(val.Substring(10, val.Length - 11), out mStiffnessMW);
             else
+            {
+                mKeyMW = ConditionKeyword.LAGER_TYP;
                 mConstrainedMW = val == StringTable.hdl(15671);
+            }
         }
         /// <summary>
         /// Copies this support onto the IFC point connection; fixed directions become rigid,
