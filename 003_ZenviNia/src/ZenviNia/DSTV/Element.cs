@@ -63,8 +63,8 @@ namespace ZenviNia.DSTV
 
             label = "MEMBER" + i.ToString();
             nr = i;
-            // In .NET "mm" is minutes, not month, so the date field holds day/minute/year.
-            date = DateTime.Now.ToString("dd/mm/yyyy");
+            // In .NET "MM" is month, not minutes, so the date field holds day/month/year.
+            date = DateTime.Now.ToString("dd/MM/yyyy");
             element_type = elementType;   
             nodes = new List<int>() { n[0].StepId, n[1].StepId };
             this.cs1 = cs1.StepId;
