@@ -36,8 +36,10 @@ namespace ZenviNia.Geometry
         Brep b = brep.DuplicateBrep();
         b.Scale(scale);
         this.mBreps.Add(b);
-        // The box is not inflated here, unlike in the other constructors.
-        this.mBoundingBoxes.Add(b.GetBoundingBox(true));
+        // Inflated by twice the search distance, as in the other constructors.
+        BoundingBox bb = b.GetBoundingBox(true);
+        bb.Inflate(2 * this.searchDistance);
+        this.mBoundingBoxes.Add(bb);
       }
     }
     /// <summary>
