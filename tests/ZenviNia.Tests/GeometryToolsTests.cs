@@ -191,6 +191,8 @@ namespace ZenviNia.Tests
       Assert.Equal(49, tree.FindPoint(new Point3d(273, -117, 39)).Item);
       Assert.Equal(50, tree.FindPoint(new Point3d(280, -120, 40)).Item);
       Assert.Equal(new Point3d(0, 0, 500), tree.FindAllWithin(400, 600).Single().vertex.Location);
+      tree.AddPoints(new[] { new Point3d(-5, -5, -5) });
+      Assert.Equal(51, tree.FindPoint(new Point3d(-5, -5, -5)).Item);
       TreeNode<int, PointLocation> node = tree.FindPoint(new Point3d(1, 0, 0));
       tree.RemoveNode(node);
       Assert.Null(tree.FindPoint(new Point3d(1, 0, 0)));

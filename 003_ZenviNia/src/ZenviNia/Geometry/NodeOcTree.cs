@@ -51,7 +51,8 @@ namespace ZenviNia.Geometry
         }
         /// <summary>
         /// Adds only points that have no existing node within Tolerance, so duplicates collapse to
-        /// one entry. Each new point takes the current NextIndex, which is then incremented.
+        /// one entry. The first point of an empty tree takes NextIndex; any other new point takes the
+        /// key after NextIndex, the highest key seen.
         /// </summary>
         internal void AddPoints(IEnumerable<Point3d> pts)
         {
@@ -60,7 +61,10 @@ namespace ZenviNia.Geometry
                 PointLocation pl = new PointLocation(pt);
                 TreeNode<int, PointLocation> test = FindPointWithTolerance(pl.Location, Tolerance);
                 if (null == test)
-                    AddPoint(NextIndex++, pl.Location);
+                {
+                    bool empty = mRoot == null || (!mRoot.HasChildren && mRoot.Nodes.Count == 0);
+                    AddPoint(empty ? NextIndex : NextIndex + 1, pl.Location);
+                }
             }
         }
         /// <summary>
