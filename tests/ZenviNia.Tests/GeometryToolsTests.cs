@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Threading.Tasks;
 using Rhino;
 using Rhino.DocObjects;
 using Rhino.Geometry;
@@ -196,6 +197,12 @@ namespace ZenviNia.Tests
       TreeNode<int, PointLocation> node = tree.FindPoint(new Point3d(1, 0, 0));
       tree.RemoveNode(node);
       Assert.Null(tree.FindPoint(new Point3d(1, 0, 0)));
+      // A flat root that has split grows in Z to take a point above it.
+      var flat = new NodeOctree(0.01, new BoundingBox(new Point3d(0, 0, 0), new Point3d(10, 10, 0)));
+      for (int i = 0; i < 21; i++)
+        flat.AddPoint(i, new Point3d(i * 0.4, i * 0.45, 0));
+      Assert.True(Task.Run(() => flat.AddPoint(99, new Point3d(5, 5, 3))).Wait(5000));
+      Assert.Equal(99, flat.FindPoint(new Point3d(5, 5, 3)).Item);
     }
   }
 }

@@ -142,6 +142,10 @@ namespace ZenviNia.Geometry
                         double mwidth = mRoot.X1 - mRoot.X0;
                         double mheight = mRoot.Y1 - mRoot.Y0;
                         double mdepth = mRoot.Z1 - mRoot.Z0;
+                        // A flat Z extent borrows the smaller of the X and Y extents, as the
+                        // internal constructor does, so that doubling can reach the point.
+                        if (mdepth < Tolerance)
+                            mdepth = Math.Min(mwidth, mheight);
                         // Points at or below Z0, within Tolerance, grow downward. The old root
                         // becomes an upper (…High) child and the new parent extends by mdepth
                         // below Z0.
