@@ -203,6 +203,11 @@ namespace ZenviNia.Tests
         flat.AddPoint(i, new Point3d(i * 0.4, i * 0.45, 0));
       Assert.True(Task.Run(() => flat.AddPoint(99, new Point3d(5, 5, 3))).Wait(5000));
       Assert.Equal(99, flat.FindPoint(new Point3d(5, 5, 3)).Item);
+      // A height range that starts just below a child's top still finds the node there.
+      var box = new NodeOctree(0.01, new BoundingBox(new Point3d(0, 0, 0), new Point3d(10, 10, 10)));
+      for (int i = 0; i < 21; i++)
+        box.AddPoint(i, new Point3d(i * 0.45, i * 0.45, i == 20 ? 4.998 : 1));
+      Assert.Equal(20, box.FindAllWithin(4.995, 6).Single().Item);
     }
   }
 }

@@ -127,24 +127,24 @@ namespace ZenviNia.Geometry
             }
             if (HasChildren)
             {
-                // A child is searched only if its height span overlaps the range by more than tol
-                // on both ends. The tests are strict, so a child whose span only touches the range
-                // within tol is skipped.
-                if (ChildLowLowLow != null && ChildLowLowLow.Z0 + tol < z1 && ChildLowLowLow.Z1 - tol > z0)
+                // A child is searched if its height span overlaps the range widened by tol on both
+                // ends. The tests are inclusive, so a child whose span only touches the range
+                // within tol is still searched.
+                if (ChildLowLowLow != null && ChildLowLowLow.Z0 - tol <= z1 && ChildLowLowLow.Z1 + tol >= z0)
                     list.AddRange(ChildLowLowLow.FindInZRange(z0, z1, tol));
-                if (ChildHighLowLow != null && ChildHighLowLow.Z0 + tol < z1 && ChildHighLowLow.Z1 - tol > z0)
+                if (ChildHighLowLow != null && ChildHighLowLow.Z0 - tol <= z1 && ChildHighLowLow.Z1 + tol >= z0)
                     list.AddRange(ChildHighLowLow.FindInZRange(z0, z1, tol));
-                if (ChildHighHighLow != null && ChildHighHighLow.Z0 + tol < z1 && ChildHighHighLow.Z1 - tol > z0)
+                if (ChildHighHighLow != null && ChildHighHighLow.Z0 - tol <= z1 && ChildHighHighLow.Z1 + tol >= z0)
                     list.AddRange(ChildHighHighLow.FindInZRange(z0, z1, tol));
-                if (ChildLowHighLow != null && ChildLowHighLow.Z0 + tol < z1 && ChildLowHighLow.Z1 - tol > z0)
+                if (ChildLowHighLow != null && ChildLowHighLow.Z0 - tol <= z1 && ChildLowHighLow.Z1 + tol >= z0)
                     list.AddRange(ChildLowHighLow.FindInZRange(z0, z1, tol));
-                if (ChildLowLowHigh != null && ChildLowLowHigh.Z0 + tol < z1 && ChildLowLowHigh.Z1 - tol > z0)
+                if (ChildLowLowHigh != null && ChildLowLowHigh.Z0 - tol <= z1 && ChildLowLowHigh.Z1 + tol >= z0)
                     list.AddRange(ChildLowLowHigh.FindInZRange(z0, z1, tol));
-                if (ChildHighLowHigh != null && ChildHighLowHigh.Z0 + tol < z1 && ChildHighLowHigh.Z1 - tol > z0)
+                if (ChildHighLowHigh != null && ChildHighLowHigh.Z0 - tol <= z1 && ChildHighLowHigh.Z1 + tol >= z0)
                     list.AddRange(ChildHighLowHigh.FindInZRange(z0, z1, tol));
-                if (ChildHighHighHigh != null && ChildHighHighHigh.Z0 + tol < z1 && ChildHighHighHigh.Z1 - tol > z0)
+                if (ChildHighHighHigh != null && ChildHighHighHigh.Z0 - tol <= z1 && ChildHighHighHigh.Z1 + tol >= z0)
                     list.AddRange(ChildHighHighHigh.FindInZRange(z0, z1, tol));
-                if (ChildLowHighHigh != null && ChildLowHighHigh.Z0 + tol < z1 && ChildLowHighHigh.Z1 - tol > z0)
+                if (ChildLowHighHigh != null && ChildLowHighHigh.Z0 - tol <= z1 && ChildLowHighHigh.Z1 + tol >= z0)
                     list.AddRange(ChildLowHighHigh.FindInZRange(z0, z1, tol));
             }
             return list;
