@@ -27,8 +27,8 @@ namespace ZenviNia.Ifc
    #region Methods
       protected override string BuildStringSTEP(ReleaseVersion release)
       {
-         // Releases before IFC2x2FINAL write nothing for this entity.
-         if (release < ReleaseVersion.IFC2x2FINAL)
+         // Releases before IFC4 write nothing for this entity.
+         if (release < ReleaseVersion.IFC4)
             return "";
          return base.BuildStringSTEP(release);
       }
@@ -313,7 +313,7 @@ namespace ZenviNia.Ifc
                         if (bs.UDegree == 1)
                         {
                            bool success = true;
-                           for (int index = 0; index <= bs.VDegree; index++)
+                           for (int index = 0; index < bs.ControlPointsList[0].Count; index++)
                            {
                               if ((bs.ControlPointsList[1][index].Location - bs.ControlPointsList[0][index].Location).IsParallelTo(plane.Normal, angleTolerance) == 0)
                               {
