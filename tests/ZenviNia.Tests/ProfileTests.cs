@@ -147,6 +147,10 @@ namespace ZenviNia.Tests
       var circle = Assert.IsType<IfcCircleProfileDef>(IfcProfileDef.defineProfile(db4, "C", new ArcCurve(new Circle(25)), options, null));
       Assert.Null(circle.Position);
       Assert.Equal(25, circle.Radius, 9);
+      // a profile with voids left without inner curves is written as a closed profile
+      var square = new IfcPolyline(db4, new[] { (0.0, 0.0), (1.0, 0.0), (1.0, 1.0), (0.0, 0.0) }.Select(x => Tuple.Create(x.Item1, x.Item2)));
+      new IfcArbitraryProfileDefWithVoids("W", square, new List<IfcCurve>());
+      Assert.IsType<IfcArbitraryClosedProfileDef>(WriteAndRead(db4, ".ifc").OfType<IfcArbitraryClosedProfileDef>().Single(x => x.Name == "W"));
     }
 
     [Fact]

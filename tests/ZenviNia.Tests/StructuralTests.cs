@@ -129,6 +129,11 @@ namespace ZenviNia.Tests
       var read = new DatabaseIfc(path);
       foreach (IfcBuiltElement element in new IfcBuiltElement[] { left, right, beam })
         Assert.True(element.ObjectPlacement.GetPlane().EpsilonEquals(((IfcProduct)read[element.StepId]).ObjectPlacement.GetPlane(), 1e-9));
+
+      // a column outline whose opposite sides differ a little is fitted by the rectangle of their mean
+      var uneven = new IfcArbitraryClosedProfileDef("Wall", new IfcPolyline(db, new List<Tuple<double, double>> { Tuple.Create(0.0, 0.0), Tuple.Create(1.0, 0.0), Tuple.Create(1.0, 0.2), Tuple.Create(0.0, 0.22), Tuple.Create(0.0, 0.0) }));
+      Rectangle3d fitted = uneven.FitRectangle(db.Tolerance);
+      Assert.Equal(new[] { 1, 0.21 }, new[] { fitted.X.Length, fitted.Y.Length }.Select(x => Math.Round(x, 9)));
     }
 
     [Fact]

@@ -36,7 +36,7 @@ namespace ZenviNia.Ifc
 		{
 			mOuterCurve = boundedCurve;
 		}
-		public override string StepClassName { get { return (this is IfcArbitraryProfileDefWithVoids && (this as IfcArbitraryProfileDefWithVoids).InnerCurves.Count == 0) ? "IfcArbitraryProfileDefWithVoids" : base.StepClassName; } }
+		public override string StepClassName { get { return (this is IfcArbitraryProfileDefWithVoids && (this as IfcArbitraryProfileDefWithVoids).InnerCurves.Count == 0) ? "IfcArbitraryClosedProfileDef" : base.StepClassName; } }
 		internal override void SetFromJson(JObject jProp)
 		{
 			base.SetFromJson(jProp);
@@ -436,7 +436,7 @@ namespace ZenviNia.Ifc
 					if (isParallel(v12, Vector3d.YAxis))
 					{
 						if (isParallel(v34, Vector3d.YAxis))
-							return new Rectangle3d(Plane.WorldXY, pLine[0], pLine[3] + (v12 - v34) / 2);
+							return new Rectangle3d(Plane.WorldXY, pLine[0], pLine[1] + (v12 - v34) / 2);
 						if (!isParallel(v23, Vector3d.XAxis))
 							return rectangle;
 						return new Rectangle3d(Plane.WorldXY, pLine[1], pLine[2] + (v23 - v01) / 2);

@@ -1152,7 +1152,7 @@ namespace ZenviNia.Ifc
 			result.AddRange(mInnerCurves.Select(x => x.ToRhinoCurve(tol, tol)).Where(x => x != null));
 			return result;
 		}
-		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + "," + ParserIfc.ListToString(mInnerCurves); }
+		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + (mInnerCurves.Count == 0 ? "" : "," + ParserIfc.ListToString(mInnerCurves)); }
 		internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
 			base.parse(str, ref pos, release, len, dictionary);
