@@ -179,7 +179,7 @@ namespace ZenviNia.Ifc
          // The first association whose material is a layer set is used.
          foreach (IfcRelAssociates ra in type.mHasAssociations)
          {
-            layerset = (ra as IfcRelAssociatesMaterial).RelatingMaterial as IfcMaterialLayerSet;
+            layerset = (ra as IfcRelAssociatesMaterial)?.RelatingMaterial as IfcMaterialLayerSet;
             if (layerset != null)
                break;
          }
@@ -257,7 +257,7 @@ namespace ZenviNia.Ifc
          IfcMaterialLayerSet layerset = null;
          foreach (IfcRelAssociates ra in type.mHasAssociations)
          {
-            layerset = (ra as IfcRelAssociatesMaterial).RelatingMaterial as IfcMaterialLayerSet;
+            layerset = (ra as IfcRelAssociatesMaterial)?.RelatingMaterial as IfcMaterialLayerSet;
             if (layerset != null)
                break;
          }
