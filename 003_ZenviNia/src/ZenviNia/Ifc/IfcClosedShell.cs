@@ -119,7 +119,7 @@ namespace ZenviNia.Ifc
 											if (!p.Normal.IsPerpendicularTo(plane.Normal))
 											{
 												if (pline.SegmentCount != 4)
-													throw new Exception("really?");
+													goto restore;
 												halfPlanes.Add(p);
 											}
 										}
@@ -146,6 +146,7 @@ namespace ZenviNia.Ifc
 			}
 			// The faces from before optimization are restored, so calling this method leaves the
 			// shell's face set unchanged.
+			restore:
 			CfsFaces.Clear();
 			CfsFaces.AddRange(z);
 			return geometry;
@@ -156,7 +157,7 @@ namespace ZenviNia.Ifc
 		{
 			// The current set is held so it can be restored after the optimized faces are swapped
 			// in temporarily.
-			SET<IfcFace> storedFaces = CfsFaces;
+			List<IfcFace> storedFaces = CfsFaces.ToList();
 			NodeOctree no = new Geometry.NodeOctree(ModelContext.Tolerance);
 			List<IfcFace> ff = OptimizeFaces(new GeometryOptimizeOptions(options), no);
 			if (ff != null)
@@ -169,7 +170,8 @@ namespace ZenviNia.Ifc
 			// with more.
 			if (mCfsFaces != null && mCfsFaces.Count > 2)
 				result = extrusion(scale, xTransform, ref shell, options);
-			mCfsFaces = storedFaces;
+			CfsFaces.Clear();
+			CfsFaces.AddRange(storedFaces);
 			// Clearing the optimized flag lets a later call optimize again, since the original
 			// face set has just been put back in place of the reduced one.
 			mOptimized = false;
@@ -335,6 +337,8 @@ namespace ZenviNia.Ifc
 								else
 									extruded.SetOuterProfile(new PolylineCurve(p1), true);
 								extruded.SetPathAndUp(pln.Origin, pln.Origin + ptInner, pln.YAxis);
+								extruded.Transform(xTransform);
+								extruded.Scale(scale);
 								return extruded;
 							}
 						}
