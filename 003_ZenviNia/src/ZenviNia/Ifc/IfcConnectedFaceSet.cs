@@ -210,16 +210,16 @@ namespace ZenviNia.Ifc
 				{
 					Curve crv = loop[i];
 					bool forward = true;
-					if (i == 0)
+					if (i == 0 && loop.Count > 1)
 					{
 						Curve crv1 = loop[1], crv2 = loop[loop.Count - 1];
 						Point3d s = crv.PointAtStart, e = crv.PointAtEnd;
 						Point3d s2 = crv2.PointAtStart, e2 = crv2.PointAtEnd;
 						// The first curve runs forward when its start is nearer the last curve,
 						// e.g. a last curve ending at the first curve's start keeps the first
-						// curve's direction.
+						// curve's direction. A lone closed edge keeps its own direction.
 						forward = Math.Min(s.DistanceTo(s2), s.DistanceTo(e2)) < Math.Min(e.DistanceTo(s2), e.DistanceTo(e2));
-					} else
+					} else if (i > 0)
 						forward = crv.PointAtStart.DistanceTo(pt) < crv.PointAtEnd.DistanceTo(pt);
 					// pt is where the next curve should begin.
 					pt = forward ? crv.PointAtEnd : crv.PointAtStart;
@@ -273,7 +273,7 @@ namespace ZenviNia.Ifc
 						}
 						IfcVertexPoint endVertex = m[node.Item] as IfcVertexPoint;
 						{
-							IfcEdgeCurve edge = new IfcEdgeCurve(previous, endVertex, crv, convertOptions);
+							IfcEdgeCurve edge = new IfcEdgeCurve(previous, endVertex, segment, convertOptions);
 							curveList[endVertex.StepId] = edge;
 						}
 						previous = endVertex;
@@ -456,7 +456,7 @@ namespace ZenviNia.Ifc
 						{
 							BrepEdge edge = loop.Trims[trIdx].Edge;
 							if (edge != null)
-								points.Add(cartPoints[ocTree.FindPoint(edge.PointAtStart).Item]);
+								points.Add(cartPoints[ocTree.FindPoint(loop.Trims[trIdx].IsReversed() ? edge.PointAtEnd : edge.PointAtStart).Item]);
 						}
 						IfcPolyLoop newLoop = new IfcPolyLoop(points);
 						ids.Add(newLoop.StepId);
@@ -501,7 +501,7 @@ namespace ZenviNia.Ifc
 				{
 					Brep copy = clone.DuplicateBrep();
 					copy.Edges.SplitEdgeAtParameters(edge.EdgeIndex, new List<double>() { edge.Domain.Mid });
-					return EnsurePlanarFaces(copy, minLength, minLength);
+					return EnsurePlanarFaces(copy, minLength, minAngle);
 				}
 			}
 			foreach (BrepFace face in clone.Faces)
@@ -1025,7 +1025,7 @@ namespace ZenviNia.Ifc
 					closing = new Edge(unsetFace, w, x);
 				Plane plane = new Plane(v.Point, w.Point, x.Point);
 				Point3d closest = plane.ClosestPoint(y.Point);
-				if (closest.Z > tol)
+				if (y.Point.DistanceTo(closest) > tol)
 				{
 					// The diagonal switches at the middle of the strip: w-y in the first half, v-x
 					// in the second.
@@ -1135,7 +1135,7 @@ namespace ZenviNia.Ifc
 				foreach (double parameter in parameters)
 				{
 					Point3d pt = arc.PointAt(parameter);
-					int index = graph.Vertices.Count + 1;
+					int index = nextVertex++;
 					Vertex2 vertex = graph.Vertices[index] = new Vertex2(index, pt);
 					newSide.Add(new Edge(unsetFace, previous, vertex));
 					previous = vertex;
@@ -1259,6 +1259,7 @@ namespace ZenviNia.Ifc
 					if (plane.RemapToPlaneSpace(nextPoint, out local) && Math.Abs(local.Z) < tol)
 					{
 						face = new Face(graph, graph.Faces.Count, plane.Normal);
+						current.Edge.AdjacentFace = face;
 						polyline.Add(nextPoint);
 						indices.Add(next.End.Index);
 						edges.Add(next.Edge);
@@ -1285,7 +1286,10 @@ namespace ZenviNia.Ifc
 								}
 							}
 							else
+							{
+								previousEdges = new List<OrientedEdge>(sides[previousIndex]);
 								previous = previousEdges.Last();
+							}
 						}
 						else
 						{
@@ -1343,6 +1347,7 @@ namespace ZenviNia.Ifc
 				{
 					Plane plane = new Plane(current.Start.Point, current.End.Point, previous.Start.Point);
 					face = new Face(graph, graph.Faces.Count, plane.Normal);
+					current.Edge.AdjacentFace = face;
 					polyline.Add(previous.Start.Point);
 					indices.Add(previous.Start.Index);
 					current = new OrientedEdge(new Edge(face, current.End, previous.Start), true);
@@ -1374,6 +1379,7 @@ namespace ZenviNia.Ifc
 				{
 					Plane plane = new Plane(current.Start.Point, current.End.Point, next.End.Point);
 					face = new Face(graph, graph.Faces.Count, plane.Normal);
+					current.Edge.AdjacentFace = face;
 					polyline.Add(next.End.Point);
 					indices.Add(next.End.Index);
 					edges.Add(next.Edge);
@@ -1587,13 +1593,13 @@ namespace ZenviNia.Ifc
 											arcIndices.Add(startIndex);
 											for (int i = 1; i < arcPolyline.Count - 1; i++)
 											{
-												Vertex2 vertex = new Vertex2(graph.Vertices.Count + 1, arcPolyline[i]);
+												Vertex2 vertex = new Vertex2(nextVertex++, arcPolyline[i]);
 												graph.Vertices[vertex.Index] = vertex;
 												edges.Add(new Edge(face, previous, vertex));
 												arcIndices.Add(vertex.Index);
 												previous = vertex;
 											}
-											edges.Add(new Edge(face, previous, graph.Vertices[seam.EndVertex.VertexIndex]));
+											edges.Add(new Edge(face, previous, graph.Vertices[startIndex]));
 											// The whole circle is stored under the first edge, and
 											// the other loop edges get empty lists, so they add
 											// nothing when met again.
@@ -1686,7 +1692,7 @@ namespace ZenviNia.Ifc
 			if(mOriginalBrep == null)
 			{
 				mOriginalBrep = new FaceGraph(this);
-				mOriginalFaces = CfsFaces;
+				mOriginalFaces = new SET<IfcFace>(CfsFaces.ToList());
 			}
 			NodeOctree oct = new NodeOctree(ModelContext.Tolerance);
 			List<IfcFace> cfsFaces = OptimizeFaces(options, oct);
