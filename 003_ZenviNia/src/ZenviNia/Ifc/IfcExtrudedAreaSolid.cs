@@ -161,7 +161,7 @@ namespace ZenviNia.Ifc
             IfcAxis2Placement3D pos = Position;
             if (pos != null)
             {
-                double scale = Math.Pow(1, -digits - 1) / mDepth;
+                double scale = Math.Pow(10, -digits - 1) / mDepth;
                 IfcDirection dir = pos.RefDirection;
                 if (dir != null)
                     dir.roundComponents(scale);
