@@ -240,6 +240,9 @@ END-ISO-10303-21;
       Assert.Equal(new[] { a, b, e }, loops[1].Polygon.Select(p => p.Location));
       Assert.Same(loops[0].Polygon[0], loops[1].Polygon[1]);
       Assert.Equal(5, db.OfType<IfcCartesianPoint>().Count());
+      // coming back along b-c, cut off with the first loop: c joins the rest again
+      loops = IfcPolyLoop.CreateLoopsFromPolyline(db, new Polyline(new[] { a, b, c, d, b, c, e, a }), new NodeOctree(tol), tol, null);
+      Assert.Equal(new[] { a, b, c, e }, loops[1].Polygon.Select(p => p.Location));
     }
 
     [Fact]

@@ -229,9 +229,12 @@ namespace ZenviNia.Ifc
                             break;
                         }
                     }
+                    // A point that an earlier split took out of the current loop is added again.
                     // Coming back to the first point closes the current loop. The loop then
                     // restarts from that point so the following vertices form the next loop.
-                    if (index == 0)
+                    if (index < 0)
+                        currentPoly.Add(addCp);
+                    else if (index == 0)
                     {  // Close poly at this point
                         if (currentPoly.Count > 2)
                         {
