@@ -760,8 +760,8 @@ namespace ZenviNia.Ifc
 					{
 						if (start == 0)
 							modifiedPoints[modifiedPoints.Count - 1] = modifiedPoints[0];
-						else if (stop == modifiedPoints.Count - 1)
-							modifiedPoints[0] = modifiedPoints[Points.Count - 1];
+						else if (stop == Points.Count - 1)
+							modifiedPoints[0] = modifiedPoints[modifiedPoints.Count - 1];
 					}
 				}
 				else
@@ -792,8 +792,8 @@ namespace ZenviNia.Ifc
 							modifiedPoints.RemoveRange(start + 1, stop - start);
 							if (isClosed)
 							{
-								if(stop == modifiedPoints.Count - 1)
-									modifiedPoints[0] = modifiedPoints[Points.Count - 1];
+								if(stop == Points.Count - 1)
+									modifiedPoints[0] = modifiedPoints[modifiedPoints.Count - 1];
 							}
 						}
 						else
