@@ -134,6 +134,12 @@ namespace ZenviNia.Tests
       var uneven = new IfcArbitraryClosedProfileDef("Wall", new IfcPolyline(db, new List<Tuple<double, double>> { Tuple.Create(0.0, 0.0), Tuple.Create(1.0, 0.0), Tuple.Create(1.0, 0.2), Tuple.Create(0.0, 0.22), Tuple.Create(0.0, 0.0) }));
       Rectangle3d fitted = uneven.FitRectangle(db.Tolerance);
       Assert.Equal(new[] { 1, 0.21 }, new[] { fitted.X.Length, fitted.Y.Length }.Select(x => Math.Round(x, 9)));
+
+      // a column that the include filter names is still left out by a matching exclude filter
+      var filtered = new IfcStructuralAnalysisModel.ConvertFromIfcOptions(db.ScaleSI);
+      filtered.includedFilterList.Add(new IfcStructuralAnalysisModel.ConvertFromIfcOptions.ClassFilter(new ApplicableFilter(typeof(IfcColumn))) { nameContains = new List<string> { "C" } });
+      filtered.excludedFilterList.Add(new IfcStructuralAnalysisModel.ConvertFromIfcOptions.ClassFilter(new ApplicableFilter(typeof(IfcColumn))) { nameContains = new List<string> { "2" } });
+      Assert.Same(left, building.Extract<IfcElement>().Single(x => classifier.ShouldIncludeProduct(x, filtered)));
     }
 
     [Fact]

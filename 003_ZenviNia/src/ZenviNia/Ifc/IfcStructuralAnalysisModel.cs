@@ -533,7 +533,7 @@ namespace ZenviNia.Ifc
 			{
 				List<ProjectionPlaneCurve> ret = mStoreys == null ? new List<ProjectionPlaneCurve>() : mStoreys.ConvertAll(x => new ProjectionPlaneCurve(x.mPlacementPlane, Options.VerticalTolerance));
 				ret.AddRange(HorizontalPlanes2);
-				return ret;
+				return ret.OrderBy(x => x.Plane.OriginZ).ToList();
 			}
 			internal DetectOptions Options;
 			internal PlaneDetectionContext(IfcSpatialStructureElement ss, DetectOptions options)
@@ -772,31 +772,32 @@ namespace ZenviNia.Ifc
 									foreach (string s in cf.typeContains)
 									{
 										if (e.ObjectType.Contains(s))
-											return ret = true;
+											{ ret = true; goto checkExcluded; }
 										ret = false;
 									}
 									foreach (string s in cf.nameContains)
 									{
 										if (e.Name.Contains(s))
-											return ret = true;
+											{ ret = true; goto checkExcluded; }
 										ret = false;
 									}
 									foreach (string s in cf.tagContains)
 									{
 										if (e.Tag.Contains(s))
-											return ret = true;
+											{ ret = true; goto checkExcluded; }
 										ret = false;
 									}
 									foreach (string s in cf.descContains)
 									{
 										if (e.Description.Contains(s))
-											return ret = true;
+											{ ret = true; goto checkExcluded; }
 										ret = false;
 									}
 								}
 							}
 						}
 					}
+					checkExcluded:
 					// An applicable exclude filter with no strings, or with any matching string,
 					// forces exclusion.
 					foreach (ConvertFromIfcOptions.ClassFilter cf in options.excludedFilterList)
@@ -988,14 +989,15 @@ namespace ZenviNia.Ifc
 				if (!other.AxisLine.IsValid)
 					return;
 				Line line = other.AxisLine;
+				Line chord = new Line(host.Curve.PointAtStart, host.Curve.PointAtEnd);
 				double t = arc.ClosestParameter(line.From);
 				Point3d pt = arc.ClosestPoint(line.From);
 				if (pt.DistanceTo(line.From) < tol)
-					host.Parameters.Add(t);
+					host.Parameters.Add(chord.ClosestParameter(pt));
 				t = arc.ClosestParameter(line.To);
 				pt = arc.ClosestPoint(line.To);
 				if (pt.DistanceTo(line.To) < tol)
-					host.Parameters.Add(t);
+					host.Parameters.Add(chord.ClosestParameter(pt));
 			}
 			/// <summary>
 			/// Line parameters here are normalised from 0 to 1. A host 10 long that another member
@@ -1135,9 +1137,12 @@ namespace ZenviNia.Ifc
 				}
 				IfcStructuralSurfaceMemberTypeEnum ssmt = IfcStructuralSurfaceMemberTypeEnum.SHELL;
 				levels.Add(plane.OriginZ + length);
+				double previousLevel = levels[0];
 				for (int i = 1; i < levels.Count; i++)
 				{
-					double height = levels[i] - levels[i - 1];
+					double height = levels[i] - previousLevel;
+					if (height < vtol)
+						continue;
 					IfcCartesianPoint p3 = dr.GetOrCreatePointAt(p2.Location + height * Vector3d.ZAxis);
 					IfcCartesianPoint p4 = dr.GetOrCreatePointAt(p1.Location + height * Vector3d.ZAxis);
 					IfcFaceOuterBound bound = new IfcFaceOuterBound(new IfcPolyLoop(new List<IfcCartesianPoint>() { p1, p2, p3, p4 }), true);
@@ -1146,6 +1151,7 @@ namespace ZenviNia.Ifc
 					// strips share nodes.
 					p1 = p4;
 					p2 = p3;
+					previousLevel = levels[i];
 				}
 			}
 			internal virtual void CreateColumns(IfcStructuralAnalysisModel ssm, IfcObjectDefinition.SolidsData data, Rhino.Geometry.Transform modelTransform, double tol)
