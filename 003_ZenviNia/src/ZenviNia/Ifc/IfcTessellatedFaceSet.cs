@@ -532,8 +532,12 @@ namespace ZenviNia.Ifc
                             for(int i = 2; i < boundary.Count; i++)
                             {
                                 Rhino.Geometry.Point3d ptB = boundary[i];
-                                if (l.ClosestPoint(ptB, false).DistanceTo(pt2) > dist)
+                                double distB = l.ClosestPoint(ptB, false).DistanceTo(ptB);
+                                if (distB > dist)
+                                {
                                     pt2 = ptB;
+                                    dist = distB;
+                                }
                             }
                             Rhino.Geometry.Plane pl = new Rhino.Geometry.Plane(boundary[0], boundary[1], pt2);
                             bool planar = pl.IsValid;
