@@ -156,7 +156,7 @@ namespace ZenviNia.Ifc
 			IfcOwnerHistory ohRevised = contextRevised.OwnerHistory;
 			// Runs only when both files carry an owner history. Without creation dates no swap is
 			// offered.
-			if(ohRef != null && ohRevised != null && ohRef.CreationDate < ohRevised.CreationDate)
+			if(ohRef != null && ohRevised != null && ohRef.CreationDate > ohRevised.CreationDate)
 			{
 				if(System.Windows.Forms.MessageBox.Show("Are revised and reference the wrong way around", "", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Exclamation) == System.Windows.Forms.DialogResult.Yes)
 				{
