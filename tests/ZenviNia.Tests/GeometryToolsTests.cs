@@ -68,7 +68,9 @@ namespace ZenviNia.Tests
       RhinoObject On(Layer l) => doc.Objects.Find(doc.Objects.AddPoint(Point3d.Origin, new ObjectAttributes { LayerIndex = l.LayerIndex }));
       Assert.True(Fen.CommonParent(On(a1), On(parent)));
       Assert.True(Fen.CommonParent(On(b), On(a)));
-      Assert.False(Fen.CommonParent(On(a1), On(b)));
+      // b is a leaf layer: its parent is searched too, and A1 lies under it.
+      Assert.True(Fen.CommonParent(On(a1), On(b)));
+      Assert.False(Fen.CommonParent(On(a1), On(AddLayer(doc, "Other", null))));
     }
 
     [Fact]

@@ -313,10 +313,8 @@ namespace ZenviNia.SolviFen
                 return true;
             Layer[] children = layer.GetChildren();
             Layer[] breadth = children;
-            // A layer with no children returns false before its parent is visited, so the upward
-            // search stops at a leaf layer.
-            if (breadth == null || breadth.Length == 0)
-                return false;
+            // A layer with no children skips the downward search and goes on to its parent.
+            if (breadth != null && breadth.Length > 0)
             foreach (Layer child in children)
             {
                 if (child.LayerIndex != targetLayer && Layer1HasParentLayer2(doc, child, layer.LayerIndex, currentLayer))
@@ -383,8 +381,7 @@ namespace ZenviNia.SolviFen
                             }
                             // A same-name sibling is replaced: the new layer is added, the
                             // sibling's child layers and objects are moved onto it, and then the
-                            // sibling is deleted. The objects are moved only when the sibling has
-                            // child layers.
+                            // sibling is deleted.
                             int i = doc.Layers.Add(layer);
                             duplicate = layer = doc.Layers[i];
 
@@ -393,7 +390,11 @@ namespace ZenviNia.SolviFen
                             {
                                 foreach (Layer childs in childsChildren)
                                     childs.ParentLayerId = layer.Id;
-                                foreach (RhinoObject obj in doc.Objects.FindByLayer(child))
+                            }
+                            RhinoObject[] childObjs = doc.Objects.FindByLayer(child);
+                            if (childObjs != null)
+                            {
+                                foreach (RhinoObject obj in childObjs)
                                 {
                                     ObjectAttributes a = obj.Attributes;
                                     a.LayerIndex = layer.LayerIndex;
@@ -581,7 +582,11 @@ namespace ZenviNia.SolviFen
                     Point3d o = output.PointAt(off);
                     Vector3d oTan = output.TangentAt(off);
                     if (tan.IsParallelTo(oTan, .5 * Math.PI) < 0)
+                    {
                         output.Reverse();
+                        output.ClosestPoint(pt, out off);
+                        oTan = -oTan;
+                    }
                     double pScore = output.PointAtStart.DistanceTo(o), length = output.GetLength();
                     if (pScore > .01 * length)
                         output.ChangeClosedCurveSeam(off);
