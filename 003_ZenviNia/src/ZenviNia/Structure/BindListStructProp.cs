@@ -64,7 +64,7 @@ namespace ZenviNia.Structure
                 base.Add(item);
             }
             else
-                this.Items[start] = item;
+                base.SetItem(start, item);
             // Raised after every add or replacement, with null event arguments.
             if (FaddEventHandler is object)
                 FaddEventHandler(this, null);
