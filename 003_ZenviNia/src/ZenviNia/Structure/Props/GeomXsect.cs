@@ -61,8 +61,12 @@ namespace ZenviNia.Structure.Props
                 this.solidMesh = xs.solidMesh.DuplicateMesh();
             if (xs.surfaceMesh != null)
                 this.surfaceMesh = xs.surfaceMesh.DuplicateMesh();
-            this.OuterCurves = xs.OuterCurves;
-            this.InnerCurves = xs.InnerCurves;
+            if (xs.plainSolidMesh != null)
+                this.plainSolidMesh = xs.plainSolidMesh.DuplicateMesh();
+            if (xs.plainSurfaceMesh != null)
+                this.plainSurfaceMesh = xs.plainSurfaceMesh.DuplicateMesh();
+            this.OuterCurves = xs.OuterCurves == null ? null : xs.OuterCurves.ConvertAll<Curve>((Converter<Curve, Curve>)(a => a.DuplicateCurve()));
+            this.InnerCurves = xs.InnerCurves == null ? null : xs.InnerCurves.ConvertAll<Curve>((Converter<Curve, Curve>)(a => a.DuplicateCurve()));
             this.SectionName = xs.SectionName;
         }
 
@@ -267,7 +271,7 @@ namespace ZenviNia.Structure.Props
                 // Used when no planar face could be made from the exterior curves: an open
                 // extrusion of the first curve stands in for the solid. It throws if curveList1 is
                 // empty or the extrusion returns null.
-                Surface surface = Surface.CreateExtrusion(curveList1[0], Vector3d.XAxis);
+                Surface surface = Surface.CreateExtrusion(curveList1[0], Vector3d.ZAxis);
                 this.sectionSolid = surface.ToBrep();
                 this.sectionSolid.Transform(transform2);
             }
@@ -393,9 +397,8 @@ namespace ZenviNia.Structure.Props
                 duplicate.Transform(transform);
                 this.plainSurfaceMesh = duplicate;
             }
-            // OuterCurves and InnerCurves may be the same list instance shared with another
-            // GeomXsect through the copy constructor; writing into the list here changes that
-            // other instance too.
+            // The copy constructor gives each GeomXsect its own OuterCurves and InnerCurves
+            // lists, so writing into the lists here changes only this instance.
             if (this.OuterCurves != null)
             {
                 for (int index = 0; index < this.OuterCurves.Count; ++index)
@@ -510,9 +513,9 @@ namespace ZenviNia.Structure.Props
         {
             if (this.OuterCurves == null || this.OuterCurves.Count == 0)
                 return (Curve)null;
-            // With fillets false this indexes InnerCurves[0] after checking only OuterCurves, so
-            // InnerCurves must be non-empty whenever OuterCurves is.
-            Curve curve = fillets ? this.OuterCurves[0].DuplicateCurve() : this.InnerCurves[0].DuplicateCurve();
+            // With fillets false this uses InnerCurves[0], falling back to OuterCurves[0] when
+            // InnerCurves is empty.
+            Curve curve = fillets || this.InnerCurves == null || this.InnerCurves.Count == 0 ? this.OuterCurves[0].DuplicateCurve() : this.InnerCurves[0].DuplicateCurve();
             if (ip != IfcCardinalPointReference.DEFAULT)
                 curve.Transform(this.GetCardinalTransform(ip));
             return curve;
@@ -665,8 +668,8 @@ namespace ZenviNia.Structure.Props
         }
 
         /// <summary>
-        /// Transforms in place and leaves the plain geometry, the plain meshes and InnerCurves as
-        /// they were, so plain and filleted results no longer line up afterward. Breps and meshes
+        /// Transforms in place every brep, mesh and curve, so plain and filleted results stay
+        /// aligned afterward. Breps and meshes
         /// shared with another instance through the mesh/brep constructors are changed for both,
         /// and the cardinal offsets are not recomputed.
         /// </summary>
@@ -682,10 +685,25 @@ namespace ZenviNia.Structure.Props
                 ((GeometryBase)this.solidMesh).Transform(transform);
             if (this.surfaceMesh != null)
                 ((GeometryBase)this.surfaceMesh).Transform(transform);
+            if (this.plainSectionFace != null)
+                ((GeometryBase)this.plainSectionFace).Transform(transform);
+            if (this.plainSectionSolid != null)
+                ((GeometryBase)this.plainSectionSolid).Transform(transform);
+            if (this.plainSectionSurface != null)
+                ((GeometryBase)this.plainSectionSurface).Transform(transform);
+            if (this.plainSolidMesh != null)
+                ((GeometryBase)this.plainSolidMesh).Transform(transform);
+            if (this.plainSurfaceMesh != null)
+                ((GeometryBase)this.plainSurfaceMesh).Transform(transform);
             if (this.OuterCurves != null)
             {
                 for (int index = 0; index < this.OuterCurves.Count; ++index)
                     ((GeometryBase)this.OuterCurves[index]).Transform(transform);
+            }
+            if (this.InnerCurves != null)
+            {
+                for (int index = 0; index < this.InnerCurves.Count; ++index)
+                    ((GeometryBase)this.InnerCurves[index]).Transform(transform);
             }
             return true;
         }
