@@ -47,6 +47,8 @@ namespace ZenviNia.Tests
       end.computeAttributes();
       Assert.Equal(2 * 0.2 * 0.016 + 0.010 * (0.3 - 0.032), end.CrossSectionArea, 12);
       Assert.Equal(0.35, ((StructIProperties)start.extrapSect2d(end, 0.5)).Depth, 12);
+      var z = (StructZProperties)new StructZProperties("", 0.2, 0.1, 0.006, 0.01, 0.008, 0.004).extrapSect2d(new StructZProperties("", 0.3, 0.12, 0.006, 0.01, 0.008, 0.004), 0.5);
+      Near(new[] { 0.25, 0.11 }, z.Depth, z.Width);
     }
 
     /// <summary>Hollow rectangles ("RHS_d_b_t", "SHS d x tw x tf x b") and the hollow circle ("CHS d x t", also its own parser), in mm.</summary>
@@ -113,6 +115,9 @@ namespace ZenviNia.Tests
       // at a scale (metres to millimetres) the top flange's thickness is scaled with the rest
       var mm = (IfcAsymmetricIShapeProfileDef)new StructAsymmetricIProperties("", 0.45, 0.2, 0.3, 0.01, 0.014, 0.02).GetIFC(db, 1000);
       Near(new[] { 450, 14.0, 20 }, mm.OverallDepth, mm.TopFlangeThickness, mm.BottomFlangeThickness);
+      // a rounded rectangle read from its IFC profile keeps its rounding radius
+      var rounded = Assert.IsType<StructRectCircProperties>(StructBaseProperties.Parse("#1= IFCROUNDEDRECTANGLEPROFILEDEF(.AREA.,'RR',$,300.,100.,20.);"));
+      Near(new[] { 100, 300.0, 20 }, rounded.ShearCentreY, rounded.ShearCentreZ, rounded.Radius);
     }
 
     [Fact]

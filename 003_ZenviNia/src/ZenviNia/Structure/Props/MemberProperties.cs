@@ -34,11 +34,11 @@ namespace ZenviNia.Structure.Props
         }
         public override StructBaseProperties extrapSect2d(double scale)
         {
-            return new StructRectCircProperties("", ShearCentreY * scale, ShearCentreZ * scale);
+            return new StructRectCircProperties("", ShearCentreY * scale, ShearCentreZ * scale, Radius * scale);
         }
         public override StructBaseProperties scale(double scale)
         {
-            return new StructRectCircProperties("", ShearCentreY * scale, ShearCentreZ * scale);
+            return new StructRectCircProperties("", ShearCentreY * scale, ShearCentreZ * scale, Radius * scale);
         }
 
         protected override void genGeomXSectWorker(bool forceSecCentroid, double tol)
@@ -163,7 +163,7 @@ namespace ZenviNia.Structure.Props
         public override StructBaseProperties extrapSect2d(StructBaseProperties sect2, double scale)
         {
             StructZProperties rp = (StructZProperties)sect2;
-            double depth = ShearCentreY / rp.ShearCentreY * scale, width = ShearCentreZ / rp.ShearCentreZ * scale;
+            double depth = ShearCentreY + (rp.ShearCentreY - ShearCentreY) * scale, width = ShearCentreZ + (rp.ShearCentreZ - ShearCentreZ) * scale;
             return new StructZProperties("", depth, width, WebThickness, FlangeThickness, RootRadius, ToeRadius);
         }
         public override StructBaseProperties extrapSect2d(double scale)
@@ -208,15 +208,15 @@ namespace ZenviNia.Structure.Props
             // and once with straight chords between the same end points.
             if (RootRadius > 0 || ToeRadius > 0)
             {
-                double rootROffset = (halfz - ToeRadius * small);
-                double toeROffset = (half - ToeRadius * small);
-                double rootXOffset = (fx - RootRadius * small);
-                double filletXOffset = (bddg - RootRadius * small);
+                double rootROffset = (fx - RootRadius * small);
+                double toeROffset = (cx + RootRadius * small);
+                double rootXOffset = (thkz + ToeRadius * small);
+                double filletXOffset = (bflangetoeZ - ToeRadius * small);
                 PolyCurve pc = new PolyCurve();
                 pc.Append(new LineCurve(new Point3d(0, -dx, -half), new Point3d(0, -dx, cx)));
                 pc.Append(new ArcCurve(new Arc(new Point3d(0, -dx, cx), new Point3d(0, -rootROffset, toeROffset), new Point3d(0, -fx, bddg))));
-                pc.Append(new LineCurve(new Point3d(0, -fx, bddg), new Point3d(0, thkz, bddg)));
-                pc.Append(new ArcCurve(new Arc(new Point3d(0, thkz, bddg), new Point3d(0, -rootXOffset, filletXOffset), new Point3d(0, -halfz, bflangetoeZ))));
+                pc.Append(new LineCurve(new Point3d(0, -fx, bddg), new Point3d(0, -thkz, bddg)));
+                pc.Append(new ArcCurve(new Arc(new Point3d(0, -thkz, bddg), new Point3d(0, -rootXOffset, filletXOffset), new Point3d(0, -halfz, bflangetoeZ))));
                 pc.Append(new LineCurve(new Point3d(0, -halfz, bflangetoeZ), new Point3d(0, -halfz, half)));
                 pc.Append(new LineCurve(new Point3d(0, -halfz, half), new Point3d(0, dx, half)));
                 pc.Append(new LineCurve(new Point3d(0, dx, half), new Point3d(0, dx, -cx)));
@@ -235,8 +235,8 @@ namespace ZenviNia.Structure.Props
                 pc = new PolyCurve();
                 pc.Append(new LineCurve(new Point3d(0, -dx, -half), new Point3d(0, -dx, cx)));
                 pc.Append(new LineCurve(new Point3d(0, -dx, cx), new Point3d(0, -fx, bddg)));
-                pc.Append(new LineCurve(new Point3d(0, -fx, bddg), new Point3d(0, thkz, bddg)));
-                pc.Append(new LineCurve(new Point3d(0, thkz, bddg), new Point3d(0, -halfz, bflangetoeZ)));
+                pc.Append(new LineCurve(new Point3d(0, -fx, bddg), new Point3d(0, -thkz, bddg)));
+                pc.Append(new LineCurve(new Point3d(0, -thkz, bddg), new Point3d(0, -halfz, bflangetoeZ)));
                 pc.Append(new LineCurve(new Point3d(0, -halfz, bflangetoeZ), new Point3d(0, -halfz, half)));
                 pc.Append(new LineCurve(new Point3d(0, -halfz, half), new Point3d(0, dx, half)));
                 pc.Append(new LineCurve(new Point3d(0, dx, half), new Point3d(0, dx, -cx)));
