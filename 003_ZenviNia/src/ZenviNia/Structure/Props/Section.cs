@@ -11,9 +11,9 @@ namespace ZenviNia.Structure.Props
 		protected override void initFromFields(List<string> arrText)
 		{
 			// Only a first field whose text before the first marker is "ID" sets the identifier,
-			// and it is parsed from that same field.
+			// and it is parsed from the field that follows.
 			if (string.Compare(TextParsing.TruncateAtFirstMarker(arrText[0]), "ID", true) == 0)
-				Identifier = int.Parse(arrText[0]);
+				Identifier = int.Parse(arrText[1]);
 		}
 	}
 }
