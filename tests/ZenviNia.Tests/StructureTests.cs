@@ -72,6 +72,8 @@ namespace ZenviNia.Tests
         Assert.Equal(Math.PI * (Math.Pow(0.1143, 4) - Math.Pow(0.1023, 4)) / 64, chs.MomentOfInertiaZ, 12);
         Assert.Equal(Math.PI * Math.Pow(0.1083, 3) * 0.006 / 4, chs.TorsionalConstant, 12);
       }
+      // a bare diameter behind the "CHS" prefix or before the suffix is a solid circle of that diameter
+      Near(new[] { 0.1143, 0.1143 }, Parsed<StructCircProperties>("CHS114.3").Diameter, Parsed<StructCircProperties>("114.3CHS").Diameter);
     }
 
     /// <summary>Angle ("L a X b X t", and its own "L 90X90X8") and channel ("U d X b X t", and its own "C d x b x tw x tf"), in mm.</summary>

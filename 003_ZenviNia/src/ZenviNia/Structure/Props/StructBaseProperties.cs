@@ -283,10 +283,9 @@ namespace ZenviNia.Structure.Props
 					}
 				}
 				double result3;
-				// Substring(0, Length - 5) drops five characters from the end although the suffix
-				// is three long; a token shorter than five characters throws here instead of
-				// failing the test.
-				if (text.ToUpper().EndsWith("CHS") && double.TryParse(text.Substring(0, text.Length - 5).Trim(), out result3))
+				// Substring(0, Length - 3) drops the three-character suffix and parses what is
+				// left as the diameter.
+				if (text.ToUpper().EndsWith("CHS") && double.TryParse(text.Substring(0, text.Length - 3).Trim(), out result3))
 				{
 					return new StructCircProperties("", result3 * 0.001);
 				}
@@ -296,7 +295,7 @@ namespace ZenviNia.Structure.Props
 					return new StructCircProperties("", result4 * 0.001);
 				}
 				double result5;
-				if (text.ToUpper().StartsWith("CHS") && double.TryParse(text.Substring(5).Trim(), out result5))
+				if (text.ToUpper().StartsWith("CHS") && double.TryParse(text.Substring(3).Trim(), out result5))
 				{
 					return new StructCircProperties("", result5 * 0.001);
 				}
@@ -600,9 +599,9 @@ namespace ZenviNia.Structure.Props
 							return new StructCHSProperties("", result10 * 0.001, result11 * 0.001);
 						}
 					}
-					if (text.StartsWith("CHS", true, CultureInfo.CurrentCulture) && char.IsDigit(text[1]))
+					if (text.StartsWith("CHS", true, CultureInfo.CurrentCulture) && text.Length > 3 && char.IsDigit(text[3]))
 					{
-						array = text.Substring(1).Split("_".ToCharArray());
+						array = text.Substring(3).Split("_".ToCharArray());
 						double result10 = 0.0;
 						double result11 = 0.0;
 						if (array.Length > 1 && double.TryParse(array[0], NumberStyles.Any, valleBex.CurrentNumberFormat, out result10) && double.TryParse(array[1], NumberStyles.Any, valleBex.CurrentNumberFormat, out result11))
