@@ -49,6 +49,8 @@ namespace ZenviNia.Tests
       Assert.Equal(0.35, ((StructIProperties)start.extrapSect2d(end, 0.5)).Depth, 12);
       var z = (StructZProperties)new StructZProperties("", 0.2, 0.1, 0.006, 0.01, 0.008, 0.004).extrapSect2d(new StructZProperties("", 0.3, 0.12, 0.006, 0.01, 0.008, 0.004), 0.5);
       Near(new[] { 0.25, 0.11 }, z.Depth, z.Width);
+      var u = (StructChannelProperties)new StructChannelProperties("", 0.2, 0.075, 0.008, 0.011).extrapSect2d(new StructChannelProperties("", 0.3, 0.1, 0.008, 0.011), 0.5);
+      Near(new[] { 0.25, 0.0875 }, u.Depth, u.Width);
     }
 
     /// <summary>Hollow rectangles ("RHS_d_b_t", "SHS d x tw x tf x b") and the hollow circle ("CHS d x t", also its own parser), in mm.</summary>

@@ -13,6 +13,7 @@ namespace Rhino.Geometry
     public LineCurve(Line line) { m_line = line; m_dom = new Interval(0, line.Length); }
     public LineCurve(Point3d from, Point3d to) : this(new Line(from, to)) { }
     public LineCurve(Line line, double t0, double t1) { m_line = line; m_dom = new Interval(t0, t1); }
+    public Line Line => m_line;
     public override Interval Domain { get => m_dom; set => m_dom = value; }
     internal override List<Piece> GetPieces() => new List<Piece> { new Piece(m_line, m_dom) };
     public override bool IsValid => m_line.IsValid && m_dom.IsIncreasing;

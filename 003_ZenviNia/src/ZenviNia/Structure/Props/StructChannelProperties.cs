@@ -84,7 +84,7 @@ namespace ZenviNia.Structure.Props
         public override StructBaseProperties extrapSect2d(StructBaseProperties sect2, double scale)
         {
             StructChannelProperties IPE = (StructChannelProperties)sect2;
-            double depth = ShearCentreY / IPE.ShearCentreY * scale, width = ShearCentreZ / IPE.ShearCentreZ * scale;
+            double depth = ShearCentreY + (IPE.ShearCentreY - ShearCentreY) * scale, width = ShearCentreZ + (IPE.ShearCentreZ - ShearCentreZ) * scale;
             return new StructChannelProperties("", depth, width, WebThickness, FlangeThickness);
         }
         /// <summary>
@@ -227,8 +227,8 @@ namespace ZenviNia.Structure.Props
                 c2.Transform(trans);
                 double t1, t2;
                 Plane p;
-                // If no toe fillet points are found, only the bottom edge and the two closing
-                // edges below are added.
+                // If no toe fillet points are found, the toe, inner flange faces and web inner
+                // face are added with sharp corners.
                 if (Curve.GetFilletPoints(c1, c2, ToeFillet, c1.Domain.Min, c2.Domain.Min, out t1, out t2, out p))
                 {
                     Line l = new Line(p1, c1.PointAt(t1));
@@ -263,6 +263,22 @@ namespace ZenviNia.Structure.Props
                     Line l3 = new Line(l.To, l.From);
                     l3.Transform(trans);
                     pc.Append(l3);
+                }
+                else
+                {
+                    Line toeLine = new Line(p1, new Point3d(0, ShearCentreZ / 2, -ShearCentreY / 2 + FlangeThickness));
+                    Line face = ((LineCurve)c2).Line;
+                    Line webLine = new Line(new Point3d(0, -ShearCentreZ / 2 + WebThickness, -ShearCentreY / 2), new Point3d(0, -ShearCentreZ / 2 + WebThickness, ShearCentreY / 2));
+                    double ta, tb, tc, td;
+                    Rhino.Geometry.Intersect.Intersection.LineLine(toeLine, face, out ta, out tb);
+                    Rhino.Geometry.Intersect.Intersection.LineLine(webLine, face, out tc, out td);
+                    Point3d toeIn = toeLine.PointAt(ta), rootIn = webLine.PointAt(tc);
+                    Point3d toeTop = new Point3d(0, toeIn.Y, -toeIn.Z), rootTop = new Point3d(0, rootIn.Y, -rootIn.Z);
+                    pc.Append(new Line(p1, toeIn));
+                    pc.Append(new Line(toeIn, rootIn));
+                    pc.Append(new Line(rootIn, rootTop));
+                    pc.Append(new Line(rootTop, toeTop));
+                    pc.Append(new Line(toeTop, new Point3d(0, ShearCentreZ / 2, ShearCentreY / 2)));
                 }
                 RootFillet = relch2;
                 ToeFillet = relch;
