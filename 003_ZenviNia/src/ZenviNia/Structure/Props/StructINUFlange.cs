@@ -42,7 +42,7 @@ namespace ZenviNia.Structure.Props
     }
 
     /// <summary>
-    /// Interpolates only depth and width toward sect2. Web, flange, radii and DWeb are kept from
+    /// Interpolates depth, width and the flange shape toward sect2. Web, flange, radii and DWeb are kept from
     /// this section. At scale 0 the result matches this section, and at scale 1 it takes sect2's
     /// depth and width.
     /// </summary>
@@ -52,19 +52,23 @@ namespace ZenviNia.Structure.Props
 		  StructIProperties section2 = (StructIProperties)sect2;
 		  double d = ShearCentreY +  (section2.ShearCentreY - ShearCentreY) * scale;
 		  double b = ShearCentreZ + (section2.ShearCentreZ - ShearCentreZ) * scale;
-      // The arc points are not passed on, so the new section keeps them at zero. XFlangeLoc is
-      // recalculated as a quarter of the flange outstand, e.g. b=200, tw=10 gives 47.5.
-      return new StructINUFlange(d, b, webThickness, flangeThickness, RootRadiusValue, Radius2, DWeb, (b - webThickness) / 4);
+      // The arc points and XFlangeLoc are interpolated toward sect2's when it is also a
+      // sloped-flange section, and are otherwise kept from this section.
+      StructINUFlange s2 = sect2 as StructINUFlange ?? this;
+      StructINUFlange r = new StructINUFlange(d, b, webThickness, flangeThickness, RootRadiusValue, Radius2, DWeb, XFlangeLoc + (s2.XFlangeLoc - XFlangeLoc) * scale);
+      r.Arc1Y = Arc1Y + (s2.Arc1Y - Arc1Y) * scale; r.Arc1Z = Arc1Z + (s2.Arc1Z - Arc1Z) * scale; r.Arc2Y = Arc2Y + (s2.Arc2Y - Arc2Y) * scale; r.Arc2Z = Arc2Z + (s2.Arc2Z - Arc2Z) * scale;
+      r.Arc3Y = Arc3Y + (s2.Arc3Y - Arc3Y) * scale; r.Arc3Z = Arc3Z + (s2.Arc3Z - Arc3Z) * scale; r.Arc4Y = Arc4Y + (s2.Arc4Y - Arc4Y) * scale; r.Arc4Z = Arc4Z + (s2.Arc4Z - Arc4Z) * scale;
+      return r;
     }
     /// <summary>
     /// Only depth and width are scaled; thicknesses and radii stay the same.
     /// </summary>
     public override StructBaseProperties extrapSect2d(double scale) { return new StructINUFlange(ShearCentreY * scale, ShearCentreZ * scale, webThickness, flangeThickness, RootRadiusValue, Radius2, DWeb, (ShearCentreZ * scale - webThickness)/4); }
     /// <summary>
-    /// Scales every dimension uniformly. The arc points are not passed on, so they stay at zero in
-    /// the result.
+    /// Scales every dimension uniformly, the arc points included.
     /// </summary>
-    public override StructBaseProperties scale(double scale) { return new StructINUFlange(ShearCentreY * scale, ShearCentreZ * scale, webThickness * scale, flangeThickness * scale, RootRadiusValue * scale, Radius2 * scale, DWeb * scale, XFlangeLoc * scale); }
+    public override StructBaseProperties scale(double scale) { StructINUFlange r = new StructINUFlange(ShearCentreY * scale, ShearCentreZ * scale, webThickness * scale, flangeThickness * scale, RootRadiusValue * scale, Radius2 * scale, DWeb * scale, XFlangeLoc * scale);
+      r.Arc1Y = Arc1Y * scale; r.Arc1Z = Arc1Z * scale; r.Arc2Y = Arc2Y * scale; r.Arc2Z = Arc2Z * scale; r.Arc3Y = Arc3Y * scale; r.Arc3Z = Arc3Z * scale; r.Arc4Y = Arc4Y * scale; r.Arc4Z = Arc4Z * scale; return r; }
 
     /// <summary>
     /// Traces one closed loop, starting up the right web face and going counter-clockwise through
