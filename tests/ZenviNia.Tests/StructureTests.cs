@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Xunit;
 using ZenviNia.Ifc;
 using ZenviNia.Structure;
@@ -122,6 +123,10 @@ namespace ZenviNia.Tests
       // a rounded rectangle read from its IFC profile keeps its rounding radius
       var rounded = Assert.IsType<StructRectCircProperties>(StructBaseProperties.Parse("#1= IFCROUNDEDRECTANGLEPROFILEDEF(.AREA.,'RR',$,300.,100.,20.);"));
       Near(new[] { 100, 300.0, 20 }, rounded.ShearCentreY, rounded.ShearCentreZ, rounded.Radius);
+      // a plate of a composite section is placed at its scaled midpoint, like its scaled size
+      var plates = (IfcCompositeProfileDef)new StructGeoComposite("TFX(0.1,0,0.3,0,0.01)", 1).GetIFC(db, 1000);
+      var plate = (IfcRectangleProfileDef)plates.Profiles.First();
+      Near(new[] { 10, 200.0, 200, 0 }, plate.XDim, plate.YDim, plate.Position.mLocation.X, plate.Position.mLocation.Y);
     }
 
     [Fact]

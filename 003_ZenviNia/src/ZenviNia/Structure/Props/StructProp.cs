@@ -16,7 +16,7 @@ namespace ZenviNia.Structure.Props
     {
         private Polyline mPerimeter;
         public Polyline Perimeter { get { return mPerimeter; } set { mPerimeter = value; } }
-        internal StructGeoPerim(StructGeoPerim a) : base(a) { mPerimeter = new Polyline(a.mPerimeter); }
+        internal StructGeoPerim(StructGeoPerim a) : base(a) { mPerimeter = a.mPerimeter == null ? null : new Polyline(a.mPerimeter); }
         internal StructGeoPerim(Polyline a, double scale) { mPerimeter = new Polyline(a); }
         internal StructGeoPerim(List<Polyline> polys, double scale, double factor)
         {
@@ -106,7 +106,7 @@ namespace ZenviNia.Structure.Props
                 double x = 0, y = 0;
                 // A point that fails to parse gives no profile, and neither does any exception in
                 // this block.
-                if (!double.TryParse(arr[0].Trim(), out x) || !double.TryParse(arr[1].Trim(), out y))
+                if (!double.TryParse(arr[0].Trim(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out x) || !double.TryParse(arr[1].Trim(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out y))
                     return null;
                 line.Add(x, y, 0);
                 for (int i = 3; i < verts.Length; i++)
@@ -120,7 +120,7 @@ namespace ZenviNia.Structure.Props
                         line = new Polyline();
                     }
                     arr = str.Substring(2, str.Length - 3).Split(splitter);
-                    if (!double.TryParse(arr[0].Trim(), out x) || !double.TryParse(arr[1].Trim(), out y))
+                    if (!double.TryParse(arr[0].Trim(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out x) || !double.TryParse(arr[1].Trim(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out y))
                         return null;
                     line.Add(x, y, 0);
                 }
@@ -164,9 +164,9 @@ internal class StructGeoPolyline : ZenviNia.Structure.Props.StructGeomProperties
     internal StructGeoPolyline(string denom, double scaleFactor) : base(denom, scaleFactor) { }
     internal StructGeoPolyline(Polyline poly, double scale)
     {
-        mName = "LX1.0";
+        mName = "LX";
         // The name holds the scale, then one "S<Y>X<Z>" token per point, read in the YZ plane.
-        mName += scale.ToString(ZenviNia.valleBex.CurrentNumberFormat) + "S" + poly[0].Y.ToString(ZenviNia.valleBex.CurrentNumberFormat) + "X" + poly[0].Z.ToString(ZenviNia.valleBex.CurrentNumberFormat);
+        mName += scale.ToString(ZenviNia.valleBex.CurrentNumberFormat) + "XS" + poly[0].Y.ToString(ZenviNia.valleBex.CurrentNumberFormat) + "X" + poly[0].Z.ToString(ZenviNia.valleBex.CurrentNumberFormat);
         for (int j = 1; j < poly.Count; j++)
         {
             // A point within 0.0005 of the previous one is left out, so repeated points do not
@@ -319,7 +319,7 @@ internal class StructGeoComposite : ZenviNia.Structure.Props.StructGeomPropertie
             IfcRectangleProfileDef rd = new IfcRectangleProfileDef(db, "", Width * lfactor, ln.Length * lfactor);
             Point3d pt1 = (ln.From + ln.To) / 2;
             lins.Add(rd.StepId);
-            IfcCartesianPoint pt = new IfcCartesianPoint(db, pt1.X, pt1.Y);
+            IfcCartesianPoint pt = new IfcCartesianPoint(db, pt1.X * lfactor, pt1.Y * lfactor);
             lins.Add(pt.StepId);
             IfcAxis2Placement2D plac = new IfcAxis2Placement2D(pt);
             lins.Add(plac.StepId);
