@@ -58,9 +58,9 @@ namespace ZenviNia.Structure.Props
 			if (string.Compare(TextParsing.TruncateAtFirstMarker(a[0]), "MASS", true) != 0)
 				return null;
 			int axis = 0;
-			// The axis is read from field 4 only when field 3 is not "AXIS"; otherwise it stays
-			// zero.
-			if (string.Compare(a[3], "AXIS", true) != 0)
+			// In a record longer than 11 fields, the axis is read from field 4 only when field 3 is
+			// not "AXIS"; otherwise it stays zero.
+			if (a.Count != 11 && string.Compare(a[3], "AXIS", true) != 0)
 				axis = int.Parse(a[4]);
 			// An 11-field record holds the mass and six inertia values in fields 4 to 10; a longer
 			// one shifts them to 5 to 11.
