@@ -54,9 +54,9 @@ namespace ZenviNia.Structure.Props
                 }
                 return definitionText;
             }
-            // Assigning a definition always forces a fresh parse: the explicit flag and the
-            // initialised flag are both reset.
-            set { mIsExplicit = false; isInitialised = false; definitionText = value; }
+            // Assigning a definition always forces a fresh parse: the explicit flag, the
+            // initialised flag and the parsed base properties are all reset.
+            set { mIsExplicit = false; isInitialised = false; baseProperties = null; definitionText = value; }
         }
         public IfcCardinalPointReference CardinalPoint
         {
@@ -285,9 +285,9 @@ namespace ZenviNia.Structure.Props
 
         internal double GetDepth()
         {
-            // The value is cached once positive. A zero or negative depth is recomputed on every
-            // call.
-            if(this.mdDepth > 0)
+            // The value is cached once positive while the section stays initialised. A zero or
+            // negative depth, or one from before the section was reset, is recomputed.
+            if(this.mdDepth > 0 && this.isInitialised)
                 return this.mdDepth;
             if(!this.isInitialised)
                 this.initSection(true);
@@ -299,7 +299,7 @@ namespace ZenviNia.Structure.Props
         internal double GetWidth()
         {
             // The value is cached once positive, in the same way as depth.
-            if(this.mW > 0)
+            if(this.mW > 0 && this.isInitialised)
                 return this.mW;
             if(!this.isInitialised)
                 this.initSection(true);
