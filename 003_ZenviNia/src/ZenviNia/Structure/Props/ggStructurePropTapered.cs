@@ -348,7 +348,7 @@ namespace ZenviNia.Structure.Props
             vertices.Add(new Point3d(0, -ShearCentreZ, flangeThickness));
             vertices.Add(new Point3d(0, -WebThickBottom, flangeThickness));
             vertices.Add(new Point3d(0, -WebThickTop, ShearCentreY));
-            Generic.List<int> faces = new Generic.List<int>(new int[] { 0, 1, 4, 5, 4, 1, 2, 3 });
+            Generic.List<int> faces = new Generic.List<int>(new int[] { 0, 1, 2, 5, 5, 2, 3, 4 });
             // Edges cover points 0 to 5 and the last pair closes to 0, so point 6 stays unused.
             Generic.List<int> edges = new Generic.List<int>(new int[] { 0,1, 1,2, 2,3, 3,4, 4,5, 5,0 });
             fullMesh = GeomXsect.BuildStructMesh(new StructBaseProperties.StructSectMesh(vertices, faces, edges), 1);
