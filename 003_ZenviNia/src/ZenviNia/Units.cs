@@ -8,7 +8,7 @@ namespace ZenviNia
     /// </summary>
     public class Units
     {
-        public enum Force { N, kN, MN, lbf, kip};
+        public enum Force { N, kN, MN, lbf, kip, user};
         public enum Length { m, cm, mm, ft, inch };
         public enum Area { m2, mm2, ft2, inch2, yd2 };
         public enum Volume { m3, cm3, mm3, yd3, ft3, inch3, litre, USgallon };
@@ -154,7 +154,7 @@ namespace ZenviNia
         /// <summary>
         /// A name with no match is written into the last slot of forceU and ForceFactors, together
         /// with its magnitude, and this is shared static state. Matching uses GetUpperBound, so
-        /// that slot is never compared, and the method then returns kN, not the stored slot.
+        /// that slot is never compared, and the method then returns user, which maps to the stored slot.
         /// </summary>
         internal static Force ParseForceUnit(string strUnit, double magnitude)
         {
@@ -164,7 +164,7 @@ namespace ZenviNia
                     return (Force)ind;
             forceU[ind] = strUnit;
             ForceFactors[ind] = magnitude;
-            return Force.kN;
+            return Force.user;
         }
 
         internal static Stress ParseStressUnit(string strUnit, double magnitude)
