@@ -162,7 +162,15 @@ namespace ZenviNia {
           double numer = 0;
           double denom = 0;
 
-          if (double.TryParse(bit.Substring(0, index).Trim(), out numer))
+          string numerText = bit.Substring(0, index).Trim();
+          int space = numerText.LastIndexOf(' ');
+          if (space > 0) {
+            double whole = 0;
+            if (double.TryParse(numerText.Substring(0, space).Trim(), out whole))
+              inches += whole;
+            numerText = numerText.Substring(space + 1).Trim();
+          }
+          if (double.TryParse(numerText, out numer))
             if (double.TryParse(bit.Substring(index + 1).Trim(), out denom))
               inches += numer / denom;
         }
@@ -229,6 +237,7 @@ namespace ZenviNia {
             if (text[c] != '\t')
               break;
           }
+          c--;
         } else
           sofarToken += text[c];
       }
@@ -462,8 +471,11 @@ namespace ZenviNia {
           foreach (FieldInfo field in fields) {
             XmlNodeList n = doc.GetElementsByTagName(field.Name);
             if (n != null) {
-              // On this early return the thread culture stays en-US.
-              if (n.Count == 0) return false;
+              // On this early return the thread culture is restored first.
+              if (n.Count == 0) {
+                System.Threading.Thread.CurrentThread.CurrentCulture = ci;
+                return false;
+              }
               try {
                 string value = n[0].InnerText;
                 if (string.Compare(field.FieldType.Name, "string", true) == 0)
