@@ -53,7 +53,8 @@ namespace gardaRia
         private void subdivideFace(Brep face, double maxSidel)
         {
             BrepFace surface = face.Faces[0];
-            // NonPlanarFace is only ever assigned here. A planar face leaves the field as it was.
+            // NonPlanarFace is only ever assigned here. A planar face clears the field.
+            NonPlanarFace = null;
             if (surface != null)
                 if (!surface.IsPlanar())
                     NonPlanarFace = surface;
@@ -149,7 +150,8 @@ namespace gardaRia
                 p1 = new Point3d[0];
                 p2 = new Point3d[0];
                 p3 = new Point3d[0];
-                edge0.DivideByCount(numSeg, false, out p1);
+                if (numSeg > 0)
+                    edge0.DivideByCount(numSeg, false, out p1);
                 int n1 = p1.GetUpperBound(0) + 1;
                 bottomEdge.Add(v1);
                 for (int i = 0; i < n1; i++)
@@ -157,15 +159,19 @@ namespace gardaRia
                 bottomEdge.Add(v2);
 
                 numSeg = (int)(side3 / TargetEdgeLength + 0.5);
-                edge2.DivideByCount(numSeg, false, out p3);
+                if (numSeg > 0)
+                    edge2.DivideByCount(numSeg, false, out p3);
                 int n3 = p3.GetUpperBound(0) + 1;
+                leftEdge.Add(v2);
                 for (int i = 0; i < n3; i++)
                     leftEdge.Add(AddOrFindVertex(p3[i]));
+                leftEdge.Add(v3);
 
                 // The count on edge1 is capped at the interior points of the other two edges
                 // combined. This keeps the fill able to close the patch.
                 numSeg = Math.Min((int)(side2 / TargetEdgeLength + 0.5), n1 + n3);
-                edge1.DivideByCount(numSeg, false, out p2);
+                if (numSeg > 0)
+                    edge1.DivideByCount(numSeg, false, out p2);
                 int n2 = p2.GetUpperBound(0) + 1;
                 // rightEdge starts at v1 like bottomEdge, so both sides leave the shared corner.
                 rightEdge.Add(v1);
@@ -284,7 +290,8 @@ namespace gardaRia
                 p2 = new Point3d[0];
                 p3 = new Point3d[0];
                 p4 = new Point3d[0];
-                edge0.DivideByCount(numSeg, false, out p1);
+                if (numSeg > 0)
+                    edge0.DivideByCount(numSeg, false, out p1);
                 int n1 = p1.GetUpperBound(0) + 1;
                 bottomEdge.Add(v1);
                 for (int i = 0; i < n1; i++)
@@ -292,7 +299,8 @@ namespace gardaRia
                 bottomEdge.Add(v2);
 
                 numSeg = (int)(side2 / TargetEdgeLength + 0.5);
-                edge1.DivideByCount(numSeg, false, out p2);
+                if (numSeg > 0)
+                    edge1.DivideByCount(numSeg, false, out p2);
                 int n2 = p2.GetUpperBound(0) + 1;
                 // Each side list begins at the corner where the previous side ends, so the four
                 // lists run round the loop in one direction.
@@ -302,16 +310,18 @@ namespace gardaRia
                 rightEdge.Add(v3);
 
                 numSeg = (int)(side3 / TargetEdgeLength + 0.5);
-                edge2.DivideByCount(numSeg, false, out p3);
-                int n3 = p3.GetUpperBound(0);
+                if (numSeg > 0)
+                    edge2.DivideByCount(numSeg, false, out p3);
+                int n3 = p3.GetUpperBound(0) + 1;
                 topEdge.Add(v3);
                 for (int i = 0; i < n3; i++)
                     topEdge.Add(AddOrFindVertex(p3[i]));
                 topEdge.Add(v4);
 
                 numSeg = (int)(side4 / TargetEdgeLength + 0.5);
-                edge3.DivideByCount(numSeg, false, out p4);
-                int n4 = p4.GetUpperBound(0);
+                if (numSeg > 0)
+                    edge3.DivideByCount(numSeg, false, out p4);
+                int n4 = p4.GetUpperBound(0) + 1;
                 leftEdge.Add(v4);
                 for (int i = 0; i < n4; i++)
                     leftEdge.Add(AddOrFindVertex(p4[i]));
@@ -347,6 +357,8 @@ namespace gardaRia
                 Point3d[] dummy2 = new Point3d[0];
 
                 Intersection.BrepPlane(NonPlanarFace.DuplicateFace(false), plane, IntersectionTolerance, out dummy1, out dummy2);
+                if (dummy1 == null || dummy1.Length == 0)
+                    break;
 
                 // Only the first intersection curve is used. It is trimmed between the parameters
                 // closest to p1 and p2.
