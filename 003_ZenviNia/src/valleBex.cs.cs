@@ -23,8 +23,8 @@ internal static class TextParsing
         int start = text.IndexOf("--");
         if (start >= 0)
         {
-            int end = text.IndexOf("-");
-            string number = (end < 0 ? text.Substring(start + 1) : text.Substring(start + 1, end - start - 1));
+            int end = text.IndexOf("-", start + 2);
+            string number = (end < 0 ? text.Substring(start + 2) : text.Substring(start + 2, end - start - 2));
             if (!int.TryParse(number, out index))
                 index = 1;
             return text.Substring(0, start);
@@ -374,7 +374,7 @@ internal static class TextParsing
     internal static List<string> ReadClipboardLines()
     {
         IDataObject dataObject = Clipboard.GetDataObject();
-        return SplitLines(dataObject.GetData(DataFormats.Text).ToString());
+        return SplitLines(Convert.ToString(dataObject?.GetData(DataFormats.Text)));
     }
     /// <summary>
     /// Carriage returns are dropped before splitting. The split also breaks at parentheses, braces,
@@ -483,6 +483,8 @@ internal static class TextParsing
                 letters += c.ToString();
             }
             str += letters;
+            if (text[i - 1] != '{')
+                break;
 
             string identifier = "";
             while (i < text.Length)
@@ -525,6 +527,11 @@ internal static class TextParsing
                 if ('{' == c)
                     break;
                 letters += c.ToString();
+            }
+            if (text[i - 1] != '{')
+            {
+                str += letters;
+                break;
             }
 
             string identifier = "";
@@ -710,6 +717,8 @@ internal static class TextParsing
     {
         List<Tuple<double, double, double>> list = new List<Tuple<double, double, double>>();
         if (text == "NO COEFFS")
+            return list;
+        if (text.Trim().Length == 0)
             return list;
         string value = "";
         int n = text.Length;

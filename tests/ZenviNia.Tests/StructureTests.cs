@@ -148,6 +148,10 @@ namespace ZenviNia.Tests
       Assert.Equal("Structural steel", s355.Description);
       Near(new[] { 2.1e11, 0.3, 2.1e11 / 2.6, 7850, 1.2e-5, 3.55e8, 0.02 }, s355.YoungsModulus, s355.ν, s355.ShearModulus, s355.ρ, s355.α, s355.Yield, s355.DampingRatio);
       Assert.Null(StructMaterialElasticIso.Parse("SECTION 7 a b 1 2 3 4 5 6 7 8 9 10"));
+      // A material name carries its index after "--".
+      int index = 0;
+      Assert.Equal("S355", TextParsing.ParseNameAndIndex("S355--2", ref index));
+      Assert.Equal(2, index);
     }
 
     [Fact]
