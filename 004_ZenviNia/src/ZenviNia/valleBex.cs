@@ -261,9 +261,20 @@ namespace ZenviNia
 				{
 					double result4 = 0.0;
 					double result5 = 0.0;
+					string text3 = text2.Substring(0, num3).Trim();
+					int num4 = text3.LastIndexOf(' ');
+					if (num4 > 0)
+					{
+						double result6 = 0.0;
+						if (double.TryParse(text3.Substring(0, num4).Trim(), out result6))
+						{
+							result3 += result6;
+						}
+						text3 = text3.Substring(num4 + 1).Trim();
+					}
 					// A zero denominator gives infinity here, because double division does not
 					// throw.
-					if (double.TryParse(text2.Substring(0, num3).Trim(), out result4) && double.TryParse(text2.Substring(num3 + 1).Trim(), out result5))
+					if (double.TryParse(text3, out result4) && double.TryParse(text2.Substring(num3 + 1).Trim(), out result5))
 					{
 						result3 += result4 / result5;
 					}
@@ -284,10 +295,10 @@ namespace ZenviNia
 			double result = 0.0;
 			double parsed;
 			int num = 0;
-			string text = ". Ee-";
-			// Skips to the first '.', space, 'E', 'e' or '-'. With none of these present, the
-			// index runs past the end and throws.
-			while (!text.Contains(str[num].ToString()))
+			string text = "0123456789.-";
+			// Skips to the first digit, '.' or '-'. With none of these present, the start is the
+			// end of the string and 0 is returned.
+			while (num < str.Length && !text.Contains(str[num].ToString()))
 			{
 				num++;
 			}
@@ -362,6 +373,7 @@ namespace ZenviNia
 					while (++i < text.Length && text[i] == '\t')
 					{
 					}
+					i--;
 				}
 				else
 				{
