@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Threading.Tasks;
 using Rhino;
 using Rhino.DocObjects;
 using Rhino.Geometry;
@@ -67,7 +68,9 @@ namespace ZenviNia.Tests
       RhinoObject On(Layer l) => doc.Objects.Find(doc.Objects.AddPoint(Point3d.Origin, new ObjectAttributes { LayerIndex = l.LayerIndex }));
       Assert.True(Fen.CommonParent(On(a1), On(parent)));
       Assert.True(Fen.CommonParent(On(b), On(a)));
-      Assert.False(Fen.CommonParent(On(a1), On(b)));
+      // b is a leaf layer: its parent is searched too, and A1 lies under it.
+      Assert.True(Fen.CommonParent(On(a1), On(b)));
+      Assert.False(Fen.CommonParent(On(a1), On(AddLayer(doc, "Other", null))));
     }
 
     [Fact]
@@ -111,6 +114,71 @@ namespace ZenviNia.Tests
     }
 
     [Fact]
+    public void CurveUtilities_ApproximateCurve_TakesAClosedRoundOutlineAsOneCircle_AHalfRoundNot()
+    {
+      // 24 segments of radius 10 stray 0.086 from the circle at their midpoints: within 0.1.
+      var round = new Polyline(Enumerable.Range(0, 25).Select(i => new Point3d(10 * Math.Cos(i * Math.PI / 12), 10 * Math.Sin(i * Math.PI / 12), 0)));
+      PolyCurve circle = CurveUtilities.ApproximateCurve(round, Math.PI / 6, 0.1, 6);
+      Assert.Equal(1, circle.SegmentCount);
+      Assert.True(circle.SegmentCurve(0).TryGetCircle(out Circle c, 1e-6));
+      Assert.Equal(10, c.Radius, 6);
+      // Its vertices lie on a circle too, but the straight side runs through the centre.
+      var halfRound = new Polyline(round.Take(13)) { round[0] };
+      Assert.NotEqual(1, CurveUtilities.ApproximateCurve(halfRound, Math.PI / 6, 0.1, 6).SegmentCount);
+    }
+
+    [Fact]
+    public void CurveUtilities_IntersectPolylineWithPlane_ReportsAVertexOnThePlaneOnce()
+    {
+      var poly = new Polyline(new[] { new Point3d(0, 0, -1), new Point3d(0, 0, 0), new Point3d(0, 0, 1) });
+      Assert.Single(CurveUtilities.IntersectPolylineWithPlane(poly, Plane.WorldXY, 0.001));
+      // a segment lying in the plane reports nothing, so the vertex where the polyline leaves it is reported
+      poly = new Polyline(new[] { new Point3d(0, 0, -1), new Point3d(0, 0, 0), new Point3d(1, 0, 0), new Point3d(1, 0, 1) });
+      Assert.Equal(new[] { new Point3d(0, 0, 0), new Point3d(1, 0, 0) }, CurveUtilities.IntersectPolylineWithPlane(poly, Plane.WorldXY, 0.001));
+    }
+
+    [Fact]
+    public void CurveUtilities_SimplifyPolyline_StraightChainKeepsItsStart()
+    {
+      var points = new[] { new Point3d(0, 0, 0), new Point3d(5, 0, 0), new Point3d(10, 0, 0), new Point3d(15, 0, 0) };
+      Assert.Equal(new[] { new Point3d(0, 0, 0), new Point3d(15, 0, 0) }, CurveUtilities.SimplifyPolyline(points, 0.01));
+    }
+
+    [Fact]
+    public void CurveUtilities_GetOrientedPlane_FollowsTheWinding()
+    {
+      var corners = new[] { new Point3d(0, 0, 0), new Point3d(4, 0, 0), new Point3d(4, 1, 0), new Point3d(0, 1, 0) };
+      foreach (bool reversed in new[] { false, true })
+      {
+        var polyCurve = new PolyCurve();
+        for (int i = 0; i < 4; i++)
+          polyCurve.Append(reversed ? new Line(corners[(4 - i) % 4], corners[3 - i]) : new Line(corners[i], corners[(i + 1) % 4]));
+        Assert.Equal(reversed ? -1 : 1, Math.Sign(CurveUtilities.GetOrientedPlane(polyCurve, 0.001, 0.01).ZAxis.Z));
+      }
+    }
+
+    [Fact]
+    public void CurveUtilities_BuildPlanarCurve_SegmentsUnderTheMinimumLength_GiveNoCurve()
+    {
+      Curve L(double x0, double y0, double x1, double y1) => new LineCurve(new Point3d(x0, y0, 0), new Point3d(x1, y1, 0));
+      // only the last segment is longer than the minimum length 0.5
+      Assert.Null(CurveUtilities.FilletBuilder.BuildPlanarCurve(new List<Curve> { L(0, 0, 0.1, 0), L(0.1, 0, 0.1, 0.1), L(0.1, 0.1, 5, 5) }, 0, 0, 0.001, 0.5, 0.01));
+      // no segment is longer than it
+      Assert.Null(CurveUtilities.FilletBuilder.BuildPlanarCurve(new List<Curve> { L(0, 0, 0.1, 0), L(0.1, 0, 0.1, 0.1), L(0.1, 0.1, 0, 0) }, 0, 0, 0.001, 0.5, 0.01));
+    }
+
+    [Fact]
+    public void CurveUtilities_ChainLinesToCurves_GrowsBothWaysAlongShortEdges()
+    {
+      // unit edges along x from 0 to 21 and one edge ten long, far off: each step is then 0.31 of the tolerance
+      var edges = Enumerable.Range(0, 21).Select(i => new Line(i, 0, 0, i + 1, 0, 0)).ToList();
+      edges.Add(new Line(10, 50, 0, 20, 50, 0));
+      Curve curve = Assert.Single(CurveUtilities.ChainLinesToCurves(edges, null, 1 / 0.31));
+      Assert.Equal(new Point3d(0, 0, 0), curve.PointAtStart);
+      Assert.Equal(new Point3d(20, 0, 0), curve.PointAtEnd);
+    }
+
+    [Fact]
     public void NodeOctree_MergesCoincidentPoints_KeepsDistinctOnes()
     {
       var tree = new NodeOctree(0.01);
@@ -126,9 +194,22 @@ namespace ZenviNia.Tests
       Assert.Equal(49, tree.FindPoint(new Point3d(273, -117, 39)).Item);
       Assert.Equal(50, tree.FindPoint(new Point3d(280, -120, 40)).Item);
       Assert.Equal(new Point3d(0, 0, 500), tree.FindAllWithin(400, 600).Single().vertex.Location);
+      tree.AddPoints(new[] { new Point3d(-5, -5, -5) });
+      Assert.Equal(51, tree.FindPoint(new Point3d(-5, -5, -5)).Item);
       TreeNode<int, PointLocation> node = tree.FindPoint(new Point3d(1, 0, 0));
       tree.RemoveNode(node);
       Assert.Null(tree.FindPoint(new Point3d(1, 0, 0)));
+      // A flat root that has split grows in Z to take a point above it.
+      var flat = new NodeOctree(0.01, new BoundingBox(new Point3d(0, 0, 0), new Point3d(10, 10, 0)));
+      for (int i = 0; i < 21; i++)
+        flat.AddPoint(i, new Point3d(i * 0.4, i * 0.45, 0));
+      Assert.True(Task.Run(() => flat.AddPoint(99, new Point3d(5, 5, 3))).Wait(5000));
+      Assert.Equal(99, flat.FindPoint(new Point3d(5, 5, 3)).Item);
+      // A height range that starts just below a child's top still finds the node there.
+      var box = new NodeOctree(0.01, new BoundingBox(new Point3d(0, 0, 0), new Point3d(10, 10, 10)));
+      for (int i = 0; i < 21; i++)
+        box.AddPoint(i, new Point3d(i * 0.45, i * 0.45, i == 20 ? 4.998 : 1));
+      Assert.Equal(20, box.FindAllWithin(4.995, 6).Single().Item);
     }
   }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Xunit;
 using ZenviNia.Ifc;
 using ZenviNia.Structure;
@@ -47,6 +48,10 @@ namespace ZenviNia.Tests
       end.computeAttributes();
       Assert.Equal(2 * 0.2 * 0.016 + 0.010 * (0.3 - 0.032), end.CrossSectionArea, 12);
       Assert.Equal(0.35, ((StructIProperties)start.extrapSect2d(end, 0.5)).Depth, 12);
+      var z = (StructZProperties)new StructZProperties("", 0.2, 0.1, 0.006, 0.01, 0.008, 0.004).extrapSect2d(new StructZProperties("", 0.3, 0.12, 0.006, 0.01, 0.008, 0.004), 0.5);
+      Near(new[] { 0.25, 0.11 }, z.Depth, z.Width);
+      var u = (StructChannelProperties)new StructChannelProperties("", 0.2, 0.075, 0.008, 0.011).extrapSect2d(new StructChannelProperties("", 0.3, 0.1, 0.008, 0.011), 0.5);
+      Near(new[] { 0.25, 0.0875 }, u.Depth, u.Width);
     }
 
     /// <summary>Hollow rectangles ("RHS_d_b_t", "SHS d x tw x tf x b") and the hollow circle ("CHS d x t", also its own parser), in mm.</summary>
@@ -70,6 +75,8 @@ namespace ZenviNia.Tests
         Assert.Equal(Math.PI * (Math.Pow(0.1143, 4) - Math.Pow(0.1023, 4)) / 64, chs.MomentOfInertiaZ, 12);
         Assert.Equal(Math.PI * Math.Pow(0.1083, 3) * 0.006 / 4, chs.TorsionalConstant, 12);
       }
+      // a bare diameter behind the "CHS" prefix or before the suffix is a solid circle of that diameter
+      Near(new[] { 0.1143, 0.1143 }, Parsed<StructCircProperties>("CHS114.3").Diameter, Parsed<StructCircProperties>("114.3CHS").Diameter);
     }
 
     /// <summary>Angle ("L a X b X t", and its own "L 90X90X8") and channel ("U d X b X t", and its own "C d x b x tw x tf"), in mm.</summary>
@@ -113,6 +120,13 @@ namespace ZenviNia.Tests
       // at a scale (metres to millimetres) the top flange's thickness is scaled with the rest
       var mm = (IfcAsymmetricIShapeProfileDef)new StructAsymmetricIProperties("", 0.45, 0.2, 0.3, 0.01, 0.014, 0.02).GetIFC(db, 1000);
       Near(new[] { 450, 14.0, 20 }, mm.OverallDepth, mm.TopFlangeThickness, mm.BottomFlangeThickness);
+      // a rounded rectangle read from its IFC profile keeps its rounding radius
+      var rounded = Assert.IsType<StructRectCircProperties>(StructBaseProperties.Parse("#1= IFCROUNDEDRECTANGLEPROFILEDEF(.AREA.,'RR',$,300.,100.,20.);"));
+      Near(new[] { 100, 300.0, 20 }, rounded.ShearCentreY, rounded.ShearCentreZ, rounded.Radius);
+      // a plate of a composite section is placed at its scaled midpoint, like its scaled size
+      var plates = (IfcCompositeProfileDef)new StructGeoComposite("TFX(0.1,0,0.3,0,0.01)", 1).GetIFC(db, 1000);
+      var plate = (IfcRectangleProfileDef)plates.Profiles.First();
+      Near(new[] { 10, 200.0, 200, 0 }, plate.XDim, plate.YDim, plate.Position.mLocation.X, plate.Position.mLocation.Y);
     }
 
     [Fact]
@@ -134,6 +148,10 @@ namespace ZenviNia.Tests
       Assert.Equal("Structural steel", s355.Description);
       Near(new[] { 2.1e11, 0.3, 2.1e11 / 2.6, 7850, 1.2e-5, 3.55e8, 0.02 }, s355.YoungsModulus, s355.ν, s355.ShearModulus, s355.ρ, s355.α, s355.Yield, s355.DampingRatio);
       Assert.Null(StructMaterialElasticIso.Parse("SECTION 7 a b 1 2 3 4 5 6 7 8 9 10"));
+      // A material name carries its index after "--".
+      int index = 0;
+      Assert.Equal("S355", TextParsing.ParseNameAndIndex("S355--2", ref index));
+      Assert.Equal(2, index);
     }
 
     [Fact]
