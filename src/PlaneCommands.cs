@@ -85,9 +85,9 @@ internal class PlaneCommands {
 		Vector3d v = pt - pl.Origin;
 		if (v.IsZero)
 			return pl;
-		return update3(pl, v);
+		return AlignPlaneToDirection(pl, v);
 	}
-	private static Plane update3(Plane pl, Vector3d direction) {
+	private static Plane AlignPlaneToDirection(Plane pl, Vector3d direction) {
 		// The new X axis is perpendicular to both the picked direction and the old normal; the
 		// picked direction becomes Y.
 		Vector3d xaxis = Vector3d.CrossProduct(direction, pl.ZAxis);
