@@ -606,17 +606,17 @@ class FaceGraph
             BoundingBox bb = CurveUtilities.GetBoundingBoxInPlane(base1, pln0);
             // Swaps in as c1 any other face whose projected box reaches further along the base
             // plane's Z. The far end is then the face lying furthest along the extrusion.
-            foreach (Face fcUnused in contours)
+            foreach (Face candidate in contours)
             {
-                if (fcUnused.StepId == c0.StepId || fcUnused.StepId == c1.StepId)
+                if (candidate.StepId == c0.StepId || candidate.StepId == c1.StepId)
                     continue;
-                BoundingBox bbTest = CurveUtilities.GetBoundingBoxInPlane(fcUnused.Loops[0].boundary, pln0);
+                BoundingBox bbTest = CurveUtilities.GetBoundingBoxInPlane(candidate.Loops[0].boundary, pln0);
                 Point3d min = bbTest.Min;
                 if (min.Z > bb.Min.Z)
                 {
                     bb = bbTest;
-                    c1 = fcUnused;
-                    base1 = fcUnused.Loops[0].boundary;
+                    c1 = candidate;
+                    base1 = candidate.Loops[0].boundary;
                     pln1 = CurveUtilities.FitPolylinePlane(base1, tol);
                     opl = new Polyline(base1);
                     opl.Transform(xForm);
@@ -1420,8 +1420,8 @@ class FaceGraph
         return Math.Min(BasicOpenNurbs.calcAngleBetweenVectors(pln.Normal, direction), BasicOpenNurbs.calcAngleBetweenVectors(-pln.Normal, direction));
     }
 
-    private Point3d findPoint(int xUnused)
+    private Point3d findPoint(int vertexIndex)
     {
-        return Vertices[xUnused].Point;
+        return Vertices[vertexIndex].Point;
     }
 }
