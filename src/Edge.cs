@@ -1,6 +1,6 @@
 internal class Edge
 {
-  internal Face Fc0;
+  internal Face Face;
   internal Face AdjacentFace;
   internal Vertex2 Start;
   internal Vertex2 End;
@@ -9,7 +9,7 @@ internal class Edge
 
   internal Edge(Face face, Vertex2 start, Vertex2 end)
   {
-    this.Fc0 = face;
+    this.Face = face;
     this.Start = start;
     this.End = end;
     int f = 0;
@@ -30,15 +30,15 @@ internal class Edge
   internal void AddFace(Face other)
   {
     // The first call fills face, the second fills adjacentFace, and any later call clears face.
-    if (this.Fc0 == null)
+    if (this.Face == null)
     {
-      this.Fc0 = other;
+      this.Face = other;
       return;
     }
     else if (this.AdjacentFace == null)
       this.AdjacentFace = other;
     else
-      this.Fc0 = null;
+      this.Face = null;
   }
   internal static string GetKey(Vertex2 start, Vertex2 end)
   {

@@ -399,10 +399,10 @@ class FaceGraph
                     // A known edge makes fc the second face on it. Both faces become adjacent, and
                     // each pair is recorded once.
                     edge.AdjacentFace = fc;
-                    if (!fc.AdjacentFaces.Contains(edge.Fc0))
+                    if (!fc.AdjacentFaces.Contains(edge.Face))
                     {
-                        fc.AdjacentFaces.Add(edge.Fc0);
-                        edge.Fc0.AdjacentFaces.Add(fc);
+                        fc.AdjacentFaces.Add(edge.Face);
+                        edge.Face.AdjacentFaces.Add(fc);
                     }
                 }
                 else
@@ -1314,7 +1314,7 @@ class FaceGraph
         // Each cap edge is shared with exactly one side face, so the other face on that edge is
         // the first face of that ring position.
         foreach (Edge edge in prevFS)
-            nxt.Add(edge.Fc0 == initialCF ? edge.AdjacentFace : edge.Fc0);
+            nxt.Add(edge.Face == initialCF ? edge.AdjacentFace : edge.Face);
         Edge edge0 = prevFS[0];
         Edge edge1 = prevFS[1];
         int fF = edge0.Start.Index;
@@ -1367,12 +1367,12 @@ class FaceGraph
                 Edge fsn = null;
                 foreach (Edge edge in ncLoop.Edges)
                 {
-                    if (edge.Fc0 == previous && edge.AdjacentFace == nc)
+                    if (edge.Face == previous && edge.AdjacentFace == nc)
                     {
                         fsn = edge;
                         break;
                     }
-                    if (edge.Fc0 == nc && edge.AdjacentFace == previous)
+                    if (edge.Face == nc && edge.AdjacentFace == previous)
                     {
                         fsn = edge;
                         break;
@@ -1397,7 +1397,7 @@ class FaceGraph
                     opposite = ncLoop.Edges[0];
                 else if (ncLoop.Edges[3] == fsPrev)
                     opposite = ncLoop.Edges[1];
-                next.Add(opposite.Fc0 == nc ? opposite.AdjacentFace : opposite.Fc0);
+                next.Add(opposite.Face == nc ? opposite.AdjacentFace : opposite.Face);
                 prev2.Add(opposite);
                 previous = nc;
             }

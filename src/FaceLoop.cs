@@ -35,7 +35,7 @@ internal class FaceLoop
     foreach (Edge te in this.Edges)
     {
       // Whichever side of the edge is not this face is the neighbour.
-      Face neighbour = te.Fc0 == this.face ? te.AdjacentFace : te.Fc0;
+      Face neighbour = te.Face == this.face ? te.AdjacentFace : te.Face;
       // An open edge ends the whole search, even if later edges would match.
       if (neighbour == null)
         return Rhino.Geometry.Vector3d.Unset;
