@@ -12,9 +12,9 @@ internal static partial class CurveUtilities
     /// following the direction of each line and optionally pulling the points to a mesh.
     /// </summary>
     /// <param name="edges">Unordered List of Lines</param>
-    /// <param name="device_collection">Optional mesh the points are pulled to</param>
+    /// <param name="mesh">Optional mesh the points are pulled to</param>
     /// <param name="tolerance">Maximum distance used to match points</param>
-    internal static List<Curve> ChainLinesToCurves(List<Line> edges, Mesh device_collection, double tolerance)
+    internal static List<Curve> ChainLinesToCurves(List<Line> edges, Mesh mesh, double tolerance)
     {
         if (edges.Count < 2)
             return null;
@@ -23,7 +23,7 @@ internal static partial class CurveUtilities
         List<Vector3d> vectors = new List<Vector3d>(edges.Count);
 
         Point3d pointC = new Point3d();
-        double lengthSmallest = edges[0].Length;
+        double lengthLongest = edges[0].Length;
         Vector3d vector;
 
         for (int i = 0; i < edges.Count; i++)
@@ -31,9 +31,9 @@ internal static partial class CurveUtilities
             Point3d pointi = edges[i].From;
             pointC = pointC + pointi;
 
-            if (edges[i].Length > lengthSmallest)
+            if (edges[i].Length > lengthLongest)
             {
-                lengthSmallest = edges[i].Length;
+                lengthLongest = edges[i].Length;
             }
 
             points.Add(pointi);
@@ -42,7 +42,7 @@ internal static partial class CurveUtilities
         // The step length scales with each edge's length relative to the longest edge times 5/3.
         // With tolerance 1, the longest edge gets 0.25 + 0.6 = 0.85 and an edge half that long
         // gets 0.25 + 0.3 = 0.55.
-        double VectorConstant = (lengthSmallest * 5 / 3);
+        double VectorConstant = (lengthLongest * 5 / 3);
         // Every step vector keeps at least a quarter of the tolerance in length, so even the
         // shortest edge still moves the search point forward.
         double addition = tolerance / 4;
@@ -169,14 +169,14 @@ internal static partial class CurveUtilities
                     if (points.Count < 1)
                         break;
 
-                    if (device_collection != null)
+                    if (mesh != null)
                     {
                         Point3d ClosestPoint;
 
                         // Pulling to the mesh keeps the predicted point on the surface before it
                         // is matched, so curvature of the mesh does not make the prediction drift
                         // off the points.
-                        device_collection.ClosestPoint(pointStart, out ClosestPoint, tolerance);
+                        mesh.ClosestPoint(pointStart, out ClosestPoint, tolerance);
 
                         pointStart = ClosestPoint;
                     }
@@ -288,11 +288,11 @@ internal static partial class CurveUtilities
                         if (points.Count < 1)
                             break;
 
-                        if (device_collection != null)
+                        if (mesh != null)
                         {
                             Point3d ClosestPoint;
 
-                            device_collection.ClosestPoint(pointStart, out ClosestPoint, tolerance);
+                            mesh.ClosestPoint(pointStart, out ClosestPoint, tolerance);
 
                             pointStart = ClosestPoint;
                         }
