@@ -450,60 +450,60 @@ internal static partial class CurveUtilities
     /// </summary>
     /// <param name="skip">Number of points skipped between connections</param>
     /// <param name="main">Culls the points with the tolerance and aligns their directions first</param>
-    internal static List<Line> ZipPointsToLines(List<Point3d> Curve_1, List<Point3d> Curve_2, int skip, bool main, double Tol)
+    internal static List<Line> ZipPointsToLines(List<Point3d> first, List<Point3d> second, int skip, bool main, double Tol)
     {
         // The optional culling and the direction alignment only run in main mode; otherwise both
         // lists are used exactly as given.
-        List<Point3d> CurvePoints = new List<Point3d>();
-        List<Point3d> ColorPoints = new List<Point3d>();
+        List<Point3d> firstPoints = new List<Point3d>();
+        List<Point3d> secondPoints = new List<Point3d>();
 
         if (main)
         {
-            CurvePoints = PointCloudTools.CullPoints(Curve_1, Tol);
+            firstPoints = PointCloudTools.CullPoints(first, Tol);
 
-            ColorPoints = PointCloudTools.CullPoints(Curve_2, Tol);
+            secondPoints = PointCloudTools.CullPoints(second, Tol);
 
             // If the second sequence's first point is nearer the first sequence's end, the second
             // sequence is reversed, so both run in the same direction before zipping.
-            if (CurvePoints[0].DistanceTo(ColorPoints[0]) > CurvePoints[CurvePoints.Count - 1].DistanceTo(ColorPoints[0]))
+            if (firstPoints[0].DistanceTo(secondPoints[0]) > firstPoints[firstPoints.Count - 1].DistanceTo(secondPoints[0]))
             {
-                ColorPoints.Reverse();
+                secondPoints.Reverse();
             }
         }
         else
         {
-            CurvePoints.AddRange(Curve_1);
+            firstPoints.AddRange(first);
 
-            ColorPoints.AddRange(Curve_2);
+            secondPoints.AddRange(second);
         }
 
         List<Line> lines = new List<Line>();
 
-        int i9 = 0;
-        int counter = skip;
+        int firstIndex = 0;
+        int secondIndex = skip;
         int skip1 = skip + 1;
 
         // The stride is skip + 1. With skip = 1 the lines run A0-B1, B1-A2, A2-B3 and so on. Maxx
         // guarantees that the index advanced by the stride still lies inside the first list.
-        int Maxx = CurvePoints.Count - skip1;
-        int ColorMax = ColorPoints.Count;
+        int Maxx = firstPoints.Count - skip1;
+        int secondCount = secondPoints.Count;
 
-        for (; i9 < Maxx && counter < ColorMax;)
+        for (; firstIndex < Maxx && secondIndex < secondCount;)
         {
-            lines.Add(new Line(CurvePoints[i9], ColorPoints[counter]));
+            lines.Add(new Line(firstPoints[firstIndex], secondPoints[secondIndex]));
 
-            i9 += skip1;
+            firstIndex += skip1;
 
-            lines.Add(new Line(ColorPoints[counter], CurvePoints[i9]));
+            lines.Add(new Line(secondPoints[secondIndex], firstPoints[firstIndex]));
 
-            counter += skip1;
+            secondIndex += skip1;
         }
 
         // This closes the zigzag with one final line from the first list when both indices are
         // still in range.
-        if(i9 < CurvePoints.Count && counter < ColorMax)
+        if(firstIndex < firstPoints.Count && secondIndex < secondCount)
         {
-            lines.Add(new Line(CurvePoints[i9], ColorPoints[counter]));
+            lines.Add(new Line(firstPoints[firstIndex], secondPoints[secondIndex]));
         }
 
         return lines;
@@ -518,24 +518,24 @@ internal static partial class CurveUtilities
     {
         // When main is false the previous set starts empty, so the first set produces no lines.
         // When main is true, the last set connects to the first.
-        List<Point3d> CurvePoints = new List<Point3d>();
+        List<Point3d> previousPoints = new List<Point3d>();
 
         if (main)
         {
-            CurvePoints = set[set.Count - 1];
+            previousPoints = set[set.Count - 1];
         }
 
         List<List<Line>> lines = new List<List<Line>>();
 
         for (int i = 0; i < set.Count; i++)
         {
-            List<Point3d> ColorPoints = set[i];
+            List<Point3d> currentPoints = set[i];
 
-            if (ColorPoints != null)
+            if (currentPoints != null)
             {
                 // Only the point indices present in both neighbouring sets are connected, so sets
                 // of unequal length leave their extra points unconnected.
-                int max = Math.Min(ColorPoints.Count, CurvePoints.Count);
+                int max = Math.Min(currentPoints.Count, previousPoints.Count);
 
                 for (int j = 0; j < max; j++)
                 {
@@ -546,15 +546,15 @@ internal static partial class CurveUtilities
 
                     // lines[j] collects every connection made by point index j across all the
                     // layers.
-                    lines[j].Add(new Line(CurvePoints[j], ColorPoints[j]));
+                    lines[j].Add(new Line(previousPoints[j], currentPoints[j]));
                 }
 
-                CurvePoints = ColorPoints;
+                previousPoints = currentPoints;
             }
             else
             {
                 // A null set breaks the sequence: the set after it has nothing to connect to.
-                CurvePoints = new List<Point3d>();
+                previousPoints = new List<Point3d>();
             }
         }
 
