@@ -60,7 +60,7 @@ internal static partial class CurveUtilities
 		if (getR.CommandResult() != Rhino.Commands.Result.Success)
 			return getR.CommandResult();
 		// The first curve keeps the count chosen before the second pick.
-		int minus = iR;
+		int firstCount = iR;
 		Curve crv1 = getR.Object(0).Curve();
 		getR.DisablePreSelect();
 		getR.SetCommandPrompt(StringTable.hdl(9896));
@@ -77,19 +77,19 @@ internal static partial class CurveUtilities
 
 		Point3d[] paramSpan1 = new Point3d[0];
 		Point3d[] paramSpan2 = new Point3d[0];
-		crv1.DivideByCount(minus, true, out paramSpan1);
+		crv1.DivideByCount(firstCount, true, out paramSpan1);
 		crv2.DivideByCount(iR, true, out paramSpan2);
 
 		// Zigzag: even points of the first curve link to odd points of the second and back to the
-		// next even point. Both curves are divided with the same count, since minus equals iR
-		// before the second pick changes it. A closed curve's division has no end point, so its
+		// next even point. Both curves are divided with the same count, since firstCount equals
+		// iR before the second pick changes it. A closed curve's division has no end point, so its
 		// last index wraps to its start.
-		for (int i = 0; i < Math.Min(iR, minus); i += 2)
+		for (int i = 0; i < Math.Min(iR, firstCount); i += 2)
 		{
 			doc.Objects.AddLine(paramSpan1[i], paramSpan2[(i + 1) % paramSpan2.Length]);
 			// The return leg needs point i + 2 on the first curve, so it is skipped once that
 			// point would pass the last division.
-			if (i + 2 <= minus && i + 1 < iR)
+			if (i + 2 <= firstCount && i + 1 < iR)
 			{
 				doc.Objects.AddLine(paramSpan2[i + 1], paramSpan1[(i + 2) % paramSpan1.Length]);
 			}
@@ -158,7 +158,7 @@ internal static partial class CurveUtilities
 
 	internal static PolyCurve SimplifyPolyCurve(PolyCurve pc, double tol, double AngleTol)
 	{
-		PolyCurve oldPc = new PolyCurve();
+		PolyCurve simplified = new PolyCurve();
 		Point3d endPoint = pc.PointAtStart;
 		for (int i = 0; i < pc.SegmentCount; i++)
 		{
@@ -167,18 +167,18 @@ internal static partial class CurveUtilities
 			// Each segment is rebuilt from the previous end point, so the new polycurve stays
 			// connected even where input segments have small gaps.
 			if (IsNearlyLinear(iCrv, tol))
-				oldPc.Append(new Line(endPoint, iCrv.PointAtEnd));
+				simplified.Append(new Line(endPoint, iCrv.PointAtEnd));
 			else if (TryFitArc(iCrv, tol, out tempArc))
-				oldPc.Append(new Arc(endPoint, iCrv.PointAt(iCrv.Domain.Mid), iCrv.PointAtEnd));
+				simplified.Append(new Arc(endPoint, iCrv.PointAt(iCrv.Domain.Mid), iCrv.PointAtEnd));
 			else
 			{
 				Curve newCrv = iCrv.DuplicateCurve();
 				newCrv.SetStartPoint(endPoint);
-				oldPc.Append(newCrv);
+				simplified.Append(newCrv);
 			}
 			endPoint = iCrv.PointAtEnd;
 		}
-		return oldPc;
+		return simplified;
 	}
 
 	internal static Curve InterpolateSegmentsCurve(PolyCurve pc, double tol, double AngleTol)
@@ -208,7 +208,7 @@ internal static partial class CurveUtilities
 			Curve curveInterpolated = Curve.CreateInterpolatedCurve(pts, 3);
 			if (curveInterpolated == null)
 				return null;
-			bool increaseSpan = true;
+			bool allWithinTolerance = true;
 			for (int i = 0; i < count; i++)
 			{
 				Curve crv = segments[i];
@@ -223,12 +223,12 @@ internal static partial class CurveUtilities
 					if (!curveInterpolated.ClosestPoint(pt, out close, mid))
 					{
 						spanCount[i] = pointCount;
-						increaseSpan = false;
+						allWithinTolerance = false;
 						break;
 					}
 				}
 			}
-			if (!increaseSpan)
+			if (!allWithinTolerance)
 				continue;
 			Curve c = FitCurveWithinTolerance(curveInterpolated, mid, AngleTol);
 			return c == null ? curveInterpolated : c;
@@ -239,20 +239,20 @@ internal static partial class CurveUtilities
 	internal static Polyline ResamplePolyline(Curve crv, double d, double minLength, double angleTol)
 	{
 		Polyline pln = CurveToPolyline(crv, d, minLength, angleTol);
-		double maxSegment = double.MaxValue;
+		double shortestSegment = double.MaxValue;
 		Point3d pt = pln[0], prev;
 		prev = pt;
 		foreach (Point3d pt1 in pln.Skip(1))
 		{
 			double v1 = pt1.DistanceTo(prev);
-			if (v1 < maxSegment)
-				maxSegment = v1;
+			if (v1 < shortestSegment)
+				shortestSegment = v1;
 			prev = pt1;
 		}
 		// Segments longer than five times the shortest one are subdivided. For example, a shortest
 		// segment of 2 gives a limit of 10, and a length of 25 gives N = 3 with two inserted
 		// points.
-		double tol = 5 * maxSegment;
+		double tol = 5 * shortestSegment;
 		double ml = 0.0;
 		List<Point3d> pts = new List<Point3d>();
 		pts.Add(pt);
@@ -378,25 +378,25 @@ internal static partial class CurveUtilities
 			// Work on a flattened copy so the caller's polycurve is not changed.
 			pc1 = pc1.DuplicatePolyCurve();
 			pc1.RemoveNesting();
-			// clonk1 carries the last emitted end point, so every replacement segment starts where
-			// the previous one ended.
-			Point3d clonk1 = startPoint;
+			// previousEnd carries the last emitted end point, so every replacement segment starts
+			// where the previous one ended.
+			Point3d previousEnd = startPoint;
 			for (int i = 0; i < pc1.SegmentCount; i++)
 			{
 				Curve iCrv = pc1.SegmentCurve(i);
 				if (iCrv.IsLinear(tol))
 				{
-					segments.Add(new LineCurve(clonk1, iCrv.PointAtEnd));
-					clonk1 = iCrv.PointAtEnd;
+					segments.Add(new LineCurve(previousEnd, iCrv.PointAtEnd));
+					previousEnd = iCrv.PointAtEnd;
 				}
-				else if (GetMaxCurveDistance(new LineCurve(clonk1, iCrv.PointAtEnd), iCrv, tol) < tol)
+				else if (GetMaxCurveDistance(new LineCurve(previousEnd, iCrv.PointAtEnd), iCrv, tol) < tol)
 				{
-					segments.Add(new LineCurve(clonk1, iCrv.PointAtEnd));
-					clonk1 = iCrv.PointAtEnd;
+					segments.Add(new LineCurve(previousEnd, iCrv.PointAtEnd));
+					previousEnd = iCrv.PointAtEnd;
 				}
 				else if (iCrv.IsArc(tol))
 				{
-					arc = new Arc(clonk1, iCrv.PointAt(iCrv.Domain.Mid), iCrv.PointAtEnd);
+					arc = new Arc(previousEnd, iCrv.PointAt(iCrv.Domain.Mid), iCrv.PointAtEnd);
 					if (!double.IsNaN(maxRadius) && arc.Radius > maxRadius)
 					{
 						PolyCurve pcs = SplitIntoArcs(iCrv, tol, maxRadius);
@@ -405,15 +405,15 @@ internal static partial class CurveUtilities
 					}
 					else
 						segments.Add(new ArcCurve(arc));
-					clonk1 = iCrv.PointAtEnd;
+					previousEnd = iCrv.PointAtEnd;
 				}
 				else
 				{
 					PolyCurve pc0 = new PolyCurve();
-					AppendApproximatedSegments(iCrv, pc0, tol, angleTol, iCrv.Domain.Min, iCrv.Domain.Max, clonk1, iCrv.PointAtEnd, maxRadius, minLength);
+					AppendApproximatedSegments(iCrv, pc0, tol, angleTol, iCrv.Domain.Min, iCrv.Domain.Max, previousEnd, iCrv.PointAtEnd, maxRadius, minLength);
 					for (int k = 0; k < pc0.SegmentCount; k++)
 						segments.Add(pc0.SegmentCurve(k));
-					clonk1 = pc0.PointAtEnd;
+					previousEnd = pc0.PointAtEnd;
 				}
 			}
 			// Only the first joined piece is returned. If the segments do not join into one curve,
