@@ -17,7 +17,7 @@ internal static partial class CurveUtilities
 	/// Each curve in shreds1 is split against shreds2 plus every other curve in shreds1, never
 	/// against itself. The result holds one list per input curve, in input order.
 	/// </summary>
-	internal static List<List<Curve>> SplitCurveGroups(List<Curve> shreds1, double d, double x, bool b, List<Curve> shreds2)
+	internal static List<List<Curve>> SplitCurveGroups(List<Curve> shreds1, double tol, double groupStep, bool splitAtVertices, List<Curve> shreds2)
 	{
 		List<List<Curve>> rings = new List<List<Curve>>();
 		for (int i = 0; i < shreds1.Count; i++)
@@ -30,7 +30,7 @@ internal static partial class CurveUtilities
 				if (j != i)
 					shredsCompared.Add(shreds1[j]);
 			}
-			rings.Add(SplitCurveAtIntersections(shreds1[i], shredsCompared, d, x, b));
+			rings.Add(SplitCurveAtIntersections(shreds1[i], shredsCompared, tol, groupStep, splitAtVertices));
 		}
 
 		return rings;

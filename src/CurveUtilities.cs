@@ -1089,8 +1089,8 @@ internal static partial class CurveUtilities
     /// <param name="subCurves">Curves that split the main curve</param>
     /// <param name="tol">Intersection tolerance and minimum piece length</param>
     /// <param name="group_step">Pieces that deviate less than this from a straight line become lines</param>
-    /// <param name="main_curve">Also splits at the polyline vertices or polycurve segments</param>
-    internal static List<Curve> SplitCurveAtIntersections(Curve mainCurve, List<Curve> subCurves, double tol, double group_step, bool main_curve)
+    /// <param name="splitAtVertices">Also splits at the polyline vertices or polycurve segments</param>
+    internal static List<Curve> SplitCurveAtIntersections(Curve mainCurve, List<Curve> subCurves, double tol, double group_step, bool splitAtVertices)
     {
         List<Curve> collection = new List<Curve>();
 
@@ -1145,7 +1145,7 @@ internal static partial class CurveUtilities
             startI = tempI;
         }
 
-        if (main_curve)
+        if (splitAtVertices)
         {
             if (mainCurve.IsPolyline())
             {
