@@ -269,9 +269,9 @@ internal static partial class CurveUtilities
         if (poly.Count == 3 || (poly.Count == 4 && poly[0].DistanceTo(poly[3]) < tol))
             return new Plane(polypoint, poly[1], poly[2]);
 
-        // This is an angle of 5 degrees in radians, not a tangent. Vertex pairs closer to parallel
-        // than this are skipped as a poor basis.
-        double tan = 5 * (Math.PI / 180); // 5 degrees
+        // This is an angle of 5 degrees in radians. Vertex pairs closer to parallel than this are
+        // skipped as a poor basis.
+        double parallelAngle = 5 * (Math.PI / 180); // 5 degrees
 
         Plane.FitPlaneToPoints(poly, out fitPlane);
 
@@ -283,7 +283,7 @@ internal static partial class CurveUtilities
             Vector3d v01 = poly[i + 1 < poly.Count ? i + 1 : poly.IsClosed ? 1 : 0] - p0;
             Vector3d v02 = poly[i + 2 < poly.Count ? i + 2 : poly.IsClosed ? i + 2 - poly.Count + 1 : i + 2 - poly.Count] - p0;
 
-            if(v01.IsParallelTo(v02, tan) == 0)
+            if(v01.IsParallelTo(v02, parallelAngle) == 0)
             {
                 Point3d testpoint = p0 + 0.5 * v02;
 
@@ -312,7 +312,7 @@ internal static partial class CurveUtilities
                             continue;
                     }
 
-                    bool tol2 = true;
+                    bool allWithinTolerance = true;
 
                     for (int k = 0; k < poly.Count; k++)
                     {
@@ -321,11 +321,11 @@ internal static partial class CurveUtilities
 
                         if (testpoint.DistanceTo(p99) > tol)
                         {
-                            tol2 = false;
+                            allWithinTolerance = false;
                         }
                     }
 
-                    if (tol2)
+                    if (allWithinTolerance)
                         return plane02;
                 }
             }
@@ -345,7 +345,7 @@ internal static partial class CurveUtilities
                     Vector3d v01 = poly[j] - p0;
                     Vector3d v02 = poly[k] - p0;
 
-                    if (v01.IsParallelTo(v02, tan) == 0)
+                    if (v01.IsParallelTo(v02, parallelAngle) == 0)
                     {
                         Point3d testpoint = p0 + 0.5 * v02;
 
@@ -355,7 +355,7 @@ internal static partial class CurveUtilities
 
                         if (plane02.IsValid && polyLine.Contains(testpoint, plane02, tol) == PointContainment.Inside)
                         {
-                            bool tol2 = true;
+                            bool allWithinTolerance = true;
 
                             for (int m = 0; m < poly.Count; m++)
                             {
@@ -363,11 +363,11 @@ internal static partial class CurveUtilities
 
                                 if (testpoint.DistanceTo(poly[m]) > tol)
                                 {
-                                    tol2 = false;
+                                    allWithinTolerance = false;
                                 }
                             }
 
-                            if (tol2)
+                            if (allWithinTolerance)
                                 return plane02;
                         }
                     }
@@ -383,7 +383,7 @@ internal static partial class CurveUtilities
             Vector3d v01 = poly[m + 1 < poly.Count ? m + 1 : poly.IsClosed ? 1 : 0] - p0;
             Vector3d v02 = poly[m + 2 < poly.Count ? m + 2 : poly.IsClosed ? m + 2 - poly.Count + 1 : m + 2 - poly.Count] - p0;
 
-            if (v01.IsParallelTo(v02, tan) != 0) continue;
+            if (v01.IsParallelTo(v02, parallelAngle) != 0) continue;
 
             Point3d tempPoint = new Point3d();
 
