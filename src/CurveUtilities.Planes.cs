@@ -418,24 +418,24 @@ internal static partial class CurveUtilities
     {
         Polyline polyline = SimplifyPolyline(poly, otherTol);
 
-        Point3d pointOnTopPolyline = polyline[polyline.Count - 1];
+        Point3d previousPoint = polyline[polyline.Count - 1];
 
         Point3d currentPoint = polyline[0];
 
-        Vector3d segmentVector = currentPoint - pointOnTopPolyline;
+        Vector3d segmentVector = currentPoint - previousPoint;
         double parameter = 0;
         int j = 1;
         while (j < polyline.Count)
         {
-            Point3d point3dOnBootUpDownPolyline = polyline[j];
-            if (Math.Abs(currentPoint.Y - pointOnTopPolyline.Y) < otherTol && segmentVector.IsParallelTo(Vector3d.XAxis, xAxisTol) != 0)
+            Point3d nextPoint = polyline[j];
+            if (Math.Abs(currentPoint.Y - previousPoint.Y) < otherTol && segmentVector.IsParallelTo(Vector3d.XAxis, xAxisTol) != 0)
             {
                 // A segment parallel to both axes is degenerate (near-zero length). The next point
                 // is then carried along Y onto the reference XZ plane instead.
                 if (segmentVector.IsParallelTo(Vector3d.YAxis, xAxisTol) != 0)
                 {
-                    Plane plane = new Plane(pointOnTopPolyline, Vector3d.XAxis, Vector3d.ZAxis);
-                    Line line = new Line(point3dOnBootUpDownPolyline, point3dOnBootUpDownPolyline + Vector3d.YAxis);
+                    Plane plane = new Plane(previousPoint, Vector3d.XAxis, Vector3d.ZAxis);
+                    Line line = new Line(nextPoint, nextPoint + Vector3d.YAxis);
                     if (Intersection.LinePlane(line, plane, out parameter))
                     {
                         polyline[j - 1] = line.PointAt(parameter);
@@ -443,15 +443,15 @@ internal static partial class CurveUtilities
                 }
                 else
                 {
-                    polyline[j - 1] = new Point3d(currentPoint.X, pointOnTopPolyline.Y, currentPoint.Z);
+                    polyline[j - 1] = new Point3d(currentPoint.X, previousPoint.Y, currentPoint.Z);
                 }
             }
-            else if (Math.Abs(currentPoint.X - pointOnTopPolyline.X) < otherTol && segmentVector.IsParallelTo(Vector3d.YAxis, xAxisTol) != 0)
+            else if (Math.Abs(currentPoint.X - previousPoint.X) < otherTol && segmentVector.IsParallelTo(Vector3d.YAxis, xAxisTol) != 0)
             {
                 if (segmentVector.IsParallelTo(Vector3d.XAxis, xAxisTol) != 0)
                 {
-                    Plane plane2 = new Plane(pointOnTopPolyline, Vector3d.YAxis, Vector3d.ZAxis);
-                    Line line2 = new Line(point3dOnBootUpDownPolyline, point3dOnBootUpDownPolyline + Vector3d.XAxis);
+                    Plane plane2 = new Plane(previousPoint, Vector3d.YAxis, Vector3d.ZAxis);
+                    Line line2 = new Line(nextPoint, nextPoint + Vector3d.XAxis);
                     if (Intersection.LinePlane(line2, plane2, out parameter))
                     {
                         polyline[j - 1] = line2.PointAt(parameter);
@@ -459,14 +459,14 @@ internal static partial class CurveUtilities
                 }
                 else
                 {
-                    polyline[j - 1] = new Point3d(pointOnTopPolyline.X, currentPoint.Y, currentPoint.Z);
+                    polyline[j - 1] = new Point3d(previousPoint.X, currentPoint.Y, currentPoint.Z);
                 }
             }
             // The reference for the next segment is the original current point, not the snapped
             // one.
-            pointOnTopPolyline = currentPoint;
-            currentPoint = point3dOnBootUpDownPolyline;
-            segmentVector = currentPoint - pointOnTopPolyline;
+            previousPoint = currentPoint;
+            currentPoint = nextPoint;
+            segmentVector = currentPoint - previousPoint;
             j++;
         }
 
