@@ -35,7 +35,7 @@ static partial class CurveUtilities
       return true;
     // Start and end within tol mark the curve as closed, and a closed curve is rebuilt as a full
     // circle rather than from start, middle and end.
-    bool clccrv = cvCrv.PointAtStart.DistanceTo(cvCrv.PointAtEnd) < tol;
+    bool isClosed = cvCrv.PointAtStart.DistanceTo(cvCrv.PointAtEnd) < tol;
     if (cvCrv is PolyCurve pc)
     {
       Arc chkArc = Arc.Unset, tmpArc = Arc.Unset;
@@ -59,7 +59,7 @@ static partial class CurveUtilities
         }
         if (bRet)
         {
-          if (clccrv)
+          if (isClosed)
           {
             arc = new Arc(cvCrv.PointAtStart, cvCrv.TangentAtStart, cvCrv.PointAt(cvCrv.Domain.Mid));
             // The first constructor only fixes the circle's plane and radius; this line widens it
@@ -74,7 +74,7 @@ static partial class CurveUtilities
     }
     if (cvCrv is NurbsCurve)
     {
-      if (clccrv)
+      if (isClosed)
       {
         arc = new Arc(cvCrv.PointAtStart, cvCrv.TangentAtStart, cvCrv.PointAt(cvCrv.Domain.Mid));
         arc = new Arc(arc.Plane, arc.Radius, valleBex.TWOPI);
@@ -106,7 +106,7 @@ static partial class CurveUtilities
         return true;
       }
     }
-    // This closure test uses angleTol as a distance, unlike the tol test used for clccrv above.
+    // This closure test uses angleTol as a distance, unlike the tol test used for isClosed above.
     if (cvCrv.PointAtStart.DistanceTo(cvCrv.PointAtEnd) < angleTol)
     {
       BoundingBox bbox = cvCrv.GetBoundingBox(plane);
