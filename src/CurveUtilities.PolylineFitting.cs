@@ -227,21 +227,19 @@ static partial class CurveUtilities
   }
 
   /// <summary>
-  /// The names here are not in the caller's order: ApproximatePolyline passes tol, deviationTol and
-  /// minAngle into angleTol, tol and minArcRadius. Returns true once the whole curve has been
-  /// appended, and never re-adds the start point.
+  /// Returns true once the whole curve has been appended, and never re-adds the start point.
   /// </summary>
-  private static bool AppendPolylinePoints(Curve cvCrv, Polyline pl, double angleTol, double tol, double minArcRadius, int allowPolyIncrement)
+  private static bool AppendPolylinePoints(Curve cvCrv, Polyline pl, double tol, double deviationTol, double minAngle, int allowPolyIncrement)
   {
-    if (allowPolyIncrement == 1 && cvCrv.IsLinear(angleTol))
+    if (allowPolyIncrement == 1 && cvCrv.IsLinear(tol))
     {
       pl.Add(cvCrv.PointAtEnd);
       return true;
     }
     Arc arc = Arc.Unset;
-    if (TryFitArc(cvCrv, angleTol, out arc))
+    if (TryFitArc(cvCrv, tol, out arc))
     {
-      Polyline pl2 = ArcToPolyline(arc, allowPolyIncrement, angleTol);
+      Polyline pl2 = ArcToPolyline(arc, allowPolyIncrement, tol);
       if (pl2 != null)
       {
         double t = 0;
@@ -266,7 +264,7 @@ static partial class CurveUtilities
       for (int i = 0; i < testPc.SegmentCount; ++i)
       {
         Curve cvX = testPc.SegmentCurve(i);
-        SubdivideSegment(cvX, pl, angleTol, tol, minArcRadius, cvX.Domain.Min, cvX.Domain.Max, cvX.PointAtStart, cvX.PointAtEnd);
+        SubdivideSegment(cvX, pl, tol, deviationTol, minAngle, cvX.Domain.Min, cvX.Domain.Max, cvX.PointAtStart, cvX.PointAtEnd);
       }
       return true;
     }
