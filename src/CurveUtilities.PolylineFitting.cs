@@ -277,13 +277,13 @@ static partial class CurveUtilities
   /// </summary>
   private static void SubdivideSegment(Curve cvCrv, Polyline pl, double vTol, double dTol, double angleTol, double start, double end, Point3d vtx1, Point3d vtx2)
   {
-    Curve tmp = cvCrv.Trim(start, end);
-    if (tmp == null)
+    Curve piece = cvCrv.Trim(start, end);
+    if (piece == null)
       return;
     // Pieces shorter than dTol add nothing, which ends the recursion on tiny intervals.
-    if (GetCurveLength(tmp, vTol) < dTol)
+    if (GetCurveLength(piece, vTol) < dTol)
       return;
-    if (AppendPolylinePoints(tmp, pl, vTol, dTol, angleTol, 1))
+    if (AppendPolylinePoints(piece, pl, vTol, dTol, angleTol, 1))
       return;
     double dMid = (start + end) / 2;
     Line l = new Line(vtx1, vtx2);
@@ -292,23 +292,23 @@ static partial class CurveUtilities
     if (cvCrv.IsClosed && cvCrv.PointAtStart.DistanceTo(cvCrv.PointAt(start)) < vTol && cvCrv.PointAtEnd.DistanceTo(cvCrv.PointAt(end)) < vTol )
     {
       // skip this
-    } else if (tmp.IsLinear(vTol))
+    } else if (piece.IsLinear(vTol))
     {
       pl.Add(vtx2);
       return;
     }
     else
     {
-      double chkTol = tmp.GetLength();
+      double pieceLength = piece.GetLength();
       // An arc length close to the chord length is a cheap sign of straightness, and ten samples
       // then confirm it.
-      if(Math.Abs(chkTol - l.Length) < dTol)
+      if(Math.Abs(pieceLength - l.Length) < dTol)
       {
-        double[] vals = tmp.DivideByCount(10, false);
+        double[] vals = piece.DivideByCount(10, false);
         bool bOK = true;
         foreach (double t in vals)
         {
-          Point3d pt = tmp.PointAt(t);
+          Point3d pt = piece.PointAt(t);
           Point3d chk = l.ClosestPoint(pt, true);
           if (pt.DistanceTo(chk) > vTol)
           {
@@ -325,11 +325,11 @@ static partial class CurveUtilities
     }
     if (BasicOpenNurbs.calcAngleBetweenVectors(l.Direction, cvCrv.TangentAtStart) < angleTol)
     {
-      double incr = (tmp.Domain.Max - tmp.Domain.Min) / 10;
+      double incr = (piece.Domain.Max - piece.Domain.Min) / 10;
       bool found = false;
-      for (double test = tmp.Domain.Min + incr; test < tmp.Domain.Max; test += incr)
+      for (double test = piece.Domain.Min + incr; test < piece.Domain.Max; test += incr)
       {
-        Point3d pt = tmp.PointAt(test);
+        Point3d pt = piece.PointAt(test);
         Point3d chk = l.ClosestPoint(pt, false);
         if (pt.DistanceTo(chk) > vTol)
         {
