@@ -527,11 +527,11 @@ internal static partial class CurveUtilities
                             // projected chord between its endpoints, so its shape is lost.
                             if (!firstCurve.MakeDeformable())
                             {
-                                Point3d middlePointAfterMaking = firstCurve.PointAtStart;
-                                Point3d middlePointAfterMaking2 = firstCurve.PointAtEnd;
-                                middlePointAfterMaking.Transform(toPlaneXInt);
-                                middlePointAfterMaking2.Transform(toPlaneXInt);
-                                firstCurve = new LineCurve(middlePointAfterMaking, middlePointAfterMaking2);
+                                Point3d startPoint = firstCurve.PointAtStart;
+                                Point3d endPoint = firstCurve.PointAtEnd;
+                                startPoint.Transform(toPlaneXInt);
+                                endPoint.Transform(toPlaneXInt);
+                                firstCurve = new LineCurve(startPoint, endPoint);
                             }
                             else
                             {
@@ -562,7 +562,7 @@ internal static partial class CurveUtilities
                 break;
             }
 
-            int twofile = 0;
+            int previousIndex = 0;
             
             ++index;
 
@@ -578,8 +578,9 @@ internal static partial class CurveUtilities
                 tempCurveChange1 = tempCurveChange.PointAtEnd;
                 tempCurveChange2 = tempCurveChange.PointAtStart;
                 // Flips each later segment so its start follows the end of the previous kept one;
-                // twofile tracks that previous entry, so the output forms a head-to-tail chain.
-                if ( tempCurveChange1.DistanceTo(nukedProcessedCurves[twofile].PointAtEnd) < tempCurveChange2.DistanceTo(nukedProcessedCurves[twofile].PointAtEnd))
+                // previousIndex tracks that previous entry, so the output forms a head-to-tail
+                // chain.
+                if ( tempCurveChange1.DistanceTo(nukedProcessedCurves[previousIndex].PointAtEnd) < tempCurveChange2.DistanceTo(nukedProcessedCurves[previousIndex].PointAtEnd))
                 {
                     tempCurveChange.Reverse();
                 }
@@ -631,7 +632,7 @@ internal static partial class CurveUtilities
                     }
                 }
 
-                twofile++;
+                previousIndex++;
             }
 
             _surfaceTemp = plane.ZAxis;
