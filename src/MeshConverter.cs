@@ -262,17 +262,17 @@ internal class MeshConverter
     /// boundary that cannot be fitted as a polyline, aborts with null and a message added to
     /// errorMgs.
     /// </summary>
-    internal static Mesh MeshFromBrepFaces(Brep breppolish, List<Point3d> additionalPoints, double smallestSurfaceSide, MeshSettings meshingParameters, ref string errorMgs)
+    internal static Mesh MeshFromBrepFaces(Brep brep, List<Point3d> additionalPoints, double smallestSurfaceSide, MeshSettings meshingParameters, ref string errorMgs)
     {
         double tolerance = meshingParameters.Tolerance;
         double maxDeviation = Math.Max(tolerance, meshingParameters.MinTolerance); // max allowed error
-        NodeOctree nodeOctree = new NodeOctree(tolerance, breppolish.GetBoundingBox(false));
+        NodeOctree nodeOctree = new NodeOctree(tolerance, brep.GetBoundingBox(false));
         // NextIndex starts at -1 so the first added point gets index 0, in step with the mesh
         // vertex list.
         nodeOctree.NextIndex = -1;
 
         Mesh mesh = new Mesh();
-        foreach (BrepFace brepFace in breppolish.Faces)
+        foreach (BrepFace brepFace in brep.Faces)
         {
             Plane plane = Plane.Unset;
             if (!brepFace.TryGetPlane(out plane))
@@ -298,7 +298,7 @@ internal class MeshConverter
             }
 
             int[] adjacentEdges = brepFace.AdjacentEdges();
-            Curve[] loops = Curve.JoinCurves(adjacentEdges.Select(edgeIndex => breppolish.Edges[edgeIndex]).ToList(), tolerance);
+            Curve[] loops = Curve.JoinCurves(adjacentEdges.Select(edgeIndex => brep.Edges[edgeIndex]).ToList(), tolerance);
 
             List<List<Point3d>> loopPoints = new List<List<Point3d>>();
             // Loops are ordered by size so the outer boundary comes first and holes follow.
@@ -324,7 +324,7 @@ internal class MeshConverter
                 loopPoints.Add(points);
             }
 
-            if (!TryBuildTessellatedFace(breppolish, plane, facePoints, loopPoints.Select(loopPointList => loopPointList), nodeOctree, meshingParameters, null, ref mesh, ref errorMgs))
+            if (!TryBuildTessellatedFace(brep, plane, facePoints, loopPoints.Select(loopPointList => loopPointList), nodeOctree, meshingParameters, null, ref mesh, ref errorMgs))
             {
                 return null;
             }
