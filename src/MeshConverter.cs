@@ -342,13 +342,13 @@ internal class MeshConverter
     /// Tessellates one planar region and appends its faces to mesh, reusing vertices already in the
     /// octree so that faces of neighbouring regions share vertices.
     /// </summary>
-    internal static bool TryBuildTessellatedFace(Brep brepToTessellateOver, Plane planeToTessellateFrom, IEnumerable<Point3d> listBreps, IEnumerable<IEnumerable<Point3d>> tessParameters, NodeOctree nodeOctree, MeshSettings meshingParameters, List<Point3d> potentialAdditionalBreps, ref Mesh mesh, ref string errorMsg)
+    internal static bool TryBuildTessellatedFace(Brep brepToTessellateOver, Plane planeToTessellateFrom, IEnumerable<Point3d> points, IEnumerable<IEnumerable<Point3d>> loops, NodeOctree nodeOctree, MeshSettings meshingParameters, List<Point3d> cachedPoints, ref Mesh mesh, ref string errorMsg)
     {
         if (!planeToTessellateFrom.IsValid) { return false; }
         double maxDistanceFromBrep = meshingParameters.MinTolerance;
 
         // Tessellate the face loops
-        Mesh meshBase = Mesh.CreateFromTessellation(listBreps, tessParameters,
+        Mesh meshBase = Mesh.CreateFromTessellation(points, loops,
                 planeToTessellateFrom,
                 meshingParameters.RelaxTessellation);
 
@@ -358,7 +358,7 @@ internal class MeshConverter
             return false;
         }
         // Convert mesh triangles to quads if possible
-        if (potentialAdditionalBreps == null && meshingParameters.ConvertToQuads == true)
+        if (cachedPoints == null && meshingParameters.ConvertToQuads == true)
         {
             meshBase.Faces.ConvertTrianglesToQuads(meshingParameters.AngleTolerance, meshingParameters.QuadThreshold);
         }
@@ -384,22 +384,22 @@ internal class MeshConverter
             Point3d pointOnTessFilePlane = vertices[itemVertex];
 
             // If there are cached points to choose from, choose the closest one
-            if (potentialAdditionalBreps != null)
+            if (cachedPoints != null)
             {
-                var referenceBrep = potentialAdditionalBreps[0];
+                var closest = cachedPoints[0];
 
-                var shortestDistanceBetween = referenceBrep.DistanceTo(pointOnTessFilePlane);
+                var shortestDistanceBetween = closest.DistanceTo(pointOnTessFilePlane);
 
-                foreach (var point in potentialAdditionalBreps.Skip(1))
+                foreach (var point in cachedPoints.Skip(1))
                 {
                     if (point.DistanceTo(pointOnTessFilePlane) < shortestDistanceBetween)
                     {
-                        referenceBrep = point;
+                        closest = point;
                         shortestDistanceBetween = point.DistanceTo(pointOnTessFilePlane);
                     }
                 }
 
-                pointOnTessFilePlane = referenceBrep;
+                pointOnTessFilePlane = closest;
             }
 
             // Snap to an existing vertex in the octree
