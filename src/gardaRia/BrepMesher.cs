@@ -341,7 +341,7 @@ namespace gardaRia
             Point3d m = BasicOpenNurbs.calcMidPoint(p1, p2);
 
             Point3d closest = m;
-            Curve arc = new LineCurve(p1, p2);
+            Curve segment = new LineCurve(p1, p2);
             BrepFace face = NonPlanarFace;
             // The loop body runs at most once because of the break at its end. It acts as a
             // guarded block that is skipped when there is no curved face.
@@ -353,35 +353,35 @@ namespace gardaRia
                 Vector3d vector = NonPlanarFace.NormalAt(u, v);
 
                 Plane plane = new Plane(p1, p2, p1 + vector);
-                Curve[] dummy1 = new Curve[0];
+                Curve[] sections = new Curve[0];
                 Point3d[] dummy2 = new Point3d[0];
 
-                Intersection.BrepPlane(NonPlanarFace.DuplicateFace(false), plane, IntersectionTolerance, out dummy1, out dummy2);
-                if (dummy1 == null || dummy1.Length == 0)
+                Intersection.BrepPlane(NonPlanarFace.DuplicateFace(false), plane, IntersectionTolerance, out sections, out dummy2);
+                if (sections == null || sections.Length == 0)
                     break;
 
                 // Only the first intersection curve is used. It is trimmed between the parameters
                 // closest to p1 and p2.
-                arc = dummy1[0];
-                arc.ClosestPoint(p1, out v);
-                arc.ClosestPoint(p2, out u);
+                segment = sections[0];
+                segment.ClosestPoint(p1, out v);
+                segment.ClosestPoint(p2, out u);
                 Curve trimmed;
                 if (u < v)
-                    trimmed = arc.Trim(u, v);
+                    trimmed = segment.Trim(u, v);
                 else
-                    trimmed = arc.Trim(v, u);
+                    trimmed = segment.Trim(v, u);
                 if (trimmed != null)
-                    arc = trimmed;
+                    segment = trimmed;
 
                 // Orients the result to run from p1 to p2, so DivideEdge lists points in the same
                 // order as its two end vertices.
-                if (arc.PointAtEnd.DistanceTo(p1) < arc.PointAtStart.DistanceTo(p1))
-                    arc.Reverse();
+                if (segment.PointAtEnd.DistanceTo(p1) < segment.PointAtStart.DistanceTo(p1))
+                    segment.Reverse();
 
                 break;
             }
 
-            return arc;
+            return segment;
         }
 
         /// <summary>
