@@ -14,113 +14,114 @@ using ZenviNia.Geometry;
 static class PointCloudTools
 {
     /// <summary>
-    /// Builds one record per point in b, formatted as "name; " or "name; nearest name; distance; ".
-    /// An empty c makes FindClosestIndex return -1, and the p[j] lookup then throws.
+    /// Builds one record per point in points, formatted as "name; " or "name; nearest name;
+    /// distance; ". An empty others makes FindClosestIndex return -1, and the
+    /// otherLocations[closest] lookup then throws.
     /// </summary>
-    internal static string DescribeNearbyObjects(RhinoDoc a, PointObjectList b, PointObjectList c, double d)
+    internal static string DescribeNearbyObjects(RhinoDoc doc, PointObjectList points, PointObjectList others, double maxDistance)
     {
-        List<Point3d> p = c.GetPointLocations();
-        string f = "";
-        for (int g = 0; g < b.Count; g++)
+        List<Point3d> otherLocations = others.GetPointLocations();
+        string result = "";
+        for (int g = 0; g < points.Count; g++)
         {
-            Point3d h = b[g].PointGeometry.Location;
+            Point3d location = points[g].PointGeometry.Location;
 
-            // This loop body runs exactly once for each point in b.
+            // This loop body runs exactly once for each point in points.
             for (int i = 0; i < 1; i++)
             {
-                RhinoObject m = a.Objects.Find(b[g].Id);
-                f += m.Attributes.Name;
+                RhinoObject obj = doc.Objects.Find(points[g].Id);
+                result += obj.Attributes.Name;
 
-                // Only the single closest point in c is tested. If b and c hold the same objects,
-                // a point finds itself at distance 0 and gets reported whenever d is positive.
-                int j = c.FindClosestIndex(h);
-                Vector3d k = p[j] - h;
-                // The comparison is strict, so a point exactly d away is not reported.
-                if (k.Length < d)
+                // Only the single closest point in others is tested. If points and others hold the
+                // same objects, a point finds itself at distance 0 and gets reported whenever
+                // maxDistance is positive.
+                int closest = others.FindClosestIndex(location);
+                Vector3d offset = otherLocations[closest] - location;
+                // The comparison is strict, so a point exactly maxDistance away is not reported.
+                if (offset.Length < maxDistance)
                 {
-                    f += "; " + a.Objects.Find(c[j].Id).Attributes.Name + "; " + k.Length.ToString();
+                    result += "; " + doc.Objects.Find(others[closest].Id).Attributes.Name + "; " + offset.Length.ToString();
                 }
-                f += "; ";
+                result += "; ";
             }
         }
-        return f;
+        return result;
     }
 
     /// <summary>
     /// Sort the list of points and remove any duplicates.
     /// </summary>
     /// <returns>A sorted and culled list of points.</returns>
-    internal static List<Point3d> CullPoints(List<Point3d> a, double b)
+    internal static List<Point3d> CullPoints(List<Point3d> points, double tolerance)
     {
-        // b is the culling tolerance. The result is a new list, so the caller's list a is left
-        // untouched.
-        return new List<Point3d>(Point3d.SortAndCullPointList(a, b));
+        // The result is a new list, so the caller's list is left untouched.
+        return new List<Point3d>(Point3d.SortAndCullPointList(points, tolerance));
     }
 
     /// <summary>
-    /// Points are indexed by their position in a, and g receives the index output from GetBoxes.
-    /// When c is valid, the work is done in c's local frame and the boxes are mapped back to world
-    /// afterwards.
+    /// Points are indexed by their position in points, and depths receives the index output from
+    /// GetBoxes. When plane is valid, the work is done in its local frame and the boxes are mapped
+    /// back to world afterwards.
     /// </summary>
-    internal static List<Box> BuildOctreeBoxes(List<Point3d> a, int b, Plane c, Point3d d, bool e, double f, ref List<int> g)
+    internal static List<Box> BuildOctreeBoxes(List<Point3d> points, int maxDivDepth, Plane plane, Point3d farCorner, bool includeLeaveType, double tolerance, ref List<int> depths)
     {
-        List<Point3d> h = new List<Point3d>(a.Count);
-        // The octree minimum stays at the local origin when a valid d is given; otherwise it is
-        // taken from the bounding box of the points.
-        Point3d i = new Point3d(0, 0, 0);
-        Point3d l = d;
+        List<Point3d> localPoints = new List<Point3d>(points.Count);
+        // The octree minimum stays at the local origin when a valid farCorner is given; otherwise
+        // it is taken from the bounding box of the points.
+        Point3d min = new Point3d(0, 0, 0);
+        Point3d max = farCorner;
 
-        if (c.IsValid)
+        if (plane.IsValid)
         {
-            Transform m = Transform.ChangeBasis(Plane.WorldXY, c);
-            for (int j = 0; j < a.Count; j++)
+            Transform toLocal = Transform.ChangeBasis(Plane.WorldXY, plane);
+            for (int j = 0; j < points.Count; j++)
             {
-                Point3d k = a[j];
-                k.Transform(m);
-                h.Add(k);
+                Point3d point = points[j];
+                point.Transform(toLocal);
+                localPoints.Add(point);
             }
-            // A valid d is treated as a world point, so it must be moved into the plane frame like
-            // the points.
-            if (l.IsValid)
+            // A valid farCorner is treated as a world point, so it must be moved into the plane
+            // frame like the points.
+            if (max.IsValid)
             {
-                l.Transform(m);
+                max.Transform(toLocal);
             }
             else
             {
-                BoundingBox n = new BoundingBox(h);
-                i = n.Min;
-                l = n.Max;
+                BoundingBox bounds = new BoundingBox(localPoints);
+                min = bounds.Min;
+                max = bounds.Max;
             }
         }
         else
         {
-            // No plane was given, so h shares a's storage and no copy is made.
-            h = a;
-            if (!l.IsValid)
+            // No plane was given, so localPoints shares the storage of points and no copy is made.
+            localPoints = points;
+            if (!max.IsValid)
             {
-                BoundingBox o = new BoundingBox(h);
-                i = o.Min;
-                l = o.Max;
+                BoundingBox bounds = new BoundingBox(localPoints);
+                min = bounds.Min;
+                max = bounds.Max;
             }
         }
 
-        NodeOctree p = new NodeOctree(f, b, i, l);
-        for (int j = 0; j < h.Count; j++)
-            p.AddPoint(j, h[j]);
+        NodeOctree octree = new NodeOctree(tolerance, maxDivDepth, min, max);
+        for (int j = 0; j < localPoints.Count; j++)
+            octree.AddPoint(j, localPoints[j]);
 
-        List<Box> q = p.GetBoxes(ref g, e);
-        if (c.IsValid)
+        List<Box> boxes = octree.GetBoxes(ref depths, includeLeaveType);
+        if (plane.IsValid)
         {
-            // This is the inverse of m, mapping local boxes back into world space.
-            Transform r = Transform.ChangeBasis(c, Plane.WorldXY);
-            for (int j = 0; j < q.Count; j++)
+            // This is the inverse of toLocal, mapping local boxes back into world space.
+            Transform toWorld = Transform.ChangeBasis(plane, Plane.WorldXY);
+            for (int j = 0; j < boxes.Count; j++)
             {
-                Box s = q[j];
-                s.Transform(r);
-                q[j] = s;
+                Box box = boxes[j];
+                box.Transform(toWorld);
+                boxes[j] = box;
             }
         }
-        return q;
+        return boxes;
     }
 
     /// <summary>
