@@ -134,121 +134,122 @@ static class PointCloudTools
     /// Outputs
     ///    Scaled Points
     /// </summary>
-    /// <param name="a">Document in which the command was run.</param>
+    /// <param name="doc">Document in which the command was run.</param>
     /// <returns>A Rhino command result code.</returns>
-    internal static Result ScalePointsAlongLine(RhinoDoc a)
+    internal static Result ScalePointsAlongLine(RhinoDoc doc)
     {
-        GetObject b = new GetObject();
-        b.GeometryFilter = ObjectType.Point;
-        b.SetCommandPrompt("Select Points");
-        b.GetMultiple(1, 0);
-        if (b.CommandResult() != Result.Success)
+        GetObject getObjects = new GetObject();
+        getObjects.GeometryFilter = ObjectType.Point;
+        getObjects.SetCommandPrompt("Select Points");
+        getObjects.GetMultiple(1, 0);
+        if (getObjects.CommandResult() != Result.Success)
         {
-            return b.CommandResult();
+            return getObjects.CommandResult();
         }
-        GetPoint c = new GetPoint();
-        c.SetCommandPrompt("Select Base Point");
-        if (c.Get() != GetResult.Point)
-        {
-            return Result.Failure;
-        }
-        Point3d d = c.Point();
-        c.SetBasePoint(d, true);
-        c.DrawLineFromPoint(d, false);
-        c.SetCommandPrompt("Select Scale Factor Point");
-        if (c.Get() != GetResult.Point)
+        GetPoint getPoint = new GetPoint();
+        getPoint.SetCommandPrompt("Select Base Point");
+        if (getPoint.Get() != GetResult.Point)
         {
             return Result.Failure;
         }
-        Point3d e = c.Point();
-        c.SetCommandPrompt("Select Scaled Point");
-        if (c.Get() != GetResult.Point)
+        Point3d basePoint = getPoint.Point();
+        getPoint.SetBasePoint(basePoint, true);
+        getPoint.DrawLineFromPoint(basePoint, false);
+        getPoint.SetCommandPrompt("Select Scale Factor Point");
+        if (getPoint.Get() != GetResult.Point)
         {
             return Result.Failure;
         }
-        Point3d f = c.Point();
-        Vector3d g = f - d;
-        double h = e.DistanceTo(d);
+        Point3d factorPoint = getPoint.Point();
+        getPoint.SetCommandPrompt("Select Scaled Point");
+        if (getPoint.Get() != GetResult.Point)
+        {
+            return Result.Failure;
+        }
+        Point3d scaledPoint = getPoint.Point();
+        Vector3d direction = scaledPoint - basePoint;
+        double factorDistance = factorPoint.DistanceTo(basePoint);
         // This is the scale ratio. For example, if the scale factor point is 2 from the base and
-        // the scaled point is 6 from the base, then i = 3. If the scale factor point coincides
-        // with the base point, h is 0 and i becomes infinite.
-        double i = f.DistanceTo(d) / h;
-        // Only the direction of g is kept. Every selected point is placed on the ray from the base
+        // the scaled point is 6 from the base, then ratio = 3. If the scale factor point coincides
+        // with the base point, factorDistance is 0 and ratio becomes infinite.
+        double ratio = scaledPoint.DistanceTo(basePoint) / factorDistance;
+        // Only the direction is kept. Every selected point is placed on the ray from the base
         // toward the scaled point, so its original direction from the base is discarded.
-        g.Unitize();
-        for (int j = 0; j < b.ObjectCount; j++)
+        direction.Unitize();
+        for (int j = 0; j < getObjects.ObjectCount; j++)
         {
-            Point3d k = b.Object(j).Point().Location;
-            double l = k.DistanceTo(d);
-            // A point 4 from the base with i = 3 ends up 12 along the ray.
-            Point3d m = d + g * (l * i);
-            a.Objects.Transform(b.Object(j).ObjectId, Transform.Translation(m - k), true);
+            Point3d location = getObjects.Object(j).Point().Location;
+            double distance = location.DistanceTo(basePoint);
+            // A point 4 from the base with ratio = 3 ends up 12 along the ray.
+            Point3d target = basePoint + direction * (distance * ratio);
+            doc.Objects.Transform(getObjects.Object(j).ObjectId, Transform.Translation(target - location), true);
         }
         return Result.Success;
     }
 
-    internal static List<Point3d> SamplePointsOnBrep(Brep a, double b)
+    internal static List<Point3d> SamplePointsOnBrep(Brep brep, double spacing)
     {
-        double i = AreaMassProperties.Compute(a).Area;
-        int j = a.Edges.Count;
-        // The sample count is 1.3 times the area divided by b squared. For example, an area of 100
-        // with b = 2 gives (100/4)*1.3 = 32 points.
-        int c = (int)((i / b / b) * 1.3);
-        List<Point3d> k = new List<Point3d>();
-        if (c < 1)
+        double area = AreaMassProperties.Compute(brep).Area;
+        int edgeCount = brep.Edges.Count;
+        // The sample count is 1.3 times the area divided by spacing squared. For example, an area
+        // of 100 with spacing = 2 gives (100/4)*1.3 = 32 points.
+        int sampleCount = (int)((area / spacing / spacing) * 1.3);
+        List<Point3d> samples = new List<Point3d>();
+        if (sampleCount < 1)
         {
             string str = "Not enough points computed because outer surface too small";
             valleBex.printMessage(str);
-            return k;
+            return samples;
         }
 
-        // Samples closer than b/6 to any edge are rejected. For b = 2 that is about 0.33.
-        double f = b / 6;
-        BoundingBox g = a.GetBoundingBox(true);
-        if (!g.IsValid)
+        // Samples closer than spacing/6 to any edge are rejected. For spacing = 2 that is about
+        // 0.33.
+        double edgeClearance = spacing / 6;
+        BoundingBox box = brep.GetBoundingBox(true);
+        if (!box.IsValid)
         {
             return null;
         }
-        Vector3d h = g.Max - g.Min;
+        Vector3d padding = box.Max - box.Min;
         // Every axis is padded by 10% of the box diagonal rather than its own extent, which keeps
         // thin boxes from collapsing.
-        h.X = 0.1 * h.Length;
-        h.Y = h.X;
-        h.Z = h.Y;
+        padding.X = 0.1 * padding.Length;
+        padding.Y = padding.X;
+        padding.Z = padding.Y;
 
-        g.Union(g.Min - h);
-        g.Union(g.Max + h);
-        double n = g.Max.X - g.Min.X;
-        double o = g.Max.Y - g.Min.Y;
-        double p = g.Max.Z - g.Min.Z;
+        box.Union(box.Min - padding);
+        box.Union(box.Max + padding);
+        double sizeX = box.Max.X - box.Min.X;
+        double sizeY = box.Max.Y - box.Min.Y;
+        double sizeZ = box.Max.Z - box.Min.Z;
 
-        Random r = new Random();
-        int q = 0;
-        // The loop only stops once c samples are accepted. If every projection lands on an edge or
-        // within f of one, it never terminates.
-        while (q < c)
+        Random random = new Random();
+        int accepted = 0;
+        // The loop only stops once sampleCount samples are accepted. If every projection lands on
+        // an edge or within edgeClearance of one, it never terminates.
+        while (accepted < sampleCount)
         {
-            Point3d u = new Point3d(g.Min.X + r.NextDouble() * n,
-                                    g.Min.Y + r.NextDouble() * o,
-                                    g.Min.Z + r.NextDouble() * p);
-            Point3d v;
+            Point3d trial = new Point3d(box.Min.X + random.NextDouble() * sizeX,
+                                        box.Min.Y + random.NextDouble() * sizeY,
+                                        box.Min.Z + random.NextDouble() * sizeZ);
+            Point3d closest;
             double w = 0;
             double x = 0;
 
-            ComponentIndex y;
-            Vector3d z;
+            ComponentIndex component;
+            Vector3d normal;
             // Only projections that land on a face interior count. Projections onto edges or
             // vertices are retried.
-            if (a.ClosestPoint(u, out v, out y, out w, out x, 0, out z) && y.ComponentIndexType == ComponentIndexType.BrepFace)
+            if (brep.ClosestPoint(trial, out closest, out component, out w, out x, 0, out normal) && component.ComponentIndexType == ComponentIndexType.BrepFace)
             {
                 bool bFree = true;
-                for (int s = 0; s < j; s++)
+                for (int s = 0; s < edgeCount; s++)
                 {
                     // Edge curves are duplicated again for every sample, so the cost grows with
                     // edge count multiplied by the number of attempts.
-                    Curve t = a.Edges[s].DuplicateCurve();
+                    Curve edge = brep.Edges[s].DuplicateCurve();
 
-                    if (t != null && t.ClosestPoint(v, out x, f))
+                    if (edge != null && edge.ClosestPoint(closest, out x, edgeClearance))
                     {
                         bFree = false;
                         break;
@@ -257,13 +258,13 @@ static class PointCloudTools
 
                 if (bFree)
                 {
-                    q++;
-                    k.Add(v);
+                    accepted++;
+                    samples.Add(closest);
                 }
             }
         }
 
-        return k;
+        return samples;
     }
 
     /// <summary>
