@@ -271,127 +271,127 @@ static class PointCloudTools
     /// Finds the points lying near the four quadrant mirror images of a reference location
     /// and moves them onto the matching mirror images of a target location.
     /// </summary>
-    /// <param name="b">Document in which the command was run.</param>
+    /// <param name="doc">Document in which the command was run.</param>
     /// <returns>A Rhino command result code.</returns>
-    internal static Result AlignPointsToQuadrants(RhinoObject a, RhinoDoc b, Point3d c, Point3d d, double e, Plane f)
+    internal static Result AlignPointsToQuadrants(RhinoObject reference, RhinoDoc doc, Point3d referenceLocation, Point3d targetLocation, double tolerance, Plane plane)
     {
-        // When a is null, the name falls back to "Reference". The later u.Id != a.Id test still
-        // dereferences a, though.
-        string g = a?.Attributes.Name ?? "";
+        // When reference is null, the name falls back to "Reference". The later
+        // obj.Id != reference.Id test still dereferences it, though.
+        string name = reference?.Attributes.Name ?? "";
 
-        if (string.IsNullOrEmpty(g))
+        if (string.IsNullOrEmpty(name))
         {
-            g = "Reference";
+            name = "Reference";
         }
 
-        Transform h = Transform.ChangeBasis(Plane.WorldXY, f);
-        Transform i = Transform.ChangeBasis(f, Plane.WorldXY);
+        Transform toLocal = Transform.ChangeBasis(Plane.WorldXY, plane);
+        Transform toWorld = Transform.ChangeBasis(plane, Plane.WorldXY);
 
-        List<PointObject>[] l = new List<PointObject>[4];
+        List<PointObject>[] groups = new List<PointObject>[4];
 
-        l[0] = new List<PointObject>();
-        l[1] = new List<PointObject>();
-        l[2] = new List<PointObject>();
-        l[3] = new List<PointObject>();
+        groups[0] = new List<PointObject>();
+        groups[1] = new List<PointObject>();
+        groups[2] = new List<PointObject>();
+        groups[3] = new List<PointObject>();
 
-        Point3d m = c;
-        m.Transform(h);
+        Point3d localReference = referenceLocation;
+        localReference.Transform(toLocal);
 
-        Point3d[] o = new Point3d[4];
+        Point3d[] images = new Point3d[4];
 
-        // The first image is c itself. The others are mirrored across the plane's local Y and X
-        // axes and then mapped back to world.
-        o[0] = new Point3d(c);
-        o[1] = new Point3d(-m.X, m.Y, m.Z);
-        o[2] = new Point3d(-m.X, -m.Y, m.Z);
-        o[3] = new Point3d(m.X, -m.Y, m.Z);
+        // The first image is referenceLocation itself. The others are mirrored across the plane's
+        // local Y and X axes and then mapped back to world.
+        images[0] = new Point3d(referenceLocation);
+        images[1] = new Point3d(-localReference.X, localReference.Y, localReference.Z);
+        images[2] = new Point3d(-localReference.X, -localReference.Y, localReference.Z);
+        images[3] = new Point3d(localReference.X, -localReference.Y, localReference.Z);
 
-        o[1].Transform(i);
-        o[2].Transform(i);
-        o[3].Transform(i);
+        images[1].Transform(toWorld);
+        images[2].Transform(toWorld);
+        images[3].Transform(toWorld);
 
-        Point3d[] p = new Point3d[4];
+        Point3d[] targets = new Point3d[4];
 
-        p[0] = d;
+        targets[0] = targetLocation;
 
-        Point3d q = d;
-        q.Transform(h);
+        Point3d localTarget = targetLocation;
+        localTarget.Transform(toLocal);
 
-        Point3d r = new Point3d(-q.X, q.Y, q.Z);
-        r.Transform(i);
-        p[1] = r;
+        Point3d target = new Point3d(-localTarget.X, localTarget.Y, localTarget.Z);
+        target.Transform(toWorld);
+        targets[1] = target;
 
-        r = new Point3d(-q.X, -q.Y, q.Z);
-        r.Transform(i);
-        p[2] = r;
+        target = new Point3d(-localTarget.X, -localTarget.Y, localTarget.Z);
+        target.Transform(toWorld);
+        targets[2] = target;
 
-        r = new Point3d(q.X, -q.Y, q.Z);
+        target = new Point3d(localTarget.X, -localTarget.Y, localTarget.Z);
 
-        r.Transform(i);
-        p[3] = r;
+        target.Transform(toWorld);
+        targets[3] = target;
 
-        ObjectEnumeratorSettings s = new ObjectEnumeratorSettings();
-        s.NormalObjects = true;
-        s.ObjectTypeFilter = Rhino.DocObjects.ObjectType.Point;
-        foreach (RhinoObject u in b.Objects.GetObjectList(s))
+        ObjectEnumeratorSettings settings = new ObjectEnumeratorSettings();
+        settings.NormalObjects = true;
+        settings.ObjectTypeFilter = Rhino.DocObjects.ObjectType.Point;
+        foreach (RhinoObject obj in doc.Objects.GetObjectList(settings))
         {
             // The reference object is excluded so it is never moved onto its own target.
-            if (u.Id != a.Id)
+            if (obj.Id != reference.Id)
             {
                 // The enumeration filters to point objects only, so the cast is expected to
                 // succeed.
-                PointObject v = u as PointObject;
+                PointObject point = obj as PointObject;
                 for (int w = 0; w < 4; w++)
                 {
-                    // A point may be within e of several images, in which case it is added to more
-                    // than one group and moved once per group, in order 0 to 3.
-                    if (o[w].DistanceTo(v.PointGeometry.Location) < e)
+                    // A point may be within tolerance of several images, in which case it is added
+                    // to more than one group and moved once per group, in order 0 to 3.
+                    if (images[w].DistanceTo(point.PointGeometry.Location) < tolerance)
                     {
-                        l[w].Add(v);
-                        b.Objects.Select(u.Id);
+                        groups[w].Add(point);
+                        doc.Objects.Select(obj.Id);
                     }
                 }
             }
         }
-        valleBex.printMessage("Selecting Name=" + g + StringTable.hdl(11515));
+        valleBex.printMessage("Selecting Name=" + name + StringTable.hdl(11515));
         valleBex.printMessage("------------------------");
-        valleBex.printMessage(DescribePointGroup("origin", l[0]) + StringTable.hdl(11120));
-        valleBex.printMessage(DescribePointGroup("Y goes negative", l[1]) + StringTable.hdl(11120));
-        valleBex.printMessage(DescribePointGroup("-X,-Y", l[2]) + StringTable.hdl(11120));
-        valleBex.printMessage(DescribePointGroup("X goes negative", l[3]) + StringTable.hdl(11120));
-        // Group 0 goes to d directly, which equals p[0].
-        MovePointsTo(d, l[0], b);
-        MovePointsTo(p[1], l[1], b);
-        MovePointsTo(p[2], l[2], b);
-        MovePointsTo(p[3], l[3], b);
+        valleBex.printMessage(DescribePointGroup("origin", groups[0]) + StringTable.hdl(11120));
+        valleBex.printMessage(DescribePointGroup("Y goes negative", groups[1]) + StringTable.hdl(11120));
+        valleBex.printMessage(DescribePointGroup("-X,-Y", groups[2]) + StringTable.hdl(11120));
+        valleBex.printMessage(DescribePointGroup("X goes negative", groups[3]) + StringTable.hdl(11120));
+        // Group 0 goes to targetLocation directly, which equals targets[0].
+        MovePointsTo(targetLocation, groups[0], doc);
+        MovePointsTo(targets[1], groups[1], doc);
+        MovePointsTo(targets[2], groups[2], doc);
+        MovePointsTo(targets[3], groups[3], doc);
         return Result.Success;
     }
 
-    private static string DescribePointGroup(string str, List<PointObject> a)
+    private static string DescribePointGroup(string label, List<PointObject> points)
     {
-        string c = a.Count + " " + str + ":";
-        for (int i = 0; i < a.Count; i++)
+        string text = points.Count + " " + label + ":";
+        for (int i = 0; i < points.Count; i++)
         {
-            string name = a[i].Attributes.Name;
+            string name = points[i].Attributes.Name;
 
-            if (name != "") c = c + name + StringTable.hdl(13413);
-            else c += StringTable.hdl(13410);
+            if (name != "") text = text + name + StringTable.hdl(13413);
+            else text += StringTable.hdl(13410);
         }
-        return c;
+        return text;
 
     }
 
-    private static void MovePointsTo(Point3d a, List<PointObject> b, RhinoDoc c)
+    private static void MovePointsTo(Point3d target, List<PointObject> points, RhinoDoc doc)
     {
-        for (int i = 0; i < b.Count; i++)
+        for (int i = 0; i < points.Count; i++)
         {
-            Guid g = c.Objects.Transform(b[i].Id, Transform.Translation(a - b[i].PointGeometry.Location), true);
+            Guid g = doc.Objects.Transform(points[i].Id, Transform.Translation(target - points[i].PointGeometry.Location), true);
         }
     }
 
     /// <summary>
-    /// b's counterpart here is doc. The user picks a base and a second point, and every point
-    /// within dTolerance of the base moves along that vector scaled by a linear falloff.
+    /// The user picks a base and a second point, and every point within dTolerance of the base
+    /// moves along that vector scaled by a linear falloff.
     /// </summary>
     internal static Result ApplyFalloffMove(RhinoDoc doc)
     {
