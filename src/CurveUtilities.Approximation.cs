@@ -106,8 +106,7 @@ internal static partial class CurveUtilities
 	{
 		// An arc shorter than the tolerance yields null rather than a polyline, so callers must
 		// handle null.
-		double err = ar.Length;
-		if (err < maxTolerance)
+		if (ar.Length < maxTolerance)
 			return null;
 		Interval domain = ar.AngleDomain;
 
@@ -518,8 +517,7 @@ internal static partial class CurveUtilities
 			c3 = c3.Trim(start, end);
 		double clen = c3.GetLength();
 		Point3d pt = crv.PointAt(param);
-		Point3d pt2_new = pt;
-		Arc arc = new Arc(pt0, pt2_new, pt1);
+		Arc arc = new Arc(pt0, pt, pt1);
 		// Pieces shorter than twice minLength are not refined further; a three-point arc, or a
 		// line if that arc is degenerate, closes the span.
 		if (clen < 2 * minLength)
@@ -621,9 +619,7 @@ internal static partial class CurveUtilities
 			return;
 		}
 
-		double r = ar.Radius;
-		double m = maxRadius;
-		if (r > m)
+		if (ar.Radius > maxRadius)
 		{
 			PolyCurve pc0 = SplitIntoArcs(new ArcCurve(ar), tol, maxRadius);
 			for (int j = 0; j < pc0.SegmentCount; j++)

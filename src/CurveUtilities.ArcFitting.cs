@@ -172,7 +172,6 @@ internal static partial class CurveUtilities
         double len = crv.GetLength();
         for (int n = 2; n <= maxPoints; n *= 2)
         {
-            double probablyOriginalLength;
             double[] ts = crv.DivideByCount(n, false);
             List<Rhino.Geometry.Point3d> pts = new List<Rhino.Geometry.Point3d>();
             pts.Add(crv.PointAtStart);
@@ -181,7 +180,7 @@ internal static partial class CurveUtilities
             pts.Add(crv.PointAtEnd);
             // End tangents are used only when start is valid; end is then assumed valid too.
             Rhino.Geometry.Curve newCrv = (start.IsValid) ? Rhino.Geometry.Curve.CreateInterpolatedCurve(pts, 3, Rhino.Geometry.CurveKnotStyle.Uniform, start, end) : Rhino.Geometry.Curve.CreateInterpolatedCurve(pts, 3);
-            if (Math.Abs((probablyOriginalLength = newCrv.GetLength()) - len) < tol)
+            if (Math.Abs(newCrv.GetLength() - len) < tol)
                 return newCrv;
         }
         return crv;

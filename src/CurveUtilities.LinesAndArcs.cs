@@ -543,9 +543,7 @@ internal static partial class CurveUtilities
     // If the fitted plane passes near the origin and is parallel to world Z within 0.1 degrees,
     // world XY is used instead so the coordinates are not rotated.
     double zVal = Math.Abs(p0.OriginZ);
-    double ztol = _tol;
-
-    if (zVal < ztol)
+    if (zVal < _tol)
     {
       if (p0.ZAxis.IsParallelTo(Vector3d.ZAxis, Math.PI / 1800) != 0)
       {

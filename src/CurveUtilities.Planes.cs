@@ -255,9 +255,7 @@ internal static partial class CurveUtilities
 
         Plane fitPlane;
 
-        bool b0 = polyLine.TryGetPlane(out fitPlane, tol);
-
-        if (b0)
+        if (polyLine.TryGetPlane(out fitPlane, tol))
             return fitPlane;
 
         Point3d polypoint = poly[0];

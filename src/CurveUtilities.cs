@@ -359,8 +359,7 @@ internal static partial class CurveUtilities
                 // cannot start a duplicate chain.
                 for (int i = points.Count - 1; i >= 0; i--)
                 {
-                    var temp_point9 = points[i];
-                    if (temp_curve.ClosestPoint(temp_point9, out tocurve, radius))
+                    if (temp_curve.ClosestPoint(points[i], out tocurve, radius))
                     {
                         points.RemoveAt(i);
                         vectors.RemoveAt(i);
@@ -402,7 +401,6 @@ internal static partial class CurveUtilities
                         {
                             double maximum = distanceStart;
                             double current = d2;
-                            int temp = i;
 
                             for (int j = 1; j < lineCurves.Count; j++)
                             {
@@ -432,7 +430,7 @@ internal static partial class CurveUtilities
                                 if (maximum > distanceStart)
                                 {
                                     distanceStart = maximum;
-                                    indexStart = temp;
+                                    indexStart = i;
                                 }
                             }
                         }
@@ -1100,10 +1098,8 @@ internal static partial class CurveUtilities
 
         for (int j = 0; j < subCurves.Count; j++)
         {
-            var temp_main = subCurves[j];
-
             // The intersection tolerance and the overlap tolerance both use tol.
-            var events = Intersection.CurveCurve(mainCurve, temp_main, tol, tol);
+            var events = Intersection.CurveCurve(mainCurve, subCurves[j], tol, tol);
 
             if (events != null)
             {
@@ -1237,9 +1233,7 @@ internal static partial class CurveUtilities
         // never straightened.
         if (last_d.DistanceTo(startP) > tol)
         {
-            var coller = mainCurve.Trim(tempI, mainCurve.Domain.Max);
-
-            collection.Add(coller);
+            collection.Add(mainCurve.Trim(tempI, mainCurve.Domain.Max));
         }
 
         return collection;
