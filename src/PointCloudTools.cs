@@ -197,8 +197,7 @@ static class PointCloudTools
         List<Point3d> samples = new List<Point3d>();
         if (sampleCount < 1)
         {
-            string str = "Not enough points computed because outer surface too small";
-            valleBex.printMessage(str);
+            valleBex.printMessage("Not enough points computed because outer surface too small");
             return samples;
         }
 
@@ -385,7 +384,7 @@ static class PointCloudTools
     {
         for (int i = 0; i < points.Count; i++)
         {
-            Guid g = doc.Objects.Transform(points[i].Id, Transform.Translation(target - points[i].PointGeometry.Location), true);
+            doc.Objects.Transform(points[i].Id, Transform.Translation(target - points[i].PointGeometry.Location), true);
         }
     }
 
