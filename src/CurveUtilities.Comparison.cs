@@ -613,8 +613,8 @@ internal static partial class CurveUtilities
         result = Math.Max(endA.DistanceTo(endB), result);
 
         var sampleCount = 20;
-        var stepA = (double)(first.Domain.Max - first.Domain.Min) / sampleCount;
-        var stepB = (double)(second.Domain.Max - second.Domain.Min) / sampleCount;
+        var stepA = (first.Domain.Max - first.Domain.Min) / sampleCount;
+        var stepB = (second.Domain.Max - second.Domain.Min) / sampleCount;
 
         // With 20 samples the loop covers steps 1 to 18, so the point at fraction 0.95 is never
         // sampled.
