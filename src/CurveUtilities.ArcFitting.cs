@@ -535,6 +535,6 @@ internal static partial class CurveUtilities
     internal static bool TryFitArc(Rhino.Geometry.Curve crv, double tolerance, out Rhino.Geometry.Arc arc)
     {
         // The angle argument is one degree in radians.
-        return TryFitArc(crv, tolerance, tolerance, 0.017453292519943295, out arc);
+        return TryFitArc(crv, tolerance, tolerance, Rhino.RhinoMath.DefaultAngleTolerance, out arc);
     }
 }

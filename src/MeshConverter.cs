@@ -1627,7 +1627,7 @@ internal class MeshConverter
         internal bool RelaxTessellation;
         internal bool ConvertToQuads = true;
         internal double MinTolerance = 1e-05;
-        internal double AngleTolerance = 0.017453292519943295;
+        internal double AngleTolerance = RhinoMath.DefaultAngleTolerance;
         internal double QuadThreshold = 0.6;
         internal double Tolerance = 1e-05;
 
