@@ -236,7 +236,7 @@ internal static partial class CurveUtilities
 			//without a radius, join the curves directly
 			if (radius == 0)
 			{
-				joined = Curve.JoinCurves(new Rhino.Collections.CurveList(new Curve[] { first, second }), 2.1 * tolerance);
+				joined = Curve.JoinCurves(new Rhino.Collections.CurveList(new Curve[] { first, second }), joinTolerance);
 				if (joined.GetUpperBound(0) >= 0)
 					first = joined[0];
 				// This reports success even if JoinCurves returns nothing, and first is then left
@@ -584,7 +584,7 @@ internal static partial class CurveUtilities
 			// This uses the same 2.1 × tolerance as the arc end checks, so an arc accepted there
 			// can join.
 			var joinedCurves = Curve.JoinCurves(
-				new Rhino.Collections.CurveList(new Curve[] { curve, af }), tolerance * 2.1);
+				new Rhino.Collections.CurveList(new Curve[] { curve, af }), joinTolerance);
 			if (joinedCurves.GetUpperBound(0) >= 0)
 				curve = joinedCurves[0];
 			return true;
