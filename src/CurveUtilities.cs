@@ -920,34 +920,34 @@ internal static partial class CurveUtilities
         // Lines are sorted from shortest to longest. Everything before the first line at least as
         // long as the tolerance is dropped, and the longest remaining line is processed first from
         // the end.
-        var minus = lines.OrderBy(p3 => p3.Length).ToList();
+        var sorted = lines.OrderBy(p3 => p3.Length).ToList();
         var lineA = new List<Line>();
 
-        int action;
+        int index;
         int max;
 
         #region Ignore Lines
-        for (action = 0; action < minus.Count; action++)
+        for (index = 0; index < sorted.Count; index++)
         {
-            Line finelines = minus[action];
+            Line line = sorted[index];
 
-            if (finelines.Length >= tolerance)
+            if (line.Length >= tolerance)
             {
                 break;
             }
         }
 
-        max = minus.Count;
+        max = sorted.Count;
 
-        for (; action < max; action++)
+        for (; index < max; index++)
         {
-            lineA.Add(minus[action]);
+            lineA.Add(sorted[index]);
         }
         #endregion
 
         var lineB = new List<Line>();
         // This is 0.1 degrees in radians, the angle below which two directions count as parallel.
-        double extents = 0.0017453292519943296;
+        double parallelAngle = 0.0017453292519943296;
 
         while (lineA.Count > 0)
         {
@@ -959,9 +959,9 @@ internal static partial class CurveUtilities
 
             var newlines = new List<Line>();
 
-            for (action = 0; action < lineA.Count - 1; action++)
+            for (index = 0; index < lineA.Count - 1; index++)
             {
-                var lineE = lineA[action];
+                var lineE = lineA[index];
 
                 if (lineE.Length < tolerance)
                 {
@@ -977,7 +977,7 @@ internal static partial class CurveUtilities
                         if (lineT.From.DistanceTo(lineE.To) < tolerance && lineT.To.DistanceTo(lineE.From) < tolerance)
                             continue;
 
-                        newlines.Add(lineA[action]);
+                        newlines.Add(lineA[index]);
                     }
                     else
                     {
@@ -988,17 +988,17 @@ internal static partial class CurveUtilities
                         if (lineT.From.DistanceTo(lineE.To) < tolerance && lineT.To.DistanceTo(lineE.From) < tolerance)
                             continue;
 
-                        Vector3d lpoint = lineT.To - lineT.From;
-                        Vector3d lpoint2 = lineE.To - lineE.From;
+                        Vector3d directionT = lineT.To - lineT.From;
+                        Vector3d directionE = lineE.To - lineE.From;
 
-                        lpoint.Unitize();
-                        lpoint2.Unitize();
+                        directionT.Unitize();
+                        directionE.Unitize();
 
                         // An anti-parallel line is flipped first, so both lines point the same way
                         // before their projections are compared.
-                        if (lpoint.IsParallelTo(lpoint2, extents) != 0)
+                        if (directionT.IsParallelTo(directionE, parallelAngle) != 0)
                         {
-                            if (lpoint.IsParallelTo(lpoint2, extents) == -1)
+                            if (directionT.IsParallelTo(directionE, parallelAngle) == -1)
                             {
                                 lineE.Flip();
                             }
