@@ -174,13 +174,13 @@ class FaceGraph
             Face seg = Faces[start];
             subface.Faces[start] = seg;
             List<int> indices = seg.segFinder(subface, segFinderCheck);
-            HashSet<int> du = new HashSet<int>();
+            HashSet<int> pending = new HashSet<int>();
             foreach (int x in indices)
-                du.Add(x);
-            while (du.Count > 0)
+                pending.Add(x);
+            while (pending.Count > 0)
             {
-                int i = du.First();
-                du.Remove(i);
+                int i = pending.First();
+                pending.Remove(i);
                 if (!segFinderCheck.Contains(i))
                 {
                     seg = Faces[i];
@@ -189,7 +189,7 @@ class FaceGraph
                     subface.Faces[i] = seg;
                     indices = seg.segFinder(subface, segFinderCheck);
                     foreach (int x in indices)
-                        du.Add(x);
+                        pending.Add(x);
                 }
             }
             results.Add(subface);
@@ -818,13 +818,12 @@ class FaceGraph
                 }
                 if (success && nTree2.NextIndex > 0)
                 {
-                    // The threshold is in length units despite its name. Side faces whose
-                    // perimeter is under 2000 × tol2 are ignored in the check below. Example: with
-                    // tol2 = 0.001, the limit is 2.
-                    double maxArea = 500 * tol2;
+                    // Side faces whose perimeter is under 2000 × tol2 are ignored in the check
+                    // below. Example: with tol2 = 0.001, the limit is 2.
+                    double minSideLength = 500 * tol2;
                     foreach (Polyline pl in extend1.ConvertAll(x => CurveUtilities.SimplifyPolyline(x, tol2)))
                     {
-                        if (pl.Count < 4 || pl.Length < (4 * maxArea))
+                        if (pl.Count < 4 || pl.Length < (4 * minSideLength))
                             continue;
                         bool test = true;
                         foreach (Point3d p in pl)
@@ -923,7 +922,7 @@ class FaceGraph
                         remainingContours.Add(fc);
                 }
                 //check to see if the leftover contours are contained in the base
-                HashSet<int> du = new HashSet<int>();
+                HashSet<int> seenVertices = new HashSet<int>();
                 NodeOctree pos = new NodeOctree(tol2);
                 foreach (Face fc in Faces.Values)
                 {
@@ -931,10 +930,10 @@ class FaceGraph
                         continue;
                     foreach (int i in fc.Loops[0].CoordIndices)
                     {
-                        if (du.Contains(i) || fcVertIndices.Contains(i))
+                        if (seenVertices.Contains(i) || fcVertIndices.Contains(i))
                             continue;
                         Point3d pt = Vertices[i].Point;
-                        du.Add(i);
+                        seenVertices.Add(i);
                         pos.AddPoint(i, pt);
                         pt.Transform(Transform.PlanarProjection(nPlane)); //project to the base's plane
                         pt.Transform(Transform.ChangeBasis(Plane.WorldXY, nPlane));
@@ -962,7 +961,7 @@ class FaceGraph
                     }
                 }
                 HashSet<string> ls = new HashSet<string>();
-                int rsTesting = 0;
+                int detachedCount = 0;
                 List<Line> soleLines = new List<Line>();
                 foreach (Face fc in remainingContours)
                 {
@@ -979,15 +978,15 @@ class FaceGraph
                     {
                         foreach (int ind in fc.Loops[0].CoordIndices)
                         {
-                            if (!du.Contains(ind))
+                            if (!seenVertices.Contains(ind))
                             {
-                                rsTesting++;
+                                detachedCount++;
                                 break;
                             }
                         }
                         // Faces that are detached and bring new vertices are tolerated only up to
                         // two of them, or one per twenty known vertices, whichever is larger.
-                        if (rsTesting > Math.Max(2, du.Count / 20.0))
+                        if (detachedCount > Math.Max(2, seenVertices.Count / 20.0))
                             return null;
                     }
                     foreach (Edge fs in fc.Loops[0].Edges)
@@ -996,14 +995,14 @@ class FaceGraph
                             continue;
                         ls.Add(fs.Key);
                         soleLines.Add(new Line(fs.Start.Point, fs.End.Point));
-                        if (!du.Contains(fs.Start.Index))
+                        if (!seenVertices.Contains(fs.Start.Index))
                         {
-                            du.Add(fs.Start.Index);
+                            seenVertices.Add(fs.Start.Index);
                             pos.AddPoint(fs.Start.Index, fs.Start.Point);
                         }
-                        if (!du.Contains(fs.End.Index))
+                        if (!seenVertices.Contains(fs.End.Index))
                         {
-                            du.Add(fs.End.Index);
+                            seenVertices.Add(fs.End.Index);
                             pos.AddPoint(fs.End.Index, fs.End.Point);
                         }
                     }
@@ -1293,17 +1292,17 @@ class FaceGraph
     /// </summary>
     private List<Polyline> completeLocalPath(double tol)
     {
-        List<Face> firstPoints = Faces.Values.OrderByDescending(x => x.AdjacentFaces.Count).ToList();
-        Face initialCF = firstPoints[0];
-        Face finalCF = firstPoints[1];
+        List<Face> facesByAdjacency = Faces.Values.OrderByDescending(x => x.AdjacentFaces.Count).ToList();
+        Face initialCF = facesByAdjacency[0];
+        Face finalCF = facesByAdjacency[1];
         List<Edge> initialEdges = initialCF.Loops[0].Edges;
         List<Edge> finalEdges = finalCF.Loops[0].Edges;
         // The side-face count must be a whole multiple of the cap edge count. Both caps need the
         // same edge count, and each cap must border exactly one side face per edge. Example: two
         // 4-edge caps and 8 side faces give 2 rings of 4.
-        if ((firstPoints.Count - 2) % initialEdges.Count != 0 || initialEdges.Count != finalCF.Loops[0].Edges.Count || initialCF.AdjacentFaces.Count != initialEdges.Count || finalCF.AdjacentFaces.Count != finalEdges.Count)
+        if ((facesByAdjacency.Count - 2) % initialEdges.Count != 0 || initialEdges.Count != finalCF.Loops[0].Edges.Count || initialCF.AdjacentFaces.Count != initialEdges.Count || finalCF.AdjacentFaces.Count != finalEdges.Count)
             return null;
-        foreach (Face face in firstPoints.Skip(2))
+        foreach (Face face in facesByAdjacency.Skip(2))
         {
             if (face.AdjacentFaces.Count != 4)
                 return null;
