@@ -267,7 +267,7 @@ internal static class ExtrusionBuilder
 		if (!source.IsSolid)
 			return null;
 		double adTOL = options.Tolerance;
-		double adTol2 = options.AngleTolerance;
+		double angleTol = options.AngleTolerance;
 		List<Plane> lp = new List<Plane>();
 		Brep brep = source.DuplicateBrep();
 		if (options.MergeCoplanar)
@@ -320,7 +320,7 @@ internal static class ExtrusionBuilder
 				Plane p2 = lp[j];
 				if (p2.IsValid)
 				{
-					if (p2.ZAxis.IsParallelTo(v, adTol2) != 0)
+					if (p2.ZAxis.IsParallelTo(v, angleTol) != 0)
 						li2.Add(j);
 				}
 			}
@@ -509,8 +509,8 @@ internal static class ExtrusionBuilder
 			if (cs0.Length != cs1.Length)
 				continue;
 
-			ProfileCurves cc0 = new ProfileCurves(cs0, adTOL, adTol2);
-			ProfileCurves cc1 = new ProfileCurves(cs1, adTOL, adTol2);
+			ProfileCurves cc0 = new ProfileCurves(cs0, adTOL, angleTol);
+			ProfileCurves cc1 = new ProfileCurves(cs1, adTOL, angleTol);
 
 			// The far end's curves are moved back by the offset so the two ends can be compared in
 			// place.
@@ -573,7 +573,7 @@ internal static class ExtrusionBuilder
 						Vector3d v0 = p.ZAxis;
 						// The Y axis is flipped when the offset runs against the face normal,
 						// keeping the frame oriented along the extrusion direction.
-						p = new Plane(pt, v, v0.IsParallelTo(ob.Offset, adTol2) * p.YAxis);
+						p = new Plane(pt, v, v0.IsParallelTo(ob.Offset, angleTol) * p.YAxis);
 					}
 
 					Extrusion res = new Extrusion();
@@ -670,7 +670,7 @@ internal static class ExtrusionBuilder
 						Vector3d vc = be.PointAtEnd - be.PointAtStart;
 						if (v.IsValid)
 						{
-							if (vc.IsParallelTo(v, adTol2) == 0)
+							if (vc.IsParallelTo(v, angleTol) == 0)
 							{
 								b1 = false;
 								break;
@@ -787,12 +787,12 @@ internal static class ExtrusionBuilder
 							// positive Z. A mitre is set only when it is not parallel to the path,
 							// so square ends stay plain.
 							Vector3d u = (pt.Z < 0 ? -1 : 1) * new Vector3d(pt.X, pt.Y, pt.Z);
-							if (u.IsParallelTo(Vector3d.ZAxis, adTol2) == 0)
+							if (u.IsParallelTo(Vector3d.ZAxis, angleTol) == 0)
 								extr.MiterPlaneNormalAtStart = u;
 							p0.Origin = axis.To;
 							p0.RemapToPlaneSpace(axis.To + p1.ZAxis, out pt);
 							u = (pt.Z < 0 ? -1 : 1) * new Vector3d(pt.X, pt.Y, pt.Z);
-							if (u.IsParallelTo(Vector3d.ZAxis, adTol2) == 0)
+							if (u.IsParallelTo(Vector3d.ZAxis, angleTol) == 0)
 								extr.MiterPlaneNormalAtEnd = u;
 							return extr;
 						}
@@ -923,12 +923,12 @@ internal static class ExtrusionBuilder
 
 								Vector3d v1 = c2.PointAtEnd - c2.PointAtStart;
 								Vector3d v2 = c3.PointAtEnd - c3.PointAtStart;
-								if (vec.IsParallelTo(v1, adTol2) == 0)
+								if (vec.IsParallelTo(v1, angleTol) == 0)
 								{
 									b = false;
 									break;
 								}
-								if (vec.IsParallelTo(v2, adTol2) == 0)
+								if (vec.IsParallelTo(v2, angleTol) == 0)
 								{
 									b = false;
 									break;
@@ -976,12 +976,12 @@ internal static class ExtrusionBuilder
 								Point3d pt = Point3d.Unset;
 								p0.RemapToPlaneSpace(p0.Origin + p.ZAxis, out pt);
 								Vector3d u = (pt.Z < 0 ? -1 : 1) * new Vector3d(pt.X, pt.Y, pt.Z);
-								if (u.IsParallelTo(Vector3d.ZAxis, adTol2) == 0)
+								if (u.IsParallelTo(Vector3d.ZAxis, angleTol) == 0)
 									extr.MiterPlaneNormalAtStart = u;
 								p0.Origin = l3.To;
 								p0.RemapToPlaneSpace(l3.To + p1.ZAxis, out pt);
 								u = (pt.Z < 0 ? -1 : 1) * new Vector3d(pt.X, pt.Y, pt.Z);
-								if (u.IsParallelTo(Vector3d.ZAxis, adTol2) == 0)
+								if (u.IsParallelTo(Vector3d.ZAxis, angleTol) == 0)
 									extr.MiterPlaneNormalAtEnd = u;
 								return extr;
 							}
@@ -1183,13 +1183,13 @@ internal static class ExtrusionBuilder
 		g.GeometryFilter = Rhino.DocObjects.ObjectType.Brep;
 		g.SubObjectSelect = true;
 		double adTOL = 0.0001;
-		double adTOL1 = System.Math.PI / 180;
+		double angleTol = System.Math.PI / 180;
 		if (doc != null)
 		{
 			adTOL = doc.ModelAbsoluteTolerance;
 			// The angle tolerance is doubled relative to the document setting so that nearly
 			// parallel faces still pair up.
-			adTOL1 = 2 * doc.ModelAngleToleranceRadians;
+			angleTol = 2 * doc.ModelAngleToleranceRadians;
 		}
 		OptionDouble od = new OptionDouble(2 * adTOL);
 		g.AddOptionDouble(StringTable.hdl(9892), ref od);
@@ -1250,7 +1250,7 @@ internal static class ExtrusionBuilder
 							Vector3d v1 = planes[i3].ZAxis;
 							v1.Unitize();
 
-							if (v.IsParallelTo(v1, adTOL1) == 0)
+							if (v.IsParallelTo(v1, angleTol) == 0)
 								continue;
 
 							int[] edgesIndex = bb.Faces[index[i1]].AdjacentEdges();
