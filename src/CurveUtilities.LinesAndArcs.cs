@@ -325,10 +325,10 @@ internal static partial class CurveUtilities
         Point3d pMid = _points[(_m + i) / 2];
 
         // skip where the run is straight
-        Line _pts = new Line(_points[i], pEnd);
+        Line _chord = new Line(_points[i], pEnd);
         // A run whose middle point is within _tol of its chord is treated as straight, so it does
         // not become an arc.
-        if (_pts.ClosestPoint(pMid, true).DistanceTo(pMid) < _tol)
+        if (_chord.ClosestPoint(pMid, true).DistanceTo(pMid) < _tol)
           continue;
 
         // Circular arc from three points
@@ -551,10 +551,10 @@ internal static partial class CurveUtilities
       }
     }
 
-    Polyline _basePlane = new Polyline(_pl);
-    _basePlane.Transform(Transform.ChangeBasis(Plane.WorldXY, p0));
+    Polyline _localOutline = new Polyline(_pl);
+    _localOutline.Transform(Transform.ChangeBasis(Plane.WorldXY, p0));
 
-    BoundingBox _bBox = new PolylineCurve(_basePlane).GetBoundingBox(true);
+    BoundingBox _bBox = new PolylineCurve(_localOutline).GetBoundingBox(true);
 
     Point3d _climbTarget = _bBox.Center;
 
@@ -562,15 +562,15 @@ internal static partial class CurveUtilities
     // bounding-box center; 1.0 is the center itself.
     List<double> _parameters = new List<double>() { 1.0, 0.5, 0.25, 0.1, 0.05 };
 
-    List<Line> segs = new List<Line>(_basePlane.Count);
-    for (int i = 1; i < _basePlane.Count; i++)
+    List<Line> segs = new List<Line>(_localOutline.Count);
+    for (int i = 1; i < _localOutline.Count; i++)
     {
-      segs.Add(new Line(_basePlane[i - 1], _basePlane[i]));
+      segs.Add(new Line(_localOutline[i - 1], _localOutline[i]));
     }
 
-    for (int i = 1; i < _basePlane.Count; i++)
+    for (int i = 1; i < _localOutline.Count; i++)
     {
-      Point3d midPoint = (_basePlane[i - 1] + _basePlane[i]) / 2.0;
+      Point3d midPoint = (_localOutline[i - 1] + _localOutline[i]) / 2.0;
       Line pToBox = new Line(midPoint, _climbTarget);
       Point3d closestToBox = _bBox.ClosestPoint(midPoint);
 
