@@ -469,7 +469,7 @@ internal static partial class CurveUtilities
             
             Transform toPlaneXInt = Transform.PlanarProjection(plane);
             
-            List<Curve> nukedProcessedCurves = new List<Curve>();
+            List<Curve> processedCurves = new List<Curve>();
 
             // Segments no longer than this threshold are skipped. It defaults to the smaller of
             // inWidth/4 and outWidth; a positive Z_CurveOffsetOut_FE overrides it. With inWidth 2
@@ -496,7 +496,7 @@ internal static partial class CurveUtilities
                 // on the fitted plane.
                 if (firstCurve.IsLinear(ToleranceHeightWidth))
                 {
-                    nukedProcessedCurves.Add(new LineCurve(plane.ClosestPoint(firstCurve.PointAtStart), plane.ClosestPoint(firstCurve.PointAtEnd)));
+                    processedCurves.Add(new LineCurve(plane.ClosestPoint(firstCurve.PointAtStart), plane.ClosestPoint(firstCurve.PointAtEnd)));
                 }
                 else
                 {
@@ -513,7 +513,7 @@ internal static partial class CurveUtilities
                             
                             if (planeZAxis.IsParallelTo(tempPlane.ZAxis, tolerAngle) != 0)
                             {
-                                nukedProcessedCurves.Add(firstCurve);
+                                processedCurves.Add(firstCurve);
                                 doProjection = false;
                             }
                         }
@@ -543,7 +543,7 @@ internal static partial class CurveUtilities
                             firstCurve.Transform(toPlaneXInt);
                         }
 
-                        nukedProcessedCurves.Add(firstCurve);
+                        processedCurves.Add(firstCurve);
                     }
                 }
                 
@@ -552,11 +552,11 @@ internal static partial class CurveUtilities
                 // kept segment is the last input segment.
                 if (index + 1 < formationPred.Count)
                 {
-                    Point3d startNK1 = nukedProcessedCurves[0].PointAtStart, endNK1 = nukedProcessedCurves[0].PointAtEnd;
+                    Point3d startNK1 = processedCurves[0].PointAtStart, endNK1 = processedCurves[0].PointAtEnd;
                     Point3d startNK2 = formationPred[index + 1].PointAtStart, endNK2 = formationPred[index + 1].PointAtEnd;
                     if( System.Math.Min(startNK1.DistanceTo(startNK2), startNK1.DistanceTo(endNK2)) < System.Math.Min(endNK1.DistanceTo(startNK2), endNK1.DistanceTo(endNK2)))
                     {
-                        nukedProcessedCurves[0].Reverse();
+                        processedCurves[0].Reverse();
                     }
                 }
                 break;
@@ -580,14 +580,14 @@ internal static partial class CurveUtilities
                 // Flips each later segment so its start follows the end of the previous kept one;
                 // previousIndex tracks that previous entry, so the output forms a head-to-tail
                 // chain.
-                if ( tempCurveChange1.DistanceTo(nukedProcessedCurves[previousIndex].PointAtEnd) < tempCurveChange2.DistanceTo(nukedProcessedCurves[previousIndex].PointAtEnd))
+                if ( tempCurveChange1.DistanceTo(processedCurves[previousIndex].PointAtEnd) < tempCurveChange2.DistanceTo(processedCurves[previousIndex].PointAtEnd))
                 {
                     tempCurveChange.Reverse();
                 }
                 
                 if (tempCurveChange.IsLinear(ToleranceHeightWidth))
                 {
-                    nukedProcessedCurves.Add(new LineCurve(plane.ClosestPoint(tempCurveChange.PointAtStart),  plane.ClosestPoint(tempCurveChange.PointAtEnd)));
+                    processedCurves.Add(new LineCurve(plane.ClosestPoint(tempCurveChange.PointAtStart),  plane.ClosestPoint(tempCurveChange.PointAtEnd)));
                 }
                 else
                 {
@@ -600,7 +600,7 @@ internal static partial class CurveUtilities
                             
                             if (planeZAxis.IsParallelTo(tempPlane.ZAxis, tolerAngle) != 0)
                             {
-                                nukedProcessedCurves.Add(tempCurveChange);
+                                processedCurves.Add(tempCurveChange);
                                 doProjection = false;
                             }
                         }
@@ -628,7 +628,7 @@ internal static partial class CurveUtilities
                             tempCurveChange.Transform(toPlaneXInt);
                         }
                         
-                        nukedProcessedCurves.Add(tempCurveChange);
+                        processedCurves.Add(tempCurveChange);
                     }
                 }
 
@@ -642,21 +642,21 @@ internal static partial class CurveUtilities
             // the first joined curve is closed.
             if (inWidth <= 0 && outWidth == 0)
             {
-                Curve[] tmp = Curve.JoinCurves(nukedProcessedCurves, ToleranceHeightWidth);
+                Curve[] tmp = Curve.JoinCurves(processedCurves, ToleranceHeightWidth);
                 if (tmp != null && tmp.Length > 0 && tmp[0].IsClosed)
                     return tmp[0];
                 return null;
             }
 
-            if (nukedProcessedCurves.Count < 2)
+            if (processedCurves.Count < 2)
                 return null;
 
             List<Point3d> points = new List<Point3d>();
 
             if (outWidth > 0)
             {
-                List<Curve> savedCurves = nukedProcessedCurves;
-                nukedProcessedCurves = new List<Curve>();
+                List<Curve> savedCurves = processedCurves;
+                processedCurves = new List<Curve>();
                 int saveCount = savedCurves.Count - 1;
                 
                 Curve savedCrv = savedCurves[0];
@@ -699,20 +699,20 @@ internal static partial class CurveUtilities
                     }
 
                     points.Add(savedCrv.PointAtStart);
-                    nukedProcessedCurves.Add(savedCrv);
+                    processedCurves.Add(savedCrv);
                 }
                 
                 // Adds the final input segment when the merge loop did not already consume it;
                 // otherwise the list would end one segment short.
                 if (savedCurvesIndex <= saveCount)
                 {
-                    nukedProcessedCurves.Add(savedCurves[saveCount]);
+                    processedCurves.Add(savedCurves[saveCount]);
                     points.Add(savedCurves[saveCount].PointAtStart);
                 }
         
-                saveCount = nukedProcessedCurves.Count - 1;
-                savedCrv = nukedProcessedCurves[0];
-                Curve lastSavedCrv = nukedProcessedCurves[saveCount];
+                saveCount = processedCurves.Count - 1;
+                savedCrv = processedCurves[0];
+                Curve lastSavedCrv = processedCurves[saveCount];
         
                 // Checks the closing joint between the last and first curve. If they are parallel,
                 // both are replaced by one joined curve, so the loop does not start in the middle
@@ -723,17 +723,17 @@ internal static partial class CurveUtilities
                     resArray = Curve.JoinCurves(new CurveList(new Curve[] { lastSavedCrv, savedCrv }), ToleranceHeightWidth);
                     if (resArray.Length != 0)
                     {
-                        nukedProcessedCurves.RemoveAt(saveCount);
+                        processedCurves.RemoveAt(saveCount);
                         points.RemoveAt(saveCount);
                         
-                        if (nukedProcessedCurves.Count == 0)
+                        if (processedCurves.Count == 0)
                         {
-                            nukedProcessedCurves.Add(resArray[0]);
+                            processedCurves.Add(resArray[0]);
                             points.Add(resArray[0].PointAtStart);
                         }
                         else
                         {
-                            nukedProcessedCurves[0] = resArray[0];
+                            processedCurves[0] = resArray[0];
                         }
 
                         points[0] = resArray[0].PointAtStart;
@@ -744,14 +744,14 @@ internal static partial class CurveUtilities
             }
             else
             {
-                points.Add(nukedProcessedCurves[0].PointAtStart);
-                for (int j = 0; j < nukedProcessedCurves.Count; j++)
+                points.Add(processedCurves[0].PointAtStart);
+                for (int j = 0; j < processedCurves.Count; j++)
                 {
-                    points.Add(nukedProcessedCurves[j].PointAtEnd);
+                    points.Add(processedCurves[j].PointAtEnd);
                 }
             }
 
-            if (nukedProcessedCurves.Count < 2)
+            if (processedCurves.Count < 2)
                 return null;
 
             double buffer = 0;
@@ -777,7 +777,7 @@ internal static partial class CurveUtilities
 
                 if (outWidth < 0)
                 {
-                    curveOut = BuildOffsetCurve(nukedProcessedCurves, points, inWidth, outWidth, _originSurfaceTemp, _surfaceTemp, ToleranceHeightWidth, plane, minDistanceThreshold, tolerAngle);
+                    curveOut = BuildOffsetCurve(processedCurves, points, inWidth, outWidth, _originSurfaceTemp, _surfaceTemp, ToleranceHeightWidth, plane, minDistanceThreshold, tolerAngle);
                 }
                 else
                 {
@@ -791,7 +791,7 @@ internal static partial class CurveUtilities
                         if (test < buffer)
                             return null;
                         buffer = 0;
-                        curveOut = BuildOffsetCurve(nukedProcessedCurves, points, inWidth, 0, _originSurfaceTemp, _surfaceTemp, ToleranceHeightWidth, plane, minDistanceThreshold, tolerAngle);
+                        curveOut = BuildOffsetCurve(processedCurves, points, inWidth, 0, _originSurfaceTemp, _surfaceTemp, ToleranceHeightWidth, plane, minDistanceThreshold, tolerAngle);
                     }
                     else if (test < buffer)
                     {
@@ -804,7 +804,7 @@ internal static partial class CurveUtilities
                         // offset is made.
                         if (test < 2 * buffer)
                         {
-                            curveOut = BuildOffsetCurve(nukedProcessedCurves, points, inWidth, 0, _originSurfaceTemp, _surfaceTemp, ToleranceHeightWidth, plane, minDistanceThreshold, tolerAngle);
+                            curveOut = BuildOffsetCurve(processedCurves, points, inWidth, 0, _originSurfaceTemp, _surfaceTemp, ToleranceHeightWidth, plane, minDistanceThreshold, tolerAngle);
                             if (curveOut == null || !curveOut.IsClosed)
                                 return null;
 
@@ -812,7 +812,7 @@ internal static partial class CurveUtilities
                             if (test - buffer < 0)
                                 return null;
                         }
-                        curveOut = BuildOffsetCurve(nukedProcessedCurves, points, inWidth, outWidth, _originSurfaceTemp, _surfaceTemp, ToleranceHeightWidth, plane, minDistanceThreshold, tolerAngle);
+                        curveOut = BuildOffsetCurve(processedCurves, points, inWidth, outWidth, _originSurfaceTemp, _surfaceTemp, ToleranceHeightWidth, plane, minDistanceThreshold, tolerAngle);
                     }
                 }
 
