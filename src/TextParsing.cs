@@ -66,10 +66,10 @@ internal static class TextParsing
     /// </summary>
     internal static string JoinTokens(List<string> tokens)
     {
-        string a = tokens[0];
+        string joined = tokens[0];
         for (int i = 1; i < tokens.Count; i++)
-            a += (" " + tokens[i]);
-        return a;
+            joined += (" " + tokens[i]);
+        return joined;
     }
 
     /// <summary>
@@ -111,15 +111,15 @@ internal static class TextParsing
             char c = text[i++];
             if (char.IsLetter(c))
             {
-                string a = c.ToString();
+                string letters = c.ToString();
                 for (; i < text.Length;)
                 {
                     c = text[i++];
                     if (!char.IsLetter(c))
-                        return a;
-                    a += c.ToString();
+                        return letters;
+                    letters += c.ToString();
                 }
-                return a;
+                return letters;
             }
         }
         return "";
@@ -131,7 +131,7 @@ internal static class TextParsing
     /// </summary>
     internal static string SeparateLetterDigitRuns(string text)
     {
-        string a = "";
+        string result = "";
         bool inDigits = false;
         bool inLetters = false;
         int j = 0;
@@ -144,11 +144,11 @@ internal static class TextParsing
                 if (inLetters)
                 {
                     inLetters = false;
-                    a = a + " " + c;
+                    result = result + " " + c;
                 }
                 else
                 {
-                    a += c;
+                    result += c;
                 }
             }
             else if (char.IsLetter(c))
@@ -157,22 +157,22 @@ internal static class TextParsing
                 if (inDigits)
                 {
                     inDigits = false;
-                    a = a + " " + c;
+                    result = result + " " + c;
                 }
                 else
                 {
-                    a += c;
+                    result += c;
                 }
             }
             else
             {
                 inDigits = false;
                 inLetters = false;
-                a += c;
+                result += c;
             }
             j++;
         }
-        return a;
+        return result;
     }
 
     /// <summary>
@@ -581,15 +581,15 @@ internal static class TextParsing
         while (true)
         {
             char c;
-            double a = 0.0;
-            double b = 0.0;
-            double c2 = 0.0;
+            double x = 0.0;
+            double y = 0.0;
+            double z = 0.0;
             while (true)
             {
                 c = text[i];
                 if (c == ',')
                 {
-                    a = double.Parse(value, valleBex.niDOT);
+                    x = double.Parse(value, valleBex.niDOT);
                     value = "";
                     break;
                 }
@@ -602,7 +602,7 @@ internal static class TextParsing
                 c = text[i];
                 if (c == ',')
                 {
-                    b = double.Parse(value, valleBex.niDOT);
+                    y = double.Parse(value, valleBex.niDOT);
                     value = "";
                     break;
                 }
@@ -615,7 +615,7 @@ internal static class TextParsing
                 c = text[i];
                 if (c == ')')
                 {
-                    c2 = double.Parse(value, valleBex.niDOT);
+                    z = double.Parse(value, valleBex.niDOT);
                     value = "";
                     // When full, the buffer grows by a factor of 100, from 100 slots to 10000.
                     if (count == capacity)
@@ -625,7 +625,7 @@ internal static class TextParsing
                         array = new Tuple<double, double, double>[capacity];
                         previous.CopyTo(array, 0);
                     }
-                    array[count++] = new Tuple<double, double, double>(a, b, c2);
+                    array[count++] = new Tuple<double, double, double>(x, y, z);
                     break;
                 }
                 value += c.ToString();
