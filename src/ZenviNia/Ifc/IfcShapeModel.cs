@@ -105,7 +105,7 @@ namespace ZenviNia.Ifc
         protected override bool DisposeWorker(bool children)
         {
             if (ContextOfItems is IfcGeometricRepresentationContext mGeometricContext)
-                mGeometricContext.dxc.Remove(this);
+                mGeometricContext.mRepresentationsInContext.Remove(this);
             return base.DisposeWorker(children);
         }
         /// <summary>

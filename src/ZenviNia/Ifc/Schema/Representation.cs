@@ -110,9 +110,9 @@ namespace ZenviNia.Ifc
 			get { return mContextOfItems; }
 			set
 			{
-				mContextOfItems?.dxc.Remove(this);
+				mContextOfItems?.mRepresentationsInContext.Remove(this);
 				mContextOfItems = value;
-				value?.dxc.Add(this);
+				value?.mRepresentationsInContext.Add(this);
 			}
 		}
 		public string RepresentationIdentifier { get { return mRepresentationIdentifier; } set { mRepresentationIdentifier = value ?? ""; } }
@@ -248,13 +248,13 @@ namespace ZenviNia.Ifc
 		}
 	}
 
-	/// <summary>IfcRepresentationContext: the context (identifier and type) representations are made in; dxc holds those representations.</summary>
+	/// <summary>IfcRepresentationContext: the context (identifier and type) representations are made in; mRepresentationsInContext holds those representations.</summary>
 	[Serializable]
 	public abstract partial class IfcRepresentationContext : BaseClassIfc
 	{
 		internal string mContextIdentifier = "", mContextType = "";
 		/// <summary>The representations in this context (RepresentationsInContext).</summary>
-		internal HashSet<BaseClassIfc> dxc = new HashSet<BaseClassIfc>();
+		internal HashSet<BaseClassIfc> mRepresentationsInContext = new HashSet<BaseClassIfc>();
 
 		public string ContextIdentifier { get { return mContextIdentifier; } set { mContextIdentifier = value ?? ""; } }
 		public string ContextType { get { return mContextType; } set { mContextType = value ?? ""; } }
