@@ -94,7 +94,7 @@ namespace ZenviNia.Ifc
             {
                 case IfcShell shell: IfcShellBasedSurfaceModel sbsm = new IfcShellBasedSurfaceModel(shell); b.Add(sbsm.StepId); return new IfcShapeRepresentation(sbsm);
                 case IfcMappedItem mapped: IfcShapeRepresentation mappedShape = new IfcShapeRepresentation(mapped); b.Add(mappedShape.StepId); return mappedShape;
-                case IfcGeometricRepresentationItem rep: IfcShapeRepresentation shape = IfcShapeRepresentation.gaz(rep); b.Add(shape.StepId); return shape;
+                case IfcGeometricRepresentationItem rep: IfcShapeRepresentation shape = IfcShapeRepresentation.GetRepresentation(rep); b.Add(shape.StepId); return shape;
             }
             return null;
         }

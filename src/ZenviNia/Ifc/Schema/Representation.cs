@@ -198,7 +198,7 @@ namespace ZenviNia.Ifc
 		/// <summary>The Body representation of an item, its RepresentationType from the item's kind.</summary>
 		public IfcShapeRepresentation(IfcRepresentationItem item) : base(item) { SetRepresentationType(item); }
 		/// <summary>The Body representation of a geometric item.</summary>
-		internal static IfcShapeRepresentation gaz(IfcGeometricRepresentationItem item) { return new IfcShapeRepresentation(item); }
+		internal static IfcShapeRepresentation GetRepresentation(IfcGeometricRepresentationItem item) { return new IfcShapeRepresentation(item); }
 	}
 
 	/// <summary>IfcStyleModel: a representation of styled items (a material's or a product's look).</summary>

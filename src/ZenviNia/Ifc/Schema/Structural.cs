@@ -456,7 +456,7 @@ namespace ZenviNia.Ifc
 		{
 			mPredefinedType = type;
 			mThickness = thickness;
-			IfcShapeModel shape = item is IfcTopologicalRepresentationItem topology ? (IfcShapeModel)new IfcTopologyRepresentation(topology) : IfcShapeRepresentation.gaz(item as IfcGeometricRepresentationItem);
+			IfcShapeModel shape = item is IfcTopologicalRepresentationItem topology ? (IfcShapeModel)new IfcTopologyRepresentation(topology) : IfcShapeRepresentation.GetRepresentation(item as IfcGeometricRepresentationItem);
 			Representation = new IfcProductDefinitionShape(shape);
 			referenced?.Add(shape.StepId);
 			referenced?.Add(Representation.StepId);
