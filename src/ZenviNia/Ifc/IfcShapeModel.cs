@@ -47,7 +47,7 @@ namespace ZenviNia.Ifc
                     switch (item)
                     {
                         case IfcSweptAreaSolid sweptAreaSolid: return sweptAreaSolid.SweptArea;
-                        case IfcBooleanResult booleanResult: return booleanResult.cvf();
+                        case IfcBooleanResult booleanResult: return booleanResult.GetSweptAreaProfile();
                         case IfcMappedItem mapped: return mapped.MappingSource.MappedRepresentation.GetSweptAreaProfile();
                     }
                     break;

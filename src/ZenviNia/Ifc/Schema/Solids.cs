@@ -318,7 +318,7 @@ namespace ZenviNia.Ifc
 			return result;
 		}
 		/// <summary>The profile of the swept area solid the result starts from (null when there is none).</summary>
-		internal IfcProfileDef cvf() { return childSweptAreaSolid(new List<IfcBooleanOperand>())?.SweptArea; }
+		internal IfcProfileDef GetSweptAreaProfile() { return childSweptAreaSolid(new List<IfcBooleanOperand>())?.SweptArea; }
 
 		/// <summary>
 		/// The Brep of the result. This build has no Brep Boolean, so a difference is never carried
