@@ -344,7 +344,7 @@ namespace ZenviNia.Ifc
             }
             if(colors)
             {
-                List<System.Drawing.Color> cs = mHasColours.Colours.dcf();
+                List<System.Drawing.Color> cs = mHasColours.Colours.GetColours();
                 List<Rhino.Geometry.Point3d> pts = Coordinates.Points();
                 // Each coloured face gets its own vertices, so its colour is not blended with
                 // neighbours. VertexColors must get exactly one entry per vertex added, in the

@@ -279,7 +279,7 @@ namespace ZenviNia.Ifc
 		internal IfcColourRgbList(DatabaseIfc db, IfcColourRgbList l, DuplicateOptions options) : base(db, l, options) { mColourList.AddRange(l.mColourList); }
 
 		/// <summary>The colours, each ratio scaled to 0–255.</summary>
-		internal List<Color> dcf()
+		internal List<Color> GetColours()
 		{
 			return mColourList.Select(x => Color.FromArgb(IfcColourRgb.channel(x.Item1), IfcColourRgb.channel(x.Item2), IfcColourRgb.channel(x.Item3))).ToList();
 		}
