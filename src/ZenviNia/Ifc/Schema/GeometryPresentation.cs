@@ -448,7 +448,7 @@ namespace ZenviNia.Ifc
 			readonly HashSet<IfcStyleAssignmentSelect> mStyles;
 			public StyleCache(IEnumerable<IfcStyleAssignmentSelect> styles) { mStyles = new HashSet<IfcStyleAssignmentSelect>(styles); }
 			/// <summary>Whether the item is styled by one of the cache's styles.</summary>
-			internal bool gmi(IfcRepresentationItem item)
+			internal bool IsStyled(IfcRepresentationItem item)
 			{
 				IfcStyledItem styled = item.StyledByItem;
 				return styled != null && styled.mStyles.Any(x => mStyles.Contains(x));
