@@ -18,7 +18,7 @@ namespace ZenviNia.Ifc
         public IfcPlacement EndPoint { get { return mEndPoint; } set { mEndPoint = value; } }
         public IfcGradientCurve() : base() { }
         /// <summary>
-        /// Along with the two curve references, the linear element found through p.dxe is
+        /// Along with the two curve references, the linear element found through p.OwningProduct is
         /// duplicated with its host. Only when there is none is a positioning element duplicated in
         /// its place.
         /// </summary>
@@ -26,12 +26,12 @@ namespace ZenviNia.Ifc
         {
             mBaseCurve = m.Factory.Duplicate(p.mBaseCurve);
             mEndPoint = m.Factory.Duplicate(p.mEndPoint);
-            IfcLinearElement ile = p.dxe<IfcLinearElement>();
+            IfcLinearElement ile = p.OwningProduct<IfcLinearElement>();
             if (ile != null)
                 m.Factory.Duplicate(ile, new DuplicateOptions(op) { DuplicateHost = true });
             else
             {
-                IfcPositioningElement pe = p.dxe<IfcPositioningElement>();
+                IfcPositioningElement pe = p.OwningProduct<IfcPositioningElement>();
                 if (pe != null)
                     m.Factory.Duplicate(pe, new DuplicateOptions(op) { DuplicateHost = true });
             }
@@ -104,7 +104,7 @@ namespace ZenviNia.Ifc
             IfcCompositeCurve cc = BaseCurve as IfcCompositeCurve;
             if (cc == null)
                 return double.NaN;
-            IfcAlignmentHorizontal ah = cc.dxe<IfcAlignmentHorizontal>();
+            IfcAlignmentHorizontal ah = cc.OwningProduct<IfcAlignmentHorizontal>();
             if (ah != null)
                 return ah.HorizontalSegments.Sum(x => x.SegmentLength);
             return double.NaN;

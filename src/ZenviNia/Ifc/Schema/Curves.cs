@@ -1016,7 +1016,7 @@ namespace ZenviNia.Ifc
 				segment.ParentCurve?.ScaleAllPoints(factor);
 		}
 		/// <summary>The product of type T (an alignment, a linear element …) whose shape holds this curve; null when none does.</summary>
-		internal T dxe<T>() where T : IfcProduct
+		internal T OwningProduct<T>() where T : IfcProduct
 		{
 			if (ModelContext == null)
 				return null;
