@@ -267,13 +267,13 @@ namespace ZenviNia.Ifc
 				mPoints.Add(new IfcCartesianPoint(m, poly[count], cache)); 
 		}
 		/// <summary>
-		/// Releases above ordinal 3 get an IfcIndexedPolyCurve; a closed curve keeps only X and Y
+		/// Releases after IFC2x3 get an IfcIndexedPolyCurve; a closed curve keeps only X and Y
 		/// there. Otherwise vertices are shared through the octree, so coincident vertices reuse
 		/// one point. Vertices within tol of the last kept vertex are skipped.
 		/// </summary>
 		internal static IfcBoundedCurve CreateFromPolyline(DatabaseIfc m, Polyline poly, bool closed, ZenviNia.Geometry.NodeOctree octree, double tol, List<int> cache)
 		{
-			if ((int)m.mRelease > 3)
+			if (m.mRelease > ReleaseVersion.IFC2x3)
 			{
 				IfcCartesianPointList ptList = null;
 				if (closed)
