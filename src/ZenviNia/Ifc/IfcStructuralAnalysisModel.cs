@@ -456,7 +456,7 @@ namespace ZenviNia.Ifc
 				result = new IfcStructuralCurveMember(this, start, ea, end, eb, mp, zz, memberId, referenced) { PredefinedType = options.PredefinedType };
 			else
 			{
-				IfcEdgeCurve edge = new IfcEdgeCurve(start.Vertex, end.Vertex, IfcBoundedCurve.Construct(ModelContext, c, new ZenviNia.Ifc.IfcRepresentationItem.ConvertCurveOptions(ModelContext.Tolerance, ModelContext.Tolerance, 0.017453292519943295), referenced), true);
+				IfcEdgeCurve edge = new IfcEdgeCurve(start.Vertex, end.Vertex, IfcBoundedCurve.Construct(ModelContext, c, new ZenviNia.Ifc.IfcRepresentationItem.ConvertCurveOptions(ModelContext.Tolerance, ModelContext.Tolerance, Rhino.RhinoMath.DefaultAngleTolerance), referenced), true);
 				referenced.Add(edge.StepId);
 				result = new IfcStructuralCurveMember(this, edge, start, ea, end, eb, mp, zz, memberId, referenced) { PredefinedType = options.PredefinedType };
 			}
