@@ -355,8 +355,8 @@ namespace ZenviNia.Ifc
 			if (icp == null)
 				icp = new IfcCartesianPoint(ModelContext, pt3);
 			// FindFreeId chooses the node number, starting from the requested id.
-			int is3 = mPoints.FindFreeId(id);
-			ssp = new IfcStructuralPointConnection(this, new IfcVertexPoint(icp), is3, new List<int>()) { AppliedCondition = optBC };
+			int nodeId = mPoints.FindFreeId(id);
+			ssp = new IfcStructuralPointConnection(this, new IfcVertexPoint(icp), nodeId, new List<int>()) { AppliedCondition = optBC };
 			mPoints.Add(ssp);
 			// Only newly created nodes are recorded in referenced.
 			referenced.Add(ssp.StepId);
@@ -426,7 +426,7 @@ namespace ZenviNia.Ifc
 			}
 			return ssms;
 		}
-		internal IfcStructuralCurveMember CreateCurveMember(Curve c, IfcMaterialProfile mp, Vector3d zz, IfcStructuralCurveMember.CreationOptions options, List<int> referenced)
+		internal IfcStructuralCurveMember CreateCurveMember(Curve c, IfcMaterialProfile mp, Vector3d orientation, IfcStructuralCurveMember.CreationOptions options, List<int> referenced)
 		{
 			if (c == null)
 				return null;
@@ -453,12 +453,12 @@ namespace ZenviNia.Ifc
 			IfcStructuralCurveMember result = null;
 			int memberId = mCurveMembers.FindFreeId(options.MemberId);
 			if (c.IsLinear(ModelContext.Tolerance))
-				result = new IfcStructuralCurveMember(this, start, ea, end, eb, mp, zz, memberId, referenced) { PredefinedType = options.PredefinedType };
+				result = new IfcStructuralCurveMember(this, start, ea, end, eb, mp, orientation, memberId, referenced) { PredefinedType = options.PredefinedType };
 			else
 			{
 				IfcEdgeCurve edge = new IfcEdgeCurve(start.Vertex, end.Vertex, IfcBoundedCurve.Construct(ModelContext, c, new ZenviNia.Ifc.IfcRepresentationItem.ConvertCurveOptions(ModelContext.Tolerance, ModelContext.Tolerance, Rhino.RhinoMath.DefaultAngleTolerance), referenced), true);
 				referenced.Add(edge.StepId);
-				result = new IfcStructuralCurveMember(this, edge, start, ea, end, eb, mp, zz, memberId, referenced) { PredefinedType = options.PredefinedType };
+				result = new IfcStructuralCurveMember(this, edge, start, ea, end, eb, mp, orientation, memberId, referenced) { PredefinedType = options.PredefinedType };
 			}
 			return result;
 		}
@@ -696,16 +696,16 @@ namespace ZenviNia.Ifc
 			/// AxisLine is set only for straight curves. An Unset axis makes the splitting steps
 			/// skip or arc-fit this candidate.
 			/// </summary>
-			internal MemberCandidate(IfcElement elev, Curve c, Vector3d zz, IfcMaterialProfile prof)
+			internal MemberCandidate(IfcElement element, Curve c, Vector3d orientation, IfcMaterialProfile prof)
 			{
-				Element = elev;
+				Element = element;
 				if (c != null)
 				{
 					Curve = c;
-					if (c is Rhino.Geometry.LineCurve || (c.IsLinear(elev.ModelContext.Tolerance)))
+					if (c is Rhino.Geometry.LineCurve || (c.IsLinear(element.ModelContext.Tolerance)))
 						AxisLine = new Line(c.PointAtStart, c.PointAtEnd);
 				}
-				Orientation = zz;
+				Orientation = orientation;
 				Profile = prof;
 			}
 		}
@@ -729,20 +729,20 @@ namespace ZenviNia.Ifc
 			internal List<IfcWall> Walls = new List<IfcWall>();
 			internal List<IfcGrid> Grids = new List<IfcGrid>();
 			internal MemberClassifier() { }
-			internal void AddClassifiedMember(IfcElement element, MemberCategory category, Curve c, Vector3d zz, IfcMaterialProfile profile)
+			internal void AddClassifiedMember(IfcElement element, MemberCategory category, Curve c, Vector3d orientation, IfcMaterialProfile profile)
 			{
-				MemberCandidate asea = new MemberCandidate(element, c, zz, profile);
+				MemberCandidate candidate = new MemberCandidate(element, c, orientation, profile);
 				// Any category not listed here goes to Braces, but IsBrace stays false.
 				if (category == MemberCategory.Beam)
-					Beams.Add(asea);
+					Beams.Add(candidate);
 				else if (category == MemberCategory.Girder)
-					Girders.Add(asea);
+					Girders.Add(candidate);
 				else if (category == MemberCategory.Column)
-					Columns.Add(asea);
+					Columns.Add(candidate);
 				else if (category == MemberCategory.Restraint)
-					Restraints.Add(asea);
+					Restraints.Add(candidate);
 				else
-					Braces.Add(asea);
+					Braces.Add(candidate);
 			}
 			/// <summary>
 			/// Only IfcElement products can be included. With no include filters, members, beams,
@@ -861,12 +861,12 @@ namespace ZenviNia.Ifc
 				IfcSweptAreaSolid profile = null; List<IfcBooleanOperand> clippers = new List<IfcBooleanOperand>();
 				Rhino.Geometry.Plane plane = Rhino.Geometry.Plane.WorldXY;
 				e.find(ref plane, ref profile, clippers);
-				IfcExtrudedAreaSolid xxzf = profile as IfcExtrudedAreaSolid;
-				if (xxzf == null)
+				IfcExtrudedAreaSolid extrusion = profile as IfcExtrudedAreaSolid;
+				if (extrusion == null)
 					return;
 				// The extrusion line is placed by the element placement first, then by the model
 				// transform. Lines shorter than tol are ignored.
-				Line ln = xxzf.ExtrusionLine;
+				Line ln = extrusion.ExtrusionLine;
 				Rhino.Geometry.Transform ttfm = e.PlacementTransform();
 				ln.Transform(ttfm);
 				ln.Transform(modelTransform);
@@ -876,11 +876,11 @@ namespace ZenviNia.Ifc
 				plane.Transform(modelTransform);
 				LineCurve lc = new LineCurve(ln.From,ln.To);
 				IfcMaterialProfile profile2 = e.getMaterialProfile(profile, rd);
-				Vector3d zz = plane.YAxis;
+				Vector3d orientation = plane.YAxis;
 				IfcColumn c = e as IfcColumn;
 				if (c != null)
 				{
-					Columns.Add(new MemberCandidate(c, lc, zz, profile2));
+					Columns.Add(new MemberCandidate(c, lc, orientation, profile2));
 					return;
 				}
 				if (e is IfcBeam || e is IfcMember)
@@ -895,14 +895,14 @@ namespace ZenviNia.Ifc
 					if (ipsv != null)
 						pset = ipsv.NominalValue.ValueString.ToLower();
 					if (name.Contains("rafter") || name.Contains("herringbone"))
-						Restraints.Add(new MemberCandidate(e, lc, zz, profile2));
+						Restraints.Add(new MemberCandidate(e, lc, orientation, profile2));
 					else if (name.Contains("brace") || name.Contains("kicker") || typ.Contains("brace") || typ.Contains("kicker") || pdt2.Contains("brace") || pdt2.Contains("kicker") || pset.Contains("kicker"))
-						Braces.Add(new MemberCandidate(e, lc, zz, profile2) { IsBrace = true });
+						Braces.Add(new MemberCandidate(e, lc, orientation, profile2) { IsBrace = true });
 					else
-						Beams.Add(new MemberCandidate(e, lc, zz, profile2));
+						Beams.Add(new MemberCandidate(e, lc, orientation, profile2));
 				}
 				if (e is IfcDiscreteAccessory)
-					Beams.Add(new MemberCandidate(e, lc, zz, profile2));
+					Beams.Add(new MemberCandidate(e, lc, orientation, profile2));
 			}
 			internal void BuildMembers(IfcStructuralAnalysisModel ssm, IfcObjectDefinition.SolidsData data, Rhino.Geometry.Transform modelTransform)
 			{
@@ -1291,11 +1291,11 @@ namespace ZenviNia.Ifc
 			protected internal virtual void analyzeIfcLineData(List<MemberCandidate> collection, IfcStructuralAnalysisModel ssm, IfcObjectDefinition.SolidsData data, Rhino.Geometry.Transform modelTransform)
 			{
 				PlaneDetectionContext rd = data.DetectionContext;
-				foreach (MemberCandidate aimsd in collection)
+				foreach (MemberCandidate candidate in collection)
 				{
-					IfcElement member = aimsd.Element;
-					Line ln = new Line(aimsd.Curve.PointAtStart, aimsd.Curve.PointAtEnd);
-					double searchtol = aimsd.IsBrace ? rd.Options.BraceNodeSeekTolerance : rd.Options.NodeSeekTolerance;
+					IfcElement member = candidate.Element;
+					Line ln = new Line(candidate.Curve.PointAtStart, candidate.Curve.PointAtEnd);
+					double searchtol = candidate.IsBrace ? rd.Options.BraceNodeSeekTolerance : rd.Options.NodeSeekTolerance;
 					IfcCartesianPoint start = rd.GetOrCreatePointAt(ln.From);
 					IfcCartesianPoint end = rd.GetOrCreatePointAt(ln.To);
 					// The line is rebuilt from the snapped end points, and the split parameters
@@ -1305,7 +1305,7 @@ namespace ZenviNia.Ifc
 					if (rd.Options.SplitMembersToElements)
 					{
 						List<double> parameters = new List<double>();
-						parameters.AddRange(aimsd.Parameters);
+						parameters.AddRange(candidate.Parameters);
 						parameters.Sort();
 						// Split points within searchtol of either end are dropped, because those
 						// ends already have nodes.
@@ -1335,7 +1335,7 @@ namespace ZenviNia.Ifc
 							IfcStructuralPointConnection sp2 = ssm.FindOrCreatePointCore(pts[i], null, searchtol, -1, rd, new List<int>());
 							if (sp2.StepId != sp1.StepId)
 							{
-								IfcStructuralCurveMember scm1 = new IfcStructuralCurveMember(ssm, sp1, null, sp2, null, aimsd.Profile, aimsd.Orientation, -1);
+								IfcStructuralCurveMember scm1 = new IfcStructuralCurveMember(ssm, sp1, null, sp2, null, candidate.Profile, candidate.Orientation, -1);
 								member.AddMember(scm1);
 								sp1 = sp2;
 								ptj = p;
