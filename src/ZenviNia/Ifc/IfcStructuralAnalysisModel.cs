@@ -625,7 +625,7 @@ namespace ZenviNia.Ifc
 			/// tolerances is reused. Otherwise a new one is created and registered, so nearby
 			/// requests share one point.
 			/// </summary>
-			private IfcCartesianPoint whiteNoise(Point3d pt, double tol, double vtol)
+			private IfcCartesianPoint FindOrCreateCartesianPoint(Point3d pt, double tol, double vtol)
 			{
 				ZenviNia.Geometry.TreeNode<int, ZenviNia.Geometry.PointLocation> n = PointOctree.FindPointInRange(pt, tol, vtol);
 				if (n != null)
@@ -653,7 +653,7 @@ namespace ZenviNia.Ifc
 				}
 				ZenviNia.Geometry.TreeNode<int, ZenviNia.Geometry.PointLocation> n = NodeOctree.FindPointInRange(new Point3d(pt.X, pt.Y, 0), tol1, tol0);
 				if (n != null)
-					return whiteNoise(new Point3d(n.vertex.Location.X,n.vertex.Location.Y,elevation), tol1, tol0);
+					return FindOrCreateCartesianPoint(new Point3d(n.vertex.Location.X,n.vertex.Location.Y,elevation), tol1, tol0);
 				int count = 0;
 				Point3d req = new Point3d(pt.X, pt.Y, elevation);
 				Point3d per = Point3d.Unset;
@@ -671,7 +671,7 @@ namespace ZenviNia.Ifc
 							{
 								if (NodeOctree.FindPointInRange(new Point3d(req.X, req.Y, 0), tol1, tol0) == null)
 									NodeOctree.AddPoint(NodeOctree.NextIndex + 1, new Point3d(req.X, req.Y, 0));
-								return whiteNoise(req, tol1, tol0);
+								return FindOrCreateCartesianPoint(req, tol1, tol0);
 							}
 						}
 					}
@@ -680,7 +680,7 @@ namespace ZenviNia.Ifc
 				// plan node, so later points nearby snap to it.
 				if(NodeOctree.FindPointInRange(new Point3d(req.X, req.Y, 0), tol1, tol0) == null)
 					NodeOctree.AddPoint(NodeOctree.NextIndex + 1, new Point3d(req.X, req.Y, 0));
-				return whiteNoise(req, tol1, tol0);
+				return FindOrCreateCartesianPoint(req, tol1, tol0);
 			}
 		}
 		internal class MemberCandidate
