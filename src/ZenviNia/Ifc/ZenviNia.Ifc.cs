@@ -60,15 +60,13 @@ namespace ZenviNia.Ifc
 		/// </summary>
 		public static string[] SeekFiles()
 		{
-			System.Windows.Forms.OpenFileDialog gOpenFileDialog0 = new System.Windows.Forms.OpenFileDialog();
-			gOpenFileDialog0.CheckFileExists = true;
-			System.Windows.Forms.OpenFileDialog gOpenFileDialog = gOpenFileDialog0;
-			string openDialogString = fileFilter;
-			gOpenFileDialog.Filter = openDialogString;
-			gOpenFileDialog0.Multiselect = true;
-			if (gOpenFileDialog0.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+			System.Windows.Forms.OpenFileDialog gOpenFileDialog = new System.Windows.Forms.OpenFileDialog();
+			gOpenFileDialog.CheckFileExists = true;
+			gOpenFileDialog.Filter = fileFilter;
+			gOpenFileDialog.Multiselect = true;
+			if (gOpenFileDialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
 				return null;
-			return gOpenFileDialog0.FileNames;
+			return gOpenFileDialog.FileNames;
 		}
 		public static string SeekOpenPath()
 		{
@@ -102,21 +100,20 @@ namespace ZenviNia.Ifc
 		/// </summary>
 		internal static string[] SeekPaths(bool multiselect, string filter)
 		{
-			System.Windows.Forms.OpenFileDialog gOpenFileDialog0 = new System.Windows.Forms.OpenFileDialog();
-			gOpenFileDialog0.CheckFileExists = true;
-			System.Windows.Forms.OpenFileDialog gOpenFileDialog = gOpenFileDialog0;
+			System.Windows.Forms.OpenFileDialog gOpenFileDialog = new System.Windows.Forms.OpenFileDialog();
+			gOpenFileDialog.CheckFileExists = true;
 			gOpenFileDialog.Filter = filter;
 
-			gOpenFileDialog0.Multiselect = multiselect;
+			gOpenFileDialog.Multiselect = multiselect;
 			System.Windows.Forms.DialogResult result;
 			System.Windows.Forms.IWin32Window parent = valleBex.MainWindow;
 			if (parent != null)
-				result = gOpenFileDialog0.ShowDialog(parent);
+				result = gOpenFileDialog.ShowDialog(parent);
 			else
-				result = gOpenFileDialog0.ShowDialog();
+				result = gOpenFileDialog.ShowDialog();
 			if (result != System.Windows.Forms.DialogResult.OK)
 				return null;
-			return gOpenFileDialog0.FileNames;
+			return gOpenFileDialog.FileNames;
 		}
 		/// <summary>
 		/// Asks for the reference file and then the revised one, in that order. If the revised
