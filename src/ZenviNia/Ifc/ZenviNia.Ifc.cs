@@ -43,8 +43,7 @@ namespace ZenviNia.Ifc
 		}
 		public static Rhino.UI.SaveFileDialog SaveIFCDialog()
 		{
-			string openDialogString = UtilityIFC.GetIfcFileFilter();
-			return new Rhino.UI.SaveFileDialog() { Filter = openDialogString};
+			return new Rhino.UI.SaveFileDialog() { Filter = UtilityIFC.GetIfcFileFilter()};
 		}
 		public static string SeekSavePath()
 		{
@@ -125,8 +124,7 @@ namespace ZenviNia.Ifc
 			LicenseChecker.LicenseStatus status = LicenseChecker.Instance.CheckLicense();
 			if(status != LicenseChecker.LicenseStatus.Licensed)
 				throw new Exception(StringTable.hdl(68782));
-			string initialDesc = "Set the reference design before generation, set the revised design after generation.";
-			valleBex.printMessage(initialDesc);
+			valleBex.printMessage("Set the reference design before generation, set the revised design after generation.");
 			valleBex.printMessage(StringTable.hdl(68889));
 			string referencePath = SeekOpenPath();
 			if(string.IsNullOrEmpty(referencePath))
