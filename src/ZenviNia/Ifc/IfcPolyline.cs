@@ -412,7 +412,7 @@ namespace ZenviNia.Ifc
 		internal void RemoveCollinearPoints(double tol)
 		{
 			List<IfcCartesianPoint> points = Points.ToList();
-			List<int> pts = new List<int>();
+			List<int> toRemove = new List<int>();
 			int count = points.Count;
 			if (count > 2)
 			{
@@ -423,16 +423,16 @@ namespace ZenviNia.Ifc
 					Point3d current = points[n].Location;
 					if (current.DistanceTo(seg.To) < tol)
 					{
-						pts.Add(n);
+						toRemove.Add(n);
 						continue;
 					}
-					double test = seg.ClosestParameter(current);
-					if (test > 0 && test < 1)
+					double parameter = seg.ClosestParameter(current);
+					if (parameter > 0 && parameter < 1)
 					{
-						Point3d test11 = seg.PointAt(test);
-						if (test11.DistanceTo(current) < tol)
+						Point3d closest = seg.PointAt(parameter);
+						if (closest.DistanceTo(current) < tol)
 						{
-							pts.Add(n - 1);
+							toRemove.Add(n - 1);
 							seg = new Line(seg.From, current);
 							continue;
 						}
@@ -440,8 +440,8 @@ namespace ZenviNia.Ifc
 					seg = new Line(seg.To, current);
 				}
 				// Removal runs in reverse so earlier indices stay valid.
-				for (int n = pts.Count - 1; n >= 0; n--)
-					Points.RemoveAt(pts[n]);
+				for (int n = toRemove.Count - 1; n >= 0; n--)
+					Points.RemoveAt(toRemove[n]);
 			}
 		}
 		/// <summary>
