@@ -105,9 +105,9 @@ namespace ZenviNia.Ifc
                 {
                     foreach (XmlNode child in xn.ChildNodes)
                     {
-                        IfcPresentationLayerAssignment step = ModelContext.ParseXml<IfcPresentationLayerAssignment>(child as XmlElement);
-                        if (step != null)
-                            step.AssignedItems.Add(this);
+                        IfcPresentationLayerAssignment layer = ModelContext.ParseXml<IfcPresentationLayerAssignment>(child as XmlElement);
+                        if (layer != null)
+                            layer.AssignedItems.Add(this);
                     }
                 }
                 else if(string.Compare(str, "StyledByItem")==0)
