@@ -52,12 +52,12 @@ namespace ZenviNia.Ifc
 		/// parse reads them back in that order.
 		/// </summary>
 		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",#" + mOuterCurve.StepId.ToString(); }
-		internal override void parse(string str, ref int ipos, ReleaseVersion release, int index, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+		internal override void parse(string str, ref int ipos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
-			base.parse(str, ref ipos, release, index, dictionary);
+			base.parse(str, ref ipos, release, len, dictionary);
 			// The outer curve must already be in the dictionary under its link id, so it has to be
 			// parsed before this profile.
-			mOuterCurve = dictionary[ParserSTEP.StripLink(str, ref ipos, index)] as IfcCurve;
+			mOuterCurve = dictionary[ParserSTEP.StripLink(str, ref ipos, len)] as IfcCurve;
 		}
 		internal override void ReadXml(System.Xml.XmlElement element)
 		{

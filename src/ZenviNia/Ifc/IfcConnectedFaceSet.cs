@@ -58,9 +58,9 @@ namespace ZenviNia.Ifc
 				return "";
 			return "(" + string.Join(",", CfsFaces.ConvertAll<string>(x => "#" + x.StepId.ToString())) + ")";
 		}
-		internal override void parse(string str, ref int pos, ReleaseVersion schema, int id, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+		internal override void parse(string str, ref int pos, ReleaseVersion schema, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
-			List<int> faceIndices = ParserSTEP.StripListLink(str, ref pos, id);
+			List<int> faceIndices = ParserSTEP.StripListLink(str, ref pos, len);
 			// Every id must already be in the dictionary; an entry that is not a face is added as
 			// null.
 			CfsFaces.AddRange(faceIndices.ConvertAll<IfcFace>(x => (dictionary[x] as IfcFace)));

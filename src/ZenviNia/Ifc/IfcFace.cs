@@ -85,7 +85,7 @@ namespace ZenviNia.Ifc
             return "(" + string.Join(",", Bounds.Select(x => "#" + x.StepId.ToString())) + ")";
          return "$,()";
       }
-      internal override void parse(string attribute, ref int index, ReleaseVersion release, int id, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+      internal override void parse(string attribute, ref int index, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
       {
          // Bounds are the last STEP attribute. Every referenced id must already be in the
          // dictionary, because the indexer throws for a missing key. An entry that is not an

@@ -46,11 +46,11 @@ namespace ZenviNia.Ifc
 		/// Point references are written in list order, the polyline's one attribute.
 		/// </summary>
 		protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",(" + string.Join(",", Points.ConvertAll(x => "#" + x.StepId.ToString())) + ")";}
-		internal override void parse(string value, ref int s, ReleaseVersion schema, int index, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+		internal override void parse(string value, ref int s, ReleaseVersion schema, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{ 
 			// Strips the outer brackets and resolves each #id through the dictionary. An entry
 			// that is not a point becomes null.
-			Points.AddRange(ParserSTEP.StripListLink(value, ref s, index).ConvertAll( x => dictionary[x] as IfcCartesianPoint));
+			Points.AddRange(ParserSTEP.StripListLink(value, ref s, len).ConvertAll( x => dictionary[x] as IfcCartesianPoint));
 		}
 		internal override void ReadXml(XmlElement xml)
 		{

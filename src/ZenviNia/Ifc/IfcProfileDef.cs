@@ -139,14 +139,14 @@ namespace ZenviNia.Ifc
             // sharing key.
             return "." + mProfileType.ToString() + (string.IsNullOrEmpty(mProfileName) ? ".,$" : ".,'" + ParserSTEP.Encode(mProfileName) + "'");
         }
-        internal override void parse(string s, ref int pos, ReleaseVersion r, int l, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        internal override void parse(string s, ref int pos, ReleaseVersion r, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
         {
-            string sEnum = ParserSTEP.StripField(s, ref pos, l);
+            string sEnum = ParserSTEP.StripField(s, ref pos, len);
             // Only a dotted enumeration is parsed; any other field leaves the profile type as it
             // was.
             if (sEnum.StartsWith("."))
                 Enum.TryParse(sEnum.Replace(".", ""), true, out mProfileType);
-            ProfileName = ParserSTEP.Decode(ParserSTEP.StripString(s, ref pos, l));
+            ProfileName = ParserSTEP.Decode(ParserSTEP.StripString(s, ref pos, len));
         }
         internal override void ReadXml(XmlElement xmlElement)
         {

@@ -192,20 +192,20 @@ namespace ZenviNia.Ifc
 					+ (release <= ReleaseVersion.IFC2x3 ? "" : "," + ParserSTEP.ObjToLinkString(mSharedPlacement));
 		}
 
-		internal override void parse(string line, ref int pos, ReleaseVersion release, int depth, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+		internal override void parse(string line, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
-			base.parse(line, ref pos, release, depth, dictionary);
+			base.parse(line, ref pos, release, len, dictionary);
 			// The fields must be read in the same order BuildStringSTEP writes them, and
 			// SharedPlacement exists only after IFC2x3.
-			Enum.TryParse<IfcAnalysisModelTypeEnum>(ParserSTEP.StripField(line, ref pos, depth).Replace(".", ""), true, out mPredefinedType);
-			mOrientationOf2DPlane = dictionary[ParserSTEP.StripLink(line, ref pos, depth)] as IfcAxis2Placement3D;
-			foreach (IfcStructuralLoadGroup rg in ParserSTEP.StripListLink(line, ref pos, depth).Select(x => dictionary[x] as IfcStructuralLoadGroup))
+			Enum.TryParse<IfcAnalysisModelTypeEnum>(ParserSTEP.StripField(line, ref pos, len).Replace(".", ""), true, out mPredefinedType);
+			mOrientationOf2DPlane = dictionary[ParserSTEP.StripLink(line, ref pos, len)] as IfcAxis2Placement3D;
+			foreach (IfcStructuralLoadGroup rg in ParserSTEP.StripListLink(line, ref pos, len).Select(x => dictionary[x] as IfcStructuralLoadGroup))
 				AddLoadGroup(rg);
 			// Result groups are added straight to the set, without setting the back reference that
 			// AddResultGroup sets.
-			HasResults.AddRange(ParserSTEP.StripListLink(line, ref pos, depth).Select(x => dictionary[x] as IfcStructuralResultGroup));
+			HasResults.AddRange(ParserSTEP.StripListLink(line, ref pos, len).Select(x => dictionary[x] as IfcStructuralResultGroup));
 			if(release > ReleaseVersion.IFC2x3)
-				SharedPlacement = dictionary[ParserSTEP.StripLink(line, ref pos, depth)] as IfcObjectPlacement;
+				SharedPlacement = dictionary[ParserSTEP.StripLink(line, ref pos, len)] as IfcObjectPlacement;
 		}
 		#endregion
 		#region XML

@@ -59,12 +59,12 @@ namespace ZenviNia.Ifc
             return ",#" + mCoordinates.StepId.ToString() + (release == ReleaseVersion.IFC4X3 ? (mClosed == IfcLogicalEnum.UNKNOWN ? ",$" : "," + STEP.ParserSTEP.BoolToString(Closed)) : ""); 
         }
         
-        internal override void parse(string line, ref int ipos, ReleaseVersion release, int hint, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        internal override void parse(string line, ref int ipos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
         {
             // If the referenced entity is not a point list, the cast leaves mCoordinates null.
-            mCoordinates = dictionary[STEP.ParserSTEP.StripLink(line, ref ipos, hint)] as IfcCartesianPointList;
+            mCoordinates = dictionary[STEP.ParserSTEP.StripLink(line, ref ipos, len)] as IfcCartesianPointList;
             if(release == ReleaseVersion.IFC4X3)
-                mClosed = ParserIfc.StripLogical(line, ref ipos, hint);
+                mClosed = ParserIfc.StripLogical(line, ref ipos, len);
         }
 
         internal override void WriteXml(System.Xml.XmlElement element, BaseClassIfc host, Dictionary<string, System.Xml.XmlElement> map)
