@@ -1807,60 +1807,60 @@ namespace ZenviNia.Ifc
 				// triangles of a box merging into 6 faces.
 				if (contours.Count + keepFaces.Count < loneFaces.Count)
 				{
-					List<IfcFace> shapeData = new List<IfcFace>();
+					List<IfcFace> newFaces = new List<IfcFace>();
 					NodeOctree oc = new NodeOctree(tol);
-					foreach (IfcFace strInt in keepFaces)
+					foreach (IfcFace keptFace in keepFaces)
 					{
-						List<IfcFaceBound> voids = strInt.GetSortedBounds();
-						List<IfcFaceBound> tempVoids = new List<IfcFaceBound>();
-						List<IfcPolyLoop> sslOrder = IfcPolyLoop.CreateLoopsFromPolyline(ModelContext, voids[0].Bound.Polyline(tol), oc, tol, null);
+						List<IfcFaceBound> sortedBounds = keptFace.GetSortedBounds();
+						List<IfcFaceBound> newBounds = new List<IfcFaceBound>();
+						List<IfcPolyLoop> loops = IfcPolyLoop.CreateLoopsFromPolyline(ModelContext, sortedBounds[0].Bound.Polyline(tol), oc, tol, null);
 						// A kept face's outer loop must rebuild as exactly one loop, or nothing is
 						// replaced.
-						if (sslOrder.Count != 1)
+						if (loops.Count != 1)
 							return null;
-						tempVoids.Add(new IfcFaceOuterBound(sslOrder[0], true));
-						foreach (IfcFaceBound fasidVoid in voids.Skip(1))
+						newBounds.Add(new IfcFaceOuterBound(loops[0], true));
+						foreach (IfcFaceBound innerBound in sortedBounds.Skip(1))
 						{
-							sslOrder = IfcPolyLoop.CreateLoopsFromPolyline(ModelContext, fasidVoid.Bound.Polyline(tol), oc, tol, null);
-							foreach (var order in sslOrder)
-								tempVoids.Add(new IfcFaceBound(order, true));
+							loops = IfcPolyLoop.CreateLoopsFromPolyline(ModelContext, innerBound.Bound.Polyline(tol), oc, tol, null);
+							foreach (var innerLoop in loops)
+								newBounds.Add(new IfcFaceBound(innerLoop, true));
 						}
-						shapeData.Add(new IfcFace(tempVoids));
+						newFaces.Add(new IfcFace(newBounds));
 					}
-					foreach (List<Polyline> planInt in contours)
+					foreach (List<Polyline> outlines in contours)
 					{
-						List<IfcPolyLoop> pLP = IfcPolyLoop.CreateLoopsFromPolyline(ModelContext, planInt[0], oc, tol, null);
+						List<IfcPolyLoop> pLP = IfcPolyLoop.CreateLoopsFromPolyline(ModelContext, outlines[0], oc, tol, null);
 						// An outline that splits into several loops becomes separate faces; if it
 						// also has holes, the merge is abandoned.
 						if (pLP.Count > 1)
 						{
-							if (planInt.Count > 1)
+							if (outlines.Count > 1)
 								return null;
-							shapeData.AddRange(pLP.ConvertAll(x=> new IfcFace(new IfcFaceOuterBound(x, true))));
+							newFaces.AddRange(pLP.ConvertAll(x=> new IfcFace(new IfcFaceOuterBound(x, true))));
 							continue;
 						}
 						else if (pLP.Count == 1)
 						{
 							IfcFaceOuterBound faceI = new IfcFaceOuterBound(pLP[0], true);
-							if (planInt.Count == 1)
+							if (outlines.Count == 1)
 							{
-								shapeData.Add(new IfcFace(faceI));
+								newFaces.Add(new IfcFace(faceI));
 								continue;
 							}
 							List<IfcFaceBound> faceB = new List<IfcFaceBound>() { faceI };
-							foreach (Polyline plan in planInt.Skip(1))
+							foreach (Polyline hole in outlines.Skip(1))
 							{
-								List<IfcPolyLoop> pLP2 = IfcPolyLoop.CreateLoopsFromPolyline(ModelContext, plan, oc, tol, null);
-								foreach(IfcPolyLoop cartList in pLP2)
-									faceB.Add(new IfcFaceBound(cartList, true));
+								List<IfcPolyLoop> pLP2 = IfcPolyLoop.CreateLoopsFromPolyline(ModelContext, hole, oc, tol, null);
+								foreach(IfcPolyLoop holeLoop in pLP2)
+									faceB.Add(new IfcFaceBound(holeLoop, true));
 							}
-							shapeData.Add(new IfcFace(faceB));
+							newFaces.Add(new IfcFace(faceB));
 							continue;
 						}
 					}
 					CfsFaces.Clear();
-					CfsFaces.AddRange(shapeData);
-					return shapeData;
+					CfsFaces.AddRange(newFaces);
+					return newFaces;
 				}
 			}
 			return null;
