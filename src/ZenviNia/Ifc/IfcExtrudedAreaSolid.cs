@@ -66,7 +66,7 @@ namespace ZenviNia.Ifc
 
         #region STEP
         /// <summary>
-        /// Field order is base fields, then the direction reference, then the depth. parseFields
+        /// Field order is base fields, then the direction reference, then the depth. parse
         /// reads them in the same order.
         /// </summary>
         protected override string BuildStringSTEP(ReleaseVersion release) { return base.BuildStringSTEP(release) + ",#" + mExtrudedDirection.StepId.ToString()

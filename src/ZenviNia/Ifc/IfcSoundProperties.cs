@@ -36,7 +36,7 @@ namespace ZenviNia.Ifc
 		protected override string BuildStringSTEP(ReleaseVersion release)
 		{
 			// Attributes are written in schema order: IsAttenuating, the SoundScale enumeration
-			// between dots, then the list of value references. parseFields must read them in this
+			// between dots, then the list of value references. parse must read them in this
 			// same order.
 			return base.BuildStringSTEP(release) + "," + ParserSTEP.BoolToString(mIsAttenuating) + ",." + mSoundScale.ToString() + ".,(" + string.Join(",",
 				mSoundValues.Select(x => "#" + x.StepId)) + ")";

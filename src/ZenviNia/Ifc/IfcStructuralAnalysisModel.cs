@@ -218,7 +218,7 @@ namespace ZenviNia.Ifc
 			{
 				string lowerName = subNode.Name;
 				// Names are matched case-sensitively, so child elements must be lowercase, as
-				// buildXML writes them.
+				// WriteXml writes them.
 				if (string.Compare(lowerName, "orientationof2dplane") == 0)
 					OrientationOf2DPlane = ModelContext.ParseXml<IfcAxis2Placement3D>(subNode as System.Xml.XmlElement);
 				else if (string.Compare(lowerName, "loadedby") == 0)
