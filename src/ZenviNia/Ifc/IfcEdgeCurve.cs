@@ -82,7 +82,7 @@ namespace ZenviNia.Ifc
         /// </param>
         /// <param name="sense">
         ///     <para>
-        ///     If the value is .T., then the sense of this edge is the same as that of the underlying topldegyCurve, otherwise the sense of this edge is the reverse of the underlying topldegyCurve.
+        ///     If the value is .T., then the sense of this edge is the same as that of the underlying curve, otherwise the sense of this edge is the reverse of the underlying curve.
         ///     </para>
         /// </param>
         public IfcEdgeCurve(IfcVertexPoint start, IfcVertexPoint end, IfcCurve edge, bool sense, List<int> genData) : base(start, end)
