@@ -449,11 +449,11 @@ namespace ZenviNia.Ifc
 
          return base.BuildStringSTEP(release) + ",(" + string.Join(",", mVoids.ConvertAll<string>(x => "#" + x.StepId.ToString())) + ")";
       }
-      internal override void parse(string str, ref int pos, ReleaseVersion schema, int nextAttributeId, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+      internal override void parse(string str, ref int pos, ReleaseVersion schema, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
       {
-         base.parse(str, ref pos, schema, nextAttributeId, dictionary) ;
+         base.parse(str, ref pos, schema, len, dictionary) ;
          // Each referenced id must already be in the dictionary, or the lookup throws.
-         mVoids.AddRange(STEP.ParserSTEP.StripListLink(str, ref pos, nextAttributeId).ConvertAll<IfcClosedShell>(x => (dictionary[x] as IfcClosedShell)));
+         mVoids.AddRange(STEP.ParserSTEP.StripListLink(str, ref pos, len).ConvertAll<IfcClosedShell>(x => (dictionary[x] as IfcClosedShell)));
       }
       internal override void ReadXml(XmlElement xmlElement)
       {

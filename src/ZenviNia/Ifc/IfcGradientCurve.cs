@@ -64,16 +64,16 @@ namespace ZenviNia.Ifc
             // parseSTEP.
             return (release <= ReleaseVersion.IFC4X3_RC2 ? "" : base.BuildStringSTEP(release)) + ",#" + mBaseCurve.StepId + (release == ReleaseVersion.IFC4X3_RC2 ? ",(#" + string.Join(",#", Segments.ConvertAll(x => x.StepId.ToString())) + ")" : "") + (mEndPoint == null ? ",$" : ",#" + mEndPoint.StepId);
         }
-        internal override void parse(string str, ref int pos, ReleaseVersion release, int currentIndex, System.Collections.Concurrent.ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        internal override void parse(string str, ref int pos, ReleaseVersion release, int len, System.Collections.Concurrent.ConcurrentDictionary<int, BaseClassIfc> dictionary)
         {
             // This mirrors BuildStringSTEP. In RC2 files the segments follow BaseCurve instead of
             // coming through the base attributes, so they are appended here.
             if (release != ReleaseVersion.IFC4X3_RC2)
-                base.parse(str, ref pos, release, currentIndex, dictionary);
-            BaseCurve = dictionary[STEP.ParserSTEP.StripLink(str, ref pos, currentIndex)] as IfcBoundedCurve;
+                base.parse(str, ref pos, release, len, dictionary);
+            BaseCurve = dictionary[STEP.ParserSTEP.StripLink(str, ref pos, len)] as IfcBoundedCurve;
             if (release == ReleaseVersion.IFC4X3_RC2)
-                Segments.AddRange(STEP.ParserSTEP.StripListLink(str, ref pos, currentIndex).ConvertAll(x => dictionary[x] as IfcCurveSegment));
-            EndPoint = dictionary[STEP.ParserSTEP.StripLink(str, ref pos, currentIndex)] as IfcPlacement;
+                Segments.AddRange(STEP.ParserSTEP.StripListLink(str, ref pos, len).ConvertAll(x => dictionary[x] as IfcCurveSegment));
+            EndPoint = dictionary[STEP.ParserSTEP.StripLink(str, ref pos, len)] as IfcPlacement;
         }
         internal override void WriteXml(System.Xml.XmlElement node, BaseClassIfc host, Dictionary<string, System.Xml.XmlElement> dictionary)
         {

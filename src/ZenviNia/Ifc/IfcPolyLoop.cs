@@ -67,10 +67,10 @@ namespace ZenviNia.Ifc
         {
             return "(" + String.Join(",", mPolygon.ConvertAll(x => "#" + x.StepId.ToString())) + ")";
         }
-        internal override void parse(string str, ref int pos, ReleaseVersion release, int lineNumber, ConcurrentDictionary<int, BaseClassIfc> dictionary)
+        internal override void parse(string str, ref int pos, ReleaseVersion release, int len, ConcurrentDictionary<int, BaseClassIfc> dictionary)
         {
             // Strips the outer parentheses. Every referenced id must already be in the dictionary.
-            mPolygon.AddRange(ParserSTEP.StripListLink(str, ref pos, lineNumber).ConvertAll(x => dictionary[x] as IfcCartesianPoint));
+            mPolygon.AddRange(ParserSTEP.StripListLink(str, ref pos, len).ConvertAll(x => dictionary[x] as IfcCartesianPoint));
         }
         internal override void ReadXml(XmlElement e)
         {
