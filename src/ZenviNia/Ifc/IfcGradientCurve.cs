@@ -61,7 +61,7 @@ namespace ZenviNia.Ifc
         {
             // For IFC4X3_RC2 and earlier the inherited attributes are not written. For IFC4X3_RC2
             // alone the segment list is written inline after BaseCurve. Attribute order must match
-            // parseSTEP.
+            // parse.
             return (release <= ReleaseVersion.IFC4X3_RC2 ? "" : base.BuildStringSTEP(release)) + ",#" + mBaseCurve.StepId + (release == ReleaseVersion.IFC4X3_RC2 ? ",(#" + string.Join(",#", Segments.ConvertAll(x => x.StepId.ToString())) + ")" : "") + (mEndPoint == null ? ",$" : ",#" + mEndPoint.StepId);
         }
         internal override void parse(string str, ref int pos, ReleaseVersion release, int len, System.Collections.Concurrent.ConcurrentDictionary<int, BaseClassIfc> dictionary)
