@@ -387,8 +387,7 @@ namespace ZenviNia.Ifc
 				pid = sp.ID + 1;
 				// A separate Cartesian point is made for each mesh vertex, even when the node was
 				// matched to an existing one, so faces keep the exact mesh positions.
-				IfcCartesianPoint ccc = new IfcCartesianPoint(ModelContext, pt, referenced);
-				cps.Add(ccc);
+				cps.Add(new IfcCartesianPoint(ModelContext, pt, referenced));
 			}
 			int sm = sId;
 			for (int i = 0; i < faceCount; i++)
@@ -1335,8 +1334,7 @@ namespace ZenviNia.Ifc
 							IfcStructuralPointConnection sp2 = ssm.FindOrCreatePointCore(pts[i], null, searchtol, -1, rd, new List<int>());
 							if (sp2.StepId != sp1.StepId)
 							{
-								IfcStructuralCurveMember scm1 = new IfcStructuralCurveMember(ssm, sp1, null, sp2, null, candidate.Profile, candidate.Orientation, -1);
-								member.AddMember(scm1);
+								member.AddMember(new IfcStructuralCurveMember(ssm, sp1, null, sp2, null, candidate.Profile, candidate.Orientation, -1));
 								sp1 = sp2;
 								ptj = p;
 							}
@@ -1377,8 +1375,8 @@ namespace ZenviNia.Ifc
 				// A point counts when it is within OutPlaneTolerance of the plane and, if there is
 				// a boundary curve, its projection lies inside or on that curve within
 				// InPlaneTolerance.
-				Point3d pt2 = Plane.ClosestPoint(pt); double localtol = OutPlaneTolerance;
-				if (pt2.DistanceTo(pt) > localtol)
+				Point3d pt2 = Plane.ClosestPoint(pt);
+				if (pt2.DistanceTo(pt) > OutPlaneTolerance)
 					return false;
 				if (mCurve == null)
 					return true;
