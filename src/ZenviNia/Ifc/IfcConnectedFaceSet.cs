@@ -1994,9 +1994,9 @@ namespace ZenviNia.Ifc
 				return ifcFaces;
 			}
 		}
-		internal Brep ToBrep2(int meshCount, bool FaceAsServed, double angleTol, double deviation)
+		internal Brep ToBrep2(int maxFaces, bool FaceAsServed, double tol, double angTol)
 		{
-			return GetBrep(new GeometryGenerateOptions(angleTol, angleTol, deviation) { MaxFacesFacetedAsBrep = meshCount }, FaceAsServed) ;
+			return GetBrep(new GeometryGenerateOptions(tol, tol, angTol) { MaxFacesFacetedAsBrep = maxFaces }, FaceAsServed) ;
 		}
 		internal Brep GetBrep(GeometryGenerateOptions options, bool FaceAsServed)
 		{
