@@ -46,10 +46,9 @@ namespace ZenviNia.Ifc
 		internal IfcGeometricRepresentationItem OptimizeToSolid(GeometryOptions options)
 		{
 			IfcGeometricRepresentationItem geometry = null;
-			List<IfcFace> z = CfsFaces.ToList();
-			GeometryOptimizeOptions goop = new GeometryOptimizeOptions(options);
-			NodeOctree no = new Geometry.NodeOctree(ModelContext.Tolerance);
-			List<IfcFace> results = OptimizeFaces(goop, no);
+			List<IfcFace> storedFaces = CfsFaces.ToList();
+			NodeOctree octree = new Geometry.NodeOctree(ModelContext.Tolerance);
+			List<IfcFace> results = OptimizeFaces(new GeometryOptimizeOptions(options), octree);
 			if (results != null)
 			{
 				mCfsFaces.Clear();
@@ -148,7 +147,7 @@ namespace ZenviNia.Ifc
 			// shell's face set unchanged.
 			restore:
 			CfsFaces.Clear();
-			CfsFaces.AddRange(z);
+			CfsFaces.AddRange(storedFaces);
 			return geometry;
 		}
 
@@ -158,8 +157,8 @@ namespace ZenviNia.Ifc
 			// The current set is held so it can be restored after the optimized faces are swapped
 			// in temporarily.
 			List<IfcFace> storedFaces = CfsFaces.ToList();
-			NodeOctree no = new Geometry.NodeOctree(ModelContext.Tolerance);
-			List<IfcFace> ff = OptimizeFaces(new GeometryOptimizeOptions(options), no);
+			NodeOctree octree = new Geometry.NodeOctree(ModelContext.Tolerance);
+			List<IfcFace> ff = OptimizeFaces(new GeometryOptimizeOptions(options), octree);
 			if (ff != null)
 			{
 				CfsFaces.Clear();
