@@ -147,8 +147,7 @@ namespace ZenviNia.Ifc
       protected IfcProfileDef getAreaProfile(DatabaseIfc db, string name, Curve c, double offset, string nature, IfcRepresentationItem.ConvertCurveOptions options, List<int> genData, ref Plane pln)
       {
          double tol = options.Tolerance;
-         Plane pl = CurveUtilities.GetCurvePlane(c, tol);
-         pln = pl;
+         pln = CurveUtilities.GetCurvePlane(c, tol);
          // For a non-planar curve this returns null and leaves the placement unchanged.
          if (pln.IsValid)
          {

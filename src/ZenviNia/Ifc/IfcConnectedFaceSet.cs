@@ -434,8 +434,7 @@ namespace ZenviNia.Ifc
 				for (int i = 0; i < vertices.Length; i++)
 				{
 					Point3d pt = vertices[i];
-					IfcCartesianPoint cp = new IfcCartesianPoint(m, pt, ids);
-					cartPoints.Add(cp);
+					cartPoints.Add(new IfcCartesianPoint(m, pt, ids));
 					ocTree.AddPoint(i, pt);
 				}
 				int faceCount = brp.Faces.Count;

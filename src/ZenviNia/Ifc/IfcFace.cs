@@ -47,8 +47,7 @@ namespace ZenviNia.Ifc
       /// </summary>
       private void onBoundsChanged(object sender, NotifyCollectionChangedEventArgs e)
       {
-         DatabaseIfc db = ModelContext;
-         if (db != null && ModelContext.IsDisposed())
+         if (ModelContext != null && ModelContext.IsDisposed())
             return;
          if (e.NewItems != null)
             foreach (Object obj in e.NewItems)
@@ -293,8 +292,7 @@ namespace ZenviNia.Ifc
       /// </summary>
       internal List<IfcFaceBound> GetSortedBounds()
       {
-         DatabaseIfc db = ModelContext;
-         double tol = (db == null ? 1e-5 : ModelContext.Tolerance);
+         double tol = (ModelContext == null ? 1e-5 : ModelContext.Tolerance);
          List<IfcFaceBound> bounds = Bounds.ToList();
          if (bounds.Count <= 1 || bounds[0] as IfcFaceOuterBound != null) return bounds;
          for (int i = 1; i < bounds.Count; i++)
