@@ -386,7 +386,7 @@ namespace ZenviNia.Ifc
                   // The source gets a fresh Guid before each duplicate. Its GlobalId is put back
                   // from ent once all pieces exist.
                   Guid = Guid.NewGuid();
-                  IfcBuiltElement ele = db.Factory.ForcedDuplicate(this, new DuplicateOptions(db.Tolerance), "") as IfcBuiltElement;
+                  IfcBuiltElement ele = db.Factory.ForcedDuplicate(this, new DuplicateOptions(db.Tolerance), "");
                   // Each piece's id is hashed from the source id and its index, so splitting the
                   // same element again gives the same ids.
                   ele.GlobalId = ParserIfc.HashGlobalID(ent + stepId.ToString());
@@ -410,7 +410,7 @@ namespace ZenviNia.Ifc
                if ((max - s) > tol)
                {
                   Guid = Guid.NewGuid();
-                  IfcBuiltElement ele = db.Factory.ForcedDuplicate(this, new DuplicateOptions(db.Tolerance), "") as IfcBuiltElement;
+                  IfcBuiltElement ele = db.Factory.ForcedDuplicate(this, new DuplicateOptions(db.Tolerance), "");
                   ele.GlobalId = ParserIfc.HashGlobalID(ent + stepId.ToString());
                   stepId++;
                   double next = max - s;

@@ -128,7 +128,7 @@ namespace ZenviNia.Ifc
 				// assignments belong to one particular item.
 				if (style == null && layer == null)
 				{
-					IfcConnectedFaceSet dup = m.Factory.DuplicateWorker(this, options) as IfcConnectedFaceSet;
+					IfcConnectedFaceSet dup = m.Factory.DuplicateWorker(this, options);
 					string str = string.Join(",", dup.mCfsFaces.Select(x => x.StepId));
 					// The key is the comma-joined step ids of the duplicated faces, e.g.
 					// "41,42,57"; a set whose faces got the same ids before returns the cached

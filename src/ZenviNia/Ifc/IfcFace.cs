@@ -180,7 +180,7 @@ namespace ZenviNia.Ifc
             return null;
          if (string.Compare(StepClassName, IFC4.IfcAdvancedFace.mStepName, true) != 0)
             return null;
-         IfcFace f = db.Factory.DuplicateWorker(this, options) as IfcFace;
+         IfcFace f = db.Factory.DuplicateWorker(this, options);
          string key = string.Join(",", f.mBounds.Select(x => x.StepId));
          if (options.Cache.FacetedBrepStepFace.TryGetValue(key, out IfcFace oFace))
          {

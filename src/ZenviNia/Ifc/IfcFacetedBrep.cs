@@ -800,7 +800,7 @@ namespace ZenviNia.Ifc
 			List<IfcCartesianPoint> pts = new List<IfcCartesianPoint>();
 			foreach(IfcFace face in Outer.CfsFaces)
 			{
-				foreach (IfcLoop loop in face.GetSortedBounds().Select(_ => (IfcLoop)_.Bound).OfType<IfcLoop>())
+				foreach (IfcLoop loop in face.GetSortedBounds().Select(_ => _.Bound).OfType<IfcLoop>())
 				{
 					foreach (IfcCartesianPoint cp in ((IfcPolyLoop)loop).Polygon)
 					{
@@ -833,7 +833,7 @@ namespace ZenviNia.Ifc
 				break;
 			}
 			Outer.OptimizeGeometry(options);
-			return new FaceGraph((IfcConnectedFaceSet)Outer).BuildRepresentationItems(ModelContext, options);
+			return new FaceGraph(Outer).BuildRepresentationItems(ModelContext, options);
         }
         
         //# <summary>Removes degenerate faces, edges, points in the brep.</summary>

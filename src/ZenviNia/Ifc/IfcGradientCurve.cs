@@ -413,7 +413,7 @@ namespace ZenviNia.Ifc
         {
             pnt = Point3d.Unset;
             tangent = Vector3d.Unset;
-            IfcCurve ver = BaseCurve as IfcCurve;
+            IfcCurve ver = BaseCurve;
             if (ver == null)
                 return Plane.Unset;
             Plane p = ver.GetPlaneAtDistance(x, out pnt, out tangent, tol, dictCurves);

@@ -138,7 +138,7 @@ namespace ZenviNia.Ifc
             {
                 if (mPolygon.Count < 30)
                 {
-                    IfcPolyLoop pl = db.Factory.DuplicateWorker(this, options) as IfcPolyLoop;
+                    IfcPolyLoop pl = db.Factory.DuplicateWorker(this, options);
                     string s = String.Join(";", pl.mPolygon.Select(x => x.StepId));
                     if (options.Cache.PolyLookup.TryGetValue(s, out IfcPolyLoop plo))
                     {

@@ -124,7 +124,7 @@ namespace ZenviNia.Ifc
 		{	
 			if (options.CommonGeometry)
 			{
-				IfcPolyline differs = m.Factory.DuplicateWorker(this, options) as IfcPolyline;
+				IfcPolyline differs = m.Factory.DuplicateWorker(this, options);
 				string key = differs.BuildStringSTEP(m.Release);
 				IfcPolyline existing;
 				if (options.Cache.Polylines.TryGetValue(key, out existing))

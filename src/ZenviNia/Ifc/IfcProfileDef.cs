@@ -235,7 +235,7 @@ namespace ZenviNia.Ifc
             {
                 if (HasExternalReference.Count == 0 && HasProperties.Count == 0)
                 {
-                    IfcProfileDef p2 = db.Factory.Duplicate(this, options) as IfcProfileDef;
+                    IfcProfileDef p2 = db.Factory.Duplicate(this, options);
                     // The key is the duplicate's STEP text in the target release, so two profiles
                     // match only if every written attribute, name included, is the same.
                     string s2 = p2.BuildStringSTEP(db.Release);

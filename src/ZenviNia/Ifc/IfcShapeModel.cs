@@ -29,7 +29,7 @@ namespace ZenviNia.Ifc
         protected IfcShapeModel(DatabaseIfc db, IfcShapeModel m, DuplicateOptions options) : base(db, m, options)
         {
             if (m.OfShapeAspect != null)
-                OfShapeAspect = db.Factory.Duplicate(m.mOfShapeAspect) as IfcShapeAspect;
+                OfShapeAspect = db.Factory.Duplicate(m.mOfShapeAspect);
         }
         #endregion
         /// <summary>
@@ -184,6 +184,6 @@ namespace ZenviNia.Ifc
         /// returns its directrix at once. Mapped items are searched only when nothing was found
         /// directly, using the composed mapping transform, and the first hit is returned.
         /// </summary>
-        internal IfcBoundedCurve GetCurve(ref Rhino.Geometry.Plane sweptPlane, ref IfcSweptAreaSolid sas, List<IfcBooleanOperand> clippings, Rhino.Geometry.Transform transform, double tol) { IfcBoundedCurve c = null;List<IfcMappedItem> mappeds = new List<IfcMappedItem>();foreach (IfcRepresentationItem i in Items) { if(i is IfcBoundedCurve curve) { c = curve; continue; } else if (i is IfcGeometricCurveSet icgs) { if (icgs.Elements.Count != 1) continue; c = icgs.Elements.First() as IfcBoundedCurve; continue; } else if (i is IfcSweptAreaSolid areaSolid) { sas = areaSolid; sweptPlane = areaSolid.GetTransformedPlane(transform, tol); continue; } else if (i is IfcSweptDiskSolid diskSolid) { return diskSolid.Directrix as IfcBoundedCurve; } else if (i is IfcBooleanResult form) { sas = form.childSweptAreaSolid(clippings) as IfcSweptAreaSolid; if (sas != null) sweptPlane = sas.GetTransformedPlane(transform, tol); } else if (i is IfcMappedItem mItem) mappeds.Add(mItem); } if (sas == null && c == null) { foreach (IfcMappedItem mapped in mappeds) { if (mapped.MappingSource.MappedRepresentation is IfcShapeRepresentation sr) { c = sr.GetCurve(ref sweptPlane, ref sas, clippings, transform * mapped.MappingTarget.Transform(), tol); if (c != null || sas != null) return c; } } } return c; }
+        internal IfcBoundedCurve GetCurve(ref Rhino.Geometry.Plane sweptPlane, ref IfcSweptAreaSolid sas, List<IfcBooleanOperand> clippings, Rhino.Geometry.Transform transform, double tol) { IfcBoundedCurve c = null;List<IfcMappedItem> mappeds = new List<IfcMappedItem>();foreach (IfcRepresentationItem i in Items) { if(i is IfcBoundedCurve curve) { c = curve; continue; } else if (i is IfcGeometricCurveSet icgs) { if (icgs.Elements.Count != 1) continue; c = icgs.Elements.First() as IfcBoundedCurve; continue; } else if (i is IfcSweptAreaSolid areaSolid) { sas = areaSolid; sweptPlane = areaSolid.GetTransformedPlane(transform, tol); continue; } else if (i is IfcSweptDiskSolid diskSolid) { return diskSolid.Directrix as IfcBoundedCurve; } else if (i is IfcBooleanResult form) { sas = form.childSweptAreaSolid(clippings); if (sas != null) sweptPlane = sas.GetTransformedPlane(transform, tol); } else if (i is IfcMappedItem mItem) mappeds.Add(mItem); } if (sas == null && c == null) { foreach (IfcMappedItem mapped in mappeds) { if (mapped.MappingSource.MappedRepresentation is IfcShapeRepresentation sr) { c = sr.GetCurve(ref sweptPlane, ref sas, clippings, transform * mapped.MappingTarget.Transform(), tol); if (c != null || sas != null) return c; } } } return c; }
     }
 }

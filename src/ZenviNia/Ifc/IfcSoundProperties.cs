@@ -29,7 +29,7 @@ namespace ZenviNia.Ifc
 			mIsAttenuating = p.mIsAttenuating;
 			mSoundScale = p.mSoundScale;
 			// Each sound value is duplicated into the target database, not shared with the source.
-			SoundValues.AddRange(p.SoundValues.Select(x => m.Factory.Duplicate(x) as IfcSoundValue));
+			SoundValues.AddRange(p.SoundValues.Select(x => m.Factory.Duplicate(x)));
 		}
 		#endregion
 		#region Methods

@@ -109,15 +109,15 @@ namespace ZenviNia.Ifc
 			// release.
 			PredefinedType = ss.PredefinedType;
 			if (ss.mOrientationOf2DPlane != null)
-				OrientationOf2DPlane = db.Factory.Duplicate(ss.OrientationOf2DPlane) as IfcAxis2Placement3D;
+				OrientationOf2DPlane = db.Factory.Duplicate(ss.OrientationOf2DPlane);
 			// Load and result groups are copied only when duplicating downstream.
 			if (options.DuplicateDownstream)
 			{
-				ss.LoadedBy.ToList().ForEach(x => AddLoadGroup(db.Factory.Duplicate(x) as IfcStructuralLoadGroup));
-				ss.HasResults.ToList().ForEach(x => AddResultGroup(db.Factory.Duplicate(x) as IfcStructuralResultGroup));
+				ss.LoadedBy.ToList().ForEach(x => AddLoadGroup(db.Factory.Duplicate(x)));
+				ss.HasResults.ToList().ForEach(x => AddResultGroup(db.Factory.Duplicate(x)));
 			}
 			if (ss.mSharedPlacement != null)
-				SharedPlacement = db.Factory.Duplicate(ss.SharedPlacement) as IfcObjectPlacement;
+				SharedPlacement = db.Factory.Duplicate(ss.SharedPlacement);
 		}
 		#endregion
 		public IfcStructuralAnalysisModel(IfcSpatialElement facility, string name, IfcAnalysisModelTypeEnum type) : base(facility, name)
@@ -890,7 +890,7 @@ namespace ZenviNia.Ifc
 					string pdt = e.GetPredefinedType(true);
 					string pdt2 = string.IsNullOrEmpty(pdt) ? "" : pdt.ToString().ToLower();
 					string pset = "undefined";
-					IfcPropertySingleValue ipsv = e.FindProperty("Pset_MemberCommon") as IfcPropertySingleValue;
+					IfcPropertySingleValue ipsv = e.FindProperty("Pset_MemberCommon");
 					if (ipsv != null)
 						pset = ipsv.NominalValue.ValueString.ToLower();
 					if (name.Contains("rafter") || name.Contains("herringbone"))
