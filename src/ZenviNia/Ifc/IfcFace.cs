@@ -55,9 +55,9 @@ namespace ZenviNia.Ifc
          if (e.OldItems != null)
             foreach (Object obj in e.OldItems)
             {
-               IfcFaceBound baf = (IfcFaceBound)obj;
-               if (baf.mBoundOf == this)
-                  baf.mBoundOf = null;
+               IfcFaceBound bound = (IfcFaceBound)obj;
+               if (bound.mBoundOf == this)
+                  bound.mBoundOf = null;
             }
       }
       protected override List<T> Extract<T>(Type type) 

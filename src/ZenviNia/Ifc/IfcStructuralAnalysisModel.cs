@@ -845,10 +845,10 @@ namespace ZenviNia.Ifc
 				if (bars != null && bars.Count > 0)
 					return;
 				// Slabs and walls are only collected here, and their members are built later.
-				IfcSlab flor = e as IfcSlab;
-				if (flor != null)
+				IfcSlab slab = e as IfcSlab;
+				if (slab != null)
 				{
-					Slabs.Add(flor);
+					Slabs.Add(slab);
 					return;
 				}
 				IfcWall wall = e as IfcWall;
@@ -1090,8 +1090,8 @@ namespace ZenviNia.Ifc
 						// and then snapped again.
 						IfcCartesianPoint c4 = dr.GetOrCreatePointAt(end.Location + height * Vector3d.ZAxis);
 						IfcCartesianPoint c3 = dr.GetOrCreatePointAt(start.Location + height * Vector3d.ZAxis);
-						IfcFaceOuterBound ifc = new IfcFaceOuterBound(new IfcPolyLoop(new List<IfcCartesianPoint>() { start, end, c4, c3 }), true);
-						wall.AddMember(new IfcStructuralSurfaceMember(ssm, new IfcFace(ifc), ssmt, thickness, im, -1));
+						IfcFaceOuterBound bound = new IfcFaceOuterBound(new IfcPolyLoop(new List<IfcCartesianPoint>() { start, end, c4, c3 }), true);
+						wall.AddMember(new IfcStructuralSurfaceMember(ssm, new IfcFace(bound), ssmt, thickness, im, -1));
 					}
 				}
 			}

@@ -286,8 +286,8 @@ namespace ZenviNia.Ifc
                 }
                 return ifc;
             }
-            IEnumerable<Tuple<int, int, int>> vec = indices.Select(l => new Tuple<int, int, int>(l[0], l[1], l[2]));
-            IfcTriangulatedFaceSet its = new IfcTriangulatedFaceSet(coords, vec); 
+            IEnumerable<Tuple<int, int, int>> triangles = indices.Select(l => new Tuple<int, int, int>(l[0], l[1], l[2]));
+            IfcTriangulatedFaceSet its = new IfcTriangulatedFaceSet(coords, triangles); 
             if (set != null)
                 set.Add(its.StepId);
             return its;
