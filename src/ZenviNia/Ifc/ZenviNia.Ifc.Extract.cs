@@ -141,7 +141,7 @@ internal class SpatialElementFilter : FilterExtract<IfcSpatialElement>
 		// element and so nothing was evaluated.
 		return mDelegates.ConvertAll<FilteredObjects<IfcSpatialElement>>(m => m.filteredObjects);
 	}
-	private void privateExtractSpatial(IfcSpatialElement sp, ref List<IfcSpatialElement> eos)
+	private void privateExtractSpatial(IfcSpatialElement sp, ref List<IfcSpatialElement> excludedObjects)
 	{
 		bool use = false;
 		foreach (FilterDelegate<IfcSpatialElement> item in mDelegates)
@@ -157,17 +157,17 @@ internal class SpatialElementFilter : FilterExtract<IfcSpatialElement>
 		if (!use)
 		{
 			// Objects no delegate accepted go to the exclusion list, when the caller passes one.
-			if (eos != null)
-				eos.Add(sp);
+			if (excludedObjects != null)
+				excludedObjects.Add(sp);
 		}
 		// Recursion is independent of acceptance, so children of a rejected element are still
 		// visited.
 		if (mOptions.RecurseSubSpatials)
 		{
 			foreach (IfcSpatialElement sps in sp.mIsDecomposedBy.SelectMany(rel => rel.RelatedObjects).OfType<IfcSpatialElement>())
-				privateExtractSpatial(sps, ref eos);
+				privateExtractSpatial(sps, ref excludedObjects);
 			foreach (IfcSpatialElement sps in sp.IsNestedBy.SelectMany(rel => rel.RelatedObjects).OfType<IfcSpatialElement>())
-				privateExtractSpatial(sps, ref eos);
+				privateExtractSpatial(sps, ref excludedObjects);
 		}
 	}
 }
