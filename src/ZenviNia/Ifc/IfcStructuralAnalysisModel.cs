@@ -640,19 +640,19 @@ namespace ZenviNia.Ifc
 				// plan node already found nearby. Failing that, the point is projected onto up to
 				// two projection planes.
 				double elevation = pt.Z;
-				double tol0 = Options.VerticalTolerance;
-				double tol1 = Options.NodeSeekTolerance;
+				double verticalTol = Options.VerticalTolerance;
+				double seekTol = Options.NodeSeekTolerance;
 				foreach (ProjectionPlaneCurve pb in HorizontalPlanes2)
 				{
-					if (Math.Abs(pb.Plane.OriginZ - elevation) < tol0 && pb.IsWithinTolerance(pt))
+					if (Math.Abs(pb.Plane.OriginZ - elevation) < verticalTol && pb.IsWithinTolerance(pt))
 					{
 						elevation = pb.Plane.OriginZ;
 						break;
 					}
 				}
-				ZenviNia.Geometry.TreeNode<int, ZenviNia.Geometry.PointLocation> n = NodeOctree.FindPointInRange(new Point3d(pt.X, pt.Y, 0), tol1, tol0);
+				ZenviNia.Geometry.TreeNode<int, ZenviNia.Geometry.PointLocation> n = NodeOctree.FindPointInRange(new Point3d(pt.X, pt.Y, 0), seekTol, verticalTol);
 				if (n != null)
-					return FindOrCreateCartesianPoint(new Point3d(n.vertex.Location.X,n.vertex.Location.Y,elevation), tol1, tol0);
+					return FindOrCreateCartesianPoint(new Point3d(n.vertex.Location.X,n.vertex.Location.Y,elevation), seekTol, verticalTol);
 				int count = 0;
 				Point3d req = new Point3d(pt.X, pt.Y, elevation);
 				Point3d per = Point3d.Unset;
@@ -668,18 +668,18 @@ namespace ZenviNia.Ifc
 							req -= per.Z* pl.Plane.Normal;
 							if (++count == 2)
 							{
-								if (NodeOctree.FindPointInRange(new Point3d(req.X, req.Y, 0), tol1, tol0) == null)
+								if (NodeOctree.FindPointInRange(new Point3d(req.X, req.Y, 0), seekTol, verticalTol) == null)
 									NodeOctree.AddPoint(NodeOctree.NextIndex + 1, new Point3d(req.X, req.Y, 0));
-								return FindOrCreateCartesianPoint(req, tol1, tol0);
+								return FindOrCreateCartesianPoint(req, seekTol, verticalTol);
 							}
 						}
 					}
 				}
 				// With fewer than two planes hit, the part-projected plan position becomes a new
 				// plan node, so later points nearby snap to it.
-				if(NodeOctree.FindPointInRange(new Point3d(req.X, req.Y, 0), tol1, tol0) == null)
+				if(NodeOctree.FindPointInRange(new Point3d(req.X, req.Y, 0), seekTol, verticalTol) == null)
 					NodeOctree.AddPoint(NodeOctree.NextIndex + 1, new Point3d(req.X, req.Y, 0));
-				return FindOrCreateCartesianPoint(req, tol1, tol0);
+				return FindOrCreateCartesianPoint(req, seekTol, verticalTol);
 			}
 		}
 		internal class MemberCandidate
