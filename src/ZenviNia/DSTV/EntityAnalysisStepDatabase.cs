@@ -210,49 +210,49 @@ namespace ZenviNia.DSTV
 			IfcProject project = new IfcProject(building, "", IfcUnitAssignment.Length.Millimetre);
 			project.UnitsInContext.InitConversionFactor();
 			IfcStructuralAnalysisModel am = new IfcStructuralAnalysisModel(building, "", IfcAnalysisModelTypeEnum.LOADING_3D);
-			LookupTables stStaad = new LookupTables();
+			LookupTables tables = new LookupTables();
 			// Every entity first registers its nodes, elements, sections and loads in the lookup
 			// tables; the later steps depend on these.
 			foreach (BaseClassDSTV step in this)
-				step.AddToModel(am, stStaad); // find creator functions in particular construct classes
-			foreach (Boundary_Condition bound in stStaad.BoundaryConditions) // assign supports in correct order
+				step.AddToModel(am, tables); // find creator functions in particular construct classes
+			foreach (Boundary_Condition bound in tables.BoundaryConditions) // assign supports in correct order
 			{
 				// Supports are applied only after all point connections exist; a support whose
 				// node has no connection throws.
-				bound.ApplyToConnection(stStaad.PointConnections[bound.Node.StepId]);
+				bound.ApplyToConnection(tables.PointConnections[bound.Node.StepId]);
 			}
 			Dictionary<string, IfcMaterialProfileSetUsage> dicAnalysisMaterialProfile = new Dictionary<string, IfcMaterialProfileSetUsage>();
 			Dictionary<int, IfcStructuralCurveMember> dicIFCMembers = new Dictionary<int, IfcStructuralCurveMember>();
-			foreach (Element element in stStaad.Elements) // members
+			foreach (Element element in tables.Elements) // members
 			{
 				Material mat = element.ElementMaterial;
 				Cross_Section section = element.PrimarySection;
 				// Members sharing a section and material, e.g. key "12-3", reuse one profile set
 				// usage.
 				string sMember = section.StepId.ToString() + "-" + mat.StepId.ToString();
-				IfcMaterialProfileSetUsage anDb = null;
+				IfcMaterialProfileSetUsage profileUsage = null;
 				if (dicAnalysisMaterialProfile.ContainsKey(sMember))
-					anDb = dicAnalysisMaterialProfile[sMember];
+					profileUsage = dicAnalysisMaterialProfile[sMember];
 				else
 				{
-					IfcProfileDef ipDef = stStaad.ProfileDefs[section.StepId];
-					IfcMaterial im = stStaad.Materials[mat.StepId];
-					anDb = new IfcMaterialProfileSetUsage(new IfcMaterialProfileSet(ipDef.Name, new IfcMaterialProfile(ipDef.Name, im, ipDef)));
-					dicAnalysisMaterialProfile.Add(sMember, anDb);
+					IfcProfileDef ipDef = tables.ProfileDefs[section.StepId];
+					IfcMaterial im = tables.Materials[mat.StepId];
+					profileUsage = new IfcMaterialProfileSetUsage(new IfcMaterialProfileSet(ipDef.Name, new IfcMaterialProfile(ipDef.Name, im, ipDef)));
+					dicAnalysisMaterialProfile.Add(sMember, profileUsage);
 				}
 				List<Node> daNodes = element.Nodes;
 				// Only the first two nodes give the member ends; an element with a repeated step
 				// ID throws on Add.
-				dicIFCMembers.Add(element.StepId, element.ToStructuralCurveMember(am, stStaad.PointConnections[daNodes[0].StepId], stStaad.PointConnections[daNodes[1].StepId], anDb));
+				dicIFCMembers.Add(element.StepId, element.ToStructuralCurveMember(am, tables.PointConnections[daNodes[0].StepId], tables.PointConnections[daNodes[1].StepId], profileUsage));
 			}
-			foreach (Nodal_Action np in stStaad.NodalActions) // node loads
+			foreach (Nodal_Action nodalAction in tables.NodalActions) // node loads
 			{
-				np.CreateLoads(db, stStaad);
+				nodalAction.CreateLoads(db, tables);
 			}
 			// Element loads come last because they need the member map built above.
-			foreach (Element_Action np in stStaad.ElementActions)
+			foreach (Element_Action elementAction in tables.ElementActions)
 			{
-				np.CreateLoads(db, stStaad, dicIFCMembers);
+				elementAction.CreateLoads(db, tables, dicIFCMembers);
 			}
 			return am;
 		}
@@ -370,7 +370,7 @@ namespace ZenviNia.DSTV
 			}
 			return null;
 		}
-		internal virtual void AddToModel(IfcStructuralAnalysisModel am, DatabaseDSTV.LookupTables stStaad)
+		internal virtual void AddToModel(IfcStructuralAnalysisModel am, DatabaseDSTV.LookupTables tables)
 		{ }
 	}
 }
