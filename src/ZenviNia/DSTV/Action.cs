@@ -83,7 +83,7 @@ namespace ZenviNia.DSTV
         /// Registers this action as an IFC load case keyed by StepId, mapping the action type to
         /// IFC action type and source.
         /// </summary>
-        internal override void AddToModel(ZenviNia.Ifc.IfcStructuralAnalysisModel mdl, DatabaseDSTV.LookupTables db)
+        internal override void AddToModel(ZenviNia.Ifc.IfcStructuralAnalysisModel mdl, DatabaseDSTV.LookupTables tables)
         {
             ZenviNia.Ifc.IfcActionTypeEnum ato = default(ZenviNia.Ifc.IfcActionTypeEnum);
             ZenviNia.Ifc.IfcActionSourceTypeEnum ast = default(ZenviNia.Ifc.IfcActionSourceTypeEnum);
@@ -116,7 +116,7 @@ namespace ZenviNia.DSTV
                 ast = ZenviNia.Ifc.IfcActionSourceTypeEnum.SYSTEM_IMPERFECTION;
             }
             // A duplicate StepId makes the dictionary Add throw.
-            db.LoadCases.Add(StepId, new ZenviNia.Ifc.IfcStructuralLoadCase(mdl, mName) { ID = mNumber, ActionType = ato, ActionSource = ast });
+            tables.LoadCases.Add(StepId, new ZenviNia.Ifc.IfcStructuralLoadCase(mdl, mName) { ID = mNumber, ActionType = ato, ActionSource = ast });
         }
         #endregion
     }

@@ -307,9 +307,9 @@ namespace ZenviNia.DSTV
         /// Supports are only collected here; applying them to connections happens later through
         /// ApplyToConnection.
         /// </summary>
-        internal override void AddToModel(ZenviNia.Ifc.IfcStructuralAnalysisModel mdl, DatabaseDSTV.LookupTables db)
+        internal override void AddToModel(ZenviNia.Ifc.IfcStructuralAnalysisModel mdl, DatabaseDSTV.LookupTables tables)
         {
-            db.BoundaryConditions.Add(this);
+            tables.BoundaryConditions.Add(this);
         }
         #endregion
     }
