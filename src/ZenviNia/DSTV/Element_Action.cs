@@ -75,7 +75,6 @@ namespace ZenviNia.DSTV
 			// system.
 			bool isLocalSystem = (m_KS == Element_ActionKSEnum.CYS || m_KS == Element_ActionKSEnum.SCS);
 			const double refTol = 0.001;
-			double tolBase = refTol;
 			double tol = model.Tolerance;
 			// A record whose end value Pz differs from Py is dropped with no load created. A NaN
 			// Pz counts as uniform.
@@ -83,7 +82,7 @@ namespace ZenviNia.DSTV
 				return;
 			// A length below 0.001 is treated as a concentrated action placed at offset OX along
 			// each listed member.
-			if(m_L < tolBase)
+			if(m_L < refTol)
 			{
 				IfcStructuralLoadSingleForce pointLoad = null;
 				// If RI names no direction handled here, the load stays null and is still passed
@@ -123,12 +122,12 @@ namespace ZenviNia.DSTV
 			// When a load starts at the member start and its length matches the member within
 			// 0.001, it covers the whole member and becomes a plain linear action. All other cases
 			// become partial actions.
-			if(m_OX < tolBase)
+			if(m_OX < refTol)
 			{
 				foreach(int i in m_BE_NR)
 				{
 					IfcStructuralCurveMember scm = curveMembers[i];
-					if(Math.Abs(m_L - scm.Line(tol).Length) < tolBase)
+					if(Math.Abs(m_L - scm.Line(tol).Length) < refTol)
 						new IfcStructuralLinearAction(loadCase, curveMembers[i], linearForce, isLocalSystem, false);
 					else
 						others.Add(curveMembers[i]);
