@@ -62,10 +62,10 @@ namespace ZenviNia.DSTV
 			// Needs SUB and Position to resolve to records of the right type; otherwise a null
 			// reference is thrown.
 			Vertex v = Position;
-			Plane ikr = SUB.LocalPlane;
+			Plane localPlane = SUB.LocalPlane;
 			// Maps local x, y, z onto the plane's axes. For example, (1, 0, 0) becomes the origin
 			// plus one unit along the plane's X axis.
-			Point3d p = ikr.PointAt(v.X, v.Y, v.Z);
+			Point3d p = localPlane.PointAt(v.X, v.Y, v.Z);
 			IfcStructuralPointConnection point = new IfcStructuralPointConnection(model, new IfcVertexPoint(new IfcCartesianPoint(model.ModelContext, p)));
 			// A positive number becomes the Name and the UID becomes the Description; otherwise
 			// the UID serves as the Name.
