@@ -64,8 +64,8 @@ namespace ZenviNia.Structure.Props
         public Struct2DProp()
         {
         }
-        internal Struct2DProp(int a) : base(a) { }
-        internal Struct2DProp(int a, string b) : base(a, b) { }
+        internal Struct2DProp(int id) : base(id) { }
+        internal Struct2DProp(int id, string name) : base(id, name) { }
         /// <summary>
         /// Class to represent 2D Elements 
         /// </summary>

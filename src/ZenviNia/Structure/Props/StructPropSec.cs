@@ -148,17 +148,18 @@ namespace ZenviNia.Structure.Props
             this.cost = cost;
             this.init();
         }
-        internal StructPropSec(int a, string b, string c) : base(a, b, c)
+        internal StructPropSec(int id, string name, string material) : base(id, name, material)
         {
             this.init();
         }
-        internal StructPropSec(int a, string b, string c, double d, double e, double f, double g, double h, double i) : this(a, b, c)
+        internal StructPropSec(int id, string name, string material, double area, double Ixx, double Iyy, double Jxx, double AsxFactor, double AsyFactor) : this(id, name, material)
         {
             this.init();
             this.Description = "User Defined";
             this.mIsExplicit = true;
-            // The last two values are scaled by d. For example, d 0.2 with h 0.5 gives 0.1.
-            this.baseProperties = new StructBaseProperties(b, d, e, f, g, h * d, i * d);
+            // The last two values are scaled by area. For example, area 0.2 with AsxFactor 0.5
+            // gives 0.1.
+            this.baseProperties = new StructBaseProperties(name, area, Ixx, Iyy, Jxx, AsxFactor * area, AsyFactor * area);
         }
 
         /// <summary>
