@@ -83,8 +83,8 @@ namespace ZenviNia.Structure.Props
 
         public override StructBaseProperties extrapSect2d(StructBaseProperties sect2, double scale)
         {
-            StructChannelProperties IPE = (StructChannelProperties)sect2;
-            double depth = ShearCentreY + (IPE.ShearCentreY - ShearCentreY) * scale, width = ShearCentreZ + (IPE.ShearCentreZ - ShearCentreZ) * scale;
+            StructChannelProperties prop2 = (StructChannelProperties)sect2;
+            double depth = ShearCentreY + (prop2.ShearCentreY - ShearCentreY) * scale, width = ShearCentreZ + (prop2.ShearCentreZ - ShearCentreZ) * scale;
             return new StructChannelProperties("", depth, width, WebThickness, FlangeThickness);
         }
         /// <summary>
@@ -206,7 +206,7 @@ namespace ZenviNia.Structure.Props
             {
                 // The fillet fields are zeroed for a sharp outline and restored at the end. If an
                 // exception is thrown in between, they stay zero.
-                double relch = ToeFillet, relch2 = RootFillet;
+                double savedToeFillet = ToeFillet, savedRootFillet = RootFillet;
                 if (!fillets)
                 {
                     ToeFillet = 0;
@@ -280,8 +280,8 @@ namespace ZenviNia.Structure.Props
                     pc.Append(new Line(rootTop, toeTop));
                     pc.Append(new Line(toeTop, new Point3d(0, ShearCentreZ / 2, ShearCentreY / 2)));
                 }
-                RootFillet = relch2;
-                ToeFillet = relch;
+                RootFillet = savedRootFillet;
+                ToeFillet = savedToeFillet;
                 // Closing edges: the top flange outer face, then the web back down to the starting
                 // corner.
                 pc.Append(new Line(new Point3d(0, ShearCentreZ / 2, ShearCentreY / 2), new Point3d(0, -ShearCentreZ / 2, ShearCentreY / 2)));
