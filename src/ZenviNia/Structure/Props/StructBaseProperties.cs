@@ -1102,9 +1102,9 @@ namespace ZenviNia.Structure.Props
 
 		internal static StructBaseProperties CreateFromProfileDef(IfcProfileDef tgtPrf)
 		{
-			// cax.ScaleSI turns the profile's length units into metres and defaults to 1 when
-			// there is no context. Every dimension below is multiplied by it.
-			double arg = ((tgtPrf.ModelContext != null) ? tgtPrf.ModelContext.ScaleSI : 1.0);
+			// ModelContext.ScaleSI turns the profile's length units into metres; scaleSI defaults to
+			// 1 when there is no context. Every dimension below is multiplied by it.
+			double scaleSI = ((tgtPrf.ModelContext != null) ? tgtPrf.ModelContext.ScaleSI : 1.0);
 			if (tgtPrf.ModelContext != null)
 			{
 				_ = tgtPrf.ModelContext.Tolerance;
@@ -1113,27 +1113,27 @@ namespace ZenviNia.Structure.Props
 			if (tgtPrf is IfcCircleHollowProfileDef)
 			{
 				IfcCircleHollowProfileDef ifcCircleHollowProfileDef = (IfcCircleHollowProfileDef)tgtPrf;
-				return new StructCHSProperties(name, ifcCircleHollowProfileDef.mRadius * 2.0 * arg, ifcCircleHollowProfileDef.mWallThickness * arg);
+				return new StructCHSProperties(name, ifcCircleHollowProfileDef.mRadius * 2.0 * scaleSI, ifcCircleHollowProfileDef.mWallThickness * scaleSI);
 			}
 			if (tgtPrf is IfcCircleProfileDef)
 			{
 				IfcCircleProfileDef ifcCircleProfileDef = (IfcCircleProfileDef)tgtPrf;
-				return new StructCircProperties(name, ifcCircleProfileDef.mRadius * 2.0 * arg);
+				return new StructCircProperties(name, ifcCircleProfileDef.mRadius * 2.0 * scaleSI);
 			}
 			if (tgtPrf is IfcCShapeProfileDef)
 			{
 				IfcCShapeProfileDef ifcCShapeProfileDef = (IfcCShapeProfileDef)tgtPrf;
-				return new StructCProperties(name, ifcCShapeProfileDef.Depth * arg, ifcCShapeProfileDef.Width * arg, ifcCShapeProfileDef.Girth * arg, ifcCShapeProfileDef.WallThickness * arg, ifcCShapeProfileDef.InternalFilletRadius * arg);
+				return new StructCProperties(name, ifcCShapeProfileDef.Depth * scaleSI, ifcCShapeProfileDef.Width * scaleSI, ifcCShapeProfileDef.Girth * scaleSI, ifcCShapeProfileDef.WallThickness * scaleSI, ifcCShapeProfileDef.InternalFilletRadius * scaleSI);
 			}
 			if (tgtPrf is IfcEllipseProfileDef)
 			{
 				IfcEllipseProfileDef ifcEllipseProfileDef = (IfcEllipseProfileDef)tgtPrf;
-				return new StructEllipseProperties(name, ifcEllipseProfileDef.mSemiAxis1 * arg, ifcEllipseProfileDef.mSemiAxis2 * arg);
+				return new StructEllipseProperties(name, ifcEllipseProfileDef.mSemiAxis1 * scaleSI, ifcEllipseProfileDef.mSemiAxis2 * scaleSI);
 			}
 			if (tgtPrf is IfcAsymmetricIShapeProfileDef)
 			{
 				IfcAsymmetricIShapeProfileDef ifcAsymmetricIShapeProfileDef = (IfcAsymmetricIShapeProfileDef)tgtPrf;
-				StructAsymmetricIProperties structAsymmetricIProperties = new StructAsymmetricIProperties(name, ifcAsymmetricIShapeProfileDef.mOverallDepth * arg, (double.IsNaN(ifcAsymmetricIShapeProfileDef.mTopFlangeWidth) ? ifcAsymmetricIShapeProfileDef.mBottomFlangeWidth : ifcAsymmetricIShapeProfileDef.mTopFlangeWidth) * arg, ifcAsymmetricIShapeProfileDef.mBottomFlangeWidth * arg, ifcAsymmetricIShapeProfileDef.mWebThickness * arg, (double.IsNaN(ifcAsymmetricIShapeProfileDef.mTopFlangeThickness) ? ifcAsymmetricIShapeProfileDef.mBottomFlangeThickness : ifcAsymmetricIShapeProfileDef.mTopFlangeThickness) * arg, ifcAsymmetricIShapeProfileDef.mBottomFlangeThickness * arg);
+				StructAsymmetricIProperties structAsymmetricIProperties = new StructAsymmetricIProperties(name, ifcAsymmetricIShapeProfileDef.mOverallDepth * scaleSI, (double.IsNaN(ifcAsymmetricIShapeProfileDef.mTopFlangeWidth) ? ifcAsymmetricIShapeProfileDef.mBottomFlangeWidth : ifcAsymmetricIShapeProfileDef.mTopFlangeWidth) * scaleSI, ifcAsymmetricIShapeProfileDef.mBottomFlangeWidth * scaleSI, ifcAsymmetricIShapeProfileDef.mWebThickness * scaleSI, (double.IsNaN(ifcAsymmetricIShapeProfileDef.mTopFlangeThickness) ? ifcAsymmetricIShapeProfileDef.mBottomFlangeThickness : ifcAsymmetricIShapeProfileDef.mTopFlangeThickness) * scaleSI, ifcAsymmetricIShapeProfileDef.mBottomFlangeThickness * scaleSI);
 				if (!double.IsNaN(ifcAsymmetricIShapeProfileDef.BottomFlangeEdgeRadius))
 				{
 					structAsymmetricIProperties.SpareValue = ifcAsymmetricIShapeProfileDef.BottomFlangeEdgeRadius;
@@ -1143,53 +1143,53 @@ namespace ZenviNia.Structure.Props
 			if (tgtPrf is IfcIShapeProfileDef)
 			{
 				IfcIShapeProfileDef ifcIShapeProfileDef = (IfcIShapeProfileDef)tgtPrf;
-				return new StructIProperties(name, ifcIShapeProfileDef.mOverallDepth * arg, ifcIShapeProfileDef.mOverallWidth * arg, ifcIShapeProfileDef.mWebThickness * arg, ifcIShapeProfileDef.mFlangeThickness * arg, ifcIShapeProfileDef.mFilletRadius * arg);
+				return new StructIProperties(name, ifcIShapeProfileDef.mOverallDepth * scaleSI, ifcIShapeProfileDef.mOverallWidth * scaleSI, ifcIShapeProfileDef.mWebThickness * scaleSI, ifcIShapeProfileDef.mFlangeThickness * scaleSI, ifcIShapeProfileDef.mFilletRadius * scaleSI);
 			}
 			if (tgtPrf is IfcLShapeProfileDef)
 			{
 				IfcLShapeProfileDef ifcLShapeProfileDef = (IfcLShapeProfileDef)tgtPrf;
-				return new StructAngleProperties(name, ifcLShapeProfileDef.mDepth * arg, ifcLShapeProfileDef.mWidth * arg, ifcLShapeProfileDef.mThickness * arg, ifcLShapeProfileDef.mThickness * arg)
+				return new StructAngleProperties(name, ifcLShapeProfileDef.mDepth * scaleSI, ifcLShapeProfileDef.mWidth * scaleSI, ifcLShapeProfileDef.mThickness * scaleSI, ifcLShapeProfileDef.mThickness * scaleSI)
 				{
-					FilletRadiusValue = ifcLShapeProfileDef.mFilletRadius * arg,
-					EdgeRadiusValue = ifcLShapeProfileDef.mEdgeRadius * arg
+					FilletRadiusValue = ifcLShapeProfileDef.mFilletRadius * scaleSI,
+					EdgeRadiusValue = ifcLShapeProfileDef.mEdgeRadius * scaleSI
 				};
 			}
 			if (tgtPrf is IfcRectangleHollowProfileDef)
 			{
 				IfcRectangleHollowProfileDef ifcRectangleHollowProfileDef = (IfcRectangleHollowProfileDef)tgtPrf;
-				return new StructRHSProperties(name, ifcRectangleHollowProfileDef.mYDim * arg, ifcRectangleHollowProfileDef.mXDim * arg, ifcRectangleHollowProfileDef.mWallThickness * arg, ifcRectangleHollowProfileDef.mWallThickness * arg, ifcRectangleHollowProfileDef.mOuterFilletRadius * arg, ifcRectangleHollowProfileDef.mInnerFilletRadius * arg);
+				return new StructRHSProperties(name, ifcRectangleHollowProfileDef.mYDim * scaleSI, ifcRectangleHollowProfileDef.mXDim * scaleSI, ifcRectangleHollowProfileDef.mWallThickness * scaleSI, ifcRectangleHollowProfileDef.mWallThickness * scaleSI, ifcRectangleHollowProfileDef.mOuterFilletRadius * scaleSI, ifcRectangleHollowProfileDef.mInnerFilletRadius * scaleSI);
 			}
 			if (tgtPrf is IfcRoundedRectangleProfileDef)
 			{
 				IfcRoundedRectangleProfileDef ifcRoundedRectangleProfileDef = (IfcRoundedRectangleProfileDef)tgtPrf;
-				return new StructRectCircProperties(name, ifcRoundedRectangleProfileDef.mYDim * arg, ifcRoundedRectangleProfileDef.mXDim * arg, ifcRoundedRectangleProfileDef.mRoundingRadius * arg);
+				return new StructRectCircProperties(name, ifcRoundedRectangleProfileDef.mYDim * scaleSI, ifcRoundedRectangleProfileDef.mXDim * scaleSI, ifcRoundedRectangleProfileDef.mRoundingRadius * scaleSI);
 			}
 			if (tgtPrf is IfcRectangleProfileDef)
 			{
 				IfcRectangleProfileDef ifcRectangleProfileDef = (IfcRectangleProfileDef)tgtPrf;
-				return new StructRectProperties(name, ifcRectangleProfileDef.mYDim * arg, ifcRectangleProfileDef.mXDim * arg);
+				return new StructRectProperties(name, ifcRectangleProfileDef.mYDim * scaleSI, ifcRectangleProfileDef.mXDim * scaleSI);
 			}
 			if (tgtPrf is IfcTrapeziumProfileDef)
 			{
 				IfcTrapeziumProfileDef ifcTrapeziumProfileDef = (IfcTrapeziumProfileDef)tgtPrf;
-				return new StructTaperProperties(name, ifcTrapeziumProfileDef.mYDim * arg, ifcTrapeziumProfileDef.mTopXDim * arg, ifcTrapeziumProfileDef.mBottomXDim * arg);
+				return new StructTaperProperties(name, ifcTrapeziumProfileDef.mYDim * scaleSI, ifcTrapeziumProfileDef.mTopXDim * scaleSI, ifcTrapeziumProfileDef.mBottomXDim * scaleSI);
 			}
 			if (tgtPrf is IfcTShapeProfileDef)
 			{
 				IfcTShapeProfileDef ifcTShapeProfileDef = (IfcTShapeProfileDef)tgtPrf;
-				return new StructTapTeeProperties(name, ifcTShapeProfileDef.mDepth * arg, ifcTShapeProfileDef.mFlangeWidth * arg, ifcTShapeProfileDef.mWebThickness * arg, ifcTShapeProfileDef.mWebThickness * arg, ifcTShapeProfileDef.mFlangeThickness * arg);
+				return new StructTapTeeProperties(name, ifcTShapeProfileDef.mDepth * scaleSI, ifcTShapeProfileDef.mFlangeWidth * scaleSI, ifcTShapeProfileDef.mWebThickness * scaleSI, ifcTShapeProfileDef.mWebThickness * scaleSI, ifcTShapeProfileDef.mFlangeThickness * scaleSI);
 			}
 			if (tgtPrf is IfcUShapeProfileDef)
 			{
 				IfcUShapeProfileDef ifcUShapeProfileDef = (IfcUShapeProfileDef)tgtPrf;
-				return new StructChannelProperties(name, ifcUShapeProfileDef.mDepth * arg, ifcUShapeProfileDef.mFlangeWidth * arg, ifcUShapeProfileDef.mWebThickness * arg, ifcUShapeProfileDef.mFlangeThickness * arg, ifcUShapeProfileDef.mFilletRadius * arg, ifcUShapeProfileDef.mEdgeRadius * arg);
+				return new StructChannelProperties(name, ifcUShapeProfileDef.mDepth * scaleSI, ifcUShapeProfileDef.mFlangeWidth * scaleSI, ifcUShapeProfileDef.mWebThickness * scaleSI, ifcUShapeProfileDef.mFlangeThickness * scaleSI, ifcUShapeProfileDef.mFilletRadius * scaleSI, ifcUShapeProfileDef.mEdgeRadius * scaleSI);
 			}
 			if (tgtPrf is IfcZShapeProfileDef)
 			{
 				IfcZShapeProfileDef ifcZShapeProfileDef = (IfcZShapeProfileDef)tgtPrf;
 				// IFC Z flange width is measured per flange, including half the web. The total
 				// width here is 2·(flange − web/2); e.g. flange 60, web 6 gives 114.
-				return new StructZProperties(name, ifcZShapeProfileDef.mDepth * arg, 2.0 * (ifcZShapeProfileDef.mFlangeWidth - ifcZShapeProfileDef.mWebThickness / 2.0) * arg, ifcZShapeProfileDef.mWebThickness * arg, ifcZShapeProfileDef.mFlangeThickness * arg, ifcZShapeProfileDef.mFilletRadius * arg, ifcZShapeProfileDef.mEdgeRadius * arg);
+				return new StructZProperties(name, ifcZShapeProfileDef.mDepth * scaleSI, 2.0 * (ifcZShapeProfileDef.mFlangeWidth - ifcZShapeProfileDef.mWebThickness / 2.0) * scaleSI, ifcZShapeProfileDef.mWebThickness * scaleSI, ifcZShapeProfileDef.mFlangeThickness * scaleSI, ifcZShapeProfileDef.mFilletRadius * scaleSI, ifcZShapeProfileDef.mEdgeRadius * scaleSI);
 			}
 			if (tgtPrf is IfcDerivedProfileDef)
 			{
@@ -1204,18 +1204,18 @@ namespace ZenviNia.Structure.Props
 			double ixx = 0.0;
 			double iyy = 0.0;
 			double jxx = 0.0;
-			bool flag = false;
+			bool hasPropertySet = false;
 			// Any other profile becomes a generic section built from the "GGIP_Properties" set. If
 			// that set is absent the area is forced to 1 so the section still carries a nonzero
 			// area; a missing single value stays 0.
-			foreach (IfcProfileProperties mHasProperty in tgtPrf.mHasProperties)
+			foreach (IfcProfileProperties profileProperties in tgtPrf.mHasProperties)
 			{
-				if (string.Compare(mHasProperty.Name, "GGIP_Properties") != 0)
+				if (string.Compare(profileProperties.Name, "GGIP_Properties") != 0)
 				{
 					continue;
 				}
-				flag = true;
-				foreach (IfcProperty value in mHasProperty.Properties.Values)
+				hasPropertySet = true;
+				foreach (IfcProperty value in profileProperties.Properties.Values)
 				{
 					if (!(value is IfcPropertySingleValue ifcPropertySingleValue))
 					{
@@ -1255,7 +1255,7 @@ namespace ZenviNia.Structure.Props
 					}
 				}
 			}
-			if (!flag)
+			if (!hasPropertySet)
 			{
 				area = 1.0;
 			}
