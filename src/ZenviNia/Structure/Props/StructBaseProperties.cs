@@ -212,14 +212,14 @@ namespace ZenviNia.Structure.Props
 				IfcProfileDef ifcProfileDef = ParserIfc.Parse(def, ReleaseVersion.IFC2x3, null) as IfcProfileDef;
 				if (ifcProfileDef != null)
 				{
-					StructBaseProperties structBaseProperties2 = StructBaseProperties.CreateFromProfileDef(ifcProfileDef);
+					StructBaseProperties properties = StructBaseProperties.CreateFromProfileDef(ifcProfileDef);
 					// scale is virtual and returns null in this base class, so a profile that
 					// resolves to the generic base type yields null here.
-					structBaseProperties2 = structBaseProperties2.scale(SolviFen.SolviFen.mScaleFromCAD);
-					if (structBaseProperties2 != null)
+					properties = properties.scale(SolviFen.SolviFen.mScaleFromCAD);
+					if (properties != null)
 					{
-						structBaseProperties2.Title = ifcProfileDef.Name;
-						return structBaseProperties2;
+						properties.Title = ifcProfileDef.Name;
+						return properties;
 					}
 					return null;
 				}
@@ -233,12 +233,12 @@ namespace ZenviNia.Structure.Props
 					IfcProfileDef ifcProfileDef = db.ParseJsonObject<IfcProfileDef>(jsonObj);
 					if (ifcProfileDef != null)
 					{
-						StructBaseProperties structBaseProperties2 = StructBaseProperties.CreateFromProfileDef(ifcProfileDef);
-						structBaseProperties2 = structBaseProperties2.scale(SolviFen.SolviFen.mScaleFromCAD);
-						if (structBaseProperties2 != null)
+						StructBaseProperties properties = StructBaseProperties.CreateFromProfileDef(ifcProfileDef);
+						properties = properties.scale(SolviFen.SolviFen.mScaleFromCAD);
+						if (properties != null)
 						{
-							structBaseProperties2.Title = ifcProfileDef.Name;
-							return structBaseProperties2;
+							properties.Title = ifcProfileDef.Name;
+							return properties;
 						}
 						return null;
 					}
@@ -266,20 +266,20 @@ namespace ZenviNia.Structure.Props
 				// A bare "WxD" such as "100x200" becomes a rectangle 0.2 by 0.1, with width and
 				// depth passed in swapped order. The millimetre factor is replaced by
 				// mScaleFromCAD only when the active document works in inches.
-				int num = text.IndexOf('x');
-				if (num > 0)
+				int xIndex = text.IndexOf('x');
+				if (xIndex > 0)
 				{
 					double result;
 					double result2;
-					if (double.TryParse(text.Substring(0, num), out result) && double.TryParse(text.Substring(num + 1), out result2))
+					if (double.TryParse(text.Substring(0, xIndex), out result) && double.TryParse(text.Substring(xIndex + 1), out result2))
 					{
-						double num2 = 0.001;
+						double unitFactor = 0.001;
 						RhinoDoc activeDoc = RhinoDoc.ActiveDoc;
 						if (activeDoc != null && activeDoc.ModelUnitSystem == UnitSystem.Inches)
 						{
-							num2 = SolviFen.SolviFen.mScaleFromCAD;
+							unitFactor = SolviFen.SolviFen.mScaleFromCAD;
 						}
-						return new StructRectProperties("", result2 * num2, result * num2);
+						return new StructRectProperties("", result2 * unitFactor, result * unitFactor);
 					}
 				}
 				double result3;
@@ -305,26 +305,26 @@ namespace ZenviNia.Structure.Props
 					return new StructCircProperties("", result6 * 0.001);
 				}
 				// The prefix tests below only run for tokens of three or more characters. Several
-				// of them index text[1] or text[num3] directly, so this length guard keeps those
+				// of them index text[1] or text[pos] directly, so this length guard keeps those
 				// reads in range.
 				if (text.Length > 2)
 				{
 					StringBuilder stringBuilder = new StringBuilder();
 					char c = ' ';
-					// num3 is where the digits start after a prefix; each prefix branch overrides
+					// pos is where the digits start after a prefix; each prefix branch overrides
 					// it, and the value 3 stands for "RS" and any other case that leaves it
 					// unchanged.
-					int num3 = 3;
+					int pos = 3;
 					// "R<w>x<d>" reads digits up to an 'x' and then digits after it. The rectangle
 					// takes the second number first, so "R100x200" gives 0.2 by 0.1.
 					if (text[0] == 'R')
 					{
-						num3 = 1;
-						if (char.IsDigit(text[num3]))
+						pos = 1;
+						if (char.IsDigit(text[pos]))
 						{
-							for (; num3 < text.Length; num3++)
+							for (; pos < text.Length; pos++)
 							{
-								c = text[num3];
+								c = text[pos];
 								if (!char.IsDigit(c))
 								{
 									break;
@@ -336,13 +336,13 @@ namespace ZenviNia.Structure.Props
 							// through to the next test.
 							if (c == 'x')
 							{
-								num3++;
+								pos++;
 								if (int.TryParse(stringBuilder.ToString(), out var result7))
 								{
 									stringBuilder = new StringBuilder();
-									for (; num3 < text.Length; num3++)
+									for (; pos < text.Length; pos++)
 									{
-										c = text[num3];
+										c = text[pos];
 										if (!char.IsDigit(c))
 										{
 											break;
@@ -357,39 +357,39 @@ namespace ZenviNia.Structure.Props
 							}
 						}
 					}
-					bool flag = false;
+					bool isRectPrefix = false;
 					if (text.StartsWith("RCT"))
 					{
-						flag = true;
-						num3 = 5;
+						isRectPrefix = true;
+						pos = 5;
 					}
 					else if (text.StartsWith("RECT"))
 					{
-						flag = true;
-						num3 = 4;
+						isRectPrefix = true;
+						pos = 4;
 					}
 					else if (text.StartsWith("RSA") || text.StartsWith("ASR"))
 					{
-						flag = true;
-						num3 = 2;
+						isRectPrefix = true;
+						pos = 2;
 					}
 					else if (text.StartsWith("RS"))
 					{
-						flag = true;
+						isRectPrefix = true;
 					}
 					else if (text.StartsWith("SHSRectangular"))
 					{
-						flag = true;
-						num3 = 6;
+						isRectPrefix = true;
+						pos = 6;
 					}
 					// Unlike the "R" case, these prefixes pass the first number first, so
 					// "RECT100x200" gives 0.1 by 0.2.
-					if (flag && num3 < text.Length && char.IsDigit(text[num3]))
+					if (isRectPrefix && pos < text.Length && char.IsDigit(text[pos]))
 					{
 						stringBuilder = new StringBuilder();
-						for (; num3 < text.Length; num3++)
+						for (; pos < text.Length; pos++)
 						{
-							c = text[num3];
+							c = text[pos];
 							if (!char.IsDigit(c))
 							{
 								break;
@@ -398,13 +398,13 @@ namespace ZenviNia.Structure.Props
 						}
 						if (c == 'x')
 						{
-							num3++;
+							pos++;
 							if (int.TryParse(stringBuilder.ToString(), out var result7))
 							{
 								stringBuilder = new StringBuilder();
-								for (; num3 < text.Length; num3++)
+								for (; pos < text.Length; pos++)
 								{
-									c = text[num3];
+									c = text[pos];
 									if (!char.IsDigit(c))
 									{
 										break;
