@@ -65,8 +65,8 @@ namespace ZenviNia.Structure.Props
                 this.plainSolidMesh = xs.plainSolidMesh.DuplicateMesh();
             if (xs.plainSurfaceMesh != null)
                 this.plainSurfaceMesh = xs.plainSurfaceMesh.DuplicateMesh();
-            this.OuterCurves = xs.OuterCurves == null ? null : xs.OuterCurves.ConvertAll<Curve>((Converter<Curve, Curve>)(a => a.DuplicateCurve()));
-            this.InnerCurves = xs.InnerCurves == null ? null : xs.InnerCurves.ConvertAll<Curve>((Converter<Curve, Curve>)(a => a.DuplicateCurve()));
+            this.OuterCurves = xs.OuterCurves == null ? null : xs.OuterCurves.ConvertAll<Curve>(a => a.DuplicateCurve());
+            this.InnerCurves = xs.InnerCurves == null ? null : xs.InnerCurves.ConvertAll<Curve>(a => a.DuplicateCurve());
             this.SectionName = xs.SectionName;
         }
 
@@ -111,7 +111,7 @@ namespace ZenviNia.Structure.Props
             Transform transform1 = Transform.ChangeBasis(Plane.WorldXY, Plane.WorldYZ);
             Transform transform2 = Transform.ChangeBasis(Plane.WorldYZ, Plane.WorldXY);
             List<Curve> curveList1 = new List<Curve>(count);
-            List<Curve> curveList2 = (List<Curve>)null;
+            List<Curve> curveList2 = null;
             for (int index2 = 0; index2 < count; ++index2)
             {
                 Curve curve = exteriorCurves[index2];
@@ -149,8 +149,8 @@ namespace ZenviNia.Structure.Props
                     {
                         polyline2.Add(Plane.WorldYZ.ClosestPoint(polyline[i]));
                     }
-                    PolylineCurve polylineCurve = new PolylineCurve((IEnumerable<Point3d>)polyline2);
-                    OuterCurves.Add((Curve)polylineCurve);
+                    PolylineCurve polylineCurve = new PolylineCurve(polyline2);
+                    OuterCurves.Add(polylineCurve);
                     curve = polylineCurve.DuplicateCurve();
                     curve.Transform(transform1);
                     curveList1.Add(curve);
@@ -162,8 +162,8 @@ namespace ZenviNia.Structure.Props
                     NurbsCurve nurbsCurve = curve.ToNurbsCurve();
                     Transform transform3 = Transform.PlanarProjection(Plane.WorldYZ);
                     nurbsCurve.Transform(transform3);
-                    OuterCurves.Add((Curve)nurbsCurve);
-                    curve = ((Curve)nurbsCurve).DuplicateCurve();
+                    OuterCurves.Add(nurbsCurve);
+                    curve = nurbsCurve.DuplicateCurve();
                     curve.Transform(transform1);
                     curveList1.Add(curve);
                 }
@@ -200,8 +200,8 @@ namespace ZenviNia.Structure.Props
                     NurbsCurve nurbsCurve = curve.ToNurbsCurve();
                     Transform transform3 = Transform.PlanarProjection(Plane.WorldYZ);
                     nurbsCurve.Transform(transform3);
-                    InnerCurves.Add((Curve)nurbsCurve);
-                    curve = ((Curve)nurbsCurve).DuplicateCurve();
+                    InnerCurves.Add(nurbsCurve);
+                    curve = nurbsCurve.DuplicateCurve();
                     curve.Transform(transform1);
                     curveList2.Add(curve);
                 }
@@ -243,19 +243,19 @@ namespace ZenviNia.Structure.Props
             // Working copies are used because CreatePlanarBrep and the extrusion profiles below
             // may consume or keep the curves, and curveList1 is still needed by the fallback
             // branches.
-            List<Curve> curves1 = curveList1.ConvertAll<Curve>((Converter<Curve, Curve>)(a => a.DuplicateCurve()));
-            this.sectionFace = CreatePlanarBrep((IEnumerable<Curve>)curves1, tolerance);
+            List<Curve> curves1 = curveList1.ConvertAll<Curve>(a => a.DuplicateCurve());
+            this.sectionFace = CreatePlanarBrep(curves1, tolerance);
             if (this.sectionFace != null)
             {
                 this.sectionFace.Transform(transform2);
                 // The profile with the longest bounding-box diagonal becomes the outer profile and
                 // all the others become holes. This assumes one enclosing boundary; two separate
                 // outer loops would wrongly turn one into a hole.
-                List<Curve> list = ((IEnumerable<Curve>)curves1.OrderByDescending<Curve, double>((Func<Curve, double>)(a =>
+                List<Curve> list = curves1.OrderByDescending<Curve, double>(a =>
                 {
                     BoundingBox boundingBox = a.GetBoundingBox(true);
                     return boundingBox.Diagonal.Length;
-                }))).ToList<Curve>();
+                }).ToList<Curve>();
                 Extrusion extrusion = new Extrusion();
                 extrusion.SetOuterProfile(list[0], true);
                 foreach (Curve innerProfile in list.Skip<Curve>(1))
@@ -263,7 +263,7 @@ namespace ZenviNia.Structure.Props
                 // The path runs from the origin to Z = 1 in XY space, so after transform2 the
                 // solid is one unit long along world X.
                 extrusion.SetPathAndUp(Point3d.Origin, new Point3d(0.0, 0.0, 1.0), Vector3d.YAxis);
-                this.sectionSolid = ((Surface)extrusion).ToBrep();
+                this.sectionSolid = extrusion.ToBrep();
                 this.sectionSolid.Transform(transform2);
             }
             else
@@ -281,8 +281,8 @@ namespace ZenviNia.Structure.Props
                 this.sectionSolid.Flip();
             if (curveList2 != null)
             {
-                curves1 = curveList2.ConvertAll<Curve>((Converter<Curve, Curve>)(a => a.DuplicateCurve()));
-                this.plainSectionFace = CreatePlanarBrep((IEnumerable<Curve>)curves1, tolerance);
+                curves1 = curveList2.ConvertAll<Curve>(a => a.DuplicateCurve());
+                this.plainSectionFace = CreatePlanarBrep(curves1, tolerance);
                 if (this.plainSectionFace != null)
                 {
                     // The plain solid is made from the planar face that already includes its
@@ -322,10 +322,10 @@ namespace ZenviNia.Structure.Props
         {
             Brep[] breps = Brep.CreatePlanarBreps(crvs, tol);
             if (breps == null)
-                return (Brep)null;
+                return null;
             if (breps.Length == 1)
                 return breps[0];
-            return Brep.MergeBreps((IEnumerable<Brep>)breps, tol);
+            return Brep.MergeBreps(breps, tol);
         }
 
         /// <summary>
@@ -445,7 +445,7 @@ namespace ZenviNia.Structure.Props
                 }
                 return curveList2;
             }
-            return (List<Curve>)null;
+            return null;
         }
 
         public Brep GetBrepSect(IfcCardinalPointReference ip, bool fillets)
@@ -464,13 +464,13 @@ namespace ZenviNia.Structure.Props
                 duplicate.Transform(transform);
                 return duplicate;
             }
-            return (Brep)null;
+            return null;
         }
 
         public Brep GetBrep(IfcCardinalPointReference ip, bool cap, bool fillets)
         {
             Transform transform = this.GetCardinalTransform(ip);
-            Brep brep1 = (Brep)null;
+            Brep brep1 = null;
             // Choice order: capped filleted solid, capped plain solid, open filleted surface, open
             // plain surface. If the requested kind is missing the next available kind is returned
             // without notice, so the result may not match cap and fillets.
@@ -483,7 +483,7 @@ namespace ZenviNia.Structure.Props
             else if (this.plainSectionSurface != null)
                 brep1 = this.plainSectionSurface.DuplicateBrep();
             if (brep1 == null)
-                return (Brep)null;
+                return null;
             Brep brep2 = brep1;
             brep2.Transform(transform);
             return brep2;
@@ -491,7 +491,7 @@ namespace ZenviNia.Structure.Props
 
         public Mesh GetMesh(IfcCardinalPointReference ip, bool cap, bool fillets)
         {
-            Mesh mesh = (Mesh)null;
+            Mesh mesh = null;
             if (cap && fillets && this.solidMesh != null)
                 mesh = this.solidMesh.DuplicateMesh();
             else if (cap && this.plainSolidMesh != null)
@@ -501,7 +501,7 @@ namespace ZenviNia.Structure.Props
             else if (this.plainSurfaceMesh != null)
                 mesh = this.plainSurfaceMesh.DuplicateMesh();
             if (mesh == null)
-                return (Mesh)null;
+                return null;
             // DEFAULT skips the transform; GetCardinalTransform would return the identity for it
             // anyway.
             if (ip != IfcCardinalPointReference.DEFAULT)
@@ -512,7 +512,7 @@ namespace ZenviNia.Structure.Props
         public Curve GetOuterProfileCurve(IfcCardinalPointReference ip, bool fillets)
         {
             if (this.OuterCurves == null || this.OuterCurves.Count == 0)
-                return (Curve)null;
+                return null;
             // With fillets false this uses InnerCurves[0], falling back to OuterCurves[0] when
             // InnerCurves is empty.
             Curve curve = fillets || this.InnerCurves == null || this.InnerCurves.Count == 0 ? this.OuterCurves[0].DuplicateCurve() : this.InnerCurves[0].DuplicateCurve();
@@ -556,7 +556,7 @@ namespace ZenviNia.Structure.Props
             double num1 = 1.0;
             // The face is preferred because it includes holes and the projected shape. Without a
             // face the first outer curve is used, which throws if OuterCurves is empty.
-            BoundingBox boundingBox1 = this.sectionFace == null ? ((GeometryBase)this.OuterCurves[0]).GetBoundingBox(true) : ((GeometryBase)this.sectionFace).GetBoundingBox(true);
+            BoundingBox boundingBox1 = this.sectionFace == null ? this.OuterCurves[0].GetBoundingBox(true) : this.sectionFace.GetBoundingBox(true);
             Point3d point3d1 = boundingBox1.Center;
             // MidOffset, unlike the others, also cancels the X of the box center.
             this.MidOffset = new Vector3d(boundingBox1.Center);
@@ -577,7 +577,7 @@ namespace ZenviNia.Structure.Props
         {
             // Measures sectionFace only and throws if it is null, for example after the mesh-only
             // constructors.
-            BoundingBox boundingBox1 = ((GeometryBase)this.sectionFace).GetBoundingBox(true);
+            BoundingBox boundingBox1 = this.sectionFace.GetBoundingBox(true);
             double y = boundingBox1.Max.Y;
             Point3d point3d = boundingBox1.Min;
             double num = y - point3d.Y;
@@ -586,7 +586,7 @@ namespace ZenviNia.Structure.Props
 
         internal double GetExtentZ()
         {
-            BoundingBox boundingBox1 = ((GeometryBase)this.sectionFace).GetBoundingBox(true);
+            BoundingBox boundingBox1 = this.sectionFace.GetBoundingBox(true);
             double z = boundingBox1.Max.Z;
             Point3d point3d = boundingBox1.Min;
             double num = z - point3d.Z;
@@ -664,7 +664,7 @@ namespace ZenviNia.Structure.Props
                     msh.Faces.AddFace(num2 + sm.mFaceConns[index], num2 + sm.mFaceConns[index + 1], num2 + sm.mFaceConns[index + 2], num2 + sm.mFaceConns[index + 3]);
                 return msh;
             }
-            return (Mesh)null;
+            return null;
         }
 
         /// <summary>
@@ -676,34 +676,34 @@ namespace ZenviNia.Structure.Props
         internal bool ApplyTransform(Transform transform)
         {
             if (this.sectionFace != null)
-                ((GeometryBase)this.sectionFace).Transform(transform);
+                this.sectionFace.Transform(transform);
             if (this.sectionSolid != null)
-                ((GeometryBase)this.sectionSolid).Transform(transform);
+                this.sectionSolid.Transform(transform);
             if (this.sectionSurface != null)
-                ((GeometryBase)this.sectionSurface).Transform(transform);
+                this.sectionSurface.Transform(transform);
             if (this.solidMesh != null)
-                ((GeometryBase)this.solidMesh).Transform(transform);
+                this.solidMesh.Transform(transform);
             if (this.surfaceMesh != null)
-                ((GeometryBase)this.surfaceMesh).Transform(transform);
+                this.surfaceMesh.Transform(transform);
             if (this.plainSectionFace != null)
-                ((GeometryBase)this.plainSectionFace).Transform(transform);
+                this.plainSectionFace.Transform(transform);
             if (this.plainSectionSolid != null)
-                ((GeometryBase)this.plainSectionSolid).Transform(transform);
+                this.plainSectionSolid.Transform(transform);
             if (this.plainSectionSurface != null)
-                ((GeometryBase)this.plainSectionSurface).Transform(transform);
+                this.plainSectionSurface.Transform(transform);
             if (this.plainSolidMesh != null)
-                ((GeometryBase)this.plainSolidMesh).Transform(transform);
+                this.plainSolidMesh.Transform(transform);
             if (this.plainSurfaceMesh != null)
-                ((GeometryBase)this.plainSurfaceMesh).Transform(transform);
+                this.plainSurfaceMesh.Transform(transform);
             if (this.OuterCurves != null)
             {
                 for (int index = 0; index < this.OuterCurves.Count; ++index)
-                    ((GeometryBase)this.OuterCurves[index]).Transform(transform);
+                    this.OuterCurves[index].Transform(transform);
             }
             if (this.InnerCurves != null)
             {
                 for (int index = 0; index < this.InnerCurves.Count; ++index)
-                    ((GeometryBase)this.InnerCurves[index]).Transform(transform);
+                    this.InnerCurves[index].Transform(transform);
             }
             return true;
         }
