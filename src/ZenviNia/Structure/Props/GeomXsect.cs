@@ -124,10 +124,7 @@ namespace ZenviNia.Structure.Props
                     pt = curve.PointAtStart;
                     if (Math.Abs(pt.X) < tolerance)
                     {
-                        Curve curve2 = curve;
-                        Interval domain = curve.Domain;
-                        double t = domain.Mid;
-                        pt = curve2.PointAt(t);
+                        pt = curve.PointAt(curve.Domain.Mid);
                         if (Math.Abs(pt.X) < tolerance)
                         {
                             this.OuterCurves.Add(curve);
@@ -183,10 +180,7 @@ namespace ZenviNia.Structure.Props
                         pt = curve.PointAtStart;
                         if (Math.Abs(pt.X) < tolerance)
                         {
-                            Curve curve2 = curve;
-                            Interval domain = curve.Domain;
-                            double t = domain.Mid;
-                            pt = curve2.PointAt(t);
+                            pt = curve.PointAt(curve.Domain.Mid);
                             if (Math.Abs(pt.X) < tolerance)
                             {
                                 InnerCurves.Add(curve);
@@ -439,8 +433,7 @@ namespace ZenviNia.Structure.Props
                 for (int index = 0; index < curveList1.Count; ++index)
                 {
                     Curve curve = curveList1[index].DuplicateCurve();
-                    Transform transform2 = transform1;
-                    curve.Transform(transform2);
+                    curve.Transform(transform1);
                     curveList2.Add(curve);
                 }
                 return curveList2;
@@ -484,9 +477,8 @@ namespace ZenviNia.Structure.Props
                 brep1 = this.plainSectionSurface.DuplicateBrep();
             if (brep1 == null)
                 return null;
-            Brep brep2 = brep1;
-            brep2.Transform(transform);
-            return brep2;
+            brep1.Transform(transform);
+            return brep1;
         }
 
         public Mesh GetMesh(IfcCardinalPointReference ip, bool cap, bool fillets)
@@ -578,19 +570,13 @@ namespace ZenviNia.Structure.Props
             // Measures sectionFace only and throws if it is null, for example after the mesh-only
             // constructors.
             BoundingBox boundingBox1 = this.sectionFace.GetBoundingBox(true);
-            double y = boundingBox1.Max.Y;
-            Point3d point3d = boundingBox1.Min;
-            double num = y - point3d.Y;
-            return num;
+            return boundingBox1.Max.Y - boundingBox1.Min.Y;
         }
 
         internal double GetExtentZ()
         {
             BoundingBox boundingBox1 = this.sectionFace.GetBoundingBox(true);
-            double z = boundingBox1.Max.Z;
-            Point3d point3d = boundingBox1.Min;
-            double num = z - point3d.Z;
-            return num;
+            return boundingBox1.Max.Z - boundingBox1.Min.Z;
         }
 
         private Transform GetCardinalTransform(IfcCardinalPointReference ip)
@@ -632,11 +618,9 @@ namespace ZenviNia.Structure.Props
         /// </summary>
         internal static Mesh BuildStructMesh(StructBaseProperties.StructSectMesh sm, double width)
         {
-            StructBaseProperties.StructSectMesh structSectMesh = sm;
-            if (structSectMesh != null)
+            if (sm != null)
             {
-                int mFacePoints = sm.mFacePoints.Count;
-                int count = mFacePoints;
+                int count = sm.mFacePoints.Count;
                 Mesh msh = new Mesh();
                 for (int index = 0; index < count; ++index)
                 {
@@ -653,15 +637,14 @@ namespace ZenviNia.Structure.Props
                 int num1 = sm.mFaceConns.Count;
                 for (int index = 0; index < num1; index += 4)
                     msh.Faces.AddFace(sm.mFaceConns[index], sm.mFaceConns[index + 1], sm.mFaceConns[index + 2], sm.mFaceConns[index + 3]);
-                int num2 = count;
                 int num3 = sm.mSideConns.Count;
                 for (int index = 0; index < num3; index += 2)
-                    msh.Faces.AddFace(sm.mSideConns[index], sm.mSideConns[index + 1], num2 + sm.mSideConns[index + 1], num2 + sm.mSideConns[index]);
+                    msh.Faces.AddFace(sm.mSideConns[index], sm.mSideConns[index + 1], count + sm.mSideConns[index + 1], count + sm.mSideConns[index]);
                 int num4 = sm.mFaceConns.Count;
                 // The far cap reuses the near cap's vertex order, so both caps face the same way;
                 // the mesh normals are not unified here.
                 for (int index = 0; index < num4; index += 4)
-                    msh.Faces.AddFace(num2 + sm.mFaceConns[index], num2 + sm.mFaceConns[index + 1], num2 + sm.mFaceConns[index + 2], num2 + sm.mFaceConns[index + 3]);
+                    msh.Faces.AddFace(count + sm.mFaceConns[index], count + sm.mFaceConns[index + 1], count + sm.mFaceConns[index + 2], count + sm.mFaceConns[index + 3]);
                 return msh;
             }
             return null;
