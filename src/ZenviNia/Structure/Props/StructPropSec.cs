@@ -424,7 +424,7 @@ namespace ZenviNia.Structure.Props
             }
             if(sp is StructWeldedBox)
             {
-                baseProperties = sp as StructWeldedBox;
+                baseProperties = sp;
                 definitionText = baseProperties.ToString();
                 return true;
             }
