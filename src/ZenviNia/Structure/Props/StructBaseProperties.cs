@@ -1065,8 +1065,7 @@ namespace ZenviNia.Structure.Props
 		{
 			// The tolerance is capped at 0.0001 so geometry is never built coarser than that,
 			// whatever the caller passes.
-			double tol2 = Math.Min(0.0001, tol);
-			genGeomXSectWorker(forceSecCentroid, tol2);
+			genGeomXSectWorker(forceSecCentroid, Math.Min(0.0001, tol));
 		}
 
 		protected virtual void genGeomXSectWorker(bool forceSecCentroid, double tol)

@@ -132,8 +132,7 @@ namespace ZenviNia.Structure.Props
         internal override bool ComputeFilletMeshes(double meshSize, ref Mesh quad0, ref Mesh quad6, ref Mesh quad3, ref Mesh tri)
         {
             List<Point3d> pts = new List<Point3d>(4);
-            double r = diameter / 2;
-            double r1 = r;
+            double r1 = diameter / 2;
             double y = r1 * Math.Cos(Math.PI / 4);
             List<int> f1, f2;
             pts.Add(new Point3d(0, 0, r1));

@@ -86,13 +86,10 @@ namespace ZenviNia.Structure.Props
       double z = DWeb / 2 + RootRadiusValue - RootRadiusValue * fac;
       Arc arc;
       Point3d p2, p3, p4= new Point3d(0, x, z);
-      Point3d pp1 = p1;
-      Point3d pp2 = p4;
       p2 = new Point3d(0, Arc1Y, Arc1Z);
-      Point3d pp3 = p2;
       // The root fillet runs from the web top to Arc1, so Arc1 must sit at the fillet's flange end
       // or the outline self-intersects.
-      arc = new Arc(pp1, pp2, pp3);
+      arc = new Arc(p1, p4, p2);
       c.Append(new ArcCurve(arc));
       p0 = p2;
       p1 = new Point3d(0, Arc2Y, Arc2Z);
@@ -126,20 +123,16 @@ namespace ZenviNia.Structure.Props
       p1 = new Point3d(0, -Arc1Y, Arc1Z);
       c.Append(new LineCurve(p0, p1));
       p2 = new Point3d(0, -webThickness / 2 - RootRadiusValue * fac, DWeb / 2 + RootRadiusValue - RootRadiusValue * fac);
-      pp1 = p1;
-      pp2 = p2;
       p3 = new Point3d(0, -webThickness / 2, DWeb / 2);
-      arc = new Arc(pp1, pp2, p3);
+      arc = new Arc(p1, p2, p3);
       c.Append(new ArcCurve(arc));
       p0 = p3;
       p1 = new Point3d(0, -webThickness / 2, -DWeb / 2);
       c.Append(new LineCurve(p0, p1));
       p2 = new Point3d(0, -webThickness / 2 - RootRadiusValue * fac, -DWeb / 2 - RootRadiusValue + RootRadiusValue * fac);
-      pp1 = p1;
-      pp2 = p2;
       // The bottom half mirrors the top by negating Z.
       p3 = new Point3d(0, -Arc1Y, -Arc1Z);
-      arc = new Arc(pp1, pp2, p3);
+      arc = new Arc(p1, p2, p3);
       c.Append(new ArcCurve(arc));
       p0 = p3;
       p1 = new Point3d(0, -Arc2Y, -Arc2Z);

@@ -347,8 +347,7 @@ namespace ZenviNia.Structure.Props
             // The character at index 4 picks the type, so denom must have at least five characters
             // or indexing throws. 'L' gives a polyline section, 'F' gives plates, and anything
             // else gives a perimeter section.
-            char start1 = denom[4];
-            switch (start1)
+            switch (denom[4])
             {
                 case 'L':
                     return new StructGeoPolyline(denom, scaleFactor);

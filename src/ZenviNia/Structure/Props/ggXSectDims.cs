@@ -164,9 +164,8 @@ namespace ZenviNia.Structure.Props
         {
 
             List<Point3d> pts = new List<Point3d>(4);
-            double d = diameter / 2;
-            double z = d;
-            // The eight points lie at 45-degree steps around the circle with radius d.
+            double z = diameter / 2;
+            // The eight points lie at 45-degree steps around the circle with radius z.
             double y = z * Math.Cos(Math.PI / 4);
             pts.Add(new Point3d(0, 0, z));
             pts.Add(new Point3d(0, y, y));
