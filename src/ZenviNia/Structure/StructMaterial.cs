@@ -161,17 +161,17 @@ namespace ZenviNia.Structure
       /// Materials are shared by name within one export, so a second material with the same
       /// ObjectName reuses the first record and its mechanical values are never written.
       /// </summary>
-      internal IfcMaterial ToIfcMaterial(DatabaseIfc model, StructureModel.ModelDictionaries c)
+      internal IfcMaterial ToIfcMaterial(DatabaseIfc model, StructureModel.ModelDictionaries dictionaries)
       {
          string sName = ObjectName;
-         if (c.MaterialsByName.TryGetValue(sName, out IfcMaterial matIFC))
+         if (dictionaries.MaterialsByName.TryGetValue(sName, out IfcMaterial matIFC))
             return matIFC;
          matIFC = new IfcMaterial(model, sName) { Description = DescriptionText, Category = MaterialType.ToString() };
          // A new List<int>() is passed on every call, so no shared list is handed to the IFC side.
          matIFC.SetMechanical(0, ElasticModulus, ShearModulusValue, PoissonRatioValue, ThermalExpansionValue, DensityValue, new List<int>());
          // Registering only after SetMechanical means a failure there leaves no half-built entry
          // in the cache.
-         c.MaterialsByName[sName] = matIFC;
+         dictionaries.MaterialsByName[sName] = matIFC;
          return matIFC;
       }
    }

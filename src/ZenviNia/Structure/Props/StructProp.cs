@@ -392,7 +392,7 @@ namespace ZenviNia.Structure.Props
                 res += " ";
             return res + Identifier.ToString() + ": " + ObjectName;
         }
-        internal IfcMaterial CreateMaterial(DatabaseIfc db, StructureAnalysisModel model, StructureModel.ModelDictionaries modelType)
+        internal IfcMaterial CreateMaterial(DatabaseIfc db, StructureAnalysisModel model, StructureModel.ModelDictionaries dictionaries)
         {
             return null;
         }
