@@ -12,14 +12,14 @@ namespace ZenviNia.Structure
     /// </summary>
     public class BindListStructProp<T> : BindingList<T> where T : class, IStructObj, new()
     {
-        private EventHandler FaddEventHandler;
+        private EventHandler onAddHandler;
         public event EventHandler OnAdd
         {
             // Lock-free add: retries the combine until no other thread has changed the handler in
             // between.
             add
             {
-                var prevHandler = FaddEventHandler;
+                var prevHandler = onAddHandler;
                 EventHandler original, newHandler;
                 do
                 {
@@ -27,12 +27,12 @@ namespace ZenviNia.Structure
                     newHandler = (EventHandler)System.Delegate.Combine(original, value);
                 }
                 while ((prevHandler = System.Threading.Interlocked.CompareExchange(
-                    ref FaddEventHandler, newHandler, original)) !=
+                    ref onAddHandler, newHandler, original)) !=
                     original);
             }
             remove
             {
-                var prevHandler = FaddEventHandler;
+                var prevHandler = onAddHandler;
                 EventHandler original, newHandler;
                 do
                 {
@@ -40,7 +40,7 @@ namespace ZenviNia.Structure
                     newHandler = (EventHandler)System.Delegate.Remove(original, value);
                 }
                 while ((prevHandler = System.Threading.Interlocked.CompareExchange(
-                    ref FaddEventHandler, newHandler, original)) !=
+                    ref onAddHandler, newHandler, original)) !=
                     original);
             }
         }
@@ -66,8 +66,8 @@ namespace ZenviNia.Structure
             else
                 base.SetItem(start, item);
             // Raised after every add or replacement, with null event arguments.
-            if (FaddEventHandler is object)
-                FaddEventHandler(this, null);
+            if (onAddHandler is object)
+                onAddHandler(this, null);
         }
         public int Last
         { get { return this.Count; } }
