@@ -375,7 +375,7 @@ namespace ZenviNia.Structure.Props
                 this.mIDDef = idDef;
                 return idDef;
             }
-            int l = this.get3DLayer(doc);
+            int layerIndex = this.get3DLayer(doc);
             RhinoObject ro;
             // The Mesh setting decides whether the block holds a mesh or a brep.
             if (this.mMeshed)
@@ -392,7 +392,7 @@ namespace ZenviNia.Structure.Props
             }
             if (ro == null)
                 return null;
-            SolviFen.SolviFen.CreateInstanceDefinition(doc, ro, key, l);
+            SolviFen.SolviFen.CreateInstanceDefinition(doc, ro, key, layerIndex);
             // The definition is looked up again by key after creation, because that is how the
             // stored instance is obtained.
             mIDDef = doc.InstanceDefinitions.Find(key);
