@@ -281,20 +281,20 @@ namespace ZenviNia.Geometry
                 // Stays true only while every node already in this leaf lies within tol of the new
                 // node. An empty leaf keeps it true, so the first node is always added without a
                 // split.
-                bool hasMovementNext = true;
+                bool allCoincident = true;
                 foreach (TreeNode<TItem, TLocation> tn in this.Nodes)
                 {
                     // If an equal element is already in the leaf, the insert does nothing. This
                     // check only covers this leaf, not the rest of the tree.
                     if (tn.Item.Equals(node.Item))
                         return;
-                    if (hasMovementNext && !tn.vertex.Coincident(node.vertex, tol))
-                        hasMovementNext = false;
+                    if (allCoincident && !tn.vertex.Coincident(node.vertex, tol))
+                        allCoincident = false;
                 }
                 // If all nodes sit on one spot, a split could never separate them, because each
                 // would land in the same octant again and again. Such a leaf is allowed to grow
                 // past groupSize.
-                if (hasMovementNext || Nodes.Count < groupSize)
+                if (allCoincident || Nodes.Count < groupSize)
                     Nodes.Add(node);
                 else
                 {
