@@ -158,34 +158,34 @@ namespace ZenviNia.Geometry
                                 // new parent.
                                 if(PtX <= mRoot.X0 || PtX - mRoot.X0 <= Tolerance)
                                 {
-                                    OcTreeBranch<TItem, TLocation> branchDArea = new OcTreeBranch<TItem, TLocation>(mRoot.X0 - mwidth, mRoot.X1, mRoot.Y0 - mheight, mRoot.Y1, mRoot.Z0 - mdepth, mRoot.Z1);
-                                    branchDArea.ChildLowHighHigh = mRoot;
-                                    branchDArea.HasChildren = true;
-                                    mRoot = branchDArea;
+                                    OcTreeBranch<TItem, TLocation> parent = new OcTreeBranch<TItem, TLocation>(mRoot.X0 - mwidth, mRoot.X1, mRoot.Y0 - mheight, mRoot.Y1, mRoot.Z0 - mdepth, mRoot.Z1);
+                                    parent.ChildLowHighHigh = mRoot;
+                                    parent.HasChildren = true;
+                                    mRoot = parent;
                                 }
                                 else
                                 {
-                                    OcTreeBranch<TItem, TLocation> branchDAreaC = new OcTreeBranch<TItem, TLocation>(mRoot.X0, mRoot.X1 + mwidth, mRoot.Y0 - mheight, mRoot.Y1, mRoot.Z0 - mdepth, mRoot.Z1);
-                                    branchDAreaC.ChildHighHighHigh = mRoot;
-                                    branchDAreaC.HasChildren = true;
-                                    mRoot = branchDAreaC;
+                                    OcTreeBranch<TItem, TLocation> parent = new OcTreeBranch<TItem, TLocation>(mRoot.X0, mRoot.X1 + mwidth, mRoot.Y0 - mheight, mRoot.Y1, mRoot.Z0 - mdepth, mRoot.Z1);
+                                    parent.ChildHighHighHigh = mRoot;
+                                    parent.HasChildren = true;
+                                    mRoot = parent;
                                 }
                             }
                             else
                             {
                                 if(PtX <= mRoot.X0 || PtX - mRoot.X0 <= Tolerance)
                                 {
-                                    OcTreeBranch<TItem, TLocation> branchCArea = new OcTreeBranch<TItem, TLocation>(mRoot.X0 - mwidth, mRoot.X1, mRoot.Y0, mRoot.Y1 + mheight, mRoot.Z0 - mdepth, mRoot.Z1);
-                                    branchCArea.ChildHighLowHigh = mRoot;
-                                    branchCArea.HasChildren = true;
-                                    mRoot = branchCArea;
+                                    OcTreeBranch<TItem, TLocation> parent = new OcTreeBranch<TItem, TLocation>(mRoot.X0 - mwidth, mRoot.X1, mRoot.Y0, mRoot.Y1 + mheight, mRoot.Z0 - mdepth, mRoot.Z1);
+                                    parent.ChildHighLowHigh = mRoot;
+                                    parent.HasChildren = true;
+                                    mRoot = parent;
                                 }
                                 else
                                 {
-                                    OcTreeBranch<TItem, TLocation> branchCAreaC = new OcTreeBranch<TItem, TLocation>(mRoot.X0, mRoot.X1 + mwidth, mRoot.Y0, mRoot.Y1 + mheight, mRoot.Z0 - mdepth, mRoot.Z1);
-                                    branchCAreaC.ChildLowLowHigh = mRoot;
-                                    branchCAreaC.HasChildren = true;
-                                    mRoot = branchCAreaC;
+                                    OcTreeBranch<TItem, TLocation> parent = new OcTreeBranch<TItem, TLocation>(mRoot.X0, mRoot.X1 + mwidth, mRoot.Y0, mRoot.Y1 + mheight, mRoot.Z0 - mdepth, mRoot.Z1);
+                                    parent.ChildLowLowHigh = mRoot;
+                                    parent.HasChildren = true;
+                                    mRoot = parent;
                                 }
                             }
                         }
@@ -195,34 +195,34 @@ namespace ZenviNia.Geometry
                             {
                                 if (PtX <= mRoot.X0 || PtX - mRoot.X0 <= Tolerance)
                                 {
-                                    OcTreeBranch<TItem, TLocation> branchBArea = new OcTreeBranch<TItem, TLocation>(mRoot.X0 - mwidth, mRoot.X1, mRoot.Y0 - mheight, mRoot.Y1, mRoot.Z0, mRoot.Z1 + mdepth);
-                                    branchBArea.ChildLowHighLow = mRoot;
-                                    branchBArea.HasChildren = true;
-                                    mRoot = branchBArea;
+                                    OcTreeBranch<TItem, TLocation> parent = new OcTreeBranch<TItem, TLocation>(mRoot.X0 - mwidth, mRoot.X1, mRoot.Y0 - mheight, mRoot.Y1, mRoot.Z0, mRoot.Z1 + mdepth);
+                                    parent.ChildLowHighLow = mRoot;
+                                    parent.HasChildren = true;
+                                    mRoot = parent;
                                 }
                                 else
                                 {
-                                    OcTreeBranch<TItem, TLocation> branchBAreaC = new OcTreeBranch<TItem, TLocation>(mRoot.X0, mRoot.X1 + mwidth, mRoot.Y0 - mheight, mRoot.Y1, mRoot.Z0, mRoot.Z1 + mdepth);
-                                    branchBAreaC.ChildHighHighLow = mRoot;
-                                    branchBAreaC.HasChildren = true;
-                                    mRoot = branchBAreaC;
+                                    OcTreeBranch<TItem, TLocation> parent = new OcTreeBranch<TItem, TLocation>(mRoot.X0, mRoot.X1 + mwidth, mRoot.Y0 - mheight, mRoot.Y1, mRoot.Z0, mRoot.Z1 + mdepth);
+                                    parent.ChildHighHighLow = mRoot;
+                                    parent.HasChildren = true;
+                                    mRoot = parent;
                                 }
                             }
                             else
                             {
                                 if (PtX <= mRoot.X0 || PtX - mRoot.X0 <= Tolerance)
                                 {
-                                    OcTreeBranch<TItem, TLocation> branchFArea = new OcTreeBranch<TItem, TLocation>(mRoot.X0 - mwidth, mRoot.X1, mRoot.Y0, mRoot.Y1 + mheight, mRoot.Z0, mRoot.Z1 + mdepth);
-                                    branchFArea.ChildHighLowLow = mRoot;
-                                    branchFArea.HasChildren = true;
-                                    mRoot = branchFArea;
+                                    OcTreeBranch<TItem, TLocation> parent = new OcTreeBranch<TItem, TLocation>(mRoot.X0 - mwidth, mRoot.X1, mRoot.Y0, mRoot.Y1 + mheight, mRoot.Z0, mRoot.Z1 + mdepth);
+                                    parent.ChildHighLowLow = mRoot;
+                                    parent.HasChildren = true;
+                                    mRoot = parent;
                                 }
                                 else
                                 {
-                                    OcTreeBranch<TItem, TLocation> branchFAreaC = new OcTreeBranch<TItem, TLocation>(mRoot.X0, mRoot.X1 + mwidth, mRoot.Y0, mRoot.Y1 + mheight, mRoot.Z0, mRoot.Z1 + mdepth);
-                                    branchFAreaC.ChildLowLowLow = mRoot;
-                                    branchFAreaC.HasChildren = true;
-                                    mRoot = branchFAreaC;
+                                    OcTreeBranch<TItem, TLocation> parent = new OcTreeBranch<TItem, TLocation>(mRoot.X0, mRoot.X1 + mwidth, mRoot.Y0, mRoot.Y1 + mheight, mRoot.Z0, mRoot.Z1 + mdepth);
+                                    parent.ChildLowLowLow = mRoot;
+                                    parent.HasChildren = true;
+                                    mRoot = parent;
                                 }
                             }
                         }
@@ -230,49 +230,49 @@ namespace ZenviNia.Geometry
                         {
                             if (PtX <= mRoot.X0 || PtX - mRoot.X0 <= Tolerance)
                             {
-                                OcTreeBranch<TItem, TLocation> branchH4rea = new OcTreeBranch<TItem, TLocation>(mRoot.X0 - mwidth, mRoot.X1, mRoot.Y0 - mheight, mRoot.Y1, mRoot.Z0, mRoot.Z1 + mdepth);
-                                branchH4rea.ChildLowHighLow = mRoot;
-                                branchH4rea.HasChildren = true;
-                                mRoot = branchH4rea;
+                                OcTreeBranch<TItem, TLocation> parent = new OcTreeBranch<TItem, TLocation>(mRoot.X0 - mwidth, mRoot.X1, mRoot.Y0 - mheight, mRoot.Y1, mRoot.Z0, mRoot.Z1 + mdepth);
+                                parent.ChildLowHighLow = mRoot;
+                                parent.HasChildren = true;
+                                mRoot = parent;
                             }
                             else
                             {
-                                OcTreeBranch<TItem, TLocation> branchH4reaC = new OcTreeBranch<TItem, TLocation>(mRoot.X0, mRoot.X1 + mwidth, mRoot.Y0 - mheight, mRoot.Y1, mRoot.Z0, mRoot.Z1 + mdepth);
-                                branchH4reaC.ChildHighHighLow = mRoot;
-                                branchH4reaC.HasChildren = true;
-                                mRoot = branchH4reaC;
+                                OcTreeBranch<TItem, TLocation> parent = new OcTreeBranch<TItem, TLocation>(mRoot.X0, mRoot.X1 + mwidth, mRoot.Y0 - mheight, mRoot.Y1, mRoot.Z0, mRoot.Z1 + mdepth);
+                                parent.ChildHighHighLow = mRoot;
+                                parent.HasChildren = true;
+                                mRoot = parent;
                             }
                         }
                         else if (PtY > mRoot.Y1)
                         {
                             if (PtX <= mRoot.X0 || PtX - mRoot.X0 <= Tolerance)
                             {
-                                OcTreeBranch<TItem, TLocation> branchH3rea = new OcTreeBranch<TItem, TLocation>(mRoot.X0 - mwidth, mRoot.X1, mRoot.Y0, mRoot.Y1 + mheight, mRoot.Z0, mRoot.Z1 + mdepth);
-                                branchH3rea.ChildHighLowLow = mRoot;
-                                branchH3rea.HasChildren = true;
-                                mRoot = branchH3rea;
+                                OcTreeBranch<TItem, TLocation> parent = new OcTreeBranch<TItem, TLocation>(mRoot.X0 - mwidth, mRoot.X1, mRoot.Y0, mRoot.Y1 + mheight, mRoot.Z0, mRoot.Z1 + mdepth);
+                                parent.ChildHighLowLow = mRoot;
+                                parent.HasChildren = true;
+                                mRoot = parent;
                             }
                             else
                             {
-                                OcTreeBranch<TItem, TLocation> branchH3reaC = new OcTreeBranch<TItem, TLocation>(mRoot.X0, mRoot.X1 + mwidth, mRoot.Y0, mRoot.Y1 + mheight, mRoot.Z0, mRoot.Z1 + mdepth);
-                                branchH3reaC.ChildLowLowLow = mRoot;
-                                branchH3reaC.HasChildren = true;
-                                mRoot = branchH3reaC;
+                                OcTreeBranch<TItem, TLocation> parent = new OcTreeBranch<TItem, TLocation>(mRoot.X0, mRoot.X1 + mwidth, mRoot.Y0, mRoot.Y1 + mheight, mRoot.Z0, mRoot.Z1 + mdepth);
+                                parent.ChildLowLowLow = mRoot;
+                                parent.HasChildren = true;
+                                mRoot = parent;
                             }
                         }
                         else if (PtX <= mRoot.X0|| PtX - mRoot.X0 <= Tolerance)
                         {
-                            OcTreeBranch<TItem, TLocation> branchH2area = new OcTreeBranch<TItem, TLocation>(mRoot.X0 - mwidth, mRoot.X1, mRoot.Y0, mRoot.Y1 + mheight, mRoot.Z0, mRoot.Z1 + mdepth);
-                            branchH2area.ChildHighLowLow = mRoot;
-                            branchH2area.HasChildren = true;
-                            mRoot = branchH2area;
+                            OcTreeBranch<TItem, TLocation> parent = new OcTreeBranch<TItem, TLocation>(mRoot.X0 - mwidth, mRoot.X1, mRoot.Y0, mRoot.Y1 + mheight, mRoot.Z0, mRoot.Z1 + mdepth);
+                            parent.ChildHighLowLow = mRoot;
+                            parent.HasChildren = true;
+                            mRoot = parent;
                         }
                         else
                         {
-                            OcTreeBranch<TItem, TLocation> branchH1area2 = new OcTreeBranch<TItem, TLocation>(mRoot.X0, mRoot.X1 + mwidth, mRoot.Y0, mRoot.Y1 + mheight, mRoot.Z0, mRoot.Z1 + mdepth);
-                            branchH1area2.ChildLowLowLow = mRoot;
-                            branchH1area2.HasChildren = true;
-                            mRoot = branchH1area2;
+                            OcTreeBranch<TItem, TLocation> parent = new OcTreeBranch<TItem, TLocation>(mRoot.X0, mRoot.X1 + mwidth, mRoot.Y0, mRoot.Y1 + mheight, mRoot.Z0, mRoot.Z1 + mdepth);
+                            parent.ChildLowLowLow = mRoot;
+                            parent.HasChildren = true;
+                            mRoot = parent;
                         }
                     }
                     // Set again after the loop; each new parent already sets it, and the loop runs
@@ -288,8 +288,8 @@ namespace ZenviNia.Geometry
                     // inflates by 1 on every side.
                     BoundingBox bb = BoundingBox.Empty;
                     bb.Union(NodePt);
-                    foreach (TreeNode<TItem, TLocation> xx in mRoot.Nodes)
-                        bb.Union(xx.vertex.Location);
+                    foreach (TreeNode<TItem, TLocation> existing in mRoot.Nodes)
+                        bb.Union(existing.vertex.Location);
                     Vector3d v = bb.Diagonal;
                     bb.Inflate(v.Length / 10);
                     mRoot.Initialize(bb.Min.X, bb.Max.X, bb.Min.Y, bb.Max.Y, bb.Min.Z, bb.Max.Z);
