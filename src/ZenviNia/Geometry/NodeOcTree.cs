@@ -20,8 +20,8 @@ namespace ZenviNia.Geometry
             : base(tol, bb)
         { }
         
-        internal NodeOctree(double tol, int maxDivDepth, Point3d pt0, Point3d pt1) 
-            : base(tol, maxDivDepth, pt0, pt1)
+        internal NodeOctree(double tol, int maxLeafCount, Point3d pt0, Point3d pt1) 
+            : base(tol, maxLeafCount, pt0, pt1)
         { }
 
         /// <summary>

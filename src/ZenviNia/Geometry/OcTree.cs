@@ -21,7 +21,7 @@ namespace ZenviNia.Geometry
         internal double Tolerance = 0.00000001;
         /// <summary>
         /// Node count a branch may hold before it splits. The internal constructor overwrites it
-        /// with its maxDivDepth argument.
+        /// with its maxLeafCount argument.
         /// </summary>
         internal int MaxLeafCount = 20;
 
@@ -57,10 +57,10 @@ namespace ZenviNia.Geometry
         /// Widens any axis that is thinner than tol so the root box has volume. Example: corners
         /// (0,0,0) and (4,0,0) give x=4 with y and z below tol, so p1 becomes (4,4,4).
         /// </summary>
-        internal OcTree(double tol, int maxDivDepth, Point3d pt0, Point3d pt1) 
+        internal OcTree(double tol, int maxLeafCount, Point3d pt0, Point3d pt1) 
             : this(tol)
         {
-            MaxLeafCount = maxDivDepth;
+            MaxLeafCount = maxLeafCount;
 
             Point3d p0 = new Point3d(Math.Min(pt0.X, pt1.X), Math.Min(pt0.Y, pt1.Y), Math.Min(pt0.Z, pt1.Z));
             Point3d p1 = new Point3d(Math.Max(pt0.X, pt1.X), Math.Max(pt0.Y, pt1.Y), Math.Max(pt0.Z, pt1.Z));
