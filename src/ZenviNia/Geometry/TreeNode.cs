@@ -62,11 +62,9 @@ namespace ZenviNia.Geometry
       // Direction does not matter: the first test matches From-From and To-To, the second matches
       // the line reversed.
       Line other = location.line;
-      Point3d f = line.From;
-      if (f.DistanceTo(other.From) < tol && line.To.DistanceTo(other.To) < tol)
+      if (line.From.DistanceTo(other.From) < tol && line.To.DistanceTo(other.To) < tol)
         return true;
-      f = line.From;
-      if (f.DistanceTo(other.To) < tol && line.To.DistanceTo(other.From) < tol)
+      if (line.From.DistanceTo(other.To) < tol && line.To.DistanceTo(other.From) < tol)
         return true;
       return false;
     }
@@ -79,10 +77,9 @@ namespace ZenviNia.Geometry
     /// <returns></returns>
     public bool Coincident(LineLocation location, double xyTol, double zTol)
     {
-      Line we = line;
       Line other = location.line;
-      Point3d a = we.From;
-      Point3d b = we.To;
+      Point3d a = line.From;
+      Point3d b = line.To;
       Point3d c = other.From;
       Point3d d = other.To;
       // Z and XY are checked apart, so a line can pass with a plan offset just under xyTol and a
