@@ -353,10 +353,10 @@ namespace ZenviNia.Geometry
             Vector3d Y = Vector3d.YAxis;
             X.Rotate(trueNorthAngle, Vector3d.ZAxis);
             Y.Rotate(trueNorthAngle, Vector3d.ZAxis);
-            double c = Math.Sin(trueNorthAngle);
-            double c2 = Math.Cos(trueNorthAngle);
+            double sin = Math.Sin(trueNorthAngle);
+            double cos = Math.Cos(trueNorthAngle);
 
-            return new Plane(-new Point3d(basePoint.X * c2 - basePoint.Y * c, basePoint.X * c + basePoint.Y * c2, basePoint.Z), X, Y);
+            return new Plane(-new Point3d(basePoint.X * cos - basePoint.Y * sin, basePoint.X * sin + basePoint.Y * cos, basePoint.Z), X, Y);
 
         }
 
