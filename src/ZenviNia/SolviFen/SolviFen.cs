@@ -303,12 +303,12 @@ namespace ZenviNia.SolviFen
             Layer layer2 = doc.Layers[obj2.Attributes.LayerIndex];
             return Layer1HasParentLayer2(doc, layer2, -1, obj1.Attributes.LayerIndex);
         }
-        private static bool Layer1HasParentLayer2(RhinoDoc doc, Layer layer, int targetLayer, int currentLayer)
+        private static bool Layer1HasParentLayer2(RhinoDoc doc, Layer layer, int previousLayer, int soughtLayer)
         {
             int cl = layer.LayerIndex;
-            // targetLayer is the layer the recursion arrived from. It is skipped so the search
+            // previousLayer is the layer the recursion arrived from. It is skipped so the search
             // does not step straight back and loop between a parent and its child.
-            int cLayer = currentLayer;
+            int cLayer = soughtLayer;
             if (cl == cLayer)
                 return true;
             Layer[] children = layer.GetChildren();
@@ -317,7 +317,7 @@ namespace ZenviNia.SolviFen
             if (breadth != null && breadth.Length > 0)
             foreach (Layer child in children)
             {
-                if (child.LayerIndex != targetLayer && Layer1HasParentLayer2(doc, child, layer.LayerIndex, currentLayer))
+                if (child.LayerIndex != previousLayer && Layer1HasParentLayer2(doc, child, layer.LayerIndex, soughtLayer))
                     return true;
             }
             Guid parentId = layer.ParentLayerId;
@@ -326,9 +326,9 @@ namespace ZenviNia.SolviFen
                 int i = doc.Layers.Find(parentId, true);
                 if (i >= 0)
                 {
-                    if (i == targetLayer)
+                    if (i == previousLayer)
                         return false;
-                    if (Layer1HasParentLayer2(doc, doc.Layers[i], layer.LayerIndex, currentLayer))
+                    if (Layer1HasParentLayer2(doc, doc.Layers[i], layer.LayerIndex, soughtLayer))
                         return true;
                 }
             }
