@@ -151,9 +151,7 @@ namespace ZenviNia.SolviFen
             // Forces the minimum edge length to at least five times the tolerance when it is
             // smaller. For example, a tolerance of 0.01 with a minimum edge of 0 becomes 0.05.
             // This changes the caller's parameters object, not a copy.
-            double d = meshingParameters.MinimumEdgeLength;
-            double t = meshingParameters.Tolerance;
-            if (d < t)
+            if (meshingParameters.MinimumEdgeLength < meshingParameters.Tolerance)
                 meshingParameters.MinimumEdgeLength = 5.0 * meshingParameters.Tolerance;
             Mesh[] meshArray = Rhino.Geometry.Mesh.CreateFromBrep(b, meshingParameters);
             if (meshArray == null || meshArray.Length == 0)
@@ -305,16 +303,13 @@ namespace ZenviNia.SolviFen
         }
         private static bool Layer1HasParentLayer2(RhinoDoc doc, Layer layer, int previousLayer, int soughtLayer)
         {
-            int cl = layer.LayerIndex;
             // previousLayer is the layer the recursion arrived from. It is skipped so the search
             // does not step straight back and loop between a parent and its child.
-            int cLayer = soughtLayer;
-            if (cl == cLayer)
+            if (layer.LayerIndex == soughtLayer)
                 return true;
             Layer[] children = layer.GetChildren();
-            Layer[] breadth = children;
             // A layer with no children skips the downward search and goes on to its parent.
-            if (breadth != null && breadth.Length > 0)
+            if (children != null && children.Length > 0)
             foreach (Layer child in children)
             {
                 if (child.LayerIndex != previousLayer && Layer1HasParentLayer2(doc, child, layer.LayerIndex, soughtLayer))
@@ -466,10 +461,7 @@ namespace ZenviNia.SolviFen
         internal static InstanceDefinition CreateInstanceDefinition(RhinoDoc doc, RhinoObject obj, string desc, int layerIndex)
         {
             ObjectAttributes attributes = doc.CreateDefaultAttributes();
-            // attributes2 refers to the same object as attributes, so the layer index does end up
-            // in the attributes that are passed to Add.
-            ObjectAttributes attributes2 = attributes;
-            attributes2.LayerIndex = layerIndex;
+            attributes.LayerIndex = layerIndex;
             int idx = doc.InstanceDefinitions.Add(desc, "", Point3d.Origin, obj.Geometry, attributes);
             if (idx < 0) return null;
             // The source object is deleted only after the block definition has been added
