@@ -99,18 +99,18 @@ namespace ZenviNia.SolviFen
             BoundingBox bb = curves[0].GetBoundingBox(false);
             int indexOutline = 0;
             // GetUpperBound gives the last index, so the loops below run inclusively up to it.
-            int outlineLength = curves.GetUpperBound(0);
-            double maxRatio = bb.Max.DistanceTo(bb.Min);
-            for (int i = 1; i <= outlineLength; i++)
+            int lastIndex = curves.GetUpperBound(0);
+            double maxDistance = bb.Max.DistanceTo(bb.Min);
+            for (int i = 1; i <= lastIndex; i++)
             {
                 BoundingBox bb2 = curves[i].GetBoundingBox(false);
                 // Candidates are measured from the first curve's box minimum, not from their own
                 // minimum, so this is a distance to a fixed corner rather than each curve's own
                 // box diagonal.
-                double maxRatio2 = bb2.Max.DistanceTo(bb.Min);
-                if (maxRatio2 > maxRatio)
+                double distance = bb2.Max.DistanceTo(bb.Min);
+                if (distance > maxDistance)
                 {
-                    maxRatio = maxRatio2;
+                    maxDistance = distance;
                     indexOutline = i;
                 }
             }
@@ -119,7 +119,7 @@ namespace ZenviNia.SolviFen
             // holes.
             List<Curve> sorted = new List<Curve>();
             sorted.Add(curves[indexOutline]);
-            for (int i = 0; i <= outlineLength; i++)
+            for (int i = 0; i <= lastIndex; i++)
             {
                 if (i != indexOutline)
                     sorted.Add(curves[i]);
