@@ -834,7 +834,7 @@ namespace ZenviNia
                 foreach (Karamba.Loads.PointLoad pointLoad in model.ploads)
                 {
                     // Point loads shorter than 1e-06 are skipped and create no connection.
-                    if (pointLoad.force.Length < 1e-06)
+                    if (pointLoad.force.Length < loadTol)
                         continue;
                     int index = pointLoad.node_ind + 1;
                     IfcStructuralPointConnection connection = connections[index];
@@ -1179,7 +1179,7 @@ namespace ZenviNia
                             }
                             else if (elementLoad is Karamba.Loads.Beam.UniformlyDistLoad_OLD uniform)
                             {
-                                if (!(uniform.Load.Length < 1e-06))
+                                if (!(uniform.Load.Length < loadTol))
                                 {
                                     IfcStructuralLoadLinearForce linearForce = new IfcStructuralLoadLinearForce(db) { LinearForce = new Rhino.Geometry.Vector3d(uniform.Load.X, uniform.Load.Y, uniform.Load.Z) * (imperial ? 1 : 1000) };
                                     new IfcStructuralCurveAction(loadCase, curveMember, linearForce, uniform.LoadOrientation == Karamba.Loads.LoadOrientation.global, uniform.LoadOrientation == Karamba.Loads.LoadOrientation.proj, IfcStructuralCurveActivityTypeEnum.CONST);
@@ -1188,7 +1188,7 @@ namespace ZenviNia
                             else if (elementLoad is Karamba.Loads.Beam.ConcentratedForce concentrated)
                             {
                                 Karamba.Geometry.Vector3 force = concentrated.Values;
-                                if (!(force.Length < 1e-06))
+                                if (!(force.Length < loadTol))
                                 {
                                     IfcStructuralLoadSingleForce singleForce = new IfcStructuralLoadSingleForce(db) { Force = new Rhino.Geometry.Vector3d(force.X, force.Y, force.Z) * (imperial ? 1 : 1000) };
                                     // The position of a concentrated force is relative and is
