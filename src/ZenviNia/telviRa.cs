@@ -131,18 +131,18 @@ namespace ZenviNia
                         importKarambaIFCLoad(sa, category, loads, nodes, elements, meshes);
                 }
             }
-            Structure.telviRaModel P = new Structure.telviRaModel();
+            Structure.telviRaModel model = new Structure.telviRaModel();
             // Points are emitted in dictionary enumeration order, which matches node insertion
             // order as long as nodes are only ever added.
             foreach (Karamba.Nodes.Node n in nodes.Values)
-                P.mPoints.Add(new Rhino.Geometry.Point3d(n.pos.X, n.pos.Y, n.pos.Z));
-            P.mElements.AddRange(elements.Values.ToList().ConvertAll((a) => new Karamba.GHopper.Elements.GH_Element(a)));
-            P.mSupports.AddRange(supports.ConvertAll((a) => new GH_Support(a)));
-            P.mLoads.AddRange(loads.ConvertAll((a) => new Karamba.GHopper.Loads.GH_Load(a)));
-            P.mSections.AddRange(crosecs.Values.ToList().ConvertAll((a) => new Karamba.GHopper.CrossSections.GH_CrossSection(a)));
-            P.mMaterials.AddRange(materials.Values.ToList().ConvertAll((a) => new Karamba.GHopper.Materials.GH_FemMaterial(a)));
-            P.mJoints.AddRange(joints.Values.ToList().ConvertAll((a) => new Karamba.GHopper.Joints.GH_Joint(a)));
-            return P;
+                model.mPoints.Add(new Rhino.Geometry.Point3d(n.pos.X, n.pos.Y, n.pos.Z));
+            model.mElements.AddRange(elements.Values.ToList().ConvertAll((a) => new Karamba.GHopper.Elements.GH_Element(a)));
+            model.mSupports.AddRange(supports.ConvertAll((a) => new GH_Support(a)));
+            model.mLoads.AddRange(loads.ConvertAll((a) => new Karamba.GHopper.Loads.GH_Load(a)));
+            model.mSections.AddRange(crosecs.Values.ToList().ConvertAll((a) => new Karamba.GHopper.CrossSections.GH_CrossSection(a)));
+            model.mMaterials.AddRange(materials.Values.ToList().ConvertAll((a) => new Karamba.GHopper.Materials.GH_FemMaterial(a)));
+            model.mJoints.AddRange(joints.Values.ToList().ConvertAll((a) => new Karamba.GHopper.Joints.GH_Joint(a)));
+            return model;
         }
         static Karamba.Elements.BuilderBeam importKarambaIFCCurveMember(IfcStructuralCurveMember member, Dictionary<string, Karamba.Materials.FemMaterial> karambaMaterials, Dictionary<string, Karamba.CrossSections.CroSec> karambaCrosecs
             , Dictionary<int, Karamba.Elements.BuilderElement> karambaElements, Dictionary<int, Karamba.Nodes.Node> karambaNodes, List<Karamba.Supports.Support> karambaSupports
@@ -263,9 +263,9 @@ namespace ZenviNia
                 // member unimportable, and null is returned.
                 if (bounds.Count > 1)
                     return null;
-                if (bounds.First().Bound is IfcPolyLoop l1)
+                if (bounds.First().Bound is IfcPolyLoop loop)
                 {
-                    List<Rhino.Geometry.Point3d> pts = l1.Polygon.ToList().ConvertAll((a) => a.Location);
+                    List<Rhino.Geometry.Point3d> pts = loop.Polygon.ToList().ConvertAll((a) => a.Location);
                     // Only triangles and quadrilaterals are taken; larger polygons are skipped. A
                     // quad is split along the diagonal from its first vertex. For example, with
                     // vertices 10 to 13 it becomes the faces (10,11,12) and (10,12,13).
