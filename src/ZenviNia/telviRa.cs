@@ -255,8 +255,7 @@ namespace ZenviNia
             IfcMaterial material = member.MaterialSelect as IfcMaterial;
 
             Karamba.Geometry.Mesh3 mesh = new Karamba.Geometry.Mesh3();
-            List<IfcFace> aa = member.Representation.Extract<IfcFace>();
-            foreach (IfcFace face in aa)
+            foreach (IfcFace face in member.Representation.Extract<IfcFace>())
             {
                 STEP.SET<IfcFaceBound> bounds = face.Bounds;
                 // A face with more than one bound, such as an opening, makes the whole surface
