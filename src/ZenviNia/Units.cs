@@ -194,7 +194,7 @@ namespace ZenviNia
             if (string.Compare("cm", unit, true) == 0)
                 xformUnitToSI = 0.01;
             if (string.Compare("ft", unit, true) == 0)
-                xformUnitToSI = 0.3048;
+                xformUnitToSI = FeetToMetre;
             if (string.Compare("in", unit, true) == 0)
                 xformUnitToSI = 0.0254;
             if (xformUnitToSI == 1)
