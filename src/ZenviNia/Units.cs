@@ -53,7 +53,7 @@ namespace ZenviNia
         /// Factors convert from metres, e.g. 2.5 m times 1000 gives 2500 mm. The trailing 0 sits
         /// beyond the Length enum and pairs with the empty entry in lengthU.
         /// </summary>
-        internal static double[] vuFactorsLength = new double[] { 1, 100, 1000, MetreToFeet, 39.3708, 0 };
+        internal static double[] LengthFactors = new double[] { 1, 100, 1000, MetreToFeet, 39.3708, 0 };
         internal static double[] AreaFactors = new double[] { 1, (double)(1000 * 1000), 10.7639111056, 1550.0031, 1.19599005 };
         internal static double[] VolumeFactors = new double[] { 1, (double)(1000 * 1000), (double)(1000 * 1000 * 1000), 1.30795062, 35.3146667, 61023.7441, 1000, 264.172052 };
 
@@ -112,7 +112,7 @@ namespace ZenviNia
             return ZenviNia.Ifc.IfcUnitAssignment.Length.Metre;
         }
         
-        public static double getLengthUnitFactor(Length l) { return vuFactorsLength[(int)l]; }
+        public static double getLengthUnitFactor(Length l) { return LengthFactors[(int)l]; }
         public static double getAreaUnitFactor(Area a) { return AreaFactors[(int)a]; }
         public static double getVolumeUnitFactor(Volume v) { return VolumeFactors[(int)v]; }
         
