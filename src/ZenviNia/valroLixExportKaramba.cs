@@ -36,7 +36,7 @@ namespace ZenviNia
 
         protected override void SolveInstance(Grasshopper.Kernel.IGH_DataAccess DA)
         {
-            bool mEnabled = false;
+            bool enabled = false;
             bool ifc4 = true;
             bool zip = false;
             string path = "";
@@ -47,7 +47,7 @@ namespace ZenviNia
             string ghFilePath = doc.FilePath;
             // Nothing is read or written until Enabled is true, so a wired-up component does no
             // file work by default.
-            if(DA.GetData(0, ref mEnabled) && mEnabled)
+            if(DA.GetData(0, ref enabled) && enabled)
             {
                 log = "";
                 // kRef picks the export path below; a non-empty log means no supported Karamba was
@@ -145,9 +145,9 @@ namespace ZenviNia
         }
         public override bool Read(GH_IO.Serialization.GH_IReader reader)
         {
-            bool myValue = false;
-            if (reader.TryGetBoolean("VerticalColumns", ref myValue))
-                mVerticalColumns = myValue;
+            bool verticalColumns = false;
+            if (reader.TryGetBoolean("VerticalColumns", ref verticalColumns))
+                mVerticalColumns = verticalColumns;
             return base.Read(reader);
         }
         #endregion

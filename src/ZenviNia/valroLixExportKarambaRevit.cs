@@ -39,8 +39,8 @@ namespace ZenviNia
             string log = "Disabled";
             try
             {
-                bool mEnabled = false;
-                if(DA.GetData(0, ref mEnabled) && mEnabled)
+                bool enabled = false;
+                if(DA.GetData(0, ref enabled) && enabled)
                 {
                     log = "";
                     // CheckKaramba clears log on success and fills it with a reason on failure, so
@@ -81,10 +81,10 @@ namespace ZenviNia
         }
         public override bool Read(GH_IO.Serialization.GH_IReader reader)
         {
-            bool myValue = false;
+            bool verticalColumns = false;
             // Older files without this key keep the default of true.
-            if (reader.TryGetBoolean("VerticalColumns", ref myValue))
-                mVerticalColumns = myValue;
+            if (reader.TryGetBoolean("VerticalColumns", ref verticalColumns))
+                mVerticalColumns = verticalColumns;
             return base.Read(reader);
         }
         #endregion
