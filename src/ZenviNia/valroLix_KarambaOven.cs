@@ -82,11 +82,11 @@ namespace ZenviNia
                 System.Reflection.Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
                 // First pass: find the loaded Karamba assembly by its assembly GUID attribute.
                 Guid karambaId = new Guid("bc862cda-098e-4d35-b817-d7a4f8ff0e3d");
-                foreach (var v in assemblies)
+                foreach (var assembly in assemblies)
                 {
                     try
                     {
-                        object[] guidAttributes = v.GetCustomAttributes(typeof(System.Runtime.InteropServices.GuidAttribute), true);
+                        object[] guidAttributes = assembly.GetCustomAttributes(typeof(System.Runtime.InteropServices.GuidAttribute), true);
                         if (guidAttributes != null && guidAttributes.Length > 0)
                         {
                             System.Runtime.InteropServices.GuidAttribute guid = guidAttributes[0] as System.Runtime.InteropServices.GuidAttribute;
@@ -99,8 +99,8 @@ namespace ZenviNia
                                     {
                                         // On a GUID match whose version read throws, the loop goes
                                         // on to the next assembly with the error kept in log.
-                                        try { KarambaVersion kVer = getKarambaVersion(v, ref version); log = "Sourcing Karamba version at " + v.CodeBase + " " + version; return kVer; }
-                                        catch (Exception e) { log = "gha Exception " + v.CodeBase + " " + e.Message; }
+                                        try { KarambaVersion kVer = getKarambaVersion(assembly, ref version); log = "Sourcing Karamba version at " + assembly.CodeBase + " " + version; return kVer; }
+                                        catch (Exception e) { log = "gha Exception " + assembly.CodeBase + " " + e.Message; }
                                     }
                                 }
                                 catch { }
@@ -111,23 +111,23 @@ namespace ZenviNia
                 }
 
                 // Second pass: a loaded .gha whose product name is "Karamba3D", ignoring case.
-                foreach (var v in assemblies)
+                foreach (var assembly in assemblies)
                 {
                     try
                     {
                         // A dynamic assembly's CodeBase throws; the catch below skips that
                         // assembly.
-                        if (v.CodeBase.ToLower().EndsWith(".gha"))
+                        if (assembly.CodeBase.ToLower().EndsWith(".gha"))
                         {
-                            object[] productAttributes = v.GetCustomAttributes(typeof(System.Reflection.AssemblyProductAttribute), true);
+                            object[] productAttributes = assembly.GetCustomAttributes(typeof(System.Reflection.AssemblyProductAttribute), true);
                             if (productAttributes != null && productAttributes.Length > 0)
                             {
                                 System.Reflection.AssemblyProductAttribute product = productAttributes[0] as System.Reflection.AssemblyProductAttribute;
                                 if (product != null && String.Compare(product.Product, "Karamba3D", true) == 0)
                                 {
-                                    KarambaVersion kVer = getKarambaVersion(v, ref version);
+                                    KarambaVersion kVer = getKarambaVersion(assembly, ref version);
                                     if (kVer == KarambaVersion.None)
-                                        log = "Sourcing Karamba version at " + v.CodeBase + " " + version;
+                                        log = "Sourcing Karamba version at " + assembly.CodeBase + " " + version;
                                     return kVer;
                                 }
                             }
