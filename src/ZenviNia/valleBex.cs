@@ -290,15 +290,15 @@ namespace ZenviNia {
       return parse.Invoke(null, new object[] { value });
     }
     /// <summary>
-    /// Paths starting with '.' are resolved against b, taken as a directory unless it has an
-    /// extension; other paths are returned as they are.
+    /// Paths starting with '.' are resolved against basePath, taken as a directory unless it has
+    /// an extension; other paths are returned as they are.
     /// </summary>
-    internal static string ResolvePath(string a, string b) {
-      if (string.IsNullOrEmpty(a))
+    internal static string ResolvePath(string path, string basePath) {
+      if (string.IsNullOrEmpty(path))
         return "";
-      else if (a[0] == '.')
-        return Path.GetFullPath(Path.Combine((Path.HasExtension(b) ? Path.GetDirectoryName(b) : b), a));
-      else return a;
+      else if (path[0] == '.')
+        return Path.GetFullPath(Path.Combine((Path.HasExtension(basePath) ? Path.GetDirectoryName(basePath) : basePath), path));
+      else return path;
     }
 
     /// <summary>
