@@ -54,8 +54,8 @@ namespace ZenviNia
         /// beyond the Length enum and pairs with the empty entry in lengthU.
         /// </summary>
         internal static double[] LengthFactors = new double[] { 1, 100, 1000, MetreToFeet, 39.3708, 0 };
-        internal static double[] AreaFactors = new double[] { 1, (double)(1000 * 1000), 10.7639111056, 1550.0031, 1.19599005 };
-        internal static double[] VolumeFactors = new double[] { 1, (double)(1000 * 1000), (double)(1000 * 1000 * 1000), 1.30795062, 35.3146667, 61023.7441, 1000, 264.172052 };
+        internal static double[] AreaFactors = new double[] { 1, 1000 * 1000, 10.7639111056, 1550.0031, 1.19599005 };
+        internal static double[] VolumeFactors = new double[] { 1, 1000 * 1000, 1000 * 1000 * 1000, 1.30795062, 35.3146667, 61023.7441, 1000, 264.172052 };
 
         internal static double[] MassFactors = new double[] { 1, 0.001, 0.000001, 1000, 2.20462262185, 0.000984207, 0.0685401 };
 
