@@ -30,11 +30,11 @@ namespace ZenviNia.Geometry
         /// </summary>
         internal TreeNode<int, PointLocation> AddPoint(int val, Point3d pt)
         {
-            TreeNode<int, PointLocation> temp = new TreeNode<int, PointLocation>(val, new PointLocation(pt));
+            TreeNode<int, PointLocation> node = new TreeNode<int, PointLocation>(val, new PointLocation(pt));
             while (val > NextIndex)
                 NextIndex = val;
-            AddNode(temp);
-            return temp;
+            AddNode(node);
+            return node;
         }
 
         internal TreeNode<int, PointLocation> FindPoint(Point3d pt)
