@@ -41,9 +41,9 @@ namespace ZenviNia.Geometry
         {
             return FindWithTolerance(new PointLocation(pt), Tolerance);
         }
-        internal TreeNode<int, PointLocation> FindPointInRange(Point3d pt, double x, double y)
+        internal TreeNode<int, PointLocation> FindPointInRange(Point3d pt, double xyTol, double zTol)
         {
-            return FindInRange(new PointLocation(pt), x, y);
+            return FindInRange(new PointLocation(pt), xyTol, zTol);
         }
         internal TreeNode<int, PointLocation> FindPointWithTolerance(Point3d pt,  double tol)
         {

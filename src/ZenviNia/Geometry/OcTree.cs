@@ -322,10 +322,10 @@ namespace ZenviNia.Geometry
             else
                 return null;
         }
-        internal TreeNode<TItem, TLocation> FindInRange(TLocation Item, double x, double y)
+        internal TreeNode<TItem, TLocation> FindInRange(TLocation Item, double xyTol, double zTol)
         {
             if (mRoot != null)
-                return mRoot.FindNearNode(Item, x, y);
+                return mRoot.FindNearNode(Item, xyTol, zTol);
             else
                 return null;
         }
@@ -340,12 +340,12 @@ namespace ZenviNia.Geometry
         /// Returns an empty list while the tree has no root, so callers can iterate without a null
         /// check.
         /// </summary>
-        internal List<TreeNode<TItem, TLocation>> FindAllWithin(double x, double y)
+        internal List<TreeNode<TItem, TLocation>> FindAllWithin(double z0, double z1)
         {
             if (mRoot == null)
                 return new List<TreeNode<TItem, TLocation>>();
             else 
-                return mRoot.FindInZRange(x, y, Tolerance);
+                return mRoot.FindInZRange(z0, z1, Tolerance);
         }
         /// <summary>
         /// Does nothing for a null node or a location outside the root. The root must already
