@@ -312,27 +312,27 @@ namespace ZenviNia.Geometry
             return result;
         }
         /// <summary>
-        /// Looks for a node that coincides with Item within the tree's Tolerance. Returns null when
-        /// the tree is empty.
+        /// Looks for a node that coincides with location within the tree's Tolerance. Returns null
+        /// when the tree is empty.
         /// </summary>
-        internal TreeNode<TItem, TLocation> Find(TLocation Item)
+        internal TreeNode<TItem, TLocation> Find(TLocation location)
         {
             if (mRoot != null)
-                return mRoot.FindCoincidentNode(Item, Tolerance);
+                return mRoot.FindCoincidentNode(location, Tolerance);
             else
                 return null;
         }
-        internal TreeNode<TItem, TLocation> FindInRange(TLocation Item, double xyTol, double zTol)
+        internal TreeNode<TItem, TLocation> FindInRange(TLocation location, double xyTol, double zTol)
         {
             if (mRoot != null)
-                return mRoot.FindNearNode(Item, xyTol, zTol);
+                return mRoot.FindNearNode(location, xyTol, zTol);
             else
                 return null;
         }
-        internal TreeNode<TItem, TLocation> FindWithTolerance(TLocation Item, double tol)
+        internal TreeNode<TItem, TLocation> FindWithTolerance(TLocation location, double tol)
         {
             if (mRoot != null)
-                return mRoot.FindCoincidentNode(Item, tol);
+                return mRoot.FindCoincidentNode(location, tol);
             else
                 return null;
         }
