@@ -534,93 +534,93 @@ namespace ZenviNia.Geometry
         /// Finds a node coincident with the location within the tolerance.
         /// </summary>
         /// <param name="location">The location.</param>
-        /// <param name="xyTol">The tolerance.</param>
-        internal TreeNode<TItem, TLocation> FindCoincidentNode(TLocation location, double xyTol)
+        /// <param name="tol">The tolerance.</param>
+        internal TreeNode<TItem, TLocation> FindCoincidentNode(TLocation location, double tol)
         {
             TreeNode<TItem, TLocation> node = null;
             for (int i = 0; i < Nodes.Count; i++)
             {
                 TreeNode<TItem, TLocation> tn = Nodes[i];
-                if (tn.vertex.Coincident(location, xyTol))
+                if (tn.vertex.Coincident(location, tol))
                     return tn;
             }
             if (HasChildren)
             {
                 Point3d pt = location.Location;
-                // Each half is visited when the point is on that side or within xyTol of the
-                // midplane. With ZMid 10, xyTol 0.01 and Z 10.005, both the low and the high
+                // Each half is visited when the point is on that side or within tol of the
+                // midplane. With ZMid 10, tol 0.01 and Z 10.005, both the low and the high
                 // octants are searched, so a match just across the split is still found.
-                if (pt.Z <= ZMid || pt.Z - ZMid <= xyTol)
+                if (pt.Z <= ZMid || pt.Z - ZMid <= tol)
                 {
-                    if (pt.Y <= YMid || pt.Y - YMid <= xyTol)
+                    if (pt.Y <= YMid || pt.Y - YMid <= tol)
                     {
-                        if (pt.X <= XMid || pt.X - XMid <= xyTol)
+                        if (pt.X <= XMid || pt.X - XMid <= tol)
                             if (ChildLowLowLow != null)
                             {
                                 // The first coincident node found is returned. The octant order
                                 // here sets which node wins when several lie within tolerance.
-                                node = ChildLowLowLow.FindCoincidentNode(location, xyTol);
+                                node = ChildLowLowLow.FindCoincidentNode(location, tol);
                                 if (node != null)
                                     return node;
                             }
-                        if (pt.X > XMid || XMid - pt.X <= xyTol)
+                        if (pt.X > XMid || XMid - pt.X <= tol)
                             if (ChildHighLowLow != null)
                             {
-                                node = ChildHighLowLow.FindCoincidentNode(location, xyTol);
+                                node = ChildHighLowLow.FindCoincidentNode(location, tol);
                                 if (node != null)
                                     return node;
                             }
                     }
-                    if (pt.Y > YMid || YMid - pt.Y <= xyTol)
+                    if (pt.Y > YMid || YMid - pt.Y <= tol)
                     {
-                        if (pt.X <= XMid || pt.X - XMid <= xyTol)
+                        if (pt.X <= XMid || pt.X - XMid <= tol)
                             if (ChildHighHighLow != null)
                             {
-                                node = ChildHighHighLow.FindCoincidentNode(location, xyTol);
+                                node = ChildHighHighLow.FindCoincidentNode(location, tol);
                                 if (node != null)
                                     return node;
                             }
-                        if (pt.X > XMid || XMid - pt.X <= xyTol)
+                        if (pt.X > XMid || XMid - pt.X <= tol)
                             if (ChildLowHighLow != null)
                             {
-                                node = ChildLowHighLow.FindCoincidentNode(location, xyTol);
+                                node = ChildLowHighLow.FindCoincidentNode(location, tol);
                                 if (node != null)
                                     return node;
                             }
                     }
                 }
-                if(pt.Z > ZMid || ZMid - pt.Z <= xyTol)
+                if(pt.Z > ZMid || ZMid - pt.Z <= tol)
                 {
-                    if (pt.Y <= YMid || pt.Y - YMid <= xyTol)
+                    if (pt.Y <= YMid || pt.Y - YMid <= tol)
                     {
-                        if (pt.X <= XMid || pt.X - XMid <= xyTol)
+                        if (pt.X <= XMid || pt.X - XMid <= tol)
                             if (ChildLowLowHigh != null)
                             {
-                                node = ChildLowLowHigh.FindCoincidentNode(location, xyTol);
+                                node = ChildLowLowHigh.FindCoincidentNode(location, tol);
                                 if (node != null)
                                     return node;
                             }
-                        if (pt.X > XMid || XMid - pt.X <= xyTol)
+                        if (pt.X > XMid || XMid - pt.X <= tol)
                             if (ChildHighLowHigh != null)
                             {
-                                node = ChildHighLowHigh.FindCoincidentNode(location, xyTol);
+                                node = ChildHighLowHigh.FindCoincidentNode(location, tol);
                                 if (node != null)
                                     return node;
                             }
                     }
-                    if (pt.Y > YMid || YMid - pt.Y <= xyTol)
+                    if (pt.Y > YMid || YMid - pt.Y <= tol)
                     {
-                        if (pt.X <= XMid || pt.X - XMid <= xyTol)
+                        if (pt.X <= XMid || pt.X - XMid <= tol)
                             if (ChildHighHighHigh != null)
                             {
-                                node = ChildHighHighHigh.FindCoincidentNode(location, xyTol);
+                                node = ChildHighHighHigh.FindCoincidentNode(location, tol);
                                 if (node != null)
                                     return node;
                             }
-                        if (pt.X > XMid || XMid - pt.X <= xyTol)
+                        if (pt.X > XMid || XMid - pt.X <= tol)
                         {
                             if (ChildLowHighHigh != null)
-                                return ChildLowHighHigh.FindCoincidentNode(location, xyTol);
+                                return ChildLowHighHigh.FindCoincidentNode(location, tol);
                         }
                     }
                 }
