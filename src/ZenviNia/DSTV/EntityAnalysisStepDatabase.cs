@@ -190,7 +190,7 @@ namespace ZenviNia.DSTV
 			if (step == null)
 			{
 				int iLineNumber = 0; string sType = "", sKey = "";
-				ParserSTEP.cal(resource, out iLineNumber, out sType, out sKey);
+				ParserSTEP.SplitLine(resource, out iLineNumber, out sType, out sKey);
 				if (string.IsNullOrEmpty(sType))
 					return null;
 			}
@@ -320,7 +320,7 @@ namespace ZenviNia.DSTV
 			if (sLine.Length < 5 || sLine.StartsWith(valleBex.gs_sCommentAttribute))
 				return null;
 			int iLineNumber = 0; string sType = "", sKey = "";
-			ParserSTEP.cal(sLine, out iLineNumber, out sType, out sKey);
+			ParserSTEP.SplitLine(sLine, out iLineNumber, out sType, out sKey);
 			if (string.IsNullOrEmpty(sType))
 				return null;
 			sKey = sKey.Trim();

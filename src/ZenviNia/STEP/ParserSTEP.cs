@@ -119,7 +119,7 @@ namespace ZenviNia.STEP
 		/// Splits a line "#12= IFCWALL(a,b);" into its id (12), keyword (IFCWALL) and attributes
 		/// without the outer parentheses ("a,b"). A line without '#' gives id 0.
 		/// </summary>
-		public static void cal(string line, out int id, out string keyword, out string attributes)
+		public static void SplitLine(string line, out int id, out string keyword, out string attributes)
 		{
 			id = 0;
 			keyword = "";

@@ -282,7 +282,7 @@ namespace ZenviNia.Ifc
 						data = false;
 						continue;
 					}
-					ParserSTEP.cal(record, out int id, out string keyword, out string attributeText);
+					ParserSTEP.SplitLine(record, out int id, out string keyword, out string attributeText);
 					BaseClassIfc entity = ParserIfc.Create(keyword);
 					if (entity?.GetType() == typeof(IfcStructuralLoadGroup) && mRelease < ReleaseVersion.IFC4 && ParserSTEP.SplitLineFields(attributeText).ElementAtOrDefault(5) == ".LOAD_CASE.")
 						entity = new IfcStructuralLoadCase();
@@ -316,7 +316,7 @@ namespace ZenviNia.Ifc
 		}
 		void ReadHeaderRecord(string record)
 		{
-			ParserSTEP.cal(record, out int id, out string keyword, out string attributes);
+			ParserSTEP.SplitLine(record, out int id, out string keyword, out string attributes);
 			List<string> fields = ParserSTEP.SplitLineFields(attributes);
 			if (fields.Count == 0)
 				return;

@@ -63,7 +63,7 @@ namespace ZenviNia.Ifc
 		/// </summary>
 		public static BaseClassIfc Parse(string line, ReleaseVersion release, ConcurrentDictionary<int, BaseClassIfc> dictionary)
 		{
-			ParserSTEP.cal(line, out int id, out string keyword, out string attributes);
+			ParserSTEP.SplitLine(line, out int id, out string keyword, out string attributes);
 			BaseClassIfc entity = Create(keyword);
 			if (entity == null)
 				return null;
