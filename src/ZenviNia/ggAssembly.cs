@@ -18,14 +18,14 @@ namespace ZenviNia
 		internal static string AssemblyVersion;
 
 		/// <summary>
-		/// Loading at startup creates the LicenseManager before any command runs.
+		/// Loading at startup creates the LicenseChecker before any command runs.
 		/// </summary>
 		public override PlugInLoadTime LoadTime => PlugInLoadTime.AtStartup;
 
 		protected override LoadReturnCode OnLoad(ref string errorMessage)
 		{
 			// Only construction happens here; the instance is not kept, and commands later reach
-			// it through LicenseManager.Current.
+			// it through LicenseChecker.Instance.
 			new LicenseChecker();
 			return LoadReturnCode.Success;
 		}
