@@ -989,11 +989,9 @@ namespace ZenviNia.Ifc
 					return;
 				Line line = other.AxisLine;
 				Line chord = new Line(host.Curve.PointAtStart, host.Curve.PointAtEnd);
-				double t = arc.ClosestParameter(line.From);
 				Point3d pt = arc.ClosestPoint(line.From);
 				if (pt.DistanceTo(line.From) < tol)
 					host.Parameters.Add(chord.ClosestParameter(pt));
-				t = arc.ClosestParameter(line.To);
 				pt = arc.ClosestPoint(line.To);
 				if (pt.DistanceTo(line.To) < tol)
 					host.Parameters.Add(chord.ClosestParameter(pt));
