@@ -264,6 +264,9 @@ namespace ZenviNia.Tests
         Assert.Equal(2, ((IfcCompositeCurve)read.BaseCurve).Segments.Count);
         // one section per stretch where neither plan nor profile changes segment: 0-60, 60-100, 100-150
         Assert.Equal(new[] { 60, 100, 150.0 }, read.GetSections(0.001, double.NaN, double.NaN).Select(x => Math.Round(x.Path.Last().X, 6)));
+        // from a start inside a profile segment: that segment's stretch first, from the elevation there
+        Assert.Equal(new[] { 60, 100, 150.0 }, read.GetSections(0.001, 30, double.NaN).Select(x => Math.Round(x.Path.Last().X, 6)));
+        Assert.Equal(12, read.GetSections(0.001, 80, double.NaN).First().Path.First().Z, 6);
         Curve curve = read.ToRhinoCurve(0.001, 0.001);
         Assert.True(new Point3d(0, 0, 10).DistanceTo(curve.PointAtStart) < Tol && new Point3d(150, 0, 19).DistanceTo(curve.PointAtEnd) < Tol, curve.PointAtEnd.ToString());
       }

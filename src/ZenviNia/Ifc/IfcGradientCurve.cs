@@ -191,12 +191,12 @@ namespace ZenviNia.Ifc
                     mEnd = mVerticalCurves.Last().PointAtEnd.X;
                 else
                     mEnd = lengthEnd;
-                while (mVerticalCurves[mVerticalIndex].PointAtStart.X + tol < mPosition && mVerticalIndex + 1 < mVerticalCurves.Count)
+                while (mVerticalCurves[mVerticalIndex].PointAtEnd.X + tol < mPosition && mVerticalIndex + 1 < mVerticalCurves.Count)
                     mVerticalIndex++;
                 mVerticalCurve = mVerticalCurves[mVerticalIndex];
                 mPoint.Z = mVerticalCurve.PointAtStart.Y;
                 mVerticalTangent = mVerticalCurve.TangentAtStart;
-                if (mPosition > mVerticalCurve.PointAtEnd.X + tol)
+                if (mPosition > mVerticalCurve.PointAtStart.X + tol)
                 {
                     mPoint.Z = GetElevation(mPosition, tol, out double pp);
                     mVerticalTangent = mVerticalCurve.TangentAt(pp);
