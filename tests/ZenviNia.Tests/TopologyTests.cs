@@ -89,6 +89,14 @@ namespace ZenviNia.Tests
       Assert.Equal(2, cleaned.Outer.CfsFaces.Count());
       // the touching corners become points of the square's boundary
       Assert.Equal(new[] { new Point3d(0, 0, 0), new Point3d(1, 0, 0), new Point3d(4, 0, 0), new Point3d(4, 4, 0), new Point3d(3, 4, 0), new Point3d(0, 4, 0) }, ((IfcPolyLoop)square.Bounds.Single().Bound).Polygon.Select(p => p.Location));
+      // a face without bounds is dropped; a spike out to (4,6) and back is cut off, and the vertex after two merged ones stays
+      var empty = Face(new Point3d(9, 9, 9), new Point3d(9, 10, 9), new Point3d(10, 10, 9));
+      empty.Bounds.Clear();
+      var spiked = Face(new Point3d(0, 0, 5), new Point3d(4, 0, 5), new Point3d(4, 0.0005, 5), new Point3d(4, 4, 5), new Point3d(4, 6, 5), new Point3d(4, 4.0005, 5), new Point3d(0, 4, 5));
+      cleaned = new IfcFacetedBrep(new IfcClosedShell(new[] { spiked, empty }));
+      cleaned.RemoveDegenerate(1e-3);
+      Assert.Same(spiked, cleaned.Outer.CfsFaces.Single());
+      Assert.Equal(new[] { new Point3d(0, 0, 5), new Point3d(4, 0, 5), new Point3d(4, 4, 5), new Point3d(0, 4, 5) }, ((IfcPolyLoop)spiked.Bounds.Single().Bound).Polygon.Select(p => p.Location).Distinct());
     }
 
     [Fact]

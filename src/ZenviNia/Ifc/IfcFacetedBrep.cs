@@ -851,7 +851,7 @@ namespace ZenviNia.Ifc
             List<IfcPolyLoop> loops = new List<IfcPolyLoop>();
             List<IfcFace> faces = new List<IfcFace>();
             //Replace vertices with equivalent; map edges for later
-            foreach (IfcFace face in shell.CfsFaces)
+            foreach (IfcFace face in shell.CfsFaces.ToList())
             {
                 List<IfcFaceBound> bnds = face.GetSortedBounds();
                 if (bnds.Count < 1)
@@ -972,10 +972,10 @@ namespace ZenviNia.Ifc
                     loop.Polygon.Insert(k.Value, ev[k.Key]);
 
                 // Scans backwards so that removing entries never shifts the indices still to be
-                // visited.
+                // visited. A spike a, b, a loses b and the second a.
                 for (int j = loop.Polygon.Count - 1; j > 1; j--)
                 {
-                    if (loop.Polygon[j - 2].StepId == loop.Polygon[j - 1].StepId)
+                    if (loop.Polygon[j - 2].StepId == loop.Polygon[j].StepId)
                     {
                         loop.Polygon.RemoveAt(j);
                         loop.Polygon.RemoveAt(j - 1);
