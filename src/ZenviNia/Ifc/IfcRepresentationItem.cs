@@ -536,15 +536,7 @@ namespace ZenviNia.Ifc
                 icpl2d.CoordList.Clear(); icpl2d.CoordList.AddRange(newCoordList);
             }
             else if (this is IfcCartesianPointList3D icpl3d)
-            {
-                List<Tuple<double, double, double>> newCoordList = new List<Tuple<double, double, double>>();
-                foreach (Tuple<double, double, double> cd in icpl3d.CoordList)
-                {
-                    Point3d pt = new Point3d(cd.Item1, cd.Item2, cd.Item3); pt.Transform(trans.transform);
-                    newCoordList.Add(new Tuple<double, double, double>(pt.X, pt.Y, pt.Z));
-                }
-                icpl3d.CoordList.Clear(); icpl3d.CoordList.AddRange(newCoordList);
-            }
+                trans.TransformPointList(icpl3d);
             else if (this is IfcConnectedFaceSet || this is IfcFaceBasedSurfaceModel || this is IfcShellBasedSurfaceModel)
             {
                 foreach (IfcCartesianPoint ipt in Extract<IfcCartesianPoint>())
@@ -913,7 +905,7 @@ namespace ZenviNia.Ifc
             }
             public GeometryToIfcOptions(double deviationTolerance, DatabaseIfc db) 
             : this(deviationTolerance, db == null ? 1e-6 : db.Tolerance, 
-                  db == null ? 0.0017453292519943296 : db.ToleranceAngleRadians, db.ModelView) { }
+                  db == null ? 0.0017453292519943296 : db.ToleranceAngleRadians, db == null ? ModelView.Ifc4X3NotAssigned : db.ModelView) { }
             public GeometryToIfcOptions(double deviationTolerance, MeshingParameters meshingParameters, DatabaseIfc db)
                 : base(deviationTolerance, db == null ? 1e-6 : db.Tolerance, db == null ? 0.0017453292519943296 : db.ToleranceAngleRadians) 
             { 
@@ -928,6 +920,7 @@ namespace ZenviNia.Ifc
                 DetectExtrusions = options.DetectExtrusions;
                 GenerateSweptSolids = options.GenerateSweptSolids;
                 MergeMeshCoPlanarFaces = options.MergeMeshCoPlanarFaces;
+                OptimizeMesh = options.OptimizeMesh;
                 TriangulateNonPlanarQuads = options.TriangulateNonPlanarQuads;
                 TriangulateAllFaces = options.TriangulateAllFaces;
                 MeshTargetEdgeLength = options.MeshTargetEdgeLength;
