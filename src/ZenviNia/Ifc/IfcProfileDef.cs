@@ -70,12 +70,12 @@ namespace ZenviNia.Ifc
         }
         /// <summary>
         /// Returns the placement that moves the given cardinal point onto the origin, so the offset
-        /// is the negated point. With ProfileDepth 200 and ProfileWidth 100, BOTLEFT gives (100,
-        /// 50, 0). Any reference not listed returns null.
+        /// is the negated point. With ProfileDepth 200 and ProfileWidth 100, BOTLEFT gives (50,
+        /// 100, 0). Any reference not listed returns null.
         /// </summary>
         internal IfcAxis2Placement3D GetCardinalPointPlacement(IfcCardinalPointReference loc)
         {
-            double cw = ProfileDepth / 2, ch = ProfileWidth / 2;
+            double cw = ProfileWidth / 2, ch = ProfileDepth / 2;
             switch (loc)
             {
                 case IfcCardinalPointReference.BOTLEFT: return new IfcAxis2Placement3D(new IfcCartesianPoint(ModelContext, cw, ch, 0));
