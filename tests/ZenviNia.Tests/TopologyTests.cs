@@ -97,6 +97,13 @@ namespace ZenviNia.Tests
       cleaned.RemoveDegenerate(1e-3);
       Assert.Same(spiked, cleaned.Outer.CfsFaces.Single());
       Assert.Equal(new[] { new Point3d(0, 0, 5), new Point3d(4, 0, 5), new Point3d(4, 4, 5), new Point3d(0, 4, 5) }, ((IfcPolyLoop)spiked.Bounds.Single().Bound).Polygon.Select(p => p.Location).Distinct());
+      // copied into another model, two faces on one bound become one face
+      var bound = (IfcFaceOuterBound)spiked.Bounds.Single();
+      var copy = new DatabaseIfc(false, ReleaseVersion.IFC4X3);
+      var duplicating = new DuplicateOptions(copy.Tolerance);
+      foreach (IfcFace face in new[] { new IfcFace(bound), new IfcFace(bound) })
+        copy.Factory.Duplicate(new IfcFacetedBrep(new IfcClosedShell(new[] { face })), duplicating);
+      Assert.Single(copy.OfType<IfcFace>());
     }
 
     [Fact]

@@ -170,15 +170,15 @@ namespace ZenviNia.Ifc
 
       /// <summary>
       /// Returns null unless common geometry is enabled, the face has no texture maps and its STEP
-      /// name is the advanced-face name. Otherwise the copy is looked up by its duplicated bound
-      /// ids in order, e.g. "12,15". When a face with that key already exists, the new copy's
+      /// name is not the advanced-face name. Otherwise the copy is looked up by its duplicated
+      /// bound ids in order, e.g. "12,15". When a face with that key already exists, the new copy's
       /// database slot is cleared and the existing face is returned instead.
       /// </summary>
       internal override BaseClassIfc DuplicateOrReuse(DatabaseIfc db, DuplicateOptions options)
       {
          if (!options.CommonGeometry || mHasTextureMaps.Count > 0)
             return null;
-         if (string.Compare(StepClassName, IFC4.IfcAdvancedFace.mStepName, true) != 0)
+         if (string.Compare(StepClassName, IFC4.IfcAdvancedFace.mStepName, true) == 0)
             return null;
          IfcFace f = db.Factory.DuplicateWorker(this, options);
          string key = string.Join(",", f.mBounds.Select(x => x.StepId));
