@@ -52,6 +52,17 @@ namespace ZenviNia.Tests
       Near(new[] { 0.25, 0.11 }, z.Depth, z.Width);
       var u = (StructChannelProperties)new StructChannelProperties("", 0.2, 0.075, 0.008, 0.011).extrapSect2d(new StructChannelProperties("", 0.3, 0.1, 0.008, 0.011), 0.5);
       Near(new[] { 0.25, 0.0875 }, u.Depth, u.Width);
+      var asym = (StructAsymmetricIProperties)new StructAsymmetricIProperties("", 0.4, 0.2, 0.3, 0.01, 0.016, 0.02).extrapSect2d(new StructAsymmetricIProperties("", 0.5, 0.3, 0.4, 0.01, 0.016, 0.02), 0.5);
+      Near(new[] { 0.45, 0.25, 0.35 }, asym.Depth, asym.FlangeWidthTop, asym.FlangeWidthBottom);
+      // an angle keeps its root and edge radii, scaled with the rest
+      var angle = new StructAngleProperties("", 0.1, 0.075, 0.008, 0.008, 0.01, 0.005);
+      var between = (StructAngleProperties)angle.extrapSect2d(new StructAngleProperties("", 0.12, 0.08, 0.008, 0.008, 0.01, 0.005), 0.5);
+      var twice = (StructAngleProperties)angle.scale(2);
+      Near(new[] { 0.01, 0.005, 0.02, 0.01 }, between.FilletRadius, between.EdgeRadius, twice.FilletRadius, twice.EdgeRadius);
+      // a sloped-flange I made deeper and wider keeps its flange's arc points
+      var inu = new StructINUFlange(0.3, 0.125, 0.0108, 0.0162, 0.0108, 0.0065, 0.241, 0.028) { Arc1Y = 0.012, Arc1Z = 0.122, Arc2Y = 0.05, Arc2Z = 0.13, Arc3Y = 0.058, Arc3Z = 0.136, Arc4Y = 0.0625, Arc4Z = 0.14 };
+      var deeper = (StructINUFlange)inu.extrapSect2d(1.1);
+      Near(new[] { 0.012, 0.122, 0.05, 0.13, 0.058, 0.136, 0.0625, 0.14 }, deeper.Arc1Y, deeper.Arc1Z, deeper.Arc2Y, deeper.Arc2Z, deeper.Arc3Y, deeper.Arc3Z, deeper.Arc4Y, deeper.Arc4Z);
     }
 
     /// <summary>Hollow rectangles ("RHS_d_b_t", "SHS d x tw x tf x b") and the hollow circle ("CHS d x t", also its own parser), in mm.</summary>
@@ -64,8 +75,11 @@ namespace ZenviNia.Tests
       Assert.Equal((0.1 * Math.Pow(0.2, 3) - 0.088 * Math.Pow(0.188, 3)) / 12, rhs.MomentOfInertiaY, 12);
       Assert.Equal((0.2 * Math.Pow(0.1, 3) - 0.188 * Math.Pow(0.088, 3)) / 12, rhs.MomentOfInertiaZ, 12);
 
-      var shs = Parsed<StructRHSProperties>("SHS200x6x8x100");
-      Near(new[] { 0.2, 0.1, 0.006, 0.008 }, shs.Depth, shs.Width, shs.WebThickness, shs.FlangeThickness);
+      foreach (string text in new[] { "SHS200x6x8x100", "SHS200x6x8x100x12" })
+      {
+        var shs = Parsed<StructRHSProperties>(text);
+        Near(new[] { 0.2, 0.1, 0.006, 0.008 }, shs.Depth, shs.Width, shs.WebThickness, shs.FlangeThickness);
+      }
 
       foreach (var chs in new[] { Parsed<StructCHSProperties>("CHS114.3x6"), StructCHSProperties.TryParse("CHS114.3x6") })
       {

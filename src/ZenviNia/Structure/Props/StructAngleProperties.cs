@@ -243,10 +243,10 @@ namespace ZenviNia.Structure.Props
 			double d = ShearCentreY, f = ShearCentreZ;
 			d += (prop2.ShearCentreY - ShearCentreY) * scale;
 			f += (prop2.ShearCentreZ - ShearCentreZ) * scale;
-			return new StructAngleProperties("", d, f, WebThickness, FlangeThickness);
+			return new StructAngleProperties("", d, f, WebThickness, FlangeThickness, FilletRadiusValue, EdgeRadiusValue);
 		}
-		public override StructBaseProperties extrapSect2d(double scale) { return new StructAngleProperties("", ShearCentreY * scale, ShearCentreZ * scale, WebThickness, FlangeThickness); }
-		public override StructBaseProperties scale(double scale) { return new StructAngleProperties("", ShearCentreY * scale, ShearCentreZ * scale, WebThickness * scale, FlangeThickness * scale); }
+		public override StructBaseProperties extrapSect2d(double scale) { return new StructAngleProperties("", ShearCentreY * scale, ShearCentreZ * scale, WebThickness, FlangeThickness, FilletRadiusValue, EdgeRadiusValue); }
+		public override StructBaseProperties scale(double scale) { return new StructAngleProperties("", ShearCentreY * scale, ShearCentreZ * scale, WebThickness * scale, FlangeThickness * scale, FilletRadiusValue * scale, EdgeRadiusValue * scale); }
 		protected Curve getCurve(bool fillet)
 		{
 			PolyCurve pc = new PolyCurve();

@@ -310,7 +310,7 @@ namespace ZenviNia.Structure.Props
 				if (text.Length > 2)
 				{
 					StringBuilder stringBuilder = new StringBuilder();
-					char c = ' ';
+					char c = '\0';
 					// pos is where the digits start after a prefix; each prefix branch overrides
 					// it, and the value 3 stands for "RS" and any other case that leaves it
 					// unchanged.

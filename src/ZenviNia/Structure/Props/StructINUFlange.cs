@@ -61,9 +61,10 @@ namespace ZenviNia.Structure.Props
       return r;
     }
     /// <summary>
-    /// Only depth and width are scaled; thicknesses and radii stay the same.
+    /// Only depth and width are scaled; thicknesses, radii and the arc points stay the same.
     /// </summary>
-    public override StructBaseProperties extrapSect2d(double scale) { return new StructINUFlange(ShearCentreY * scale, ShearCentreZ * scale, webThickness, flangeThickness, RootRadiusValue, Radius2, DWeb, (ShearCentreZ * scale - webThickness)/4); }
+    public override StructBaseProperties extrapSect2d(double scale) { StructINUFlange r = new StructINUFlange(ShearCentreY * scale, ShearCentreZ * scale, webThickness, flangeThickness, RootRadiusValue, Radius2, DWeb, (ShearCentreZ * scale - webThickness)/4);
+      r.Arc1Y = Arc1Y; r.Arc1Z = Arc1Z; r.Arc2Y = Arc2Y; r.Arc2Z = Arc2Z; r.Arc3Y = Arc3Y; r.Arc3Z = Arc3Z; r.Arc4Y = Arc4Y; r.Arc4Z = Arc4Z; return r; }
     /// <summary>
     /// Scales every dimension uniformly, the arc points included.
     /// </summary>

@@ -305,7 +305,7 @@ namespace ZenviNia.Structure.Props
             if(!this.isInitialised)
                 this.initSection(true);
             if(this.baseProperties != null)
-                this.mW = this.baseProperties.getDepth();
+                this.mW = this.baseProperties.getWidth();
             return this.mW;
         }
         internal Curve GetOuterProfileCurve()

@@ -184,15 +184,15 @@ namespace ZenviNia.Structure.Props
         }
 
         /// <summary>
-        /// The cast here is to StructTapIProperties, and WidthTop is the target for both flanges.
-        /// Web and flange thicknesses are carried over unchanged.
+        /// Each flange width is interpolated toward the same flange of sect2. Web and flange
+        /// thicknesses are carried over unchanged.
         /// </summary>
         public override StructBaseProperties extrapSect2d(StructBaseProperties sect2, double scale)
         {
-		    StructTapIProperties section2 = (StructTapIProperties)sect2;
+		    StructAsymmetricIProperties section2 = (StructAsymmetricIProperties)sect2;
             double d = ShearCentreY +  (section2.ShearCentreY - ShearCentreY) * scale;
-            double w1 = FlangeWidthTop + (section2.WidthTop - FlangeWidthTop) * scale;
-            double w2 = FlangeWidthBottom + (section2.WidthTop - FlangeWidthBottom) * scale;
+            double w1 = FlangeWidthTop + (section2.FlangeWidthTop - FlangeWidthTop) * scale;
+            double w2 = FlangeWidthBottom + (section2.FlangeWidthBottom - FlangeWidthBottom) * scale;
             return new StructAsymmetricIProperties("", d, w1, w2, WebThickness, FlangeThickTop, FlangeThickBottom);
         }
         public override StructBaseProperties extrapSect2d(double scale) { return new StructAsymmetricIProperties("", ShearCentreY * scale, FlangeWidthTop * scale, FlangeWidthBottom * scale, WebThickness, FlangeThickTop, FlangeThickBottom); }
