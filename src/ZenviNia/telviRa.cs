@@ -126,10 +126,9 @@ namespace ZenviNia
                     // Shorter or zero vectors create no gravity load.
                     if (sw.IsValid && sw.Length > 0.1)
                         loads.Add(new Karamba.Loads.GravityLoad(new Karamba.Geometry.Vector3(sw.X, sw.Y, sw.Z), category));
-
-                    foreach (IfcStructuralAction sa in sp.IsGroupedBy.SelectMany((a) => a.RelatedObjects).OfType<IfcStructuralAction>())
-                        importKarambaIFCLoad(sa, category, loads, nodes, elements, meshes);
                 }
+                foreach (IfcStructuralAction sa in lg.IsGroupedBy.SelectMany((a) => a.RelatedObjects).OfType<IfcStructuralAction>())
+                    importKarambaIFCLoad(sa, category, loads, nodes, elements, meshes);
             }
             Structure.telviRaModel model = new Structure.telviRaModel();
             // Points are emitted in dictionary enumeration order, which matches node insertion
@@ -704,9 +703,9 @@ namespace ZenviNia
                     double shear = femMaterial.G3(0);
                     double gamma = femMaterial.gamma();
                     double expansion = femMaterial.alphaT(0);
-                    // Density is derived from specific weight using g = 9.806. The imperial branch
-                    // uses 32.2 and a factor of 1000 instead.
-                    double density = gamma / 9.806;
+                    // Density is the specific weight (in kN, as on import) times 1000 over g =
+                    // 9.806. The imperial branch uses 32.2 instead.
+                    double density = gamma * 1000 / 9.806;
                     if (imperial)
                     {
                         youngs *= 0.00694444;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
 using Xunit;
@@ -180,6 +181,11 @@ namespace ZenviNia.Tests
       Assert.Empty(model.mJoints);
       // IFC2x3 holds the load case as a load group of that kind: the same loads but the self weight, which it cannot hold
       sam = new DatabaseIfc(StructuralFileInMillimetres(ReleaseVersion.IFC2x3)).Project.RootElement().FindStructAnalysisModel(true);
+      Assert.Equal("pointload LC1 node 2 force 2,0,0 moment 0,0,0\nlineload LC1 gg_2 0,0,-5 global", Lines(telviRa.importKarambaIFC(sam).mLoads));
+      // so does an IFC4 file that holds it as a plain load group of that kind
+      string path = StructuralFileInMillimetres();
+      File.WriteAllText(path, Regex.Replace(File.ReadAllText(path), @"IFCSTRUCTURALLOADCASE\((.*),\([^()]*\)\);", "IFCSTRUCTURALLOADGROUP($1);"));
+      sam = new DatabaseIfc(path).Project.RootElement().FindStructAnalysisModel(true);
       Assert.Equal("pointload LC1 node 2 force 2,0,0 moment 0,0,0\nlineload LC1 gg_2 0,0,-5 global", Lines(telviRa.importKarambaIFC(sam).mLoads));
     }
 
