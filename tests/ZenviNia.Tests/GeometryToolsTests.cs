@@ -71,6 +71,8 @@ namespace ZenviNia.Tests
       // b is a leaf layer: its parent is searched too, and A1 lies under it.
       Assert.True(Fen.CommonParent(On(a1), On(b)));
       Assert.False(Fen.CommonParent(On(a1), On(AddLayer(doc, "Other", null))));
+      // a brep without naked edges has no borders
+      Assert.Empty(Fen.duplicateBrepBorders(new Brep()));
     }
 
     [Fact]

@@ -92,10 +92,12 @@ namespace ZenviNia.SolviFen
                     borderCurves.Add(edge.DuplicateCurve());
             }
             // Joins the single-trim edges at the document tolerance, floored at 1e-5 so a zero or
-            // tiny tolerance still lets touching ends join. Needs an active document and at least
-            // one border; a closed brep with no naked edges leaves the array empty.
+            // tiny tolerance still lets touching ends join. Needs an active document; a closed
+            // brep with no naked edges has no borders and gives an empty list.
             double tol = Math.Max(.00001, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
             Curve[] curves = Curve.JoinCurves(borderCurves, tol);
+            if (curves.Length == 0)
+                return new List<Curve>();
             BoundingBox bb = curves[0].GetBoundingBox(false);
             int indexOutline = 0;
             // GetUpperBound gives the last index, so the loops below run inclusively up to it.
