@@ -16,10 +16,9 @@ class LayerList : List<Layer> {
 		this.Sort(LayerNameCompare);
 	}
 	/// <summary>
-	/// The arguments are swapped, so names sort in descending order using culture-sensitive
-	/// comparison.
+	/// Names sort in ascending order using culture-sensitive comparison.
 	/// </summary>
 	private static int LayerNameCompare(Layer x, Layer y) {
-		return string.Compare(y.Name, x.Name);
+		return string.Compare(x.Name, y.Name);
 	}
 }

@@ -55,14 +55,14 @@ namespace ZenviNia.Tests
       // Creating strips two hidden marker strings from the name; they are empty here, so the job stops.
       Assert.Throws<ArgumentException>(() => Fen.findLayer(doc, "C", parent, true));
 
-      // Children sort Z to A: B takes 0, A takes 1/2; A's children share A's slot [1/2, 1).
+      // Children sort A to Z: A takes 0, B takes 1/2; A's children share A's slot [0, 1/2).
       Assert.True(Fen.contourSubLayers(doc, parent, true, 0, 1));
-      Assert.Equal(valleBex.contourColour(0), b.Color);
-      Assert.Equal(valleBex.contourColour(0.5), a.Color);
-      Assert.Equal(valleBex.contourColour(0.5), a2.Color);
-      Assert.Equal(valleBex.contourColour(0.75), a1.Color);
+      Assert.Equal(valleBex.contourColour(0), a.Color);
+      Assert.Equal(valleBex.contourColour(0.5), b.Color);
+      Assert.Equal(valleBex.contourColour(0), a1.Color);
+      Assert.Equal(valleBex.contourColour(0.25), a2.Color);
       Assert.True(Fen.contourSubLayers(doc, parent, false, 0, 1));
-      Assert.Equal(valleBex.contourGrey(.3 + .7 * (0.5 + 0.5 * 2 / 4)), a1.Color);
+      Assert.Equal(valleBex.contourGrey(.3 + .7 * (0.5 * 2 / 4)), a2.Color);
       Assert.False(Fen.contourSubLayers(doc, null, true, 0, 1));
 
       RhinoObject On(Layer l) => doc.Objects.Find(doc.Objects.AddPoint(Point3d.Origin, new ObjectAttributes { LayerIndex = l.LayerIndex }));
