@@ -676,8 +676,8 @@ class FaceGraph
                     foreach (FaceLoop fs in c1.Loops)
                     {
                         Polyline pl = new Polyline(fs.boundary);
-                        pl.Transform(Transform.ChangeBasis(Plane.WorldXY, nPlane));
                         pl.Transform(xForm);
+                        pl.Transform(Transform.ChangeBasis(Plane.WorldXY, nPlane));
                         plCurves.Add(pl);
                     }
                     pc0 = pc1;
