@@ -106,11 +106,15 @@ namespace ZenviNia.Tests
       // the same transformer moves a point it has moved only once
       transformer.TransformPoint(corner);
       mapped.ApplyTransform(transformer);
-      // two face sets on one point list: the list moves once
+      // two face sets, or two curves, on one point list: the list moves once
       var shared = new IfcCartesianPointList3D(db, new[] { new Point3d(1, 0, 0), new Point3d(0, 1, 0), new Point3d(0, 0, 1) });
       foreach (var set in new[] { new IfcTriangulatedFaceSet(shared, new[] { Tuple.Create(1, 2, 3) }), new IfcTriangulatedFaceSet(shared, new[] { Tuple.Create(1, 3, 2) }) })
         set.ApplyTransform(transformer);
       Near(t * new Point3d(1, 0, 0), shared.Points()[0]);
+      var shared2d = new IfcCartesianPointList2D(db, new[] { new Point2d(1, 0), new Point2d(0, 1) });
+      foreach (var curve in new[] { new IfcIndexedPolyCurve(shared2d), new IfcIndexedPolyCurve(shared2d) })
+        curve.ApplyTransform(transformer);
+      Near(t * new Point3d(1, 0, 0), new Point3d(shared2d.CoordList[0].Item1, shared2d.CoordList[0].Item2, 0));
 
       Curve moved = arc.ToRhinoCurve(Tol, Tol);
       Near(new Point3d(10, 1, 0), moved.PointAtStart);

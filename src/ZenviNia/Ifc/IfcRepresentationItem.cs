@@ -524,17 +524,7 @@ namespace ZenviNia.Ifc
             else if (this is IfcCartesianPoint icp)
                 trans.TransformPoint(icp);
             else if (this is IfcCartesianPointList2D icpl2d)
-            {
-                List<Tuple<double, double>> newCoordList = new List<Tuple<double, double>>();
-                foreach (Tuple<double,double> cd in icpl2d.CoordList)
-                {
-                    // The 2D coordinates are transformed as points at z = 0, and the resulting z
-                    // is discarded.
-                    Point3d point = new Point3d(cd.Item1, cd.Item2, 0); point.Transform(trans.transform);
-                    newCoordList.Add(new Tuple<double, double>(point.X, point.Y));
-                }
-                icpl2d.CoordList.Clear(); icpl2d.CoordList.AddRange(newCoordList);
-            }
+                trans.TransformPointList(icpl2d);
             else if (this is IfcCartesianPointList3D icpl3d)
                 trans.TransformPointList(icpl3d);
             else if (this is IfcConnectedFaceSet || this is IfcFaceBasedSurfaceModel || this is IfcShellBasedSurfaceModel)
@@ -1003,6 +993,21 @@ namespace ZenviNia.Ifc
                 {
                     Point3d point = pIn; point.Transform(transform);
                     newCoordList.Add(new Tuple<double, double, double>(point.X, point.Y, point.Z));
+                }
+                icplDict[icpl.StepId] = icpl;
+                icpl.CoordList.Clear(); icpl.CoordList.AddRange(newCoordList);
+            }
+            internal void TransformPointList(IfcCartesianPointList2D icpl)
+            {
+                if (icplDict.ContainsKey(icpl.StepId))
+                    return;
+                List<Tuple<double, double>> newCoordList = new List<Tuple<double, double>>();
+                foreach (Tuple<double,double> cd in icpl.CoordList)
+                {
+                    // The 2D coordinates are transformed as points at z = 0, and the resulting z
+                    // is discarded.
+                    Point3d point = new Point3d(cd.Item1, cd.Item2, 0); point.Transform(transform);
+                    newCoordList.Add(new Tuple<double, double>(point.X, point.Y));
                 }
                 icplDict[icpl.StepId] = icpl;
                 icpl.CoordList.Clear(); icpl.CoordList.AddRange(newCoordList);
