@@ -312,7 +312,7 @@ class FaceGraph
             }
             if (loopPoints.Count <= 2)
                 continue;
-            IfcFace ifcFace = new IfcFace(new IfcFaceOuterBound(new IfcPolyLoop(outer.CoordIndices.Select(x => points[x])), true));
+            IfcFace ifcFace = new IfcFace(new IfcFaceOuterBound(new IfcPolyLoop(loopPoints), true));
             foreach (FaceLoop loop in face.Loops.Skip(1))
             {
                 IfcFaceBound bound = new IfcFaceBound(new IfcPolyLoop(loop.CoordIndices.Select(x => points[x])), true);
@@ -464,10 +464,10 @@ class FaceGraph
         {
             // Forced vertical extrusion takes the horizontal faces, sorts them by height, and
             // extrudes from the lowest to the highest.
-            contours = Faces.Values.Where(x => x.Normal.IsParallelTo(Vector3d.ZAxis, options.AngleTolerance) != 0).OrderBy(x => x.Loops[0].boundary[0].Z).ToList();
-            if (contours.Count > 1)
+            List<Face> horizontal = Faces.Values.Where(x => x.Normal.IsParallelTo(Vector3d.ZAxis, options.AngleTolerance) != 0).OrderBy(x => x.Loops[0].boundary[0].Z).ToList();
+            if (horizontal.Count > 1)
             {
-                ZenviNia.Ifc.IfcRepresentationItem result = simpleExtrusion(contours[0], contours[contours.Count - 1], contours, m, options);
+                ZenviNia.Ifc.IfcRepresentationItem result = simpleExtrusion(horizontal[0], horizontal[horizontal.Count - 1], horizontal, m, options);
                 if (result != null)
                     return result;
                 return null;

@@ -144,6 +144,12 @@ namespace ZenviNia.Tests
       var ifc2x3 = new DatabaseIfc(false, ReleaseVersion.IFC2x3);
       new IfcTriangulatedFaceSet(new IfcCartesianPointList3D(ifc2x3, Corners), new[] { Tuple.Create(1, 2, 3) });
       Assert.Empty(ifc2x3.Select(x => x.StringSTEP()).Where(x => x != ""));
+
+      // back to faces: a quad with two corners within tolerance gives a loop of three points
+      var faceDb = new DatabaseIfc(false, ReleaseVersion.IFC4X3);
+      var quad = new IfcPolyLoop(new[] { new Point3d(0, 0, 0), new Point3d(1, 0, 0), new Point3d(1, 1e-9, 0), new Point3d(0, 1, 0) }.Select(p => new IfcCartesianPoint(faceDb, p)));
+      var graph = new FaceGraph(new IfcConnectedFaceSet(new[] { new IfcFace(new IfcFaceOuterBound(quad, true)) }));
+      Assert.Equal(3, ((IfcPolyLoop)graph.ToIfcFaces(faceDb).Single().Bounds.Single().Bound).Polygon.Count);
     }
 
     /// <summary>A tetrahedron as an advanced Brep: four plane faces bounded by edge loops of six edge curves (written by another program).</summary>
@@ -290,6 +296,14 @@ END-ISO-10303-21;
       Assert.Equal(n + 1, section.Count);
       // the six corners of the hexagon (sides 1) seen square to the slightly leaning path: none repeated, none skipped
       Assert.All(Enumerable.Range(1, n), i => Assert.InRange(section[i].DistanceTo(section[i - 1]), 0.95, 1.000001));
+
+      // forced vertical, face based, on a box turned 45° about X (no horizontal face): extruded between its end faces
+      var turned = new DatabaseIfc(false, ReleaseVersion.IFC4X3);
+      var rotation = Transform.Rotation(Math.PI / 4, Vector3d.XAxis, Point3d.Origin);
+      IfcCartesianPoint[] points = Corners.Select(p => { p.Transform(rotation); return new IfcCartesianPoint(turned, p); }).ToArray();
+      var box = new IfcFacetedBrep(new IfcClosedShell(Sides.Select(s => new IfcFace(new IfcFaceOuterBound(new IfcPolyLoop(s.Select(i => points[i])), true)))));
+      var options = new IfcRepresentationItem.GeometryOptimizeOptions(turned) { OptimizeFaceted = true, ForceVertical = true, ExtrusionFaceBased = true };
+      Assert.IsType<IfcExtrudedAreaSolid>(box.OptimizeGeometry(options).Single());
     }
   }
 }
