@@ -270,6 +270,13 @@ namespace ZenviNia.Tests
         Curve curve = read.ToRhinoCurve(0.001, 0.001);
         Assert.True(new Point3d(0, 0, 10).DistanceTo(curve.PointAtStart) < Tol && new Point3d(150, 0, 19).DistanceTo(curve.PointAtEnd) < Tol, curve.PointAtEnd.ToString());
       }
+      // an RC1 file holds no inherited attributes: the base curve and end point are read as written
+      string path = TempFile(".ifc");
+      File.WriteAllText(path, "ISO-10303-21;\nHEADER;\nFILE_DESCRIPTION(('ViewDefinition [notYetAssigned]'),'2;1');\nFILE_NAME('rc1.ifc','2020-01-01T00:00:00',(''),(''),'','','');\nFILE_SCHEMA(('IFC4X3_RC1'));\nENDSEC;\nDATA;\n"
+        + "#1= IFCCARTESIANPOINT((0.,0.));\n#2= IFCCARTESIANPOINT((100.,0.));\n#3= IFCPOLYLINE((#1,#2));\n#4= IFCAXIS2PLACEMENT2D(#2,$);\n#5= IFCGRADIENTCURVE(#3,#4);\nENDSEC;\nEND-ISO-10303-21;\n");
+      var rc1 = new DatabaseIfc(path).OfType<IfcGradientCurve>().Single();
+      Assert.IsType<IfcPolyline>(rc1.BaseCurve);
+      Assert.IsType<IfcAxis2Placement2D>(rc1.EndPoint);
     }
 
     [Fact]

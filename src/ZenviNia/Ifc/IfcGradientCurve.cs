@@ -66,9 +66,9 @@ namespace ZenviNia.Ifc
         }
         internal override void parse(string str, ref int pos, ReleaseVersion release, int len, System.Collections.Concurrent.ConcurrentDictionary<int, BaseClassIfc> dictionary)
         {
-            // This mirrors BuildStringSTEP. In RC2 files the segments follow BaseCurve instead of
-            // coming through the base attributes, so they are appended here.
-            if (release != ReleaseVersion.IFC4X3_RC2)
+            // This mirrors BuildStringSTEP. Files of RC2 and earlier hold no inherited attributes; in
+            // RC2 files the segments follow BaseCurve instead, so they are appended here.
+            if (release > ReleaseVersion.IFC4X3_RC2)
                 base.parse(str, ref pos, release, len, dictionary);
             BaseCurve = dictionary[STEP.ParserSTEP.StripLink(str, ref pos, len)] as IfcBoundedCurve;
             if (release == ReleaseVersion.IFC4X3_RC2)
