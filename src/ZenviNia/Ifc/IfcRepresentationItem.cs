@@ -480,7 +480,7 @@ namespace ZenviNia.Ifc
         {
             BoundingBox bb = BoundingBox.Empty;
             int idx = 0;
-            List<GeometryBase> geom = CollectGeometry(new GeometryGenerateOptions(ModelContext.Tolerance, ModelContext.Tolerance, ModelContext.ToleranceAngleRadians) { Precise = accurate }, ref idx);
+            List<GeometryBase> geom = CollectGeometry(new GeometryGenerateOptions(tol, tol, ModelContext == null ? 0.0017453292519943296 : ModelContext.ToleranceAngleRadians) { Precise = accurate }, ref idx);
             if (geom != null)
             {
                 foreach (GeometryBase gb in geom)
@@ -496,7 +496,7 @@ namespace ZenviNia.Ifc
         public virtual BoundingBox GetBoundingBox(Plane plane, bool accurate, double tol)
         {
             int dum = 0;
-            List<GeometryBase> drawCrvs = CollectGeometry(new GeometryGenerateOptions(ModelContext) { Precise = accurate }, ref dum);
+            List<GeometryBase> drawCrvs = CollectGeometry(new GeometryGenerateOptions(tol, tol, ModelContext == null ? 0.0017453292519943296 : ModelContext.ToleranceAngleRadians) { Precise = accurate }, ref dum);
             BoundingBox bb = BoundingBox.Empty;
             if (drawCrvs != null && drawCrvs.Count > 0)
             {
@@ -830,6 +830,8 @@ namespace ZenviNia.Ifc
                 mMeshUnweldAngleRadians = options.mMeshUnweldAngleRadians;
                 MaxArcRadius = options.MaxArcRadius;
                 SplitKinkyMaximumFaceCount = options.SplitKinkyMaximumFaceCount;
+                mMaxFacesFacetedAsBrep = options.mMaxFacesFacetedAsBrep;
+                mTryToImproveAdvancedBreps = options.mTryToImproveAdvancedBreps;
             }
             public override string ToString()
             {
