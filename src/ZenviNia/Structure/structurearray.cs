@@ -22,7 +22,7 @@ namespace ZenviNia.Structure
         {
             mStructureModel = model;
             m_Length = 0;
-            m_Array = new T[0];
+            m_Array = new T[1];
         }
         public StructureArray(StructureModel model, Int32 initSize)
         {
