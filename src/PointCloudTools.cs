@@ -223,10 +223,10 @@ static class PointCloudTools
         double sizeZ = box.Max.Z - box.Min.Z;
 
         Random random = new Random();
-        int accepted = 0;
-        // The loop only stops once sampleCount samples are accepted. If every projection lands on
-        // an edge or within edgeClearance of one, it never terminates.
-        while (accepted < sampleCount)
+        int accepted = 0, attempts = 0;
+        // The loop stops once sampleCount samples are accepted, or after 100 attempts per sample
+        // when projections keep landing on an edge or within edgeClearance of one.
+        while (accepted < sampleCount && attempts++ < 100 * sampleCount)
         {
             Point3d trial = new Point3d(box.Min.X + random.NextDouble() * sizeX,
                                         box.Min.Y + random.NextDouble() * sizeY,
@@ -262,6 +262,8 @@ static class PointCloudTools
                 }
             }
         }
+        if (accepted < sampleCount)
+            valleBex.printMessage("Not enough points computed because outer surface too small");
 
         return samples;
     }
